@@ -1,0 +1,17 @@
+using System.Windows;
+using JALVORO.PL.ViewModels;
+
+namespace JALVORO.PL.Views
+{
+    /// <summary>
+    /// Логика взаимодействия для CatalogEditorView.xaml
+    /// </summary>
+    public partial class CatalogEditorView : BaseDialogView
+    {
+        public CatalogEditorView()
+        {
+            // Builds the catalogue editor dialog from its XAML before the dialog is shown.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Windows;
+
+using JALVORO.PL.ViewModels;
+
+namespace JALVORO.PL.Views
+{
+    /// <summary>
+    /// Логика взаимодействия для ExcelConfigurationView.xaml
+    /// </summary>
+    public partial class ExcelConfigurationView : BaseDialogView
+    {
+        public ExcelConfigurationView()
+        {
+            // Builds the spreadsheet import settings dialog from its XAML before it is shown.
+            InitializeComponent();
+        }
+    }
+}

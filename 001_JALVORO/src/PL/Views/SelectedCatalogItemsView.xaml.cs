@@ -1,0 +1,17 @@
+using System.Windows;
+using JALVORO.PL.ViewModels;
+
+namespace JALVORO.PL.Views
+{
+    /// <summary>
+    /// Логика взаимодействия для SelectedCatalogItemsView.xaml
+    /// </summary>
+    public partial class SelectedCatalogItemsView : BaseView
+    {
+        public SelectedCatalogItemsView()
+        {
+            // Builds the view of the chosen items from its XAML.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using System.Xml.Serialization;
+
+namespace FENLARIA.DL.Models
+{
+    /// <summary>
+    /// 地域属性 画面情報XMLマッピングクラス（ナショナルプロジェクト）
+    /// </summary>
+    [XmlRoot("AreaCommonModel")]
+    public class AreaCommonModelXmls
+    {
+        /// <summary>
+        /// 用途区分
+        /// </summary>
+        [XmlElement("UsageType")]
+        public UsageTypeXmls UsageType { get; set; }
+
+        /// <summary>
+        /// 用途区分（変更前）
+        /// </summary>
+        [XmlElement("UsageTypePrev")]
+        public UsageTypeXmls UsageTypePrev { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace FENLARIA.PL.Models
+{
+    /// <summary>
+    /// Shared observable base for the municipal code list models.
+    /// </summary>
+    public abstract class BaseMuniPM : ObservableObject
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace FENLARIA.PL.SettingsControls
+{
+    public partial class BuildingSettingsControl
+    {
+        public BuildingSettingsControl()
+        {
+            // Named XAML elements are null until InitializeComponent has loaded the markup.
+            InitializeComponent();
+        }
+    }
+}

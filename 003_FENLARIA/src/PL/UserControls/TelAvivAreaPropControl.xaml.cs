@@ -1,0 +1,11 @@
+namespace FENLARIA.PL.UserControls
+{
+    public partial class TelAvivAreaPropControl
+    {
+        public TelAvivAreaPropControl()
+        {
+            // Named XAML elements are null until InitializeComponent has loaded the markup.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using FENLARIA.PL.DocPaneViewModels;
+
+namespace FENLARIA.PL.Windows
+{
+    public partial class AreaSettingsWindow : BaseDialogWindow
+    {
+        /// <summary>
+        /// Keeps the base 540 by 540 size. The view model is bound before the XAML loads.
+        /// </summary>
+        public AreaSettingsWindow(AreaSettingsViewModel vm)
+        {
+            DataContext = vm;
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using FENLARIA.BL.BuisinessServices;
+using FENLARIA.PL.DocPaneViewModels;
+
+namespace FENLARIA.PL.Windows
+{
+    /// <summary>
+    /// Логика окна создания этажных планов
+    /// </summary>
+    public partial class CreatePlansWindow : BaseDialogWindow
+    {
+        public CreatePlansWindow()
+        {
+            // Resolved from the service container, not passed in by the caller.
+            DataContext = HostApp.GetSrv<CreatePlansViewModel>();
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using Autodesk.Private.Windows.System;
+using System.Windows;
+using System.Windows.Controls;
+using FENLARIA.PL.DocPaneViewModels;
+using FENLARIA.PL.Models;
+
+namespace FENLARIA.PL.Windows
+{
+    /// <summary>
+    /// Мастер создания проекта
+    /// </summary>
+    public partial class ProjectCreationWizardWindow : BaseDialogWindow
+    {
+        public ProjectCreationWizardWindow(ProjectCreationWizardViewModel vm)
+        {
+            DataContext = vm;
+            InitializeComponent();
+            // The wizard shows no help button, like the document viewer.
+            RemoveHelpButton();
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System.Windows;
+using System.Windows.Controls;
+using FENLARIA.PL.DocPaneViewModels;
+
+namespace FENLARIA.PL.Windows
+{
+    /// <summary>
+    /// Окно настроек проекта
+    /// </summary>
+    public partial class ProjectSettigsWindow : BaseDialogWindow
+    {
+        public ProjectSettigsWindow(ProjectSettingsViewModel vm)
+        {
+            // Bound before InitializeComponent so XAML bindings see the view model immediately.
+            DataContext = vm;
+            InitializeComponent();
+        }
+    }
+}

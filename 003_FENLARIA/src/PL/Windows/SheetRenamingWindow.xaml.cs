@@ -1,0 +1,22 @@
+using Autodesk.Windows;
+using System.Windows;
+using System.Windows.Controls;
+using FENLARIA.PL.DocPaneViewModels;
+
+namespace FENLARIA.PL.Windows
+{
+    /// <summary>
+    /// Логика окна переименования листов
+    /// </summary>
+    public partial class SheetRenamingWindow : BaseDialogWindow
+    {
+        public SheetRenamingWindow(SheetRenamingViewModel vm)
+        {
+            // Only the height is pinned here, at 170; width is not set in code.
+            MinHeight = 170;
+            Height = 170;
+            DataContext = vm;
+            InitializeComponent();
+        }
+    }
+}
