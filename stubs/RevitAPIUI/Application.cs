@@ -1,0 +1,161 @@
+// Stand-in for Revit's UI API (RevitAPIUI.dll): the UI application, documents, commands and external events.
+using System;
+using System.Collections.Generic;
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI.Events;
+
+namespace Autodesk.Revit.UI
+{
+    public enum Result { Failed = -1, Succeeded = 0, Cancelled = 1 }
+
+    public interface IExternalApplication
+    {
+        Result OnStartup(UIControlledApplication application);
+        Result OnShutdown(UIControlledApplication application);
+    }
+
+    public interface IExternalCommand
+    {
+        Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements);
+    }
+
+    public interface IExternalCommandAvailability
+    {
+        bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories);
+    }
+
+    public interface IExternalEventHandler
+    {
+        void Execute(UIApplication app);
+        string GetName();
+    }
+
+    public interface IDropHandler
+    {
+        void Execute(UIDocument document, object data);
+    }
+
+    public partial class ExternalCommandData
+    {
+        public ExternalCommandData(UIApplication application) { Application = application; }
+        public UIApplication Application { get; }
+    }
+
+    /// <summary>Runs its handler at once, on the UIApplication that was current when it was created.</summary>
+    public partial class ExternalEvent
+    {
+        private readonly IExternalEventHandler _handler;
+        private readonly UIApplication _application;
+
+        private ExternalEvent(IExternalEventHandler handler, UIApplication application)
+        {
+            _handler = handler;
+            _application = application;
+        }
+
+        public static ExternalEvent Create(IExternalEventHandler handler) => new ExternalEvent(handler, UIApplication.Current);
+
+        public void Raise() => _handler.Execute(_application);
+    }
+
+    public enum PostableCommand { Area, AreaBoundary, AreaPlan, AreaTag }
+
+    public partial class RevitCommandId
+    {
+        private RevitCommandId(PostableCommand command) { Id = (int)command; Name = "ID_" + command; }
+        public int Id { get; }
+        public string Name { get; }
+        public static RevitCommandId LookupPostableCommandId(PostableCommand command) => new RevitCommandId(command);
+    }
+
+    /// <summary>One per session: the last one made is the one external events run on.</summary>
+    public partial class UIApplication
+    {
+        internal static UIApplication Current { get; private set; }
+        private UIDocument _activeUIDocument;
+
+        public UIApplication(Application application)
+        {
+            Application = application;
+            Current = this;
+        }
+
+        public Application Application { get; }
+
+        /// <summary>Set by the host to make a document active.</summary>
+        public UIDocument ActiveUIDocument
+        {
+            get => _activeUIDocument;
+            set { _activeUIDocument = value; if (value != null) value.Application = this; }
+        }
+
+        /// <summary>Commands posted to run once the current command ends, in order.</summary>
+        public List<RevitCommandId> PostedCommands { get; } = new List<RevitCommandId>();
+
+        public void PostCommand(RevitCommandId commandId) => PostedCommands.Add(commandId);
+
+        public event EventHandler<ViewActivatedEventArgs> ViewActivated;
+        public event EventHandler<DialogBoxShowingEventArgs> DialogBoxShowing;
+        public event EventHandler<SelectionChangedEventArgs> SelectionChanged;
+
+        internal void OnViewActivated(ViewActivatedEventArgs e) => ViewActivated?.Invoke(this, e);
+        internal void OnDialogBoxShowing(DialogBoxShowingEventArgs e) => DialogBoxShowing?.Invoke(this, e);
+        internal void OnSelectionChanged(SelectionChangedEventArgs e) => SelectionChanged?.Invoke(this, e);
+    }
+
+    public partial class UIDocument
+    {
+        private readonly List<UIView> _openViews = new List<UIView>();
+
+        public UIDocument(Document document)
+        {
+            Document = document;
+            Selection = new Selection.Selection(this);
+        }
+
+        public Document Document { get; }
+        public UIApplication Application { get; internal set; }
+        public Selection.Selection Selection { get; }
+
+        /// <summary>Setting it opens the view, makes it the document's active view and raises ViewActivated.</summary>
+        public View ActiveView
+        {
+            get => Document.ActiveView;
+            set
+            {
+                View previous = Document.ActiveView;
+                Document.ActiveView = value;
+                if (!_openViews.Exists(v => v.ViewId == value.Id))
+                    _openViews.Add(new UIView(value.Id));
+                Application?.OnViewActivated(new ViewActivatedEventArgs(Document, previous, value));
+            }
+        }
+
+        /// <summary>The ids the last ShowElements call zoomed to.</summary>
+        public List<ElementId> ShownElementIds { get; } = new List<ElementId>();
+
+        public void ShowElements(Element element) => ShowElements(new List<ElementId> { element.Id });
+
+        public void ShowElements(ICollection<ElementId> elementIds)
+        {
+            ShownElementIds.Clear();
+            ShownElementIds.AddRange(elementIds);
+        }
+
+        public void RefreshActiveView() { }
+
+        public IList<UIView> GetOpenUIViews() => new List<UIView>(_openViews);
+    }
+
+    public partial class UIView
+    {
+        public UIView(ElementId viewId) { ViewId = viewId; }
+        public ElementId ViewId { get; }
+        private IList<XYZ> _zoomCorners = new List<XYZ>();
+
+        public void ZoomAndCenterRectangle(XYZ viewCorner1, XYZ viewCorner2) => _zoomCorners = new List<XYZ> { viewCorner1, viewCorner2 };
+
+        public IList<XYZ> GetZoomCorners() => _zoomCorners;
+    }
+}
