@@ -1,0 +1,76 @@
+// Stand-in for Revit's API (RevitAPI.dll): the application services (application, controlled application, language).
+using System;
+using System.Collections.Generic;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Events;
+
+namespace Autodesk.Revit.ApplicationServices
+{
+    public enum LanguageType
+    {
+        Unknown = -1, English_USA = 0, German = 1, Spanish = 2, French = 3, Italian = 4, Dutch = 5, Chinese_Simplified = 6,
+        Chinese_Traditional = 7, Japanese = 8, Korean = 9, Russian = 10, Czech = 11, Polish = 12, Hungarian = 13, Brazilian_Portuguese = 14, English_GB = 15
+    }
+
+    /// <summary>The application as seen at startup: its events and version data.</summary>
+    public partial class ControlledApplication
+    {
+        public ControlledApplication(Application application) { Application = application; }
+        internal Application Application { get; }
+        public LanguageType Language => Application.Language;
+        public string VersionNumber => Application.VersionNumber;
+        public string VersionName => Application.VersionName;
+        public event EventHandler<ApplicationInitializedEventArgs> ApplicationInitialized
+        {
+            add => Application.ApplicationInitialized += value;
+            remove => Application.ApplicationInitialized -= value;
+        }
+        public event EventHandler<DocumentChangedEventArgs> DocumentChanged
+        {
+            add => Application.DocumentChanged += value;
+            remove => Application.DocumentChanged -= value;
+        }
+    }
+
+    public partial class Application
+    {
+        private readonly List<Document> _documents = new();
+        public LanguageType Language { get; set; } = LanguageType.English_USA;
+        public string VersionNumber { get; set; } = "2025";
+        public string VersionName { get; set; } = "Autodesk Revit 2025";
+        public string VersionBuild { get; set; } = "25.0.0.0";
+        public string Username { get; set; } = Environment.UserName;
+        public IEnumerable<Document> Documents => _documents;
+        internal void AddDocument(Document d) { if (!_documents.Contains(d)) _documents.Add(d); }
+        internal void RemoveDocument(Document d) => _documents.Remove(d);
+
+        public event EventHandler<ApplicationInitializedEventArgs> ApplicationInitialized;
+        public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
+        /// <summary>Raised by the host once the application is up.</summary>
+        public void RaiseApplicationInitialized() => ApplicationInitialized?.Invoke(this, new ApplicationInitializedEventArgs());
+        internal void RaiseDocumentChanged(DocumentChangedEventArgs e) => DocumentChanged?.Invoke(this, e);
+    }
+}
+
+namespace Autodesk.Revit.DB.Events
+{
+    public abstract partial class RevitAPIEventArgs : EventArgs { }
+
+    public partial class ApplicationInitializedEventArgs : RevitAPIEventArgs { }
+
+    public partial class DocumentChangedEventArgs : RevitAPIEventArgs
+    {
+        private readonly Document _doc;
+        private readonly ICollection<ElementId> _added, _modified, _deleted;
+        private readonly IList<string> _names;
+        public DocumentChangedEventArgs(Document document, ICollection<ElementId> added, ICollection<ElementId> modified, ICollection<ElementId> deleted, IList<string> transactionNames)
+        {
+            _doc = document; _added = added; _modified = modified; _deleted = deleted; _names = transactionNames;
+        }
+        public Document GetDocument() => _doc;
+        public ICollection<ElementId> GetAddedElementIds() => _added;
+        public ICollection<ElementId> GetModifiedElementIds() => _modified;
+        public ICollection<ElementId> GetDeletedElementIds() => _deleted;
+        public IList<string> GetTransactionNames() => _names;
+    }
+}

@@ -1,0 +1,23 @@
+// Stand-in for Revit's API (RevitAPI.dll): command attributes.
+using System;
+
+namespace Autodesk.Revit.Attributes
+{
+    public enum TransactionMode { Automatic, Manual, ReadOnly }
+    public enum RegenerationOption { Automatic, Manual }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public partial class TransactionAttribute : Attribute
+    {
+        public TransactionAttribute(TransactionMode mode) { Mode = mode; }
+        public TransactionMode Mode { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public partial class RegenerationAttribute : Attribute
+    {
+        public RegenerationAttribute(RegenerationOption option) { Option = option; }
+        public RegenerationOption Option { get; }
+    }
+
+}
