@@ -25,9 +25,9 @@ namespace RevitHost
             }
             string addInPath = Path.GetFullPath(args[0]);
             var context = new AddInLoadContext(addInPath);
-            var controlledApplication = new ControlledApplication();
-            var uiApplication = new UIApplication(new Autodesk.Revit.ApplicationServices.Application());
-            var application = new UIControlledApplication(uiApplication, controlledApplication);
+            var revit = new Autodesk.Revit.ApplicationServices.Application();
+            var uiApplication = new UIApplication(revit);
+            var application = new UIControlledApplication(uiApplication, new ControlledApplication(revit));
 
             IExternalApplication addIn;
             try
@@ -44,7 +44,7 @@ namespace RevitHost
             PrintRibbon(application);
             try
             {
-                controlledApplication.RaiseApplicationInitialized();
+                revit.RaiseApplicationInitialized();
                 Console.WriteLine("ApplicationInitialized raised");
             }
             catch (Exception e)
@@ -122,7 +122,7 @@ namespace RevitHost
                 string path = Path.GetFullPath(button.AssemblyName);
                 Assembly assembly = context.Assemblies.FirstOrDefault(a => a.Location == path) ?? context.LoadFromAssemblyPath(path);
                 var command = (IExternalCommand)Activator.CreateInstance(assembly.GetType(button.ClassName, true));
-                uiApplication.ActiveUIDocument = new UIDocument(new Document());
+                uiApplication.ActiveUIDocument = new UIDocument(new Document(uiApplication.Application));
                 string message = "";
                 Result result = command.Execute(new ExternalCommandData(uiApplication), ref message, new ElementSet());
                 Console.WriteLine($"{buttonName}: {result} \"{message}\"");
