@@ -1,4 +1,4 @@
-namespace JALVORO
+namespace RENTERIX
 {
     /// <summary>
     /// Several texts are composite format strings; callers must pass an argument for every

@@ -6,9 +6,9 @@ using Microsoft.Extensions.DependencyInjection;
 using System.Diagnostics;
 using System.Linq;
 using System.Text;
-using TCADCATCOMDE; 
-using TCADCATCOMDE.SL;
-using TCADCATCOMDE.Utils;
+using TCADCATCOM; 
+using TCADCATCOM.SL;
+using TCADCATCOM.Utils;
 using RENTERIX.RVT.Commands;
 using RENTERIX.RVT;
 using RENTERIX.SL;
@@ -80,12 +80,12 @@ namespace RENTERIX
                 _logSrv.INF("Старт программы.");
             
 
-                TCADCATCOMDE.Utils.DllHelper.Load("System.Diagnostics.Process.dll"       , _logSrv);
-                TCADCATCOMDE.Utils.DllHelper.Load("RandomName.dll"                       , _logSrv);  
-                TCADCATCOMDE.Utils.DllHelper.Load("eState.dll"                           , _logSrv);  
-                TCADCATCOMDE.Utils.DllHelper.Load("TMessenger.dll"                       , _logSrv);  
-                TCADCATCOMDE.Utils.DllHelper.Load("ThandleManager.dll"                   , _logSrv);   
-                TCADCATCOMDE.Utils.DllHelper.Load("SlRevitAPI.dll"                       , _logSrv);
+                TCADCATCOM.Utils.DllHelper.Load("System.Diagnostics.Process.dll"       , _logSrv);
+                TCADCATCOM.Utils.DllHelper.Load("RandomName.dll"                       , _logSrv);  
+                TCADCATCOM.Utils.DllHelper.Load("eState.dll"                           , _logSrv);  
+                TCADCATCOM.Utils.DllHelper.Load("TMessenger.dll"                       , _logSrv);  
+                TCADCATCOM.Utils.DllHelper.Load("ThandleManager.dll"                   , _logSrv);   
+                TCADCATCOM.Utils.DllHelper.Load("SlRevitAPI.dll"                       , _logSrv);
 
                
       

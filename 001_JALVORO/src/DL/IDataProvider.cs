@@ -3,14 +3,14 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
-using JALVORO.PL.Models;
+using RENTERIX.PL.Models;
 using TCADCATCOM.DL.Models;
 using TCADCATCOM.DL.Models.CalcSettings;
 using TCADCATCOM.PL.Models;
 using TCADCATCOM.SL;
 using TCADCATCOM.Utils;
 
-namespace JALVORO.DL
+namespace RENTERIX.DL
 {
     /// <summary>
     /// Element ids appear here as long or string values, and documents as object. No member

@@ -4,7 +4,7 @@ using System.Reflection;
 using Autodesk.Revit.UI;
 using TCADCATCOM.Utils;
 
-namespace JALVORO.RVT
+namespace RENTERIX.RVT
 {
     public class Ribbon
     {

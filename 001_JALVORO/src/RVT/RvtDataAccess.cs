@@ -1,18 +1,18 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using HostApp;
+using static RENTERIX.HostApp;
 using NPOI.SS.Formula.Functions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using JALVORO.PL.ViewModels;
+using RENTERIX.PL.ViewModels;
 using TCADCATCOM.DL.Models;
 using TCADCATCOM.DL.Models.CalcSettings;
 using TCADCATCOM.ExtensibleStorageApi;
 using TCADCATCOM.SL;
 using TCADCATCOM.Utils;
 
-namespace JALVORO.RVT
+namespace RENTERIX.RVT
 {
     /// <summary>
     /// Extension methods on UIDocument that read catalogue data kept in extensible storage on

@@ -1,4 +1,4 @@
-namespace JALVORO.RVT
+namespace RENTERIX.RVT
 {
     /// <summary>
     /// Actions requested against the Revit document; NONE is the default value 0, so an

@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
 
-namespace JALVORO.RVT
+namespace RENTERIX.RVT
 {
     /// <summary>
     /// 请求处理类

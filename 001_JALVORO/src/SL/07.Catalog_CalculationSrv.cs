@@ -4,13 +4,13 @@ using System.Dynamic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
-using HostApp;
-using JALVORO.RVT;
+using static RENTERIX.HostApp;
+using RENTERIX.RVT;
 using TCADCATCOM.PL.Models;
 using TCADCATCOM.SL;
 using TCADCATCOM.Utils;
 
-namespace JALVORO.SL
+namespace RENTERIX.SL
 {
     public class CatalogCalculationSrv : ICatalogCalculationSrv
     {

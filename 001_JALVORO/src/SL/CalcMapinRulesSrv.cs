@@ -7,7 +7,7 @@ using TCADCATCOM.SL;
 using TCADCATCOM.SL.CalcSettings;
 using TCADCATCOM.SL.ExtAppsSrv.Base;
 
-namespace JALVORO.SL
+namespace RENTERIX.SL
 {
     /// <summary>
     /// Service that reads, saves and manage rules for catalog mapping.

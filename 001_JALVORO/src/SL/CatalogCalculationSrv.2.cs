@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace JALVORO.SL
+namespace RENTERIX.SL
 {
     public class CatalogCalculationSrv : ICatalogCalculationSrv
     {

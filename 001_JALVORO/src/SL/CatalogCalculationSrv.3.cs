@@ -9,15 +9,15 @@ using System.Windows.Controls;
 using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.DB.ExtensibleStorage;
 using NPOI.SS.Formula.Functions;
-using JALVORO;
-using JALVORO.DL;
-using JALVORO.PL.Models;
-using JALVORO.RVT;
+using RENTERIX;
+using RENTERIX.DL;
+using RENTERIX.PL.Models;
+using RENTERIX.RVT;
 using TCADCATCOM.DL.Models;
 using TCADCATCOM.DL.Models.CalcSettings;
 using TCADCATCOM.Revit.Global;
 using TCADCATCOM.Utils;
-using JALVORO.PL.ViewModels;
+using RENTERIX.PL.ViewModels;
 using TCADCATCOM.Local;
 using TCADCATCOM.SL;
 using TCADCATCOM.DL.Helpers;
@@ -25,16 +25,16 @@ using RoomHelper=TCADCATCOM.Utils.RoomHelper;
 using TCADCATCOM.PL.Models;
 using Autodesk.Revit.UI;
 using System.Dynamic;
-using JALVORO.PL.ViewModels.Ticket;
-using JALVORO.PL.Views.Catalog;
-using JALVORO.PL.Views.Ticket;
-using TableRow=JALVORO.DL.Helpers.Ticket.Models.TableRow;
+using RENTERIX.PL.ViewModels.Ticket;
+using RENTERIX.PL.Views.Catalog;
+using RENTERIX.PL.Views.Ticket;
+using TableRow=RENTERIX.DL.Helpers.Ticket.Models.TableRow;
 using TCADCATCOM.GlobalSettings;
 using FRAMEWORK.Local;
-using JALVORO.UTILS;
+using RENTERIX.UTILS;
 using TCADCATCOM.Utils.Catalog;
 
-namespace JALVORO.SL;
+namespace RENTERIX.SL;
 
 /// <summary>
 /// Builds one report row per element that has a type; each row lists the catalog items mapped to

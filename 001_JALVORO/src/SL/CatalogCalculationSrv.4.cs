@@ -1,15 +1,15 @@
 #region 命名空间
 using Autodesk.Revit.UI;
-using HostApp;
+using static RENTERIX.HostApp;
 using System.Collections.Generic;
 using System.Dynamic;
 using System;
-using JALVORO.BLL;
+using RENTERIX.BLL;
 using Microsoft.Extensions.DependencyInjection;
 using System.Windows.Media.Media3D;
 using TCADCATCOM.SL;
 using Autodesk.Revit.DB.Structure.StructuralSections;
-using JALVORO.Model;
+using RENTERIX.Model;
 using Autodesk.Revit.DB;
 using System.Diagnostics;  //Stopwatch
 using Document = Autodesk.Revit.DB.Document;
@@ -18,7 +18,7 @@ using Autodesk.Revit.DB.Structure;
 #endregion
 
 
-namespace JALVORO.SL
+namespace RENTERIX.SL
 {
     /// <summary>
     /// 构件信息服务

@@ -4,7 +4,7 @@ using System.Dynamic;
 using System.Linq;
 using TCADCATCOM.SL;
 
-namespace JALVORO.SL
+namespace RENTERIX.SL
 {
     public class CatalogCalculationSrv: ICatalogCalculationSrv
     {

@@ -1,15 +1,15 @@
 using Autodesk.Revit.DB.ExtensibleStorage;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using HostApp;
+using static RENTERIX.HostApp;
 using System.Windows.Media.Converters;
-using JALVORO.Services;
-using JALVORO.RVT;
-using JALVORO.SL;
+using RENTERIX.Services;
+using RENTERIX.RVT;
+using RENTERIX.SL;
 using System;
 using System.Collections.Generic;
-using JALVORO.Utils;
-using JALVORO.DL;
+using RENTERIX.Utils;
+using RENTERIX.DL;
 using System.Text.Json;
 using TCADCATCOM.DL.Models.CalcSettings;
 using TCADCATCOM.SL;
@@ -20,7 +20,7 @@ using Autodesk.Revit.DB.Structure;
 
 
 
-namespace JALVORO.SL
+namespace RENTERIX.SL
 {
     public partial class CatalogCalculationSrv : ICatalogCalculationSrv
     {

@@ -6,12 +6,12 @@ using CommunityToolkit.Mvvm.Input;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using JALVORO.DL.Models;
-using JALVORO.PL.Models;
+using RENTERIX.DL.Models;
+using RENTERIX.PL.Models;
 using TCADCATCOM.DL.Models;
 using TCAT.Dev;
 
-namespace JALVORO.SL
+namespace RENTERIX.SL
 {
     public class CatalogCalculationSrv : ICatalogCalculationSrv
     {

@@ -1,12 +1,12 @@
 using Autodesk.Revit.DB;
 using System;
 using System.Collections.Generic;
-using JALVORO.PL.Models;
+using RENTERIX.PL.Models;
 using TCADCATCOM.DL.Models;
 using TCADCATCOM.PL.Models;
 using TCADCATCOM.Utils;
 
-namespace JALVORO.SL
+namespace RENTERIX.SL
 {  
     /// <summary>
     /// Several members match data-layer calls but also take the Revit Document, which the

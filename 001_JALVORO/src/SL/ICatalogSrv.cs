@@ -1,9 +1,9 @@
 using System.Collections.Generic;
-using JALVORO.PL.Models;
+using RENTERIX.PL.Models;
 using TCADCATCOM.DL.Models;
 using TCADCATCOM.PL.Models;
 
-namespace JALVORO.SL
+namespace RENTERIX.SL
 {
     public interface ICatalogSrv
     {

@@ -1,4 +1,4 @@
-namespace JALVORO.SL
+namespace RENTERIX.SL
 {
     /// <summary>
     /// Holds a parameter name together with its unit type as plain strings.

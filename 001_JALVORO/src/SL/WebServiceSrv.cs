@@ -1,11 +1,11 @@
 using System;
 using System.IO;
 using System.Net.Http;
-using JALVORO.Common;
+using RENTERIX.Common;
 using TCADCATCOM.DL.Models;
 using TCADCATCOM.SL;
 
-namespace JALVORO.SL
+namespace RENTERIX.SL
 {
     /// <summary>
     /// Fetches the catalog or its info from a remote service; errors are logged, never thrown, and

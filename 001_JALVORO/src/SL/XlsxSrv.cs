@@ -10,7 +10,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 
-namespace JALVORO.SL
+namespace RENTERIX.SL
 {
     public class XlsxSrv : TCADCATCOM.SL.IXlsxSrv
     {

@@ -2,10 +2,10 @@ using Autodesk.Revit.DB;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
-using TCADCATCOMDE.DL.Models;
-using TCADCATCOMDE.DL.Models.CalcSettings;
-using TCADCATCOMDE.PL.Models;
-using TCADCATCOMDE.Utils;
+using TCADCATCOM.DL.Models;
+using TCADCATCOM.DL.Models.CalcSettings;
+using TCADCATCOM.PL.Models;
+using TCADCATCOM.Utils;
 using RENTERIX.PL.Models;
 
 namespace RENTERIX.DL

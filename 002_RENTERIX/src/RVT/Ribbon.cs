@@ -9,7 +9,7 @@ using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.UI;
 using NPOI.SS.Formula;
 using Autodesk.Revit.UI.Events;
-using TCADCATCOMDE.Utils;
+using TCADCATCOM.Utils;
 using System.Windows.Media.Imaging;
 using System.Windows.Forms.VisualStyles;
 using RvtColor = Autodesk.Revit.DB.Color;

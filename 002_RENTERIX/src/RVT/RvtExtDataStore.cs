@@ -4,7 +4,7 @@ using Autodesk.Revit.UI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TCADCATCOMDE.SL;
+using TCADCATCOM.SL;
 
 namespace RENTERIX.RVT
 {

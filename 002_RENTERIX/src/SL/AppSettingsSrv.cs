@@ -1,7 +1,7 @@
 using System;
 using System.IO;
-using SOLTEVIKCOMDE.SL;
-using SOLTEVIKCOMDE.DL.Models;
+using TCADCATCOM.SL;
+using TCADCATCOM.DL.Models;
 
 namespace RENTERIX.SL;
 

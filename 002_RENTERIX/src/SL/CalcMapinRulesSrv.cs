@@ -1,7 +1,7 @@
-using SOLTEVIKCOMDE.SL;
+using TCADCATCOM.SL;
 using System.IO;
 using System.Linq;
-using SOLTEVIKCOMDE.DL.Models.CalcSettings;
+using TCADCATCOM.DL.Models.CalcSettings;
 using System;
 using System.Windows;
 

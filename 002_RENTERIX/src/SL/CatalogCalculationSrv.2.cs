@@ -4,7 +4,7 @@ using System.ComponentModel.Design.Serialization;
 using System.Diagnostics.Metrics;
 using System.Dynamic;
 using System.Linq;
-using TCADCATCOMDE.SL;
+using TCADCATCOM.SL;
 
 namespace RENTERIX.SL
 {

@@ -4,12 +4,12 @@ using Autodesk.Revit.UI;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
-using TCADCATCOMDE.DL.Models;
-using TCADCATCOMDE.DL.Models.CalcSettings;
-using TCADCATCOMDE.PL.Models;
-using TCADCATCOMDE.Utils;
+using TCADCATCOM.DL.Models;
+using TCADCATCOM.DL.Models.CalcSettings;
+using TCADCATCOM.PL.Models;
+using TCADCATCOM.Utils;
 using RENTERIX.DL;
-using RENTERIX.HostApp;
+using static RENTERIX.HostApp;
 using RENTERIX.PL.Models;
 using RENTERIX.RVT;
 

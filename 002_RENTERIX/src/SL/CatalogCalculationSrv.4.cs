@@ -4,7 +4,7 @@ using CommunityToolkit.Mvvm.Input;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Windows;
-using TCADCATCOMDE.SL;
+using TCADCATCOM.SL;
 
 namespace RENTERIX.SL
 {

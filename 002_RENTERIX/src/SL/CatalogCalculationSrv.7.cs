@@ -2,8 +2,8 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
-using TCADCATCOMDE.DL.Models.CalcSettings;
-using TCADCATCOMDE.Utils;
+using TCADCATCOM.DL.Models.CalcSettings;
+using TCADCATCOM.Utils;
 using RENTERIX.RVT;
 
 namespace RENTERIX.SL

@@ -7,8 +7,8 @@ using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.UI;
 using Microsoft.Extensions.DependencyInjection;
-using TCADCATCOMDE.DL.Models;
-using TCADCATCOMDE.SL;
+using TCADCATCOM.DL.Models;
+using TCADCATCOM.SL;
 
 namespace RENTERIX.SL
 {

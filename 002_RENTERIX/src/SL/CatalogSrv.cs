@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using TCADCATCOMDE.PL.Models;
+using TCADCATCOM.PL.Models;
 using RENTERIX.PL.Models;
 
 namespace RENTERIX.SL
@@ -9,19 +9,19 @@ namespace RENTERIX.SL
 
     {
         private static List<CatalogM> _catalogsM = new List<CatalogM>();
-        private static List<TCADCATCOMDE.DL.Models.Catalog> _catalogs = new List<TCADCATCOMDE.DL.Models.Catalog>();
+        private static List<TCADCATCOM.DL.Models.Catalog> _catalogs = new List<TCADCATCOM.DL.Models.Catalog>();
         private static UnitsRvtCatalogM _unitsRvtCatalogM;
 
         public CatalogM GetCatalogM(string fullPath)
         {
-            var catalog = new TCADCATCOMDE.DL.Models.Catalog();
+            var catalog = new TCADCATCOM.DL.Models.Catalog();
             try
             {
                 var es = EncryptionSrv.Instance;
                 var fileData = System.IO.File.ReadAllText(fullPath);
 
                 fileData = es.DecryptCatalog(fileData);
-                catalog = HostApp.IHstApp.GetService<TCADCATCOMDE.SL.IJsonSrv>().DeserializeObject<TCADCATCOMDE.DL.Models.Catalog>(fileData);
+                catalog = HostApp.IHstApp.GetService<TCADCATCOM.SL.IJsonSrv>().DeserializeObject<TCADCATCOM.DL.Models.Catalog>(fileData);
                 catalog.CatalogInfo.CatalogFullPath = fullPath;
                 _catalogs.Add(catalog);
             }
@@ -37,14 +37,14 @@ namespace RENTERIX.SL
         {
             try
             {
-                var unitsRvtCatalog = HostApp.IHstApp.GetService<TCADCATCOMDE.SL.IJsonSrv>().Read<TCADCATCOMDE.DL.Models.UnitsRvtCatalog>(fileFullPass);
+                var unitsRvtCatalog = HostApp.IHstApp.GetService<TCADCATCOM.SL.IJsonSrv>().Read<TCADCATCOM.DL.Models.UnitsRvtCatalog>(fileFullPass);
                 if (unitsRvtCatalog == null) throw new System.Exception("خطای فایل جیسون کاتالوگ واحدها");
                 _unitsRvtCatalogM = Mapper.Map(unitsRvtCatalog);
                 return _unitsRvtCatalogM;
             }
             catch (System.Exception ex)
             {
-                var log = HostApp.IHstApp.GetService<TCADCATCOMDE.SL.ILogSrv>();
+                var log = HostApp.IHstApp.GetService<TCADCATCOM.SL.ILogSrv>();
                 log.ERR($"\nمشکل در فایل {fileFullPass} :\n{ex}");
                 return _unitsRvtCatalogM ?? (new UnitsRvtCatalogM());
             }
@@ -70,17 +70,17 @@ namespace RENTERIX.SL
                     }
                     catch (System.Exception e)
                     {
-                        HostApp.IHstApp.GetService<TCADCATCOMDE.SL.IRvtDlgSrv>().Error("بروز مشکل در پردازش فایل کاتالوگ" + "\n" + catalogPath + $"\n {e.Message} ");
+                        HostApp.IHstApp.GetService<TCADCATCOM.SL.IRvtDlgSrv>().Error("بروز مشکل در پردازش فایل کاتالوگ" + "\n" + catalogPath + $"\n {e.Message} ");
                     }
                 }
             }
             catch (System.Exception ex)
             {
-                HostApp.IHstApp.GetService<TCADCATCOMDE.SL.ILogSrv>().ERR($"مشکل در پردازش مسیرهای فایل کاتالوگ\n {ex.Message} ");
+                HostApp.IHstApp.GetService<TCADCATCOM.SL.ILogSrv>().ERR($"مشکل در پردازش مسیرهای فایل کاتالوگ\n {ex.Message} ");
             }
         }
 
-        public void UpdateCatalogUnitDefinitions(TCADCATCOMDE.PL.Models.CatalogInfoM catalogInfoM)
+        public void UpdateCatalogUnitDefinitions(TCADCATCOM.PL.Models.CatalogInfoM catalogInfoM)
         {
             //Find catalog based on Uid
             // change CatalogUnitDefinitions
@@ -89,8 +89,8 @@ namespace RENTERIX.SL
             var catalog = _catalogs.Find(x => x.CatalogInfo.Uid.Equals(catalogInfoM.Uid, System.StringComparison.OrdinalIgnoreCase));
             var unitsCatalogCollections = Mapper.MapCatUnitDefColl( catalogInfoM.Units.UnitsCatalogs);
             catalog.CatalogInfo.CatalogConfiguration.CatalogUnitDefinitions = unitsCatalogCollections;
-            var es = HostApp.IHstApp.GetService<TCADCATCOMDE.SL.IEncryptionSrv>();
-            HostApp.IHstApp.GetService<TCADCATCOMDE.SL.IJsonSrv>().WriteEncryptedCat<TCADCATCOMDE.DL.Models.Catalog>(es, catalog, catalog.CatalogInfo.CatalogFullPath);
+            var es = HostApp.IHstApp.GetService<TCADCATCOM.SL.IEncryptionSrv>();
+            HostApp.IHstApp.GetService<TCADCATCOM.SL.IJsonSrv>().WriteEncryptedCat<TCADCATCOM.DL.Models.Catalog>(es, catalog, catalog.CatalogInfo.CatalogFullPath);
         }
 
         public CatalogM GetFirstCatalogM()
@@ -105,12 +105,12 @@ namespace RENTERIX.SL
             }
             catch (System.Exception ex)
             {
-                HostApp.IHstApp.GetService<TCADCATCOMDE.SL.ILogSrv>().ERR($"مشکل در پردازش فایل کاتالوگ\n {ex.Message} ");
+                HostApp.IHstApp.GetService<TCADCATCOM.SL.ILogSrv>().ERR($"مشکل در پردازش فایل کاتالوگ\n {ex.Message} ");
                 return _catalogsM.First();
             }
         }
 
-        public TCADCATCOMDE.DL.Models.Catalog GetCatalogById(string catalogId)
+        public TCADCATCOM.DL.Models.Catalog GetCatalogById(string catalogId)
         {
             if (_catalogs.Count == 0)
             {
@@ -149,7 +149,7 @@ namespace RENTERIX.SL
             }
             catch (System.Exception ex)
             {
-                HostApp.IHstApp.GetService<TCADCATCOMDE.SL.ILogSrv>().ERR($"بروز مشکل در پردازش فایل کاتالوگ" + $"\n {ex.Message} ");
+                HostApp.IHstApp.GetService<TCADCATCOM.SL.ILogSrv>().ERR($"بروز مشکل در پردازش فایل کاتالوگ" + $"\n {ex.Message} ");
             }
             return null;
         }
@@ -189,9 +189,9 @@ namespace RENTERIX.SL
                 }
         }
 
-        public List<TCADCATCOMDE.PL.Models.CatalogInfoM> GetCatalogInfoColl()
+        public List<TCADCATCOM.PL.Models.CatalogInfoM> GetCatalogInfoColl()
         {
-            List<TCADCATCOMDE.PL.Models.CatalogInfoM> lst = new List<TCADCATCOMDE.PL.Models.CatalogInfoM>();
+            List<TCADCATCOM.PL.Models.CatalogInfoM> lst = new List<TCADCATCOM.PL.Models.CatalogInfoM>();
             try
             {
                 foreach (var itm in _catalogsM)
@@ -201,7 +201,7 @@ namespace RENTERIX.SL
             }
             catch (System.Exception ex)
             {
-                HostApp.IHstApp.GetService<TCADCATCOMDE.SL.ILogSrv>().ERR($"بروز مشکل در پردازش فایل کاتالوگها" + $"\n {ex.Message} ");
+                HostApp.IHstApp.GetService<TCADCATCOM.SL.ILogSrv>().ERR($"بروز مشکل در پردازش فایل کاتالوگها" + $"\n {ex.Message} ");
             }
 
             return lst;
@@ -222,7 +222,7 @@ namespace RENTERIX.SL
             }
             catch (System.Exception ex)
             {
-                HostApp.IHstApp.GetService<TCADCATCOMDE.SL.ILogSrv>().ERR($"بروز مشکل در خوانش المانهای تبلیغات " + $"\n {ex.Message} ");
+                HostApp.IHstApp.GetService<TCADCATCOM.SL.ILogSrv>().ERR($"بروز مشکل در خوانش المانهای تبلیغات " + $"\n {ex.Message} ");
             }
             return resLst;
         }
@@ -246,7 +246,7 @@ namespace RENTERIX.SL
 
         public CatalogM SearchTree(string _catId, string searchCriteria)
         {
-            TCADCATCOMDE.DL.Models.Catalog simWorkCat = GetCatalogById(_catId);
+            TCADCATCOM.DL.Models.Catalog simWorkCat = GetCatalogById(_catId);
             return null;
         }
     }

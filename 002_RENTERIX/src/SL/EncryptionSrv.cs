@@ -4,7 +4,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.IO.Compression;
-using TCADCATCOMDE.SL;
+using TCADCATCOM.SL;
 
 namespace RENTERIX.SL
 {

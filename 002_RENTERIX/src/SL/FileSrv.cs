@@ -5,8 +5,8 @@ using NPOI.XSSF.UserModel;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using TCADCATCOMDE.DL.Models;
-using TCADCATCOMDE.SL;
+using TCADCATCOM.DL.Models;
+using TCADCATCOM.SL;
 using RENTERIX.PL.Models;
 
 namespace RENTERIX.SL

@@ -1,10 +1,10 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using System.Collections.Generic;
-using TCADCATCOMDE.DL.Models;
-using TCADCATCOMDE.DL.Models.CalcSettings;
-using TCADCATCOMDE.PL.Models;
-using TCADCATCOMDE.Utils;
+using TCADCATCOM.DL.Models;
+using TCADCATCOM.DL.Models.CalcSettings;
+using TCADCATCOM.PL.Models;
+using TCADCATCOM.Utils;
 
 namespace RENTERIX.SL
 {
@@ -17,7 +17,7 @@ namespace RENTERIX.SL
 
     List<object> Result1(List<object> list);
 
-    List<TCADCATCOMDE.DL.Models.RoomRvt> FindRoomElements(List<TCADCATCOMDE.DL.Models.RoomRvt> roomColl, List<object> elements2calculate);
+    List<TCADCATCOM.DL.Models.RoomRvt> FindRoomElements(List<TCADCATCOM.DL.Models.RoomRvt> roomColl, List<object> elements2calculate);
 
     List<string> GetNotDeclaredCatIds(List<object> list);
 
@@ -30,7 +30,7 @@ namespace RENTERIX.SL
 
     bool IsRvtElmntContainCatElmnt(Document doc, RvtCmdType rvtCmdType, string rvtElmntId, string catElmntId, string catUid);
 
-    TCADCATCOMDE.DL.Models.CalcSettings.CatalogElement GetCatElmntFromRvtElmnt(
+    TCADCATCOM.DL.Models.CalcSettings.CatalogElement GetCatElmntFromRvtElmnt(
       Document doc,
       RvtCmdType rvtCmdType,
       string rvtElmntInstId,

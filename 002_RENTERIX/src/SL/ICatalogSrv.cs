@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using RENTERIX.PL.Models;
-using TCADCATCOMDE.PL.Models;
-using TCADCATCOMDE.DL.Models;
+using TCADCATCOM.PL.Models;
+using TCADCATCOM.DL.Models;
 
 namespace RENTERIX.SL
 {

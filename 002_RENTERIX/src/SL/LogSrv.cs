@@ -5,7 +5,7 @@ using NLog.Config;
 using NLog.Layouts;
 using NLog.Targets;
 using System.Reflection;
-using TCADCATCOMDE.SL;
+using TCADCATCOM.SL;
 using System.Windows.Forms;
 
 namespace RENTERIX.SL

@@ -1,5 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
-using TCADCATCOMDE.SL;
+using TCADCATCOM.SL;
 
 namespace RENTERIX.SL
 {

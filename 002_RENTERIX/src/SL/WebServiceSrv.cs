@@ -5,8 +5,8 @@ using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Windows;
-using TCADCATCOMDE.DL.Models;
-using TCADCATCOMDE.SL;
+using TCADCATCOM.DL.Models;
+using TCADCATCOM.SL;
 
 namespace RENTERIX.SL
 {

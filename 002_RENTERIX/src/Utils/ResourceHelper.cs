@@ -6,7 +6,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.IO;
 using System.Reflection;
-using SOLTEVIKCOMDE.SL;
+using TCADCATCOM.SL;
 using Shape = System.Windows.Shapes.Shape;
 
 namespace RENTERIX.Utils;

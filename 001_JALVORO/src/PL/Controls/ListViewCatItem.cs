@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Dynamic;
 
-namespace JALVORO.PL.Controls;
+namespace RENTERIX.PL.Controls;
 
 
 public class ListViewCatItem

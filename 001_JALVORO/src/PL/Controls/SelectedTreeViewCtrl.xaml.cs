@@ -1,13 +1,13 @@
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
-using JALVORO.PL.Models;
-using JALVORO.PL.ViewModels;
-using JALVORO.PL.Views;
-using JALVORO.SL;
+using RENTERIX.PL.Models;
+using RENTERIX.PL.ViewModels;
+using RENTERIX.PL.Views;
+using RENTERIX.SL;
 using TCADCATCOM.Utils;
 
-namespace JALVORO.PL.Controls;
+namespace RENTERIX.PL.Controls;
 
 public partial class SelectedTreeViewCtrl
 {

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Media;
 
-namespace JALVORO.PL.Controls;
+namespace RENTERIX.PL.Controls;
 
 public partial class StaticIconCtrl
 {

@@ -1,8 +1,8 @@
 using System.Collections.ObjectModel;
 using System.Windows;
-using JALVORO.PL.Models;
+using RENTERIX.PL.Models;
 
-namespace JALVORO.PL.Controls;
+namespace RENTERIX.PL.Controls;
 
 public partial class TreeViewCtrl
 {

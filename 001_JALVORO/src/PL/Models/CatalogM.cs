@@ -1,12 +1,12 @@
 using System.Collections.ObjectModel;
 using System.Windows.Threading;
 
-using JALVORO.PL.ViewModels;
+using RENTERIX.PL.ViewModels;
 
 using TCADCATCOM.PL.Models;
 using TCADCATCOM.PL.Models.Models;
 
-namespace JALVORO.PL.Models
+namespace RENTERIX.PL.Models
 {
     public class CatalogM
         : BaseM, ICloneable

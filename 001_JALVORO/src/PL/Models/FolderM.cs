@@ -6,7 +6,7 @@ using TCADCATCOM.DL.Models;
 using TCADCATCOM.PL.Models;
 using TCADCATCOM.PL.Models.Models;
 
-namespace JALVORO.PL.Models
+namespace RENTERIX.PL.Models
 {
     /// <summary>
     /// Folder entry in the catalog tree, carrying separate closed and opened icons, an optional

@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using TCADCATCOM.DL.Models;
 using TCADCATCOM.PL.Models;
 
-namespace JALVORO.PL.Models
+namespace RENTERIX.PL.Models
 {
     /// <summary>
     /// Cloneable tree-item data; because every member is settable, anything that copies it must

@@ -1,6 +1,6 @@
 using System.Collections.ObjectModel;
 
-namespace JALVORO.PL.Models
+namespace RENTERIX.PL.Models
 {
     public interface ISelectedTreeViewItemM
     {

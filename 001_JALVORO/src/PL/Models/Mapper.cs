@@ -3,16 +3,16 @@ using System;
 using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
-using JALVORO.PL.Models;
-using JALVORO.PL.ViewModels;
-using JALVORO.SL;
+using RENTERIX.PL.Models;
+using RENTERIX.PL.ViewModels;
+using RENTERIX.SL;
 using TCADCATCOM;
 using TCADCATCOM.DL.Models;
 using TCADCATCOM.PL.Models;
 using TCADCATCOM.SL;
 using TCADCATCOM.Utils;
 
-namespace JALVORO.PL.Models
+namespace RENTERIX.PL.Models
 {
     /// <summary>
     /// Converts stored catalog, settings, unit and result data into the screen models and back.

@@ -4,12 +4,12 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using CommunityToolkit.Mvvm.Input;
-using JALVORO.DL;
-using JALVORO.SL;
+using RENTERIX.DL;
+using RENTERIX.SL;
 using TCADCATCOM.PL.Models;
 using TCADCATCOM.SL;
 
-namespace JALVORO.PL.ViewModels
+namespace RENTERIX.PL.ViewModels
 {
     /// <summary>
     /// View model for the settings dialog: holds the settings model, the catalog list and the

@@ -1,8 +1,8 @@
 using System.Windows.Media;
 using CommunityToolkit.Mvvm.Input;
-using JALVORO.PL.Views;
+using RENTERIX.PL.Views;
 
-namespace JALVORO.PL.ViewModels
+namespace RENTERIX.PL.ViewModels
 {
     /// <summary>
     /// Base for dialog view models: hosts a WPF view in a modal Windows Forms window owned by the

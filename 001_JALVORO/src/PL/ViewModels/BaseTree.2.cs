@@ -1,7 +1,7 @@
 using System.Windows.Threading;
-using JALVORO.DL.Models;
+using RENTERIX.DL.Models;
 
-namespace JALVORO.PL.ViewModels
+namespace RENTERIX.PL.ViewModels
 {
     /// <summary>
     /// Tree base for view models. The default constructor captures the dispatcher of the

@@ -5,7 +5,7 @@ using System.Windows.Threading;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
-namespace JALVORO.PL.ViewModels
+namespace RENTERIX.PL.ViewModels
 {
     public abstract class BaseTree : INotifyPropertyChanged, IDisposable
     {

@@ -1,7 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using System;
 
-namespace JALVORO.PL.ViewModels
+namespace RENTERIX.PL.ViewModels
 {
     public class BaseVM : ObservableObject, IDisposable
     {

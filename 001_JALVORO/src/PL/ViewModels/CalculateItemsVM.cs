@@ -13,13 +13,13 @@ using System.Windows.Controls;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 
-using JALVORO.DL;
-using JALVORO.PL.Views;
+using RENTERIX.DL;
+using RENTERIX.PL.Views;
 
 using TCADCATCOM.Utils;
 using TCADCATCOM.PL.Models;
 
-namespace JALVORO.PL.ViewModels
+namespace RENTERIX.PL.ViewModels
 {
     /// <summary>
     /// View model for the calculation report. It holds the per-room table and the calculated-item

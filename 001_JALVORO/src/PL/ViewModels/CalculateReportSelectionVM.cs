@@ -1,9 +1,9 @@
 // NuGet
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using JALVORO.PL.Views;
+using RENTERIX.PL.Views;
 
-namespace JALVORO.PL.ViewModels
+namespace RENTERIX.PL.ViewModels
 {
     /// <summary>
     /// Dialog view model for choosing which Revit elements a calculation covers: selected only,

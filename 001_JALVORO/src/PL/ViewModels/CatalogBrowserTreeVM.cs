@@ -1,10 +1,10 @@
-using JALVORO.PL.Models;
-using JALVORO.PL.Views;
+using RENTERIX.PL.Models;
+using RENTERIX.PL.Views;
 using CommunityToolkit.Mvvm.Input;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using JALVORO.DL;
+using RENTERIX.DL;
 using Autodesk.Revit.DB;
 using TCADCATCOM.DL.Models;
 using TCADCATCOM.PL.Models;
@@ -14,9 +14,9 @@ using TCADCATCOM.Extensions;
 using System.Windows;
 using System.Windows.Threading;
 using NLog;
-using CatalogEditorView = JALVORO.PL.Views.CatalogEditorView;
+using CatalogEditorView = RENTERIX.PL.Views.CatalogEditorView;
 
-namespace JALVORO.PL.ViewModels
+namespace RENTERIX.PL.ViewModels
 {
     /// <summary>
     /// View model for the catalog tree. A search first marks matching items with IsFound, then
@@ -422,7 +422,7 @@ namespace JALVORO.PL.ViewModels
         /// </summary>
         public bool IsRefreshTree(object param)
         {
-            if (param is string && ((string)param).Equals(JALVORO.PL.Constants.ComVarables.SHOW_CAT_BROWSER_RESET))
+            if (param is string && ((string)param).Equals(RENTERIX.PL.Constants.ComVarables.SHOW_CAT_BROWSER_RESET))
                 return true;
 
             if (CatalogM == null)

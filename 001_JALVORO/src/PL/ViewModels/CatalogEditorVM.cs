@@ -1,7 +1,7 @@
 using TCADCATCOM.PL.Models;
 using System.Collections.ObjectModel;
 
-namespace JALVORO.PL.ViewModels
+namespace RENTERIX.PL.ViewModels
 {
     public class CatalogEditorVM : BaseDialogVM
     {

@@ -1,4 +1,4 @@
-namespace JALVORO.PL.ViewModels
+namespace RENTERIX.PL.ViewModels
 {
     public interface ITIMData
     {

@@ -7,15 +7,15 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
-using JALVORO.DL;
-using JALVORO.PL.Models;
-using JALVORO.PL.Views;
+using RENTERIX.DL;
+using RENTERIX.PL.Models;
+using RENTERIX.PL.Views;
 using TCADCATCOM.DL.Models;
 using TCADCATCOM.PL.Models;
 using TCADCATCOM.SL;
 using System;
 
-namespace JALVORO.PL.ViewModels
+namespace RENTERIX.PL.ViewModels
 {
     public class MainVM : BaseVM
     {

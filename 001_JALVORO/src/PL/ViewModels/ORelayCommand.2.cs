@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Input;
 
-namespace JALVORO.PL.ViewModels
+namespace RENTERIX.PL.ViewModels
 {
     /// <summary>
     /// Typed variant. The parameter is cast to T, so a parameter of the wrong type throws

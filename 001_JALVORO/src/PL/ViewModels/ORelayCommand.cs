@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Input;
 
-namespace JALVORO.PL.ViewModels
+namespace RENTERIX.PL.ViewModels
 {
     /// <summary>
     /// ICommand with untyped parameters. CanExecuteChanged is routed through

@@ -7,14 +7,14 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using JALVORO.DL;
-using JALVORO.PL.Models;
+using RENTERIX.DL;
+using RENTERIX.PL.Models;
 using TCADCATCOM.SL;
 using TCADCATCOM.Utils;
 using TCADCATCOM.PL.Models;
 using TCADCATCOM.DL.Models.CalcSettings;
 
-namespace JALVORO.PL.ViewModels;
+namespace RENTERIX.PL.ViewModels;
 
 /// <summary>
 /// Dialog state for mapping a selected model element's parameters onto one catalog item through a

@@ -5,7 +5,7 @@ using System.Collections.ObjectModel;
 using TCADCATCOM.PL.Models;
 using TCADCATCOM.Utils;
 
-namespace JALVORO.PL.ViewModels
+namespace RENTERIX.PL.ViewModels
 {
     /// <summary>
     /// Lists the catalog items selected for model elements and pushes a chosen category item back

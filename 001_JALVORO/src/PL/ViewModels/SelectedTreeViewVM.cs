@@ -5,20 +5,20 @@ using System.Windows.Controls;
 using CommunityToolkit.Mvvm.Input;
 using System.Windows.Threading;
 using NLog;
-using JALVORO.PL;
-using JALVORO.PL.ViewModels;
-using JALVORO.PL.Models;
-using JALVORO.PL.Controls;
-using JALVORO.PL.Views;
-using JALVORO.PL.Utils;
-using JALVORO.SL;
-using JALVORO.DL;
+using RENTERIX.PL;
+using RENTERIX.PL.ViewModels;
+using RENTERIX.PL.Models;
+using RENTERIX.PL.Controls;
+using RENTERIX.PL.Views;
+using RENTERIX.PL.Utils;
+using RENTERIX.SL;
+using RENTERIX.DL;
 using TCADCATCOM.Utils;
 
 using Autodesk.Revit.DB;
 
 
-namespace JALVORO.PL.ViewModels
+namespace RENTERIX.PL.ViewModels
 {
     /// <summary>
     /// View model for the dialog that lists the chosen catalog items as a tree, filters and expands

@@ -5,12 +5,12 @@ using System.Windows;
 using System.Windows.Threading;
 using CommunityToolkit.Mvvm.Input;
 
-using JALVORO.PL.Views;
+using RENTERIX.PL.Views;
 using System.Windows.Controls;
-using JALVORO.PL;
-using JALVORO.PL.Utils;
+using RENTERIX.PL;
+using RENTERIX.PL.Utils;
 
-namespace JALVORO.PL.ViewModels
+namespace RENTERIX.PL.ViewModels
 {
     /// <summary>
     /// Holds the status bar message, progress state and search cancellation shown in the main view.

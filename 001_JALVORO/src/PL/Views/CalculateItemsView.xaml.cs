@@ -2,12 +2,12 @@ using System.Data;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using JALVORO.DL;
-using JALVORO.PL.ViewModels;
+using RENTERIX.DL;
+using RENTERIX.PL.ViewModels;
 using TCADCATCOM.PL.Models;
 using TCADCATCOM.SL;
 
-namespace JALVORO.PL.Views;
+namespace RENTERIX.PL.Views;
 
 public partial class CalculateItemsView : BaseView
 {

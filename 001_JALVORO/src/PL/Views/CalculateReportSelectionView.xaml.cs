@@ -1,6 +1,6 @@
 using System.Windows.Controls;
 
-namespace JALVORO.PL.Views;
+namespace RENTERIX.PL.Views;
 
 /// <summary>
 /// Interaction logic for CalculateReportSelectionView.xaml

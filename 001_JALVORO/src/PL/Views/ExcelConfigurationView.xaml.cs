@@ -1,8 +1,8 @@
 using System.Windows;
 
-using JALVORO.PL.ViewModels;
+using RENTERIX.PL.ViewModels;
 
-namespace JALVORO.PL.Views
+namespace RENTERIX.PL.Views
 {
     /// <summary>
     /// Логика взаимодействия для ExcelConfigurationView.xaml

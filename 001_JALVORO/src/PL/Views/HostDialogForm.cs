@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace JALVORO.PL.Views
+namespace RENTERIX.PL.Views
 {
     /// <summary>
     /// Form that hosts UserControls

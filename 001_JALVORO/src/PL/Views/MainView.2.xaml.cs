@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 
-namespace JALVORO.PL.Views
+namespace RENTERIX.PL.Views
 {
     /// <summary>
     /// Interaction logic for MainView.xaml

@@ -1,9 +1,9 @@
 using System.Windows;
 using Autodesk.Revit.DB;
-using JALVORO.PL.ViewModels;
-using JALVORO.PL.ViewModels.Base;
+using RENTERIX.PL.ViewModels;
+using RENTERIX.PL.ViewModels.Base;
 
-namespace JALVORO.PL.Views
+namespace RENTERIX.PL.Views
 {
     /// <summary>
     /// Логика взаимодействия для MainView.xaml

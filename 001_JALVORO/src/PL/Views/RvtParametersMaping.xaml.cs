@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using JALVORO.PL.ViewModels;
+using RENTERIX.PL.ViewModels;
 using System.Numerics;
 using System.Windows.Media;
 using TCADCATCOM.DL.Models;
@@ -14,11 +14,11 @@ using TCADCATCOM.Utils;
 using TCADCATCOM.PL.Models;
 using System.Collections.ObjectModel;
 using static System.Runtime.InteropServices.JavaScript.JSType;
-using static JALVORO.PL.Views.RvtParametersMaping;
+using static RENTERIX.PL.Views.RvtParametersMaping;
 using System.Windows.Media;
 using TCADCATCOM.PL.Controls;
 
-namespace JALVORO.PL.Views
+namespace RENTERIX.PL.Views
 {
     /// <summary>
     /// Interaction logic for RvtParametersMaping.xaml

@@ -1,7 +1,7 @@
 using System.Windows;
-using JALVORO.PL.ViewModels;
+using RENTERIX.PL.ViewModels;
 
-namespace JALVORO.PL.Views
+namespace RENTERIX.PL.Views
 {
     /// <summary>
     /// Логика взаимодействия для SelectedCatalogItemsView.xaml

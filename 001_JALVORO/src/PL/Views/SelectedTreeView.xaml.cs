@@ -1,11 +1,11 @@
 using System.Windows;
 using System.Windows.Controls;
-using JALVORO.PL.Controls;
-using JALVORO.PL.Models;
-using JALVORO.PL.ViewModels;
-using JALVORO.SL;
+using RENTERIX.PL.Controls;
+using RENTERIX.PL.Models;
+using RENTERIX.PL.ViewModels;
+using RENTERIX.SL;
 
-namespace JALVORO.PL.Views
+namespace RENTERIX.PL.Views
 {
     /// <summary>
     /// Interaction logic for SelectedTreeView.xaml

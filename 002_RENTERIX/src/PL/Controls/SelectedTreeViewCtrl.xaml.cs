@@ -6,7 +6,7 @@ using RENTERIX.PL.ViewModels;
 using RENTERIX.PL.Models;
 using RENTERIX.PL.Views;
 using RENTERIX.SL;
-using TCADCATCOMDE.Utils;
+using TCADCATCOM.Utils;
 using RENTERIX.DAL.Models;
 
 namespace RENTERIX.PL.Controls

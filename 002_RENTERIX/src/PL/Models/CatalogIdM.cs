@@ -1,4 +1,4 @@
-using TCADCATCOMDE.PL.Models;
+using TCADCATCOM.PL.Models;
 
 namespace RENTERIX.PL.Models
 {

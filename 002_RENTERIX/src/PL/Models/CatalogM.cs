@@ -6,7 +6,7 @@ using RENTERIX.PL.ViewModels;
 using Autodesk.Revit.ApplicationServices;
 using System.Windows.Threading;
 using System.Windows;
-using TCADCATCOMDE.PL.Models;
+using TCADCATCOM.PL.Models;
 
 namespace RENTERIX.PL.Models
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
-using TCADCATCOMDE.DL.Models;
-using TCADCATCOMDE.PL.Models;
+using TCADCATCOM.DL.Models;
+using TCADCATCOM.PL.Models;
 
 namespace RENTERIX.PL.Models
 {

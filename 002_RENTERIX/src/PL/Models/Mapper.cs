@@ -1,18 +1,18 @@
 using Autodesk.Revit.DB;
-using static HostApp;
+using static RENTERIX.HostApp;
 using Microsoft.CSharp.RuntimeBinder;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using TCADCATCOMDE.DL.Models;
-using TCADCATCOMDE.PL.Models;
-using TCADCATCOMDE.SL;
-using TCADCATCOMDE.Utils;
+using TCADCATCOM.DL.Models;
+using TCADCATCOM.PL.Models;
+using TCADCATCOM.SL;
+using TCADCATCOM.Utils;
 using RENTERIX.PL.ViewModels;
 using RENTERIX.SL;
-using Unit = TCADCATCOMDE.DL.Models.Unit;
-using Units = TCADCATCOMDE.DL.Models.Units;
+using Unit = TCADCATCOM.DL.Models.Unit;
+using Units = TCADCATCOM.DL.Models.Units;
 namespace RENTERIX.PL.Models
 {
     /// <summary>
@@ -555,9 +555,9 @@ namespace RENTERIX.PL.Models
         /// </summary>
         /// <param name="modelObj"></param>
 
-        public static ObservableCollection<TCADCATCOMDE.PL.Models.CalculateItemM> MapToCalcItemM(this List<object> modelObj)
+        public static ObservableCollection<TCADCATCOM.PL.Models.CalculateItemM> MapToCalcItemM(this List<object> modelObj)
         {
-            var colVm = new ObservableCollection<TCADCATCOMDE.PL.Models.CalculateItemM>();
+            var colVm = new ObservableCollection<TCADCATCOM.PL.Models.CalculateItemM>();
             var elemList = modelObj.ToList();
             foreach (var item in elemList)
             {
@@ -594,9 +594,9 @@ namespace RENTERIX.PL.Models
         }//MapToCatalogItemVM
 
 
-        public static ObservableCollection<TCADCATCOMDE.PL.Models.CommonCalcReportM> MapToResult1(this List<object> modelObj)
+        public static ObservableCollection<TCADCATCOM.PL.Models.CommonCalcReportM> MapToResult1(this List<object> modelObj)
         {
-            var colVm = new ObservableCollection<TCADCATCOMDE.PL.Models.CommonCalcReportM>();
+            var colVm = new ObservableCollection<TCADCATCOM.PL.Models.CommonCalcReportM>();
             var elemList = modelObj.ToList();
             foreach (var item in elemList)
             {

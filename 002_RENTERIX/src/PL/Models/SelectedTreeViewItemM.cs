@@ -3,7 +3,7 @@ using CommunityToolkit.Mvvm.Input;
 using System;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
-using TCADCATCOMDE.PL.Models;
+using TCADCATCOM.PL.Models;
 using RENTERIX.DL;
 using RENTERIX.PL.ViewModels;
 

@@ -2,11 +2,11 @@ using System.Collections.ObjectModel;
 using System.Windows;
 
 using CommunityToolkit.Mvvm.Input;
-using TCADCATCOMDE.PL.Models;
+using TCADCATCOM.PL.Models;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using TCADCATCOMDE.PL.ViewModels;
+using TCADCATCOM.PL.ViewModels;
 using System;
 
 namespace RENTERIX.PL.Models;

@@ -2,9 +2,9 @@ using System.Collections.ObjectModel;
 
 using CommunityToolkit.Mvvm.Input;
 
-using TCADCATCOMDE;
-using TCADCATCOMDE.PL.Models;
-using TCADCATCOMDE.SL;
+using TCADCATCOM;
+using TCADCATCOM.PL.Models;
+using TCADCATCOM.SL;
 
 namespace RENTERIX.PL.ViewModels
 {

@@ -6,12 +6,12 @@ using System.Collections.ObjectModel;
 using System.Data;
 using System.Diagnostics;
 using System.Linq;
-using TCADCATCOMDE.DL.Models;
-using TCADCATCOMDE.PL.Models;
-using TCADCATCOMDE.SL;
+using TCADCATCOM.DL.Models;
+using TCADCATCOM.PL.Models;
+using TCADCATCOM.SL;
 using RENTERIX.DL;
 using RENTERIX.PL.Views;
-using TCADCATCOMDE.Utils;
+using TCADCATCOM.Utils;
 
 namespace RENTERIX.PL.ViewModels;
 

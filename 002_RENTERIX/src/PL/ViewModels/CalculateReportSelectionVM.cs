@@ -1,6 +1,6 @@
 using CommunityToolkit.Mvvm.Input;
-using TCADCATCOMDE.PL.Models;
-using TCADCATCOMDE.Utils;
+using TCADCATCOM.PL.Models;
+using TCADCATCOM.Utils;
 
 namespace RENTERIX.PL.ViewModels;
 

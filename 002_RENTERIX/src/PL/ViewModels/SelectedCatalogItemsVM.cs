@@ -2,8 +2,8 @@ using Autodesk.Revit.UI.Selection;
 using CommunityToolkit.Mvvm.Input;
 using System;
 using System.Collections.ObjectModel;
-using TCADCATCOMDE.PL.Models;
-using TCADCATCOMDE.Utils;
+using TCADCATCOM.PL.Models;
+using TCADCATCOM.Utils;
 using RENTERIX.DL;
 
 namespace RENTERIX.PL.ViewModels

@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using CommunityToolkit.Mvvm.Input;
-using TCADCATCOMDE.PL.Models;
+using TCADCATCOM.PL.Models;
 using RENTERIX.PL.Views;
 
 namespace RENTERIX.PL.ViewModels

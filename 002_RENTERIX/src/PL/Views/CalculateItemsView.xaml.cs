@@ -6,7 +6,7 @@ using System.Windows.Controls;
 
 using Microsoft.Extensions.DependencyInjection;
 
-using TCADCATCOMDE.PL.Models;
+using TCADCATCOM.PL.Models;
 using RENTERIX.PL.ViewModels;
 
 namespace RENTERIX.PL.Views
@@ -107,7 +107,7 @@ namespace RENTERIX.PL.Views
             // document is active, the user is warned and nothing is highlighted.
             if (!calcIemsVm.CurDocument.IsEqual(MainVM.CurDocument))
             {
-                HostApp.IHstApp.GetService<TCADCATCOMDE.SL.IRvtDlgSrv>()
+                HostApp.IHstApp.GetService<TCADCATCOM.SL.IRvtDlgSrv>()
                     .Warning(string.Format("Активным является чужой документ. '{0}'", MainVM.CurDocument.GetDocName()));
                 return;
             }
@@ -148,7 +148,7 @@ namespace RENTERIX.PL.Views
             // highlighted.
             if (!calcIemsVm.CurDocument.IsEqual(MainVM.CurDocument))
             {
-                HostApp.IHstApp.GetService<TCADCATCOMDE.SL.IRvtDlgSrv>()
+                HostApp.IHstApp.GetService<TCADCATCOM.SL.IRvtDlgSrv>()
                     .Warning(string.Format("Активным является чужой документ. '{0}'", MainVM.CurDocument.GetDocName()));
                 return;
             }
@@ -185,7 +185,7 @@ namespace RENTERIX.PL.Views
             // highlighted.
             if (!calcIemsVm.CurDocument.IsEqual(MainVM.CurDocument))
             {
-                HostApp.IHstApp.GetService<TCADCATCOMDE.SL.IRvtDlgSrv>()
+                HostApp.IHstApp.GetService<TCADCATCOM.SL.IRvtDlgSrv>()
                     .Warning(string.Format("Активным является чужой документ. '{0}'", MainVM.CurDocument.GetDocName()));
                 return;
             }

@@ -6,7 +6,7 @@ using System.Windows.Forms.Integration;
 using System.Drawing;
 
 using RENTERIX.PL.ViewModels;
-using TCADCATCOMDE.PL.Views;
+using TCADCATCOM.PL.Views;
 
 using Forms = System.Windows.Forms;
 using Microsoft.Extensions.DependencyInjection;

@@ -1,6 +1,6 @@
 using System.Windows.Controls;
 
-using TCADCATCOMDE.Utils;
+using TCADCATCOM.Utils;
 
 using ww = System.Windows;
 

@@ -5,9 +5,9 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 
-using TCADCATCOMDE.DL.Models;
-using TCADCATCOMDE.PL.Models;
-using TCADCATCOMDE.Utils;
+using TCADCATCOM.DL.Models;
+using TCADCATCOM.PL.Models;
+using TCADCATCOM.Utils;
 
 using RENTERIX.PL.ViewModels;
 
