@@ -15,7 +15,6 @@ using RENTERIX.SL;
 using RENTERIX.DL;
 using RENTERIX.PL.Views;
 using RENTERIX.PL.ViewModels;
-using Microsoft.Extensions.Hosting;
 using System.Reflection;
 using System.IO;
 using System.Windows.Controls;

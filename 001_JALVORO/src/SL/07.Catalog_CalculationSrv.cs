@@ -12,7 +12,7 @@ using TCADCATCOM.Utils;
 
 namespace RENTERIX.SL
 {
-    public class CatalogCalculationSrv : ICatalogCalculationSrv
+    public partial class CatalogCalculationSrv : ICatalogCalculationSrv
     {
         /// <summary> Сформировать список не установленых id </summary>
         /// <param name="list">Список объектов, проверить принадлежность к каталогу</param>

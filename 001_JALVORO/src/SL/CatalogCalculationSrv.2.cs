@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace RENTERIX.SL
 {
-    public class CatalogCalculationSrv : ICatalogCalculationSrv
+    public partial class CatalogCalculationSrv : ICatalogCalculationSrv
     {
         public List<object> CalculateData(List<dynamic> list)
         {

@@ -25,13 +25,7 @@ using RoomHelper=TCADCATCOM.Utils.RoomHelper;
 using TCADCATCOM.PL.Models;
 using Autodesk.Revit.UI;
 using System.Dynamic;
-using RENTERIX.PL.ViewModels.Ticket;
-using RENTERIX.PL.Views.Catalog;
-using RENTERIX.PL.Views.Ticket;
-using TableRow=RENTERIX.DL.Helpers.Ticket.Models.TableRow;
 using TCADCATCOM.GlobalSettings;
-using FRAMEWORK.Local;
-using RENTERIX.UTILS;
 using TCADCATCOM.Utils.Catalog;
 
 namespace RENTERIX.SL;
@@ -40,7 +34,7 @@ namespace RENTERIX.SL;
 /// Builds one report row per element that has a type; each row lists the catalog items mapped to
 /// the element's type and to the element itself.
 /// </summary>
-public class CatalogCalculationSrv : ICatalogCalculationSrv
+public partial class CatalogCalculationSrv : ICatalogCalculationSrv
 {
     #region FillCalcReport
 

@@ -4,12 +4,10 @@ using static RENTERIX.HostApp;
 using System.Collections.Generic;
 using System.Dynamic;
 using System;
-using RENTERIX.BLL;
 using Microsoft.Extensions.DependencyInjection;
 using System.Windows.Media.Media3D;
 using TCADCATCOM.SL;
 using Autodesk.Revit.DB.Structure.StructuralSections;
-using RENTERIX.Model;
 using Autodesk.Revit.DB;
 using System.Diagnostics;  //Stopwatch
 using Document = Autodesk.Revit.DB.Document;
@@ -23,7 +21,7 @@ namespace RENTERIX.SL
     /// <summary>
     /// 构件信息服务
     /// </summary>
-    public class CatalogCalculationSrv : ICatalogCalculationSrv
+    public partial class CatalogCalculationSrv : ICatalogCalculationSrv
     {
 
         /// <summary>

@@ -6,7 +6,7 @@ using TCADCATCOM.SL;
 
 namespace RENTERIX.SL
 {
-    public class CatalogCalculationSrv: ICatalogCalculationSrv
+    public partial class CatalogCalculationSrv: ICatalogCalculationSrv
     {
         /// <summary>
         /// Builds one flat row per element type of every input item; items whose ElementType is

@@ -3,7 +3,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using static RENTERIX.HostApp;
 using System.Windows.Media.Converters;
-using RENTERIX.Services;
 using RENTERIX.RVT;
 using RENTERIX.SL;
 using System;

@@ -6,14 +6,12 @@ using CommunityToolkit.Mvvm.Input;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RENTERIX.DL.Models;
 using RENTERIX.PL.Models;
 using TCADCATCOM.DL.Models;
-using TCAT.Dev;
 
 namespace RENTERIX.SL
 {
-    public class CatalogCalculationSrv : ICatalogCalculationSrv
+    public partial class CatalogCalculationSrv : ICatalogCalculationSrv
     {
 
 

@@ -22,7 +22,6 @@ using RevitAPI = Autodesk.Revit.DB;
 using RevitAPIUI = Autodesk.Revit.UI;
 using RENTERIX.RVT;
 using RENTERIX.SL;
-using RENTERIX.SUPL;
 using TCADCATCOM.PL.Models;
 using TCADCATCOM.PL;
 using RENTERIX.PL.Models;
@@ -849,6 +848,63 @@ namespace RENTERIX.DL
             List<object> rvtElmnts = rvtDataProvider.GetRvtElements(GetRvtElementsRule.AsigmentedRvtElmnts, catalogId);
             List<NotDeclaredCatItem> NotDeclaredCatItems = RvtDataAccess.GetCatFromRvtElmnts(rvtDataProvider.RvtUIApp.ActiveUIDocument, rvtElmnts, catalogId, notDeclaredCatId);
             return NotDeclaredCatItems;
+        }
+
+        /// <summary>
+        /// Reloads every catalog under the catalogs root of the settings in use.
+        /// </summary>
+        public void LoadCatalogDataCmd()
+        {
+            MainVM mainVM = HostApp.IHstApp.GetService<MainVM>();
+            LoadAllCatalogs(mainVM.AppSettings.CatalogsRootPath);
+        }
+
+        public void CalculateRvtTypeItem(IList<SelectedTreeViewItemM> childs, string decCatUID, long rvtObjId, string catId)
+        {
+            RevitAPI.Document doc = HostApp.IHstApp.GetService<HostVM>().RvtDataProvider.RvtUIApp.ActiveUIDocument.Document;
+            HostApp.IHstApp.GetService<ICatalogCalculationSrv>().CalculateRvtTypeItem(childs, doc, decCatUID, rvtObjId, catId);
+        }
+
+        public void CalculateRvtInstanceItem(long rvtObjId, IList<CatalogIdM> _catalogIds, string decCatUID)
+        {
+            RevitAPI.Document doc = HostApp.IHstApp.GetService<HostVM>().RvtDataProvider.RvtUIApp.ActiveUIDocument.Document;
+            HostApp.IHstApp.GetService<ICatalogCalculationSrv>().CalculateRvtInstanceItem(rvtObjId, _catalogIds, doc, decCatUID);
+        }
+
+        /// <summary>
+        /// Writes the name, description and version of the active catalog into its file.
+        /// </summary>
+        public void UpdateCatalogInfo(string name, string description, string version)
+        {
+            Catalog catalog = GetCatalogById(HostApp.IHstApp.GetService<MainVM>().ActiveCatalogInfo.Uid);
+            catalog.CatalogInfo.Name = name;
+            catalog.CatalogInfo.Description = description;
+            catalog.CatalogInfo.Version = version;
+            IEncryptionSrv encryptionSrv = HostApp.IHstApp.GetService<IEncryptionSrv>();
+            HostApp.IHstApp.GetService<IJsonSrv>().WriteEncryptedCat(encryptionSrv, catalog, catalog.CatalogInfo.CatalogFullPath);
+        }
+
+        /// <summary>
+        /// Deletes the catalog's file, after a backup, and reloads the catalogs from its folder.
+        /// </summary>
+        public bool DeleteCatalog(string catUID)
+        {
+            try
+            {
+                Catalog catalog = GetCatalogById(catUID);
+                if (catalog == null)
+                    return false;
+                string path = catalog.CatalogInfo.CatalogFullPath;
+                CatalogHelper.SaveToBackup(path);
+                File.Delete(path);
+                LoadAllCatalogs(Path.GetDirectoryName(path));
+                return true;
+            }
+            catch (Exception e)
+            {
+                HostApp.IHstApp.GetService<ILogSrv>().ERR($"DeleteCatalog(): {e.Message}");
+                return false;
+            }
         }
 
         public void CopyElements(RevitAPI.View sourceView, List<RevitAPI.ElementId> elementsToCopy)

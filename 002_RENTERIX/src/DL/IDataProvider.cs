@@ -27,6 +27,8 @@ namespace RENTERIX.DL
 
     void RvtTestCmd(string msg);
 
+    void LoadCatalogDataCmd();
+
     /// <summary>
     /// When isSaveByPath is false, the converted output is stored in the default location.
     /// </summary>
@@ -65,6 +67,10 @@ namespace RENTERIX.DL
     void UpdateCatalogDataById(string itemId, List<long> instIds, RvtCmdType rvtCmdType);
 
     void GetRvtSelectedItemsProps();
+
+    void CalculateRvtTypeItem(IList<SelectedTreeViewItemM> childs, string decCatUID, long rvtObjId, string catId);
+
+    void CalculateRvtInstanceItem(long rvtObjId, IList<CatalogIdM> _catalogIds, string decCatUID);
 
     void TestRvtUiDoc();
 
@@ -116,6 +122,10 @@ namespace RENTERIX.DL
     List<NotDeclaredCatItem> GetNotDeclaredCatItemColl(string notDeclaredCatId);
 
     ObservableCollection<TreeItemM> GetCatItemById(string _itemId);
+
+    void UpdateCatalogInfo(string name, string description, string version);
+
+    bool DeleteCatalog(string catUID);
 
     /// <summary>
     /// Copies the listed elements from sourceView; it needs an open document.

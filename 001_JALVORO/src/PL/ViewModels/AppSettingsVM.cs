@@ -92,6 +92,12 @@ namespace RENTERIX.PL.ViewModels
         public RelayCommand CatConvertFromXlsxToJsonCmd { get; private set; }
         public RelayCommand CatConvertFromXlsxToJsonWithSaveCmd { get; private set; }
         public RelayCommand SelectCatalogsRootPathCmd { get; private set; }
+        public RelayCommand UpdateCatFromWebCmd { get; private set; }
+
+        /// <summary>
+        /// Read from the main view model on every get, not cached.
+        /// </summary>
+        public bool IsDebug => HostApp.IHstApp.GetService<MainVM>().IsDebug;
 
         void RelayCommands()
         {
@@ -99,6 +105,12 @@ namespace RENTERIX.PL.ViewModels
             CatConvertFromXlsxToJsonCmd = new RelayCommand(CatConvertFromXlsxToJson, canCatConvertFromXlsxToJson);
             CatConvertFromXlsxToJsonWithSaveCmd = new RelayCommand(CatConvertFromXlsxToJsonWithSave, canCatConvertFromXlsxToJsonWithSave);
             SelectCatalogsRootPathCmd = new RelayCommand(SelectCatalogsRootPath, canSelectCatalogsRootPath);
+            UpdateCatFromWebCmd = new RelayCommand(UpdateCatFromWeb, () => true);
+        }
+
+        private void UpdateCatFromWeb()
+        {
+            HostApp.IHstApp.GetService<MainVM>().UpdateCatFromWebCmd.Execute(true);
         }
 
 

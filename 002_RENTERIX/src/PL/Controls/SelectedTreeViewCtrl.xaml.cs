@@ -7,7 +7,6 @@ using RENTERIX.PL.Models;
 using RENTERIX.PL.Views;
 using RENTERIX.SL;
 using TCADCATCOM.Utils;
-using RENTERIX.DAL.Models;
 
 namespace RENTERIX.PL.Controls
 {

@@ -1,10 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
-using RENTERIX.BLL.Services;
-using RENTERIX.Core.Enums;
-using RENTERIX.Core.Helpers;
-using RENTERIX.PL.Helpers;
 using RENTERIX.PL.Models;
 
 

@@ -765,5 +765,21 @@ namespace RENTERIX.PL.Models
             return vm;
         }//MapTo
 
+        public static ExcelConfiguration Map(this ExcelConfigurationM model)
+        {
+            return new()
+            {
+                IndexShit = model.IndexShit,
+                StartRow = model.StartRow,
+                MaxAmountColumns = model.MaxAmountColumns,
+                ItemId = model.ItemId,
+                Description = model.Description,
+                Unit = model.Unit,
+                Quantity = model.Quantity,
+                Price = model.Price,
+                ItemCategoryName = model.ItemCategoryName,
+            };
+        }
+
     }//Mapper
 }//namespace

@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.Input;
-using DXRevitFile;
 using System.Diagnostics;
 
 namespace RENTERIX.PL.ViewModels

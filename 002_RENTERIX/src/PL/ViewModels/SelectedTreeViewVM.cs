@@ -11,7 +11,6 @@ using TCADCATCOM.Utils;
 using RENTERIX.DL;
 using RENTERIX.PL.Models;
 using System.Collections.ObjectModel;
-using RENTERIX.BL.RevitBL;
 using System;
 using TCADCATCOM;
 using System.Windows;
