@@ -6,16 +6,15 @@ using Microsoft.Extensions.DependencyInjection;
 using System.Diagnostics;
 using System.Linq;
 using System.Text;
-using TCADCATCOMDE; 
-using TCADCATCOMDE.SL;
-using TCADCATCOMDE.Utils;
+using TCADCATCOM; 
+using TCADCATCOM.SL;
+using TCADCATCOM.Utils;
 using RENTERIX.RVT.Commands;
 using RENTERIX.RVT;
 using RENTERIX.SL;
 using RENTERIX.DL;
 using RENTERIX.PL.Views;
 using RENTERIX.PL.ViewModels;
-using Microsoft.Extensions.Hosting;
 using System.Reflection;
 using System.IO;
 using System.Windows.Controls;
@@ -80,12 +79,12 @@ namespace RENTERIX
                 _logSrv.INF("Старт программы.");
             
 
-                TCADCATCOMDE.Utils.DllHelper.Load("System.Diagnostics.Process.dll"       , _logSrv);
-                TCADCATCOMDE.Utils.DllHelper.Load("RandomName.dll"                       , _logSrv);  
-                TCADCATCOMDE.Utils.DllHelper.Load("eState.dll"                           , _logSrv);  
-                TCADCATCOMDE.Utils.DllHelper.Load("TMessenger.dll"                       , _logSrv);  
-                TCADCATCOMDE.Utils.DllHelper.Load("ThandleManager.dll"                   , _logSrv);   
-                TCADCATCOMDE.Utils.DllHelper.Load("SlRevitAPI.dll"                       , _logSrv);
+                TCADCATCOM.Utils.DllHelper.Load("System.Diagnostics.Process.dll"       , _logSrv);
+                TCADCATCOM.Utils.DllHelper.Load("RandomName.dll"                       , _logSrv);  
+                TCADCATCOM.Utils.DllHelper.Load("eState.dll"                           , _logSrv);  
+                TCADCATCOM.Utils.DllHelper.Load("TMessenger.dll"                       , _logSrv);  
+                TCADCATCOM.Utils.DllHelper.Load("ThandleManager.dll"                   , _logSrv);   
+                TCADCATCOM.Utils.DllHelper.Load("SlRevitAPI.dll"                       , _logSrv);
 
                
       

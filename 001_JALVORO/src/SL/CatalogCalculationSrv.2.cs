@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace JALVORO.SL
+namespace RENTERIX.SL
 {
-    public class CatalogCalculationSrv : ICatalogCalculationSrv
+    public partial class CatalogCalculationSrv : ICatalogCalculationSrv
     {
         public List<object> CalculateData(List<dynamic> list)
         {
