@@ -4,9 +4,9 @@ using System.Dynamic;
 using System.Linq;
 using TCADCATCOM.SL;
 
-namespace JALVORO.SL
+namespace RENTERIX.SL
 {
-    public class CatalogCalculationSrv: ICatalogCalculationSrv
+    public partial class CatalogCalculationSrv: ICatalogCalculationSrv
     {
         /// <summary>
         /// Builds one flat row per element type of every input item; items whose ElementType is

@@ -6,8 +6,7 @@ using RENTERIX.PL.ViewModels;
 using RENTERIX.PL.Models;
 using RENTERIX.PL.Views;
 using RENTERIX.SL;
-using TCADCATCOMDE.Utils;
-using RENTERIX.DAL.Models;
+using TCADCATCOM.Utils;
 
 namespace RENTERIX.PL.Controls
 {
