@@ -159,6 +159,11 @@ namespace RENTERIX
             return rtn;
         }
 
+        public object GetService(Type serviceType)
+        {
+            return HostApp.Services.GetRequiredService(serviceType);
+        }
+
         private void InitRegistratorServicies()
         {
             HostApp.Services = RegisterServicies();
@@ -378,6 +383,19 @@ namespace RENTERIX
         internal static bool ShowRegistration()
         {
             return Protection.ShowRegistrationForm();
+        }
+
+        /// <summary>
+        /// The check before each Revit request: the licence alone, without messages or views.
+        /// </summary>
+        internal static bool CheckSM()
+        {
+            return Protection.GetLicense();
+        }
+
+        internal static bool Unlock()
+        {
+            return ShowRegistration();
         }
     }
 }

@@ -43,7 +43,7 @@ namespace RENTERIX.RVT
         {
             // One store object serves every element in the loop, keyed by the catalogue uid and
             // the fixed schema, vendor and field names used throughout this class.
-            var _storageServiceInst = new RvtExtDataStore(catalogUid, "Catalogs", "BIMCATApp", "CatalogsData");
+            var _storageServiceInst = new RvtExtDataStore(catalogUid);
             var doc = uiDoc.Document;
             
             foreach(var rvtElement in rvtElements)
@@ -155,7 +155,7 @@ namespace RENTERIX.RVT
                     // they appear in neither this list nor the one from FilterElementsWithoutData.
                     if (doc.GetElement(elementTypeId) is ElementType elementType)
                     {
-                        var _storageServiceInst = new RvtExtDataStore(elvadexKatUid, "Catalogs", "BIMCATApp", "CatalogsData");
+                        var _storageServiceInst = new RvtExtDataStore(elvadexKatUid);
                         var _typeJsElmntObj = _storageServiceInst.GetData(doc, elementType, true);
                         var _instJsElmntObj = _storageServiceInst.GetData(doc, elementInst, true);
 
@@ -191,7 +191,7 @@ namespace RENTERIX.RVT
                     var elementTypeId = elementInst.GetTypeId();
                     if (doc.GetElement(elementTypeId) is ElementType elementType)
                     {
-                        var _storageServiceInst = new RvtExtDataStore(elvadexKatUid, "Catalogs", "BIMCATApp", "CatalogsData");
+                        var _storageServiceInst = new RvtExtDataStore(elvadexKatUid);
                         var _typeJsElmntObj = _storageServiceInst.GetData(doc, elementType, true);
                         var _instJsElmntObj = _storageServiceInst.GetData(doc, elementInst, true);
 
@@ -365,7 +365,7 @@ namespace RENTERIX.RVT
             var result = new List<NotDeclaredCatItem>();
             try
             {
-                var _storageServiceInst = new RvtExtDataStore(elvadexKatUid, "Catalogs", "BIMCATApp", "CatalogsData");
+                var _storageServiceInst = new RvtExtDataStore(elvadexKatUid);
                 var doc = uiDoc.Document;
                 foreach (Element elementInst in model)
                 {
@@ -409,8 +409,8 @@ namespace RENTERIX.RVT
             return result;
         }
         /// <summary>
-        /// RvtElement ids are treated as type ids and expanded to all their instances, while
-        /// Catalog ids are used as element ids directly. Any other command type leaves the result
+        /// TypeSelect ids are treated as type ids and expanded to all their instances, while
+        /// Selected ids are used as element ids directly. Any other command type leaves the result
         /// empty.
         /// </summary>
         public static void ShowSelectedElmnts(this UIDocument uiDoc, List<long> elementsIDs, RvtCmdType rvtCmdType, string elvadexUid, bool selectOnly = false)
@@ -418,11 +418,11 @@ namespace RENTERIX.RVT
             var mainVm = IHstApp.GetService<MainVM>();
             var doc = uiDoc.Document;
             var result = new List<ElementId>();
-            if(rvtCmdType == RvtCmdType.RvtElement)
+            if(rvtCmdType == RvtCmdType.TypeSelect)
             {
                 result = GetMatchingElmntsFromCat(elementsIDs,doc);
             }
-            else if(rvtCmdType == RvtCmdType.Catalog) 
+            else if(rvtCmdType == RvtCmdType.Selected) 
             {
                 result = GetMatchingElmntsFromElmnt(elementsIDs, doc);
             }

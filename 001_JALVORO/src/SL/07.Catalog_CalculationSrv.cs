@@ -102,7 +102,7 @@ namespace RENTERIX.SL
         /// <param name="catUid">Id каталога</param>
         public bool IsRvtElmntContainCatElmnt(Document doc, RvtCmdType rvtCmdType, string rvtElmntUId, string catElmntId, string catUid)
         {
-            var extData = new RvtExtDataStore(catUid, "catalog", "code", "Notice", AccessLevel.Public, AccessLevel.Public);
+            var extData = new RvtExtDataStore(catUid);
 
             if (rvtCmdType == RvtCmdType.Экземпляр)
             {

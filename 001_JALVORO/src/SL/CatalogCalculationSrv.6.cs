@@ -35,7 +35,7 @@ namespace RENTERIX.SL
         /// </summary>
         public CatalogElement GetCatElmntFromRvtElmnt(Document doc, RvtCmdType rvtCmdType, string rvtElmntInstId, string catElmntId, string catalogUid)
         {
-            RvtExtDataStore MyDataStore = new RvtExtDataStore(catalogUid, "test_TCAD_Schema", "Field 1", "Vendor Id", AccessLevel.Public, AccessLevel.Public);
+            RvtExtDataStore MyDataStore = new RvtExtDataStore(catalogUid);
 
             if (rvtCmdType == RvtCmdType.Instance)
             {
@@ -72,7 +72,7 @@ namespace RENTERIX.SL
             try
             {
                 var currentDoc = uiDoc.Document;
-                RvtExtDataStore MyDataStore = new RvtExtDataStore(elvadexCatUid, "test_TCAD_Schema", "Field 1", "Vendor Id", AccessLevel.Public, AccessLevel.Public);
+                RvtExtDataStore MyDataStore = new RvtExtDataStore(elvadexCatUid);
 
                 foreach (Element rvtElmnt in elements)
                 {

@@ -907,6 +907,21 @@ namespace RENTERIX.DL
             }
         }
 
+        public string GetRvtMapSchemaGuid()
+        {
+            return SD.RVT_DATA_SCHEMA_NAME;
+        }
+
+        public string GetRvtMapFieldGuid()
+        {
+            return SD.RVT_DATA_FIELD_NAME;
+        }
+
+        public string GetRvtMapFieldName()
+        {
+            return SD.RVT_DATA_FIELD_DOC;
+        }
+
         public void CopyElements(RevitAPI.View sourceView, List<RevitAPI.ElementId> elementsToCopy)
         {
             RvtDataProvider rvtDataProvider = HostApp.IHstApp.GetService<HostVM>().RvtDataProvider;

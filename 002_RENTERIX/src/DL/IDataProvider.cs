@@ -128,6 +128,15 @@ namespace RENTERIX.DL
     bool DeleteCatalog(string catUID);
 
     /// <summary>
+    /// Schema name, field name and field documentation of the catalog data kept on elements.
+    /// </summary>
+    string GetRvtMapSchemaGuid();
+
+    string GetRvtMapFieldGuid();
+
+    string GetRvtMapFieldName();
+
+    /// <summary>
     /// Copies the listed elements from sourceView; it needs an open document.
     /// </summary>
     void CopyElements(View sourceView, List<ElementId> elementsToCopy);

@@ -25,9 +25,9 @@ namespace RENTERIX.RVT
         /// Application defaults set on the properties.
         /// </summary>
         public RvtExtDataStore(string uid = "47416513-1915-40A9-80CD-FA88F925B0E5",
-                               string schemaName = "ELLERIA_SCHEME_NAME",
-                               string fieldName = "ELLERIA_DATA_FIELD_NAME",
-                               string fieldDoc = "ELLERIA_DATA_FIELD_DOC",
+                               string schemaName = SD.RVT_DATA_SCHEMA_NAME,
+                               string fieldName = SD.RVT_DATA_FIELD_NAME,
+                               string fieldDoc = SD.RVT_DATA_FIELD_DOC,
                                AccessLevel readAccess = AccessLevel.Public,
                                AccessLevel writeAccess = AccessLevel.Public)
         {

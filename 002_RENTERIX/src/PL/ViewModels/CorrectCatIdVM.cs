@@ -1,0 +1,9 @@
+namespace RENTERIX.PL.ViewModels
+{
+    /// <summary>
+    /// View model of CorrectCatIdView.
+    /// </summary>
+    public class CorrectCatIdVM : BaseVM
+    {
+    }
+}
