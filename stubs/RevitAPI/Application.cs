@@ -41,6 +41,24 @@ namespace Autodesk.Revit.ApplicationServices
         public string VersionBuild { get; set; } = "25.0.0.0";
         public string Username { get; set; } = Environment.UserName;
         public IEnumerable<Document> Documents => _documents;
+        public Autodesk.Revit.Creation.Application Create { get; } = new Autodesk.Revit.Creation.Application();
+        public string SharedParametersFilename { get; set; } = "";
+        public DefinitionFile OpenSharedParameterFile() =>
+            System.IO.File.Exists(SharedParametersFilename) ? DefinitionFile.Read(SharedParametersFilename) : null;
+        public Document NewProjectDocument(UnitSystem unitSystem) => NewProjectDocument("");
+        /// <summary>A new project with what the default template holds: two levels and the gross and rentable area schemes.</summary>
+        public Document NewProjectDocument(string templateFileName)
+        {
+            var doc = new Document(this, "Project" + (_documents.Count + 1));
+            new Level(doc) { Name = "Level 1", Elevation = 0 };
+            new Level(doc) { Name = "Level 2", Elevation = 10 };
+            new AreaScheme(doc) { Name = "Gross Building", IsGrossBuildingArea = true };
+            new AreaScheme(doc) { Name = "Rentable" };
+            doc.ClearChanges();
+            return doc;
+        }
+        public Document NewFamilyDocument(string templateFileName) =>
+            new Document(this, "Family" + (_documents.Count + 1)) { IsFamilyDocument = true };
         internal void AddDocument(Document d) { if (!_documents.Contains(d)) _documents.Add(d); }
         internal void RemoveDocument(Document d) => _documents.Remove(d);
 
@@ -50,6 +68,11 @@ namespace Autodesk.Revit.ApplicationServices
         public void RaiseApplicationInitialized() => ApplicationInitialized?.Invoke(this, new ApplicationInitializedEventArgs());
         internal void RaiseDocumentChanged(DocumentChangedEventArgs e) => DocumentChanged?.Invoke(this, e);
     }
+}
+
+namespace Autodesk.Revit.DB
+{
+    public enum UnitSystem { Imperial = 0, Metric = 1 }
 }
 
 namespace Autodesk.Revit.DB.Events

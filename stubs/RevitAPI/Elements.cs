@@ -86,14 +86,15 @@ namespace Autodesk.Revit.DB
         }
 
         // parameters
-        public ParameterSet Parameters => new ParameterSet(_parameters);
-        public IList<Parameter> GetOrderedParameters() => _parameters.ToList();
-        public Parameter LookupParameter(string name) => _parameters.FirstOrDefault(p => p.Definition.Name == name);
-        public IList<Parameter> GetParameters(string name) => _parameters.Where(p => p.Definition.Name == name).ToList();
+        private List<Parameter> Own { get { EnsureBoundParameters(); return _parameters; } }
+        public ParameterSet Parameters => new ParameterSet(Own);
+        public IList<Parameter> GetOrderedParameters() => Own.ToList();
+        public Parameter LookupParameter(string name) => Own.FirstOrDefault(p => p.Definition.Name == name);
+        public IList<Parameter> GetParameters(string name) => Own.Where(p => p.Definition.Name == name).ToList();
         public Parameter get_Parameter(BuiltInParameter parameterId) =>
-            _parameters.FirstOrDefault(p => p.BuiltIn == parameterId) ?? BuiltInParameterOf(parameterId);
-        public Parameter get_Parameter(Guid guid) => _parameters.FirstOrDefault(p => p.IsShared && p.GUID == guid);
-        public Parameter get_Parameter(Definition definition) => _parameters.FirstOrDefault(p => p.Definition == definition || p.Definition.Name == definition.Name);
+            Own.FirstOrDefault(p => p.BuiltIn == parameterId) ?? BuiltInParameterOf(parameterId);
+        public Parameter get_Parameter(Guid guid) => Own.FirstOrDefault(p => p.IsShared && p.GUID == guid);
+        public Parameter get_Parameter(Definition definition) => Own.FirstOrDefault(p => p.Definition == definition || p.Definition.Name == definition.Name);
         /// <summary>Built-in parameters that read the element's own data; the others are kept as added.</summary>
         protected virtual Parameter BuiltInParameterOf(BuiltInParameter parameterId) => parameterId switch
         {
