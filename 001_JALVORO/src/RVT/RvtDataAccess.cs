@@ -8,9 +8,9 @@ using System.Linq;
 using RENTERIX.PL.ViewModels;
 using TCADCATCOM.DL.Models;
 using TCADCATCOM.DL.Models.CalcSettings;
-using TCADCATCOM.ExtensibleStorageApi;
 using TCADCATCOM.SL;
 using TCADCATCOM.Utils;
+using Parameter = Autodesk.Revit.DB.Parameter;
 
 namespace RENTERIX.RVT
 {

@@ -7,12 +7,10 @@ using System;
 using Microsoft.Extensions.DependencyInjection;
 using System.Windows.Media.Media3D;
 using TCADCATCOM.SL;
-using Autodesk.Revit.DB.Structure.StructuralSections;
 using Autodesk.Revit.DB;
 using System.Diagnostics;  //Stopwatch
 using Document = Autodesk.Revit.DB.Document;
 using System.IO.Packaging;
-using Autodesk.Revit.DB.Structure;
 #endregion
 
 

@@ -13,7 +13,6 @@ using System.Text.Json;
 using TCADCATCOM.DL.Models.CalcSettings;
 using TCADCATCOM.SL;
 using TCADCATCOM.Utils;
-using Autodesk.Revit.DB.Structure;
 
 
 

@@ -13,7 +13,6 @@ using System.Windows.Controls.Primitives;
 using System.Xml.Serialization;
 
 using TCADCATCOM.SL;
-using TCADCATCOM.DL.Extensions;
 using TCADCATCOM.DL.Models;
 using TCADCATCOM.DL.Models.CalcSettings;
 using TCADCATCOM.Utils;

@@ -39,7 +39,7 @@ namespace RENTERIX.RVT
         public void PingCommand(UIApplication uiapp, RvtRequestHandler handler)
         {
             var msg = (string)handler.ActiveDataObjectArgs[0];
-            TaskDialog.Show("TElvaDex", msg);
+            new TaskDialog("TElvaDex") { MainContent = msg }.Show();
             handler.ReqestResult = new List<object> { msg };
         }
 

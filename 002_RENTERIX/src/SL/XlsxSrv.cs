@@ -649,10 +649,10 @@ namespace RENTERIX.SL
                     inputTable.Columns.Cast<DataColumn>().Reverse().Select(x => new DataColumn(x.ColumnName)).ToArray()
                     );
 
-                for (int j = 0; j < inputTable.Rows.Cast<DataRow>().Select(x => x.ItemArray.Reverse()).Count(); j++)
+                for (int j = 0; j < inputTable.Rows.Cast<DataRow>().Select(x => Enumerable.Reverse(x.ItemArray)).Count(); j++)
                 {
                     outputTable.Rows.Add();
-                    var rowForReverse = inputTable.Rows.Cast<DataRow>().Select(x => x.ItemArray.Reverse()).ElementAt(j);
+                    var rowForReverse = inputTable.Rows.Cast<DataRow>().Select(x => Enumerable.Reverse(x.ItemArray)).ElementAt(j);
                     for (int k = 0; k < rowForReverse.Count(); k++)
                     {
                         outputTable.Rows[j][k] = rowForReverse.ElementAt(k);

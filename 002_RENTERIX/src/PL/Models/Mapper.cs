@@ -11,7 +11,6 @@ using TCADCATCOM.SL;
 using TCADCATCOM.Utils;
 using RENTERIX.PL.ViewModels;
 using RENTERIX.SL;
-using Unit = TCADCATCOM.DL.Models.Unit;
 using Units = TCADCATCOM.DL.Models.Units;
 namespace RENTERIX.PL.Models
 {

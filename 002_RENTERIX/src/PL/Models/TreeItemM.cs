@@ -6,7 +6,6 @@ using TCADCATCOM.PL.Models;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using TCADCATCOM.PL.ViewModels;
 using System;
 
 namespace RENTERIX.PL.Models;

@@ -5,7 +5,6 @@ using Autodesk.Revit.UI.Selection;
 using CommunityToolkit.Mvvm.Input;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using TCADCATCOM.Models;
 using TCADCATCOM.PL.Models;
 using TCADCATCOM.Utils;
 using RENTERIX.DL;

@@ -6,7 +6,6 @@ using System.Windows.Forms.Integration;
 using System.Drawing;
 
 using RENTERIX.PL.ViewModels;
-using TCADCATCOM.PL.Views;
 
 using Forms = System.Windows.Forms;
 using Microsoft.Extensions.DependencyInjection;
