@@ -1,3 +1,4 @@
+using System.Linq;
 using Autodesk.Revit.DB;
 
 namespace TCADCATCOM.Utils
@@ -8,7 +9,7 @@ namespace TCADCATCOM.Utils
         public static bool IsElementVisibleInView(View view, Element element)
         {
             if (view == null || element == null) return false;
-            return !element.IsHidden(view);
+            return new FilteredElementCollector(view.Document, view.Id).Any(e => e.Id == element.Id);
         }
 
         /// <summary>True for Revit's built-in parameters (not shared / project / family ones).</summary>
