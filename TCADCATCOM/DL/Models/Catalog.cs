@@ -102,7 +102,7 @@ namespace TCADCATCOM.DL.Models
         public string Unit { get; set; } = string.Empty;
         public int CatUnitId { get; set; }
         public string ItemCategoryName { get; set; } = string.Empty;
-        public double Quantity { get; set; }
+        public int Quantity { get; set; }
         public double Price { get; set; }
         public bool IsPrice { get; set; }
         public bool IsExpanded { get; set; }
@@ -119,7 +119,7 @@ namespace TCADCATCOM.DL.Models
             Description = Cell(row, conf.Description);
             Unit = Cell(row, conf.Unit);
             ItemCategoryName = Cell(row, conf.ItemCategoryName);
-            Quantity = ToDouble(Cell(row, conf.Quantity));
+            Quantity = (int)Math.Round(ToDouble(Cell(row, conf.Quantity)));
             string price = Cell(row, conf.Price);
             IsPrice = !string.IsNullOrEmpty(price);
             Price = ToDouble(price);

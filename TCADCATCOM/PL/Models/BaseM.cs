@@ -20,5 +20,13 @@ namespace TCADCATCOM.PL.Models
             OnPropertyChanged(propertyName);
             return true;
         }
+
+        /// <summary>A member-wise copy that starts without the original's change listeners.</summary>
+        protected T CloneM<T>() where T : BaseM
+        {
+            var copy = (T)MemberwiseClone();
+            copy.PropertyChanged = null;
+            return copy;
+        }
     }
 }

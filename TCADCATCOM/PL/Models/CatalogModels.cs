@@ -6,7 +6,7 @@ using TCADCATCOM.Utils;
 
 namespace TCADCATCOM.PL.Models
 {
-    public class CatalogInfoM : BaseM
+    public class CatalogInfoM : BaseM, ICloneable
     {
         private string _uid = string.Empty;
         public string Uid { get => _uid; set => SetProperty(ref _uid, value); }
@@ -25,6 +25,13 @@ namespace TCADCATCOM.PL.Models
         private UnitsM _units = new UnitsM();
         public UnitsM Units { get => _units; set => SetProperty(ref _units, value); }
         public CatalogConfiguration CatalogConfiguration { get; set; } = new CatalogConfiguration();
+
+        public object Clone()
+        {
+            var copy = CloneM<CatalogInfoM>();
+            copy._units = (UnitsM)Units?.Clone();
+            return copy;
+        }
     }
 
     public class AppSettingsM : BaseM, ICloneable
@@ -50,20 +57,29 @@ namespace TCADCATCOM.PL.Models
         /// <summary>A copy for the settings dialog, so Cancel leaves these settings untouched.</summary>
         public object Clone()
         {
-            var copy = (AppSettingsM)MemberwiseClone();
+            var copy = CloneM<AppSettingsM>();
             copy.ActiveCatalog = new ActiveCatalog { Uid = ActiveCatalog.Uid };
             return copy;
         }
     }
 
-    public class UnitsM : BaseM
+    public class UnitsM : BaseM, ICloneable
     {
         public string Units_system { get; set; } = string.Empty;
         public ObservableCollection<UnitsCatalogM> UnitsCatalogs { get; set; } = new ObservableCollection<UnitsCatalogM>();
+
+        /// <summary>A copy whose unit rows can be edited without touching these.</summary>
+        public object Clone()
+        {
+            var copy = CloneM<UnitsM>();
+            copy.UnitsCatalogs = new ObservableCollection<UnitsCatalogM>();
+            foreach (var u in UnitsCatalogs) copy.UnitsCatalogs.Add((UnitsCatalogM)u.Clone());
+            return copy;
+        }
     }
 
     /// <summary>A catalog unit with the Revit calculation type / unit chosen for it.</summary>
-    public class UnitsCatalogM : BaseM
+    public class UnitsCatalogM : BaseM, ICloneable
     {
         public int id { get; set; }
         private string _unitValue = string.Empty;
@@ -86,6 +102,12 @@ namespace TCADCATCOM.PL.Models
         public CalculationUnitM CalculationUnit { get => _calculationUnit; set => SetProperty(ref _calculationUnit, value); }
         /// <summary>The calculation units the chosen Revit type offers.</summary>
         public ObservableCollection<CalculationUnitM> Calculation_units => UnitsRvt?.Calculation_units ?? new ObservableCollection<CalculationUnitM>();
+
+        /// <summary>A copy sharing the Revit calculation types (they are the one units catalog).</summary>
+        public object Clone()
+        {
+            return CloneM<UnitsCatalogM>();
+        }
     }
 
     public class UnitsRvtCatalogM : BaseM

@@ -30,7 +30,8 @@ namespace TCADCATCOM.PL.Models
         public double TotalPrice { get; set; }
         public string Description { get; set; } = string.Empty;
         public long InstId { get; set; }
-        public double UnitElvadexValue { get; set; }
+        /// <summary>The catalog unit the quantity is given in.</summary>
+        public string UnitDekelValue { get; set; } = string.Empty;
         public string ItemCategoryName { get; set; } = string.Empty;
         public string Room_name { get; set; } = string.Empty;
         public string Room_number { get; set; } = string.Empty;
