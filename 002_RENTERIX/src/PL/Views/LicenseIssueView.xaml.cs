@@ -23,7 +23,7 @@ namespace RENTERIX.PL.Views
             Image elvadexImg = (Image)FindName("ElvadexImg");
 
             // Loads forgot.png from the Images folder of the RENTERIX assembly.
-            System.Windows.Media.Imaging.BitmapImage imgElvadex = BitmapHelper.GetBitmapImage("forgot.png", fldImgFolder, fldAsmName);
+            System.Windows.Media.Imaging.BitmapImage imgElvadex = BitmapHelper.GetBitmapImage("forgot.png", fldAsmName, fldImgFolder);
 
             elvadexImg.Source = imgElvadex;
         }
