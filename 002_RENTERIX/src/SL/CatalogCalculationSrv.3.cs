@@ -58,7 +58,7 @@ namespace RENTERIX.SL
                         // item's catalog unit, so a rule can reference values from either.
                         var possParams = dataProvider.GetPossibleParams(
                             element.UniqueId, type.UniqueId, catItem.UnitsCatalogM);
-                        var newCollection = Mapper.MapToRuleCalcItems(rule, possParams);
+                        var newCollection = Mapper.MapToRuleCalcItems(rule, possParams, false);
                         dynamic d = new ExpandoObject();
                         // Name and code are left empty here; only price, unit, category and the
                         // computed value come from the catalog item.
@@ -91,7 +91,7 @@ namespace RENTERIX.SL
                         var rule = item.GetCalculationElementColl();
                         var possParams = dataProvider.GetPossibleParams(
                             element.UniqueId, type.UniqueId, catItem.UnitsCatalogM);
-                        var newCollection = Mapper.MapToRuleCalcItems(rule, possParams);
+                        var newCollection = Mapper.MapToRuleCalcItems(rule, possParams, false);
                         d.ItemCatalogName = string.Empty;
                         d.ItemCatalogCode = string.Empty;
                         d.ItemPrice = catItem.Price;
