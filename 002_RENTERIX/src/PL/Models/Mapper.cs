@@ -612,7 +612,7 @@ namespace RENTERIX.PL.Models
                 vm.TotalPrice = (double)obj.TotalPrice;
                 vm.Description = obj.Description;
                 vm.InstId = obj.InstId;
-                vm.UnitElvadexValue = obj.UnitElvadexValue;
+                vm.UnitDekelValue = obj.UnitElvadexValue;
                 vm.ItemCategoryName = obj.ItemCategoryName;
                 vm.Room_name = obj.Room_name;
                 vm.Room_number = obj.Room_number;
