@@ -23,6 +23,7 @@ using TCADCATCOM.SL;
 using TCADCATCOM.DL.Helpers;
 using RoomHelper=TCADCATCOM.Utils.RoomHelper;
 using TCADCATCOM.PL.Models;
+using Mapper = TCADCATCOM.PL.Models.Mapper;
 using Autodesk.Revit.UI;
 using System.Dynamic;
 using TCADCATCOM.GlobalSettings;

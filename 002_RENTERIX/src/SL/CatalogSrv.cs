@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TCADCATCOM.PL.Models;
 using RENTERIX.PL.Models;
+using Mapper = RENTERIX.PL.Models.Mapper;
 
 namespace RENTERIX.SL
 {

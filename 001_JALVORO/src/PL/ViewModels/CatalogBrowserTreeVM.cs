@@ -15,6 +15,7 @@ using System.Windows;
 using System.Windows.Threading;
 using NLog;
 using CatalogEditorView = RENTERIX.PL.Views.CatalogEditorView;
+using Mapper = RENTERIX.PL.Models.Mapper;
 
 namespace RENTERIX.PL.ViewModels
 {
