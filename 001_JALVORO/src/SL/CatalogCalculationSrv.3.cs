@@ -15,19 +15,13 @@ using RENTERIX.PL.Models;
 using RENTERIX.RVT;
 using TCADCATCOM.DL.Models;
 using TCADCATCOM.DL.Models.CalcSettings;
-using TCADCATCOM.Revit.Global;
 using TCADCATCOM.Utils;
 using RENTERIX.PL.ViewModels;
-using TCADCATCOM.Local;
 using TCADCATCOM.SL;
-using TCADCATCOM.DL.Helpers;
-using RoomHelper=TCADCATCOM.Utils.RoomHelper;
 using TCADCATCOM.PL.Models;
 using Mapper = TCADCATCOM.PL.Models.Mapper;
 using Autodesk.Revit.UI;
 using System.Dynamic;
-using TCADCATCOM.GlobalSettings;
-using TCADCATCOM.Utils.Catalog;
 
 namespace RENTERIX.SL;
 

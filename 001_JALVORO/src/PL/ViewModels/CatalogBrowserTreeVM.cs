@@ -9,8 +9,6 @@ using Autodesk.Revit.DB;
 using TCADCATCOM.DL.Models;
 using TCADCATCOM.PL.Models;
 using TCADCATCOM.Utils;
-using Autodesk.Revit.DB.Structure;
-using TCADCATCOM.Extensions;
 using System.Windows;
 using System.Windows.Threading;
 using NLog;
