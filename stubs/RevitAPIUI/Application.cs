@@ -1,6 +1,7 @@
 // Stand-in for Revit's UI API (RevitAPIUI.dll): the UI application, documents, commands and external events.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI.Events;
@@ -88,6 +89,23 @@ namespace Autodesk.Revit.UI
         {
             get => _activeUIDocument;
             set { _activeUIDocument = value; if (value != null) value.Application = this; }
+        }
+
+        public Rectangle MainWindowExtents { get; set; } = new Rectangle(0, 0, 1920, 1080);
+
+        /// <summary>
+        /// The stand-in keeps documents in memory only, so the file must be one the application
+        /// already holds; it becomes the active document and its active view is activated.
+        /// </summary>
+        public UIDocument OpenAndActivateDocument(string fileName)
+        {
+            Document document = Application.Documents.FirstOrDefault(d => d.PathName == fileName)
+                ?? throw new System.IO.FileNotFoundException("No document is held at this path.", fileName);
+            View previous = ActiveUIDocument?.ActiveView;
+            ActiveUIDocument = new UIDocument(document);
+            if (document.ActiveView != null)
+                OnViewActivated(new ViewActivatedEventArgs(document, previous, document.ActiveView));
+            return ActiveUIDocument;
         }
 
         /// <summary>Commands posted to run once the current command ends, in order.</summary>

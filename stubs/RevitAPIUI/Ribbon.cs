@@ -77,25 +77,20 @@ namespace Autodesk.Revit.UI
         public ContextualHelp GetContextualHelp() => _contextualHelp;
     }
 
-    // Named by an alias in the add-in; a base of the buttons.
+    /// <summary>The base of the buttons; named Button as the add-in's alias names it.</summary>
     public abstract partial class Button : RibbonItem
-    {
-        internal Button(RibbonItemData data) : base(data) { }
-    }
-
-    public partial class RibbonButton : Button
     {
         // The images stay on the data, so that a host without WPF can make buttons without loading ImageSource.
         private readonly ButtonData _data;
 
-        internal RibbonButton(ButtonData data) : base(data) { _data = data; }
+        internal Button(ButtonData data) : base(data) { _data = data; }
 
         public ImageSource Image { get => _data.Image; set => _data.Image = value; }
         public ImageSource LargeImage { get => _data.LargeImage; set => _data.LargeImage = value; }
     }
 
     /// <summary>A button the host presses by creating ClassName from AssemblyName.</summary>
-    public partial class PushButton : RibbonButton
+    public partial class PushButton : Button
     {
         internal PushButton(PushButtonData data) : base(data)
         {
@@ -108,7 +103,7 @@ namespace Autodesk.Revit.UI
         public string AvailabilityClassName { get; set; }
     }
 
-    public partial class PulldownButton : RibbonButton
+    public partial class PulldownButton : Button
     {
         private readonly List<PushButton> _items = new List<PushButton>();
 
