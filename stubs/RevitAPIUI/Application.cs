@@ -70,16 +70,32 @@ namespace Autodesk.Revit.UI
         public static RevitCommandId LookupPostableCommandId(PostableCommand command) => new RevitCommandId(command);
     }
 
-    /// <summary>One per session: the last one made is the one external events run on.</summary>
+    /// <summary>
+    /// Every UIApplication over the same Application sees one session (the first one made over it):
+    /// its active document, posted commands and UI events. External events and task dialogs run on
+    /// the last session made.
+    /// </summary>
     public partial class UIApplication
     {
+        private static readonly Dictionary<Application, UIApplication> Sessions = new Dictionary<Application, UIApplication>();
         internal static UIApplication Current { get; private set; }
+        private readonly UIApplication _session;
+        private readonly List<RevitCommandId> _postedCommands = new List<RevitCommandId>();
         private UIDocument _activeUIDocument;
+        private EventHandler<ViewActivatedEventArgs> _viewActivated;
+        private EventHandler<DialogBoxShowingEventArgs> _dialogBoxShowing;
+        private EventHandler<SelectionChangedEventArgs> _selectionChanged;
 
         public UIApplication(Application application)
         {
             Application = application;
-            Current = this;
+            if (application == null || !Sessions.TryGetValue(application, out _session))
+            {
+                _session = this;
+                if (application != null)
+                    Sessions[application] = this;
+            }
+            Current = _session;
         }
 
         public Application Application { get; }
@@ -87,8 +103,8 @@ namespace Autodesk.Revit.UI
         /// <summary>Set by the host to make a document active.</summary>
         public UIDocument ActiveUIDocument
         {
-            get => _activeUIDocument;
-            set { _activeUIDocument = value; if (value != null) value.Application = this; }
+            get => _session._activeUIDocument;
+            set { _session._activeUIDocument = value; if (value != null) value.Application = _session; }
         }
 
         public Rectangle MainWindowExtents { get; set; } = new Rectangle(0, 0, 1920, 1080);
@@ -108,18 +124,34 @@ namespace Autodesk.Revit.UI
             return ActiveUIDocument;
         }
 
+        public DockablePane GetDockablePane(DockablePaneId id) => DockablePane.Get(id);
+
         /// <summary>Commands posted to run once the current command ends, in order.</summary>
-        public List<RevitCommandId> PostedCommands { get; } = new List<RevitCommandId>();
+        public List<RevitCommandId> PostedCommands => _session._postedCommands;
 
         public void PostCommand(RevitCommandId commandId) => PostedCommands.Add(commandId);
 
-        public event EventHandler<ViewActivatedEventArgs> ViewActivated;
-        public event EventHandler<DialogBoxShowingEventArgs> DialogBoxShowing;
-        public event EventHandler<SelectionChangedEventArgs> SelectionChanged;
+        public event EventHandler<ViewActivatedEventArgs> ViewActivated
+        {
+            add => _session._viewActivated += value;
+            remove => _session._viewActivated -= value;
+        }
 
-        internal void OnViewActivated(ViewActivatedEventArgs e) => ViewActivated?.Invoke(this, e);
-        internal void OnDialogBoxShowing(DialogBoxShowingEventArgs e) => DialogBoxShowing?.Invoke(this, e);
-        internal void OnSelectionChanged(SelectionChangedEventArgs e) => SelectionChanged?.Invoke(this, e);
+        public event EventHandler<DialogBoxShowingEventArgs> DialogBoxShowing
+        {
+            add => _session._dialogBoxShowing += value;
+            remove => _session._dialogBoxShowing -= value;
+        }
+
+        public event EventHandler<SelectionChangedEventArgs> SelectionChanged
+        {
+            add => _session._selectionChanged += value;
+            remove => _session._selectionChanged -= value;
+        }
+
+        internal void OnViewActivated(ViewActivatedEventArgs e) => _session._viewActivated?.Invoke(_session, e);
+        internal void OnDialogBoxShowing(DialogBoxShowingEventArgs e) => _session._dialogBoxShowing?.Invoke(_session, e);
+        internal void OnSelectionChanged(SelectionChangedEventArgs e) => _session._selectionChanged?.Invoke(_session, e);
     }
 
     public partial class UIDocument

@@ -80,9 +80,7 @@ namespace Autodesk.Revit.UI
             DockablePane.Registered[id.Guid] = new DockablePane(id, data.VisibleByDefault);
         }
 
-        public DockablePane GetDockablePane(DockablePaneId id)
-            => DockablePane.Registered.TryGetValue(id.Guid, out DockablePane pane) ? pane
-               : throw new InvalidOperationException($"The pane {id.Guid} is not registered.");
+        public DockablePane GetDockablePane(DockablePaneId id) => DockablePane.Get(id);
 
         private static RibbonTab FindTab(string tabName) => ComponentManager.Ribbon.Tabs.Find(t => t.Id == tabName);
     }

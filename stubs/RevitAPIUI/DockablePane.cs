@@ -55,6 +55,10 @@ namespace Autodesk.Revit.UI
 
         public static bool PaneIsRegistered(DockablePaneId id) => Registered.ContainsKey(id.Guid);
 
+        internal static DockablePane Get(DockablePaneId id)
+            => Registered.TryGetValue(id.Guid, out DockablePane pane) ? pane
+               : throw new Autodesk.Revit.Exceptions.InvalidOperationException($"The pane {id.Guid} is not registered.");
+
         public bool IsShown() => _shown;
         public void Show() => _shown = true;
         public void Hide() => _shown = false;
