@@ -117,15 +117,12 @@ namespace RENTERIX.RVT
         private static extern void mouse_event(uint dwFlags, uint dx, uint dy, uint dwData, UIntPtr dwExtraInfo);
 
         /// <summary>
-        /// Clicks the middle of the active view's window, so that Revit takes the focus back from
-        /// the panel.
+        /// Clicks the middle of Revit's main window, where the active view is, so that Revit takes
+        /// the focus back from the panel.
         /// </summary>
         public void MoveMouseToActiveViewAndLeftClick()
         {
-            UIDocument uiDoc = RvtUIApp.ActiveUIDocument;
-            var uiView = uiDoc.GetOpenUIViews().FirstOrDefault(v => v.ViewId == uiDoc.ActiveView.Id);
-            if (uiView == null) return;
-            Rectangle rect = uiView.GetWindowRectangle();
+            Rectangle rect = RvtUIApp.MainWindowExtents;
             SetCursorPos((rect.Left + rect.Right) / 2, (rect.Top + rect.Bottom) / 2);
             mouse_event(0x0002, 0, 0, 0, UIntPtr.Zero);
             mouse_event(0x0004, 0, 0, 0, UIntPtr.Zero);
