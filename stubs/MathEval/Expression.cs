@@ -25,7 +25,9 @@ namespace MathEval
         /// <summary>Evaluates the formula; throws when it is empty or malformed.</summary>
         public T Eval<T>()
         {
-            var expr = new NCalc.Expression(_formula, NCalc.ExpressionOptions.DecimalAsDefault);
+            // MathEval writes powers as a ^ b; NCalc reads ^ as xor and a ** b as the power.
+            var expr = new NCalc.Expression(_formula.Replace("^", "**"),
+                NCalc.ExpressionOptions.DecimalAsDefault | NCalc.ExpressionOptions.IgnoreCaseAtBuiltInFunctions);
             object res = expr.Evaluate();
             if (res is null) throw new InvalidOperationException($"Expression '{_formula}' has no value");
             if (_scale >= 0 && res is decimal dec) res = Math.Round(dec, Math.Min(_scale, 28), MidpointRounding.AwayFromZero);
