@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
@@ -6,16 +5,9 @@ using Autodesk.Revit.UI;
 
 namespace TCADCATCOM.Utils
 {
-    public static class Extensions
+    public static class RoomHelper
     {
-        /// <summary>Search match: the text contains the criteria, ignoring case (empty criteria matches all).</summary>
-        public static bool CompareStr(this string criteria, string text)
-        {
-            if (string.IsNullOrEmpty(criteria)) return true;
-            return text != null && text.IndexOf(criteria, StringComparison.OrdinalIgnoreCase) >= 0;
-        }
-
-        /// <summary>The room of the element's phase that holds the centre of its bounding box, or null.</summary>
+        /// <summary>The room that holds the centre of the element's bounding box, or null.</summary>
         public static Room TryGetRoomByBoundingBox(this UIDocument uiDoc, Element element)
         {
             var doc = uiDoc.Document;
