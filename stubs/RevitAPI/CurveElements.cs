@@ -26,6 +26,7 @@ namespace Autodesk.Revit.DB
         }
         /// <summary>For area boundary lines: the area scheme they bound.</summary>
         internal ElementId AreaSchemeId { get; set; } = ElementId.InvalidElementId;
+        internal override void AfterCopy(Element source, Transform transform, Func<ElementId, ElementId> map) => AreaSchemeId = map(AreaSchemeId);
         public Curve GeometryCurve => ((LocationCurve)Location).Curve;
         public SketchPlane SketchPlane { get; set; }
         public ElementId LineStyleId { get; set; } = ElementId.InvalidElementId;
@@ -69,6 +70,13 @@ namespace Autodesk.Revit.Creation
             c.AreaSchemeId = areaView.AreaSchemeId;
             c.LevelId = areaView.GenLevel?.Id ?? ElementId.InvalidElementId;
             c.SketchPlane = sketchPlane;
+            // a boundary line lying over another of the same scheme and level is a failure, as in Revit
+            foreach (var other in Owner.AllElements().OfType<CurveElement>().Where(o => o != c && o.AreaSchemeId == c.AreaSchemeId && o.LevelId == c.LevelId))
+            {
+                var r = geometryCurve.Intersect(other.GeometryCurve);
+                if (r == SetComparisonResult.Equal || r == SetComparisonResult.Subset || r == SetComparisonResult.Superset)
+                    Owner.PostFailure(BuiltInFailures.OverlapFailures.AreaBoundaryLinesOverlap, FailureSeverity.Warning, "Area boundary lines overlap.", c.Id, other.Id);
+            }
             return c;
         }
 

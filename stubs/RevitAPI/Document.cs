@@ -19,6 +19,7 @@ namespace Autodesk.Revit.DB
             Title = title;
             PathName = pathName;
             Create = new Autodesk.Revit.Creation.Document(this);
+            Settings = new Settings(this);
             ProjectInformation = new ProjectInfo(this);
             application?.AddDocument(this);
         }
@@ -33,7 +34,7 @@ namespace Autodesk.Revit.DB
         public bool IsModifiable => _openTransaction != null;
         public Autodesk.Revit.Creation.Document Create { get; }
         public ProjectInfo ProjectInformation { get; }
-        public Settings Settings { get; } = new Settings();
+        public Settings Settings { get; private set; }
         public View ActiveView { get; set; }
 
         // element store
@@ -102,7 +103,8 @@ namespace Autodesk.Revit.DB
 
     public partial class Settings
     {
-        public Categories Categories { get; } = new Categories();
+        internal Settings(Document doc) { Categories = new Categories(doc); }
+        public Categories Categories { get; }
     }
 
     public partial class ProjectInfo : Element

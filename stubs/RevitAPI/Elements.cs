@@ -29,8 +29,8 @@ namespace Autodesk.Revit.DB
 
     public partial class Element : IDisposable
     {
-        private readonly Dictionary<Guid, Entity> _entities = new();
-        internal readonly List<Parameter> _parameters = new();
+        private Dictionary<Guid, Entity> _entities = new();
+        internal List<Parameter> _parameters = new();
         private string _name = "";
 
         /// <summary>Creates the element inside the document (its id is handed out there).</summary>
@@ -41,9 +41,9 @@ namespace Autodesk.Revit.DB
             document?.AddElement(this);
         }
 
-        public Document Document { get; }
+        public Document Document { get; private set; }
         public ElementId Id { get; internal set; } = ElementId.InvalidElementId;
-        public string UniqueId { get; }
+        public string UniqueId { get; private set; }
         public bool IsValidObject => Document != null && Document.Contains(this);
         public virtual string Name
         {
@@ -87,6 +87,9 @@ namespace Autodesk.Revit.DB
 
         // parameters
         private List<Parameter> Own { get { EnsureBoundParameters(); return _parameters; } }
+        /// <summary>The built-in parameters the element shows in its parameter lists.</summary>
+        internal virtual IEnumerable<BuiltInParameter> OwnBuiltIns => Enumerable.Empty<BuiltInParameter>();
+        public ParameterMap ParametersMap => new ParameterMap(Own.Concat(OwnBuiltIns.Select(get_Parameter).Where(p => p != null)));
         public ParameterSet Parameters => new ParameterSet(Own);
         public IList<Parameter> GetOrderedParameters() => Own.ToList();
         public Parameter LookupParameter(string name) => Own.FirstOrDefault(p => p.Definition.Name == name);
@@ -132,6 +135,29 @@ namespace Autodesk.Revit.DB
         public ICollection<ElementId> GetDependentElements(ElementFilter filter) =>
             Document.AllElements().Where(e => e.DependsOn(this) && (filter == null || filter.PassesElement(e))).Select(e => e.Id).ToList();
         internal virtual bool DependsOn(Element other) => other.Id == TypeId || other.Id == OwnerViewId;
+
+        /// <summary>A copy of this element in the target document, moved by the transform (ids it refers to are mapped where given).</summary>
+        internal Element CopyInto(Document target, Transform transform, IDictionary<ElementId, ElementId> idMap)
+        {
+            var copy = (Element)MemberwiseClone();
+            copy.Document = target;
+            copy.UniqueId = Guid.NewGuid().ToString();
+            copy._entities = _entities.ToDictionary(kv => kv.Key, kv => kv.Value.Copy());
+            copy._parameters = _parameters.Select(p => p.CopyFor(copy)).Where(p => p != null).ToList();
+            copy.Location = Location switch
+            {
+                LocationPoint lp => new LocationPoint(transform.OfPoint(lp.Point), lp.Rotation),
+                LocationCurve lc => new LocationCurve(lc.Curve.CreateTransformed(transform)),
+                _ => Location
+            };
+            ElementId Map(ElementId id) => id != null && idMap != null && idMap.TryGetValue(id, out var n) ? n : id;
+            copy.TypeId = Map(TypeId); copy.LevelId = Map(LevelId); copy.OwnerViewId = Map(OwnerViewId); copy.GroupId = Map(GroupId);
+            copy.AfterCopy(this, transform, Map);
+            target.AddElement(copy);
+            return copy;
+        }
+        /// <summary>Lets a subclass copy its own data and map the ids it holds.</summary>
+        internal virtual void AfterCopy(Element source, Transform transform, Func<ElementId, ElementId> map) { }
 
         internal void Touch() => Document?.MarkModified(this);
         public void Dispose() { }
@@ -195,7 +221,7 @@ namespace Autodesk.Revit.DB
 
     public partial class Categories : CategoryNameMap
     {
-        public Category get_Item(BuiltInCategory bic) => Category.Of(bic);
+        public Category get_Item(BuiltInCategory bic) { var c = Category.Of(bic); c.OwnerDocument ??= _doc; return c; }
     }
 
     public abstract partial class Location { }

@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
@@ -23,6 +24,7 @@ namespace Autodesk.Revit.DB
         public BuiltInParameter BuiltInParameter { get; }
         public ElementId Id => BuiltInParameter != BuiltInParameter.INVALID ? new ElementId(BuiltInParameter) : ElementId.InvalidElementId;
         public bool VariesAcrossGroups { get; set; }
+        public void SetAllowVaryBetweenGroups(Document document, bool allowVaryBetweenGroups) => VariesAcrossGroups = allowVaryBetweenGroups;
     }
 
     public partial class Parameter
@@ -52,6 +54,8 @@ namespace Autodesk.Revit.DB
         public bool HasValue => Value != null;
         private object Value => _get != null ? _get() : _value;
 
+        internal Parameter CopyFor(Element owner) =>
+            _get != null ? null : new Parameter(owner, Definition, StorageType) { _value = _value, IsReadOnly = IsReadOnly };
         internal void SetValue(object v)
         {
             if (_set != null) _set(v); else _value = v;
@@ -85,6 +89,8 @@ namespace Autodesk.Revit.DB
         public string AsString() => StorageType == StorageType.String ? (string)Value : null;
         public double AsDouble() => Value switch { double d => d, int i => i, _ => 0 };
         public int AsInteger() => Value switch { int i => i, double d => (int)d, _ => 0 };
+        public ElementId GetAssociatedGlobalParameter() => ElementId.InvalidElementId;
+        public ForgeTypeId GetUnitTypeId() => DisplayUnit();
         public ElementId AsElementId() => Value as ElementId ?? ElementId.InvalidElementId;
         /// <summary>The value as shown to the user: doubles in the display unit of their spec (metric), ids by element name.</summary>
         public string AsValueString()
@@ -112,6 +118,21 @@ namespace Autodesk.Revit.DB
             if (spec == SpecTypeId.Area) return UnitTypeId.SquareMeters;
             return UnitTypeId.General;
         }
+    }
+
+    /// <summary>The element's parameters by definition name.</summary>
+    public partial class ParameterMap : IEnumerable<Parameter>
+    {
+        private readonly List<Parameter> _items;
+        internal ParameterMap(IEnumerable<Parameter> items) { _items = items.ToList(); }
+        public int Size => _items.Count;
+        public bool IsEmpty => _items.Count == 0;
+        public bool Contains(string key) => _items.Any(p => p.Definition.Name == key);
+        public Parameter get_Item(string key) => _items.FirstOrDefault(p => p.Definition.Name == key);
+        [System.Runtime.CompilerServices.IndexerName("Entry")]
+        public Parameter this[string key] => get_Item(key);
+        public IEnumerator<Parameter> GetEnumerator() => _items.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => _items.GetEnumerator();
     }
 
     public partial class ParameterSet : IEnumerable<Parameter>

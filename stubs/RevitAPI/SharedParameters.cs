@@ -136,7 +136,9 @@ namespace Autodesk.Revit.DB
         public bool Insert(Definition key, Binding item, ForgeTypeId parameterGroup)
         {
             if (Contains(key)) return false;
-            _items.Add((key, item, parameterGroup)); return true;
+            _items.Add((key, item, parameterGroup));
+            EnsureParameterElement(key);
+            return true;
         }
         public bool ReInsert(Definition key, Binding item) => ReInsert(key, item, GroupTypeId.Data);
         public bool ReInsert(Definition key, Binding item, ForgeTypeId parameterGroup)
@@ -172,7 +174,8 @@ namespace Autodesk.Revit.DB
 
     public partial class Document
     {
-        public BindingMap ParameterBindings { get; } = new BindingMap();
+        private BindingMap _bindings;
+        public BindingMap ParameterBindings => _bindings ??= new BindingMap { Owner = this };
     }
 
     public partial class Element

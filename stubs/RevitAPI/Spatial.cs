@@ -70,6 +70,7 @@ namespace Autodesk.Revit.DB
             _ => base.BuiltInParameterOf(parameterId)
         };
         internal override bool DependsOn(Element other) => base.DependsOn(other) || other.Id == AreaSchemeId || other.Id == LevelId;
+        internal override void AfterCopy(Element source, Transform transform, Func<ElementId, ElementId> map) => AreaSchemeId = map(AreaSchemeId);
     }
 
     public partial class AreaTagType : ElementType
@@ -90,11 +91,20 @@ namespace Autodesk.Revit.DB
             set => TypeId = value?.Id ?? ElementId.InvalidElementId;
         }
         internal override bool DependsOn(Element other) => base.DependsOn(other) || other.Id == AreaId;
+        internal override void AfterCopy(Element source, Transform transform, Func<ElementId, ElementId> map)
+        {
+            AreaId = map(AreaId); TagHeadPosition = transform.OfPoint(((AreaTag)source).TagHeadPosition);
+        }
     }
 
     public partial class ColorFillScheme : Element
     {
-        private readonly List<ColorFillSchemeEntry> _entries = new();
+        private List<ColorFillSchemeEntry> _entries = new();
+        internal override void AfterCopy(Element source, Transform transform, Func<ElementId, ElementId> map)
+        {
+            _entries = ((ColorFillScheme)source)._entries.Select(e => e.Copy()).ToList();
+            AreaSchemeId = map(AreaSchemeId); CategoryId = map(CategoryId);
+        }
         public ColorFillScheme(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_ColorFillSchema); }
         public ElementId CategoryId { get; set; } = ElementId.InvalidElementId;
         public ElementId AreaSchemeId { get; set; } = ElementId.InvalidElementId;

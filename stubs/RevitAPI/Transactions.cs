@@ -30,6 +30,7 @@ namespace Autodesk.Revit.DB
         public TransactionStatus Commit()
         {
             if (_status != TransactionStatus.Started) throw new Autodesk.Revit.Exceptions.InvalidOperationException("The transaction has not been started.");
+            if (!ProcessFailures()) return RollBack();
             _doc._openTransaction = null;
             _status = TransactionStatus.Committed;
             if (TransactionGroup.Open(_doc) == null) _doc.FlushChanges(new List<string> { Name });
@@ -39,6 +40,7 @@ namespace Autodesk.Revit.DB
         {
             if (_status != TransactionStatus.Started) throw new Autodesk.Revit.Exceptions.InvalidOperationException("The transaction has not been started.");
             _doc._openTransaction = null;
+            _doc._failures.Clear();
             return _status = TransactionStatus.RolledBack;
         }
         public void Dispose()

@@ -95,6 +95,14 @@ namespace Autodesk.Revit.DB
         public ForgeTypeId UnitTypeId { get; set; }
         public double Accuracy { get; set; } = 0.01;
         public ForgeTypeId GetUnitTypeId() => UnitTypeId;
+        /// <summary>The unit's symbol (autodesk.unit.symbol:...), empty for general units.</summary>
+        public ForgeTypeId GetSymbolTypeId()
+        {
+            var id = UnitTypeId.TypeId;
+            var name = id.Substring(id.IndexOf(':') + 1).Split('-')[0];
+            var sym = name switch { "millimeters" => "mm", "centimeters" => "cm", "meters" => "m", "feet" => "ft", "squareMeters" => "mSup2", "squareFeet" => "ftSup2", _ => "" };
+            return new ForgeTypeId(sym.Length == 0 ? "" : "autodesk.unit.symbol:" + sym + "-1.0.1");
+        }
         public void SetUnitTypeId(ForgeTypeId unitTypeId) => UnitTypeId = unitTypeId;
     }
 

@@ -30,6 +30,81 @@ namespace Autodesk.Revit.DB
         public BoundingBoxUV Outline { get; set; } = new BoundingBoxUV();
         public bool CanBePrinted => !IsTemplate;
         internal override bool DependsOn(Element other) => base.DependsOn(other) || (GenLevel != null && other.Id == GenLevel.Id);
+        internal override void AfterCopy(Element source, Transform transform, Func<ElementId, ElementId> map)
+        {
+            var s = (View)source;
+            _nonControlled = s._nonControlled.ToList(); _hidden = null;
+            if (GenLevel != null && Document.GetElement(map(GenLevel.Id)) is Level l) GenLevel = l;
+            ViewTemplateId = map(ViewTemplateId);
+        }
+        public SketchPlane SketchPlane { get; set; }
+        private List<ElementId> _nonControlled = new();
+        public ICollection<ElementId> GetNonControlledTemplateParameterIds() => _nonControlled.ToList();
+        public void SetNonControlledTemplateParameterIds(ICollection<ElementId> ids) { _nonControlled = ids.ToList(); Touch(); }
+        // temporary hide/isolate: the set of elements still shown, or null when not active
+        private HashSet<ElementId> _hidden;
+        public bool IsTemporaryHideIsolateActive() => _hidden != null;
+        public void IsolateElementsTemporary(ICollection<ElementId> elementIds) => _hidden = new HashSet<ElementId>(elementIds);
+        public void DisableTemporaryViewMode(TemporaryViewMode mode) => _hidden = null;
+        public bool IsElementVisibleInTemporaryViewMode(TemporaryViewMode mode, ElementId elementId) => _hidden == null || _hidden.Contains(elementId);
+        public ViewCropRegionShapeManager GetCropRegionShapeManager() => new ViewCropRegionShapeManager(this);
+        protected override Parameter BuiltInParameterOf(BuiltInParameter parameterId) => parameterId switch
+        {
+            BuiltInParameter.VIS_GRAPHICS_EXT_REFS => Parameter.Live(this, parameterId, StorageType.None, () => null, null),
+            _ => base.BuiltInParameterOf(parameterId)
+        };
+        internal override IEnumerable<BuiltInParameter> OwnBuiltIns => base.OwnBuiltIns.Append(BuiltInParameter.VIS_GRAPHICS_EXT_REFS);
+    }
+
+    public enum TemporaryViewMode { TemporaryHideIsolate = 1, RevealHiddenElements = 2 }
+    public enum DisplayStyle { Undefined = -1, Wireframe = 1, HLR = 2, Shading = 3, ShadingWithEdges = 4, Rendering = 5, Realistic = 6, FlatColors = 7 }
+    public enum PlanViewPlane { TopClipPlane = 0, CutPlane = 1, BottomClipPlane = 2, UnderlayBottom = 3, ViewDepthPlane = 4 }
+
+    public partial class PlanViewRange
+    {
+        private readonly Dictionary<PlanViewPlane, double> _offsets = new()
+        {
+            [PlanViewPlane.TopClipPlane] = 7.5, [PlanViewPlane.CutPlane] = 4, [PlanViewPlane.BottomClipPlane] = 0, [PlanViewPlane.ViewDepthPlane] = 0,
+        };
+        public double GetOffset(PlanViewPlane plane) => _offsets.TryGetValue(plane, out var d) ? d : 0;
+        public void SetOffset(PlanViewPlane plane, double offset) => _offsets[plane] = offset;
+    }
+
+    /// <summary>The crop shape of a view: its crop box outline as one loop.</summary>
+    public partial class ViewCropRegionShapeManager
+    {
+        private readonly View _view;
+        internal ViewCropRegionShapeManager(View view) { _view = view; }
+        public bool CanHaveShape => true;
+        public bool ShapeSet => _view.CropShape != null;
+        public IList<CurveLoop> GetCropShape()
+        {
+            if (_view.CropShape != null) return new List<CurveLoop> { CurveLoop.CreateViaCopy(_view.CropShape) };
+            var b = _view.CropBox;
+            var t = b.Transform;
+            var p = new[] { new XYZ(b.Min.X, b.Min.Y, b.Min.Z), new XYZ(b.Max.X, b.Min.Y, b.Min.Z), new XYZ(b.Max.X, b.Max.Y, b.Min.Z), new XYZ(b.Min.X, b.Max.Y, b.Min.Z) }.Select(t.OfPoint).ToList();
+            if (p[0].DistanceTo(p[2]) < 1e-9) return new List<CurveLoop>();
+            var loop = new CurveLoop();
+            for (int i = 0; i < 4; i++) loop.Append(Line.CreateBound(p[i], p[(i + 1) % 4]));
+            return new List<CurveLoop> { loop };
+        }
+        public void SetCropShape(CurveLoop boundary) { _view.CropShape = CurveLoop.CreateViaCopy(boundary); _view.CropBoxActive = true; }
+        public void RemoveCropRegionShape() => _view.CropShape = null;
+    }
+
+    public partial class View
+    {
+        internal CurveLoop CropShape { get; set; }
+    }
+
+    public partial class ViewSet : System.Collections.IEnumerable
+    {
+        private readonly List<View> _items = new();
+        public int Size => _items.Count;
+        public bool IsEmpty => _items.Count == 0;
+        public bool Insert(View view) { if (_items.Contains(view)) return false; _items.Add(view); return true; }
+        public bool Contains(View view) => _items.Contains(view);
+        public System.Collections.IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 
     public partial class ViewPlan : View
@@ -44,6 +119,19 @@ namespace Autodesk.Revit.DB
             return new ViewPlan(document) { ViewType = ViewType.AreaPlan, AreaSchemeId = areaSchemeId, GenLevel = level, LevelId = levelId, Name = level?.Name ?? "" };
         }
         internal override bool DependsOn(Element other) => base.DependsOn(other) || other.Id == AreaSchemeId;
+        internal override void AfterCopy(Element source, Transform transform, Func<ElementId, ElementId> map)
+        {
+            base.AfterCopy(source, transform, map);
+            AreaSchemeId = map(AreaSchemeId);
+            _colorFillSchemes = new Dictionary<ElementId, ElementId>(((ViewPlan)source)._colorFillSchemes.ToDictionary(kv => kv.Key, kv => map(kv.Value)));
+        }
+        internal Dictionary<ElementId, ElementId> _colorFillSchemes = new();
+        public ElementId GetColorFillSchemeId(ElementId categoryId) => _colorFillSchemes.TryGetValue(categoryId, out var id) ? id : ElementId.InvalidElementId;
+        public void SetColorFillSchemeId(ElementId categoryId, ElementId schemeId) { _colorFillSchemes[categoryId] = schemeId; Touch(); }
+        public DisplayStyle DisplayStyle { get; set; } = DisplayStyle.Wireframe;
+        public PlanViewRange GetViewRange() => _viewRange;
+        public void SetViewRange(PlanViewRange range) => _viewRange = range;
+        private PlanViewRange _viewRange = new PlanViewRange();
     }
 
     public partial class ViewSheet : View
@@ -97,6 +185,7 @@ namespace Autodesk.Revit.DB
             return new Outline(new XYZ(_center.X - w / 2, _center.Y - h / 2, 0), new XYZ(_center.X + w / 2, _center.Y + h / 2, 0));
         }
         internal override bool DependsOn(Element other) => other.Id == SheetId || other.Id == ViewId;
+        internal override void AfterCopy(Element source, Transform transform, Func<ElementId, ElementId> map) { SheetId = map(SheetId); ViewId = map(ViewId); }
     }
 
     public enum ViewportRotation { None = 0, Clockwise = 1, Counterclockwise = 2 }
