@@ -20,6 +20,13 @@ namespace Autodesk.Revit.DB
             _items = document.AllElements().Where(e => e.OwnerViewId == viewId
                 || (e.OwnerViewId == ElementId.InvalidElementId && e is not ElementType && e is not View && view != null && view.Shows(e))).ToList();
         }
+        /// <summary>The model elements of a linked document shown in a host view.</summary>
+        public FilteredElementCollector(Document hostDocument, ElementId viewId, ElementId linkId)
+        {
+            var link = hostDocument.GetElement(linkId) as RevitLinkInstance;
+            _items = link?.GetLinkDocument()?.AllElements().Where(e => e.OwnerViewId == ElementId.InvalidElementId && e is not View).ToList()
+                     ?? new List<Element>();
+        }
         public FilteredElementCollector(Document document, ICollection<ElementId> elementIds)
         {
             _items = elementIds.Select(document.GetElement).Where(e => e != null).ToList();
