@@ -90,7 +90,6 @@ namespace Autodesk.Revit.DB
         public double AsDouble() => Value switch { double d => d, int i => i, _ => 0 };
         public int AsInteger() => Value switch { int i => i, double d => (int)d, _ => 0 };
         public ElementId GetAssociatedGlobalParameter() => ElementId.InvalidElementId;
-        public ForgeTypeId GetUnitTypeId() => DisplayUnit();
         public ElementId AsElementId() => Value as ElementId ?? ElementId.InvalidElementId;
         /// <summary>The value as shown to the user: doubles in the display unit of their spec (metric), ids by element name.</summary>
         public string AsValueString()
@@ -111,7 +110,7 @@ namespace Autodesk.Revit.DB
                 default: return null;
             }
         }
-        private ForgeTypeId DisplayUnit()
+        internal ForgeTypeId DisplayUnit()
         {
             var spec = Definition.GetDataType();
             if (spec == SpecTypeId.Length) return UnitTypeId.Millimeters;

@@ -44,11 +44,21 @@ namespace Autodesk.Revit.DB
         /// <summary>Copies view-specific elements from one view to another.</summary>
         public static ICollection<ElementId> CopyElements(View sourceView, ICollection<ElementId> elementsToCopy, View destinationView, Transform additionalTransform, CopyPasteOptions options)
         {
-            var ids = CopyElements(sourceView.Document, elementsToCopy, destinationView.Document, additionalTransform ?? Transform.Identity, options);
+            // onto another plan: the copies move to its level (and, for area plans, its area scheme)
+            var level = (destinationView as ViewPlan)?.GenLevel;
+            var fromLevel = (sourceView as ViewPlan)?.GenLevel;
+            var t = additionalTransform ?? Transform.Identity;
+            if (level != null && fromLevel != null) t = Transform.CreateTranslation(new XYZ(0, 0, level.Elevation - fromLevel.Elevation)).Multiply(t);
+            var ids = CopyElements(sourceView.Document, elementsToCopy, destinationView.Document, t, options);
+            var scheme = (destinationView as ViewPlan)?.AreaSchemeId ?? ElementId.InvalidElementId;
             foreach (var id in ids)
             {
                 var e = destinationView.Document.GetElement(id);
                 if (e.OwnerViewId == sourceView.Id) e.OwnerViewId = destinationView.Id;
+                if (level != null && e.LevelId != ElementId.InvalidElementId) e.LevelId = level.Id;
+                if (scheme == ElementId.InvalidElementId) continue;
+                if (e is Area a) a.AreaSchemeId = scheme;
+                if (e is CurveElement c && c.AreaSchemeId != ElementId.InvalidElementId) c.AreaSchemeId = scheme;
             }
             return ids;
         }
