@@ -89,11 +89,12 @@ namespace Autodesk.Revit.DB
         private List<Parameter> Own { get { EnsureBoundParameters(); return _parameters; } }
         /// <summary>The built-in parameters the element shows in its parameter lists.</summary>
         internal virtual IEnumerable<BuiltInParameter> OwnBuiltIns => Enumerable.Empty<BuiltInParameter>();
-        public ParameterMap ParametersMap => new ParameterMap(Own.Concat(OwnBuiltIns.Select(get_Parameter).Where(p => p != null)));
-        public ParameterSet Parameters => new ParameterSet(Own);
-        public IList<Parameter> GetOrderedParameters() => Own.ToList();
-        public Parameter LookupParameter(string name) => Own.FirstOrDefault(p => p.Definition.Name == name);
-        public IList<Parameter> GetParameters(string name) => Own.Where(p => p.Definition.Name == name).ToList();
+        private List<Parameter> All => Own.Concat(OwnBuiltIns.Select(BuiltInParameterOf).Where(p => p != null)).ToList();
+        public ParameterMap ParametersMap => new ParameterMap(All);
+        public ParameterSet Parameters => new ParameterSet(All);
+        public IList<Parameter> GetOrderedParameters() => All;
+        public Parameter LookupParameter(string name) => All.FirstOrDefault(p => p.Definition.Name == name);
+        public IList<Parameter> GetParameters(string name) => All.Where(p => p.Definition.Name == name).ToList();
         public Parameter get_Parameter(BuiltInParameter parameterId) =>
             Own.FirstOrDefault(p => p.BuiltIn == parameterId) ?? BuiltInParameterOf(parameterId);
         public Parameter get_Parameter(Guid guid) => Own.FirstOrDefault(p => p.IsShared && p.GUID == guid);

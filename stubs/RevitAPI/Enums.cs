@@ -9,6 +9,10 @@ namespace Autodesk.Revit.DB
         ELEM_TYPE_PARAM = -1002052,
         VIS_GRAPHICS_EXT_REFS = -1005122,
         WALL_ATTR_WIDTH_PARAM = -1001000,
+        ROOM_NAME = -1001008,
+        ROOM_NUMBER = -1001009,
+        ROOM_AREA = -1001011,
+        ROOM_PERIMETER = -1001012,
     }
 
     public enum BuiltInCategory

@@ -37,11 +37,11 @@ namespace Autodesk.Revit.DB
         {
             Element = element; Definition = definition; StorageType = storageType;
         }
-        private Parameter(Element element, BuiltInParameter bip, StorageType storageType, Func<object> get, Action<object> set)
-            : this(element, new InternalDefinition(bip.ToString(), bip), storageType) { _get = get; _set = set; }
-        /// <summary>A built-in parameter that reads and writes the element's own data.</summary>
-        internal static Parameter Live(Element element, BuiltInParameter bip, StorageType storageType, Func<object> get, Action<object> set) =>
-            new Parameter(element, bip, storageType, get, set);
+        private Parameter(Element element, BuiltInParameter bip, string label, StorageType storageType, Func<object> get, Action<object> set)
+            : this(element, new InternalDefinition(label ?? bip.ToString(), bip), storageType) { _get = get; _set = set; IsReadOnly = set == null; }
+        /// <summary>A built-in parameter that reads and writes the element's own data (named by its label, else by its enum name).</summary>
+        internal static Parameter Live(Element element, BuiltInParameter bip, StorageType storageType, Func<object> get, Action<object> set, string label = null) =>
+            new Parameter(element, bip, label, storageType, get, set);
 
         public Element Element { get; }
         public Definition Definition { get; }

@@ -50,6 +50,21 @@ namespace Autodesk.Revit.DB
             }
         }
         public double Perimeter => GetBoundarySegments(new SpatialElementBoundaryOptions()).SelectMany(l => l).Sum(s => s.GetCurve().Length);
+        protected override BoundingBoxXYZ ComputeBoundingBox()
+        {
+            var loops = GetBoundarySegments(new SpatialElementBoundaryOptions());
+            return loops.Count == 0 ? base.ComputeBoundingBox() : BoxOf(loops[0].SelectMany(s => s.GetCurve().Tessellate()));
+        }
+        /// <summary>The parameters Revit shows for rooms and areas, under their labels.</summary>
+        internal override IEnumerable<BuiltInParameter> OwnBuiltIns => base.OwnBuiltIns.Concat(new[] { BuiltInParameter.ROOM_NAME, BuiltInParameter.ROOM_NUMBER, BuiltInParameter.ROOM_AREA, BuiltInParameter.ROOM_PERIMETER });
+        protected override Parameter BuiltInParameterOf(BuiltInParameter parameterId) => parameterId switch
+        {
+            BuiltInParameter.ROOM_NAME => Parameter.Live(this, parameterId, StorageType.String, () => Name, v => Name = (string)v, "Name"),
+            BuiltInParameter.ROOM_NUMBER => Parameter.Live(this, parameterId, StorageType.String, () => Number, v => { Number = (string)v; Touch(); }, "Number"),
+            BuiltInParameter.ROOM_AREA => Parameter.Live(this, parameterId, StorageType.Double, () => Area, null, "Area"),
+            BuiltInParameter.ROOM_PERIMETER => Parameter.Live(this, parameterId, StorageType.Double, () => Perimeter, null, "Perimeter"),
+            _ => base.BuiltInParameterOf(parameterId)
+        };
         internal static string NextNumber(Document doc) =>
             ((doc.AllElements().OfType<SpatialElement>().Select(s => int.TryParse(s.Number, out var n) ? n : 0).DefaultIfEmpty(0).Max()) + 1).ToString();
     }
