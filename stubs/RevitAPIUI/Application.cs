@@ -107,7 +107,10 @@ namespace Autodesk.Revit.UI
             set { _session._activeUIDocument = value; if (value != null) value.Application = _session; }
         }
 
-        public Rectangle MainWindowExtents { get; set; } = new Rectangle(0, 0, 1920, 1080);
+        internal static Rectangle Screen() => new Rectangle(0, 0, 1920, 1080);
+
+        /// <summary>The main window fills a full HD screen unless the host sets it.</summary>
+        public Rectangle MainWindowExtents { get; set; } = Screen();
 
         /// <summary>
         /// The stand-in keeps documents in memory only, so the file must be one the application
@@ -177,7 +180,7 @@ namespace Autodesk.Revit.UI
                 View previous = Document.ActiveView;
                 Document.ActiveView = value;
                 if (!_openViews.Exists(v => v.ViewId == value.Id))
-                    _openViews.Add(new UIView(value.Id));
+                    _openViews.Add(new UIView(value.Id, Application?.MainWindowExtents ?? UIApplication.Screen()));
                 Application?.OnViewActivated(new ViewActivatedEventArgs(Document, previous, value));
             }
         }
@@ -200,8 +203,17 @@ namespace Autodesk.Revit.UI
 
     public partial class UIView
     {
-        public UIView(ElementId viewId) { ViewId = viewId; }
+        private readonly Rectangle _windowRectangle;
+
+        public UIView(ElementId viewId, Rectangle windowRectangle)
+        {
+            ViewId = viewId;
+            _windowRectangle = windowRectangle;
+        }
+
         public ElementId ViewId { get; }
+
+        public Rectangle GetWindowRectangle() => _windowRectangle;
         private IList<XYZ> _zoomCorners = new List<XYZ>();
 
         public void ZoomAndCenterRectangle(XYZ viewCorner1, XYZ viewCorner2) => _zoomCorners = new List<XYZ> { viewCorner1, viewCorner2 };
