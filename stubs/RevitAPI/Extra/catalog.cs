@@ -106,33 +106,4 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public partial class CopyPasteOptions
-    {
-    }
-
-    public static partial class ElementTransformUtils
-    {
-        /// <summary>
-        /// Copies each element (name, category, level, type and stored entities) into the
-        /// destination view's document, owned by that view when the source was view-specific.
-        /// </summary>
-        public static ICollection<ElementId> CopyElements(View sourceView, ICollection<ElementId> elementsToCopy, View destinationView, Transform additionalTransform, CopyPasteOptions options)
-        {
-            var doc = destinationView.Document;
-            doc.RequireModifiable();
-            var copies = new List<ElementId>();
-            foreach (var id in elementsToCopy)
-            {
-                var source = sourceView.Document.GetElement(id);
-                var copy = new Element(doc) { Category = source.Category, LevelId = source.LevelId };
-                copy.Name = source.Name;
-                copy.ChangeTypeId(source.GetTypeId());
-                if (source.ViewSpecific) copy.OwnerViewId = destinationView.Id;
-                foreach (var guid in source.GetEntitySchemaGuids())
-                    copy.SetEntity(source.GetEntity(Autodesk.Revit.DB.ExtensibleStorage.Schema.Lookup(guid)));
-                copies.Add(copy.Id);
-            }
-            return copies;
-        }
-    }
 }
