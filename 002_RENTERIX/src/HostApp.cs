@@ -263,7 +263,7 @@ namespace RENTERIX
                 // Example: a Location of C:\Addins\X\TCADCATDEKEL.dll gives the Uri path
                 // C:/Addins/X/TCADCATDEKEL.dll, and GetDirectoryName then returns C:\Addins\X.
                 string codeBase = System.Reflection.Assembly.GetExecutingAssembly().Location;
-                UriBuilder uri = new UriBuilder(codeBase);
+                UriBuilder uri = new UriBuilder(new Uri(codeBase));
                 string path = Uri.UnescapeDataString(uri.Path);
                    return System.IO.Path.GetDirectoryName(path);
             }

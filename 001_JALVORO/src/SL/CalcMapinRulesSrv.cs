@@ -60,7 +60,7 @@ namespace RENTERIX.SL
             {
                 // Going through UriBuilder and unescaping turns the location into a plain
                 // directory path even when it holds spaces or other escaped characters.
-                UriBuilder uri = new UriBuilder(System.Reflection.Assembly.GetExecutingAssembly().Location);
+                UriBuilder uri = new UriBuilder(new Uri(System.Reflection.Assembly.GetExecutingAssembly().Location));
                 return Path.GetDirectoryName(Uri.UnescapeDataString(uri.Path));
             }
         }
