@@ -25,7 +25,7 @@ namespace RevitHost
             }
             string addInPath = Path.GetFullPath(args[0]);
             var context = new AddInLoadContext(addInPath);
-            var revit = new Autodesk.Revit.ApplicationServices.Application();
+            var revit = new Application();
             var uiApplication = new UIApplication(revit);
             var application = new UIControlledApplication(uiApplication, new ControlledApplication(revit));
 
