@@ -27,11 +27,11 @@ namespace RENTERIX
         public static IHostApp IHstApp { get; set; } = null;
         public static IServiceProvider Services { get; private set; } = null;
         public static ServiceCollection ServicesColl { get; private set; } = null;
-        public static RvtWindow RvtMainWindow { get; private set; } = null;
+        public static RvtWindow RvtMainWindow { get; private set; }
         public static RvtEvents RvtAppEvents { get; private set; } = null;
         public static Ribbon RvtRibbon { get; private set; } = null;
         public static HostVM HostVM { get; set; } = null;
-        public static HostView HostView { get; set; } = null;
+        public static HostView HostView { get; set; }
         
         public static string _img_dir = @"opt_img";
         public static string CURR_DIR = string.Empty;
@@ -39,7 +39,7 @@ namespace RENTERIX
      
         public static string AppPath = @"TCADCATDEKEL.dll";
         public static IntPtr WinHendler = 0;
-        public static System.Windows.Forms.NativeWindow RvtNativeWindow = null;
+        public static System.Windows.Forms.NativeWindow RvtNativeWindow;
 
            
 
@@ -263,7 +263,7 @@ namespace RENTERIX
                 // Example: a Location of C:\Addins\X\TCADCATDEKEL.dll gives the Uri path
                 // C:/Addins/X/TCADCATDEKEL.dll, and GetDirectoryName then returns C:\Addins\X.
                 string codeBase = System.Reflection.Assembly.GetExecutingAssembly().Location;
-                UriBuilder uri = new UriBuilder(codeBase);
+                UriBuilder uri = new UriBuilder(new Uri(codeBase));
                 string path = Uri.UnescapeDataString(uri.Path);
                    return System.IO.Path.GetDirectoryName(path);
             }

@@ -28,7 +28,7 @@ namespace RENTERIX
         {
             try
             {
-                var protectDll = Assembly.LoadFrom(Path.Combine(HostApp.AssemblyDirectory, ProtectionDllName));
+                var protectDll = Assembly.LoadFrom(Path.Combine(Path.GetDirectoryName(typeof(Protection).Assembly.Location), ProtectionDllName));
                 var t = protectDll.GetType(ProtectionTypeName, true);
                 return (bool)t.GetMethod(methodName).Invoke(Activator.CreateInstance(t), null);
             }

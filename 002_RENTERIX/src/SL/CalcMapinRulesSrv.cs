@@ -42,7 +42,7 @@ public class CalcMapinRulesSrv : ICalcMapinRulesSrv
         get
         {
             string codeBase = System.Reflection.Assembly.GetExecutingAssembly().Location;
-            UriBuilder uri = new UriBuilder(codeBase);
+            UriBuilder uri = new UriBuilder(new Uri(codeBase));
             string path = Uri.UnescapeDataString(uri.Path);
             return Path.GetDirectoryName(path);
         }

@@ -77,7 +77,7 @@ namespace RENTERIX.SL
         private static string GetAssemblyLocation()
         {
             var codeBase = System.Reflection.Assembly.GetCallingAssembly().Location;
-            var uri = new UriBuilder(codeBase);
+            var uri = new UriBuilder(new Uri(codeBase));
             string path = Uri.UnescapeDataString(uri.Path);
             return System.IO.Path.GetDirectoryName(path);
 

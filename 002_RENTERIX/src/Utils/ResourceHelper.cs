@@ -113,7 +113,7 @@ public class ResourceHelper
         get
         {
             string codeBase = Assembly.GetExecutingAssembly().Location;
-            UriBuilder uri = new UriBuilder(codeBase);
+            UriBuilder uri = new UriBuilder(new Uri(codeBase));
             // UnescapeDataString turns escapes such as %20 back into characters before the folder
             // is taken.
             string path = Uri.UnescapeDataString(uri.Path);
