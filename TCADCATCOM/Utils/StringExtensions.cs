@@ -1,6 +1,6 @@
 using System;
 
-namespace TCADCATCOM.Extensions
+namespace TCADCATCOM.Utils
 {
     public static class StringExtensions
     {
