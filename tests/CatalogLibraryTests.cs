@@ -16,6 +16,37 @@ namespace Tests
     public class CatalogLibraryTests
     {
         [Fact]
+        public void EncryptedCatalogReadsBackAsWritten()
+        {
+            var catalog = new Catalog();
+            catalog.CatalogInfo.Uid = "c1";
+            catalog.CatalogInfo.Name = "Plumbing";
+            catalog.CatalogInfo.Version = "1.2";
+            int unitId = catalog.CatalogInfo.TryToAddUnits("m2");
+            catalog.Data.Add(new TreeItem { ItemId = "1", Description = "Pipes", IsExpanded = true });
+            catalog.Data[0].Children.Add(new TreeItem { ItemId = "1.1", Description = "Pipe 20", Unit = "m2", CatUnitId = unitId, Price = 12.5, Quantity = 1 });
+            catalog.CatalogInfo.CatalogConfiguration.CatalogUnitDefinitions.Add(new CatalogUnitDefinition { UnitValue = "m2", CalcTypeUid = "AREA", CalcTypeUnitsUid = "u1" });
+
+            IEncryptionSrv encryption = new RENTERIX.SL.EncryptionSrv();
+            IJsonSrv json = new JsonSrv();
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cat.json");
+            try
+            {
+                json.WriteEncryptedCat(encryption, catalog, path);
+                Assert.DoesNotContain("Plumbing", File.ReadAllText(path));
+
+                var read = json.ReadEncryptedCat<Catalog>(encryption, path);
+
+                Assert.Equal(JsonConvert.SerializeObject(catalog), JsonConvert.SerializeObject(read));
+                Assert.Equal("m2", read.CatalogInfo.FindeUnitCatalogById(read.Data[0].Children[0].CatUnitId).UnitValue);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void TreeItemsAreReadFromTheConfiguredColumns()
         {
             // Columns as the xlsx reader makes them: unnamed, in sheet order.
