@@ -38,10 +38,6 @@ namespace TCADCATCOM.DL.Models
         public string Title { get; set; } = string.Empty;
         public string PathName { get; set; } = string.Empty;
 
-        public ActiveViewDocument()
-        {
-        }
-
         public ActiveViewDocument(Autodesk.Revit.DB.Document doc)
         {
             Title = doc.Title;
@@ -67,9 +63,6 @@ namespace TCADCATCOM.DL.Models
     /// <summary>A room and the ids of the elements (and their catalog elements) it holds.</summary>
     public class RoomRvt
     {
-        public long Id { get; set; }
-        public string Name { get; set; } = string.Empty;
-        public string Number { get; set; } = string.Empty;
         public System.Collections.Generic.List<long> ElmntIdColl { get; set; } = new System.Collections.Generic.List<long>();
         public System.Collections.Generic.List<string> CatElmntIdColl { get; set; } = new System.Collections.Generic.List<string>();
 

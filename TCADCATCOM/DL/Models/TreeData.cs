@@ -81,20 +81,18 @@ namespace TCADCATCOM.DL.Models
         public List<RvtData> RvtAttachedType { get; set; } = new List<RvtData>();
     }
 
+    /// <summary>The catalog data of a project (GetProjectData returns it unfilled).</summary>
     public class RvtProjCatalogData
     {
-        public List<RvtCategory> RvtCategories { get; set; } = new List<RvtCategory>();
     }
 
     public class RvtCategory
     {
         public string Name { get; set; } = string.Empty;
-        public List<RvtFamily> RvtFamilies { get; set; } = new List<RvtFamily>();
     }
 
     public class RvtFamily
     {
-        public string Name { get; set; } = string.Empty;
     }
 
     /// <summary>An element carrying a catalog entry that the catalog does not declare.</summary>

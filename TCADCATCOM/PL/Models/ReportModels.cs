@@ -131,7 +131,6 @@ namespace TCADCATCOM.PL.Models
     {
         public string Header { get; set; } = string.Empty;
         public System.Windows.Input.ICommand Command { get; set; }
-        public ObservableCollection<MenuItemM> Items { get; set; } = new ObservableCollection<MenuItemM>();
     }
 
     /// <summary>A tree icon: an image file of the add-in or a png resource.</summary>
