@@ -13,7 +13,7 @@ namespace TCADCATCOM.DL.Models
         public ActiveCatalog ActiveCatalog { get; set; } = new ActiveCatalog();
         public bool IsRTL { get; set; }
         public bool IsCalcViewRTL { get; set; }
-        public GetRvtElementsRule SelectionType { get; set; } = GetRvtElementsRule.VisibleMembers;
+        public GetRvtElementsRule SelectionType { get; set; } = GetRvtElementsRule.VisEls;
         public bool IsShowId { get; set; } = true;
         public bool IsShowItemCategoryName { get; set; }
         public bool IsOnSelectShowOrSelectElements { get; set; }

@@ -41,7 +41,7 @@ namespace TCADCATCOM.PL.Models
         public bool IsRTL { get => _isRTL; set => SetProperty(ref _isRTL, value); }
         private bool _isCalcViewRTL;
         public bool IsCalcViewRTL { get => _isCalcViewRTL; set => SetProperty(ref _isCalcViewRTL, value); }
-        private GetRvtElementsRule _selectionType = GetRvtElementsRule.VisibleMembers;
+        private GetRvtElementsRule _selectionType = GetRvtElementsRule.VisEls;
         public GetRvtElementsRule SelectionType { get => _selectionType; set => SetProperty(ref _selectionType, value); }
         private bool _isShowId = true;
         public bool IsShowId { get => _isShowId; set => SetProperty(ref _isShowId, value); }
