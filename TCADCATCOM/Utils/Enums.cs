@@ -1,6 +1,9 @@
 namespace TCADCATCOM.Utils
 {
-    /// <summary>What a command / tree item / stored catalog entry refers to.</summary>
+    /// <summary>
+    /// What a command / tree item / stored catalog entry refers to. The halves of the program
+    /// name the Revit instance and the Revit type in several ways; those names are one value.
+    /// </summary>
     public enum RvtCmdType
     {
         Instance,
@@ -9,19 +12,17 @@ namespace TCADCATCOM.Utils
         Catalog,
         RvtElement,
         Key,
-        AddCatalogInstance,
-        AddCatalogType,
         Selected,
         TypeSelect,
         InstanceSelect,
         GetInstanceCatalogInfo,
         GetTypeCatalogInfo,
-        RvtInstance,
-        RvtType,
         RvtFamily,
-        /// <summary>"Instance" in Russian: the same as Instance.</summary>
+        RvtInstance = Instance,
+        RvtType = Type,
+        AddCatalogInstance = Instance,
+        AddCatalogType = Type,
         Экземпляр = Instance,
-        /// <summary>"Type" in Russian: the same as Type.</summary>
         Типоразмер = Type,
     }
 
