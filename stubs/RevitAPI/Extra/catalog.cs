@@ -26,8 +26,8 @@ namespace Autodesk.Revit.DB
 }
 
 // Further members of RevitAPI.dll the catalog manager uses (RvtDataAccess, RvtExtDataStore,
-// CatalogCalculationSrv): 3D views, a ray cast over the elements' bounding boxes, copying elements
-// between views, the parameter's display unit and whether an element takes a type.
+// CatalogCalculationSrv): 3D views, a ray cast over the elements' bounding boxes,
+// the parameter's display unit and whether an element takes a type.
 namespace Autodesk.Revit.DB
 {
     public partial class Element
@@ -103,36 +103,6 @@ namespace Autodesk.Revit.DB
                 if (tMin > tMax) return null;
             }
             return tMin;
-        }
-    }
-
-    public partial class CopyPasteOptions
-    {
-    }
-
-    public static partial class ElementTransformUtils
-    {
-        /// <summary>
-        /// Copies each element (name, category, level, type and stored entities) into the
-        /// destination view's document, owned by that view when the source was view-specific.
-        /// </summary>
-        public static ICollection<ElementId> CopyElements(View sourceView, ICollection<ElementId> elementsToCopy, View destinationView, Transform additionalTransform, CopyPasteOptions options)
-        {
-            var doc = destinationView.Document;
-            doc.RequireModifiable();
-            var copies = new List<ElementId>();
-            foreach (var id in elementsToCopy)
-            {
-                var source = sourceView.Document.GetElement(id);
-                var copy = new Element(doc) { Category = source.Category, LevelId = source.LevelId };
-                copy.Name = source.Name;
-                copy.ChangeTypeId(source.GetTypeId());
-                if (source.ViewSpecific) copy.OwnerViewId = destinationView.Id;
-                foreach (var guid in source.GetEntitySchemaGuids())
-                    copy.SetEntity(source.GetEntity(Autodesk.Revit.DB.ExtensibleStorage.Schema.Lookup(guid)));
-                copies.Add(copy.Id);
-            }
-            return copies;
         }
     }
 }

@@ -9,6 +9,7 @@ using Autodesk.Revit.DB;
 using TCADCATCOM.DL.Models;
 using TCADCATCOM.PL.Models;
 using TCADCATCOM.Utils;
+using TCADCATCOM.Extensions;
 using System.Windows;
 using System.Windows.Threading;
 using NLog;
