@@ -29,9 +29,9 @@ namespace RENTERIX.SL
 
                 foreach (dynamic innerOne in innerList)
                 {
-                    // An entry counts as undeclared only when its id is 0 and its code is empty;
-                    // each name is added once, in first-seen order.
-                    if (innerOne.CatalogElmId == 0 && innerOne.CatalogElmCode == "" && !createDecCmd.Contains(innerOne.ElementsNames))
+                    // An entry counts as undeclared when the catalog gave it no code; each name is
+                    // added once, in first-seen order.
+                    if (innerOne.CatalogElmCode == "" && !createDecCmd.Contains(innerOne.ElementsNames))
                     {
                         createDecCmd.Add(innerOne.ElementsNames);
                     }

@@ -9,7 +9,7 @@ namespace RENTERIX.SL
         public List<object> CalculateData(List<dynamic> list)
         {
             // 使用 LINQ 进行分组
-            var groupedData = list.ToList().GroupBy(x => x.LevelName).ToList();
+            var groupedData = list.ToList().GroupBy(x => x.CatalogId).ToList();
 
             List<dynamic> result = new List<dynamic>();
 
@@ -21,40 +21,39 @@ namespace RENTERIX.SL
                 foreach (var group in groupedData)
                 {
                     dynamic group_obj = new System.Dynamic.ExpandoObject();
-                    group_obj.Level = group.Key;
+                    group_obj.Id = group.Key;
 
                     // first
                     var first = group.First();
-                    // Level details are copied from the first element only, on the assumption that
-                    // every element in the group carries the same values.
-                    group_obj.LevelID = first.LevelID;
-                    group_obj.Structural_Area = first.Structural_Area;
-                    group_obj.Height = first.Height;
-                    group_obj.Elevation = first.Elevation;
-                    group_obj.Structural_Volume = first.Structural_Volume;
+                    // Item details are copied from the first row only, since every row of the group
+                    // names the same catalog item.
+                    group_obj.Units = first.Units;
+                    group_obj.Price = first.UnitPrice;
+                    group_obj.ItemCategoryName = first.ItemCategoryName;
+                    group_obj.Description = first.Description;
 
                     int count = 0;
-                    double sum_vol = 0;
-                    double sum_area = 0;
+                    double sum_qty = 0;
+                    double sum_price = 0;
                     var dist_ids = new List<long>();
 
                     // 遍历分组中的每个对象
                     foreach (var item in group)
                     {
                         count++;
-                        // Volume, Area and ElementId are bound at runtime. A member that is
+                        // Qty, TotalPrice and InstId are bound at runtime. A member that is
                         // missing or of an unconvertible type throws and is logged below. For
-                        // example, volumes 1.5, 2 and 0.5 give Volume 4.0.
-                        sum_vol += item.Volume;
-                        sum_area += item.Area;
-                        dist_ids.Add(item.ElementId);
+                        // example, quantities 1.5, 2 and 0.5 give TotalValue 4.0.
+                        sum_qty += item.Qty;
+                        sum_price += item.TotalPrice;
+                        dist_ids.Add(item.InstId);
                     }
 
                     // 设置聚合属性
-                    group_obj.sum_area = sum_area;
-                    group_obj.dist_ids = dist_ids;
-                    group_obj.Area = count;
-                    group_obj.Volume = sum_vol;
+                    group_obj.InstanceList = dist_ids;
+                    group_obj.Quantity = count;
+                    group_obj.TotalValue = sum_qty;
+                    group_obj.Sum = sum_price;
 
                     result.Add(group_obj);
                 }

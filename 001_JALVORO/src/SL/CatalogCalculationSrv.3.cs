@@ -74,10 +74,10 @@ public partial class CatalogCalculationSrv : ICatalogCalculationSrv
                 var allPossibleElementCatalogs2 = CatalogElement.GetCatElmntColl(elementMapData);
 
                 dynamic report = new ExpandoObject();
-                report.CategoryName = element.Category.Name;
+                report.Inst_Category_Name = element.Category.Name;
                 report.CategoryUid = element.Category.Id.Value;
 
-                report.ElementId = element.Id.Value;
+                report.InstId = element.Id.Value;
 
                 var filterCriteriaOne = new List<dynamic>();
 
@@ -86,6 +86,16 @@ public partial class CatalogCalculationSrv : ICatalogCalculationSrv
                 {
 
                     var catalogElement = catalog.GetCatalogItemById(rvtMap.CatalogUid, rvtMap.CatalogElementId);
+
+                    // An id the catalog does not hold is kept as not declared, without a price.
+                    if (catalogElement == null)
+                    {
+                        dynamic notDeclared = new ExpandoObject();
+                        notDeclared.CatalogElmCode = string.Empty;
+                        notDeclared.ElementsNames = rvtMap.CatalogElementId;
+                        filterCriteriaOne.Add(notDeclared);
+                        continue;
+                    }
 
                     // Parameters are gathered from both the element and its type, in the catalog
                     // item's unit, so a single rule can refer to either level.
@@ -101,32 +111,35 @@ public partial class CatalogCalculationSrv : ICatalogCalculationSrv
 
                     if (room != null)
                     {
-                        critOne.RoomName = room.Name;
-                        critOne.RoomNumber = room.Number;
+                        critOne.Room_name = room.Name;
+                        critOne.Room_number = room.Number;
                     }
                     else
                     {
-                        critOne.RoomName = string.Empty;
-                        critOne.RoomNumber = string.Empty;
+                        critOne.Room_name = string.Empty;
+                        critOne.Room_number = string.Empty;
                     }
 
 
                     // Price is stored per unit as the catalog gives it; Value holds the computed
                     // quantity, and the two are kept apart for the report to combine.
-                    critOne.Price = catalogElement.Price;
-                    critOne.Unit = catalogElement.UnitsCatalogM.UnitValue;
+                    critOne.UnitPrice = catalogElement.Price;
+                    critOne.Units = catalogElement.UnitsCatalogM.UnitValue;
                     critOne.RvtBuiltInUnit = catalogElement.UnitsCatalogM.UnitsRvt.Type;
-                    critOne.RvtParamGuid = rvtMap.CatalogElementId;
+                    critOne.CatalogId = rvtMap.CatalogElementId;
                     // A missing item category becomes an empty string so that report columns never
                     // hold null.
-                    critOne.ProductCategory = catalogElement.ItemCategoryName == null
+                    critOne.ItemCategoryName = catalogElement.ItemCategoryName == null
                         ? string.Empty
                         : catalogElement.ItemCategoryName;
                     critOne.Description = catalogElement.Description;
                     critOne.WhereToPerformCalculation =
                         catalogElement.UnitsCatalogM.CalculationUnit.Rvt_mapping_per_version;
                     critOne.CalculationMethode = "Standard Calculation";
-                    critOne.Value = RvtMapHelper.CalcValue(calculationResultM);
+                    critOne.CatalogElmCode = catalogElement.ItemId;
+                    critOne.ElementsNames = rvtMap.CatalogElementId;
+                    critOne.Definition = "Type";
+                    critOne.Qty = RvtMapHelper.CalcValue(calculationResultM);
 
                     filterCriteriaOne.Add(critOne);
 
@@ -140,6 +153,16 @@ public partial class CatalogCalculationSrv : ICatalogCalculationSrv
                     dynamic critTwo = new ExpandoObject();
                     var catalogElement = catalog.GetCatalogItemById(rvtMap.CatalogUid, rvtMap.CatalogElementId);
 
+                    // An id the catalog does not hold is kept as not declared, without a price.
+                    if (catalogElement == null)
+                    {
+                        dynamic notDeclared = new ExpandoObject();
+                        notDeclared.CatalogElmCode = string.Empty;
+                        notDeclared.ElementsNames = rvtMap.CatalogElementId;
+                        filterCriteriaOne.Add(notDeclared);
+                        continue;
+                    }
+
                     var elementProperties = dataProv.GetPossibleParams(element.UniqueId, tp.UniqueId,
                         catalogElement.UnitsCatalogM, false);
 
@@ -148,42 +171,45 @@ public partial class CatalogCalculationSrv : ICatalogCalculationSrv
 
                     if (room != null)
                     {
-                        critTwo.RoomName = room.Name;
-                        critTwo.RoomNumber = room.Number;
+                        critTwo.Room_name = room.Name;
+                        critTwo.Room_number = room.Number;
                     }
                     else
                     {
-                        critTwo.RoomName = string.Empty;
-                        critTwo.RoomNumber = string.Empty;
+                        critTwo.Room_name = string.Empty;
+                        critTwo.Room_number = string.Empty;
                     }
 
-                    critTwo.Price = catalogElement.Price;
-                    critTwo.Unit = catalogElement.UnitsCatalogM.UnitValue;
+                    critTwo.UnitPrice = catalogElement.Price;
+                    critTwo.Units = catalogElement.UnitsCatalogM.UnitValue;
                     critTwo.RvtBuiltInUnit = catalogElement.UnitsCatalogM.UnitsRvt.Type;
-                    critTwo.RvtParamGuid = rvtMap.CatalogElementId;
-                    critTwo.ProductCategory = catalogElement.ItemCategoryName == null
+                    critTwo.CatalogId = rvtMap.CatalogElementId;
+                    critTwo.ItemCategoryName = catalogElement.ItemCategoryName == null
                         ? string.Empty
                         : catalogElement.ItemCategoryName;
                     critTwo.Description = catalogElement.Description;
                     critTwo.WhereToPerformCalculation =
                         catalogElement.UnitsCatalogM.CalculationUnit.Rvt_mapping_per_version;
                     critTwo.CalculationMethode = "Standard Calculation";
-                    critTwo.Value = RvtMapHelper.CalcValue(calculationResultM);
+                    critTwo.CatalogElmCode = catalogElement.ItemId;
+                    critTwo.ElementsNames = rvtMap.CatalogElementId;
+                    critTwo.Definition = "Instance";
+                    critTwo.Qty = RvtMapHelper.CalcValue(calculationResultM);
 
-                    // Added to the same list as the type entries, so FilterSetOne holds both kinds
+                    // Added to the same list as the type entries, so CatalogElms holds both kinds
                     // of entry.
                     filterCriteriaOne.Add(critTwo);
 
                 }
 
 
-                report.FamilyName = tp.FamilyName;
-                report.TypeName = tp.Name;
+                report.Type_FamilyName = tp.FamilyName;
+                report.Type_Name = tp.Name;
                 report.TypeId = tp.Id.Value;
                 report.TypeUniqueId = tp.UniqueId;
-                report.UniqueId = element.UniqueId;
+                report.Uid = element.UniqueId;
 
-                report.FilterSetOne = filterCriteriaOne;
+                report.CatalogElms = filterCriteriaOne;
 
                 calcReport.Add(report);
             }

@@ -9,8 +9,8 @@ namespace RENTERIX.SL
     public partial class CatalogCalculationSrv: ICatalogCalculationSrv
     {
         /// <summary>
-        /// Builds one flat row per element type of every input item; items whose ElementType is
-        /// empty add no rows, and an empty input list gives an empty result.
+        /// Builds one flat row per declared catalog entry of every input item (a FillCalcReport
+        /// row); items without entries add no rows, and an empty input list gives an empty result.
         /// </summary>
         public List<dynamic> Result1(List<dynamic> list)
         {
@@ -22,47 +22,34 @@ namespace RENTERIX.SL
             {
                 foreach (dynamic item in uniqueIdsInList1)
                 {
-                    dynamic elementType = item.ElementType;
-                    foreach (var mo in elementType)
+                    dynamic catalogElms = item.CatalogElms;
+                    foreach (var mo in catalogElms)
                     {
-                        // A type is skipped only when both the quantity is zero and the parameter
-                        // list is the empty string; either one alone keeps the row.
-                        if (mo.Quantity == 0 && mo.ParameterElementsNameList == "")
+                        // An entry the catalog does not declare has no price and no quantity, so it
+                        // gives no row; GetNotDeclaredCatIds reports it.
+                        if (mo.CatalogElmCode == "")
                             continue;
 
                         dynamic parameterListItem = new ExpandoObject();
-                        parameterListItem.UniqueId = item.UniqueId;
-                        parameterListItem.WallThickness = item.WallThickness;
-                        parameterListItem.IfArcWall = item.IfArcWall;
-                        parameterListItem.IfCalculateFloorRoomArea = item.IfCalRoomArea;
-                        parameterListItem.IfChamferWall = item.IfChamferWall;
-                        parameterListItem.IfInWall = item.IfInWall;
-                        parameterListItem.IfBlankWall = item.IfBlankWall;
-                        parameterListItem.ElementTypeName = mo.Name;
-                        parameterListItem.TypeCode = mo.TypeCode;
-                        parameterListItem.Specification = mo.Specification;
-                        parameterListItem.BaseQuantity = mo.Quantity;
+                        parameterListItem.Uid = item.Uid;
+                        parameterListItem.InstId = item.InstId;
+                        parameterListItem.Inst_Category_Name = item.Inst_Category_Name;
+                        parameterListItem.Type_FamilyName = item.Type_FamilyName;
+                        parameterListItem.Type_Name = item.Type_Name;
+                        parameterListItem.CatalogId = mo.CatalogId;
+                        parameterListItem.Title = mo.CatalogId;
                         parameterListItem.Description = mo.Description;
-                        parameterListItem.Specification = mo.Specification;
-                        parameterListItem.Category = mo.Category;
-                        parameterListItem.SubCategory = mo.SubCategory;
-                        // Needs Unit to be a non-null string; a null Unit throws here.
-                        if (((string)mo.Unit).Equals("BaseUnit"))
-                        {
-                            parameterListItem.Unit = mo.Unit;
-                            parameterListItem.Factor = 1;
-                            parameterListItem.TotalQuantity = mo.Quantity;
-                        }
-                        else
-                        {
-                            parameterListItem.Unit = mo.ConvertUnit;
-                            parameterListItem.Factor = mo.ConversionFactor;
-                            // Example: a quantity of 12 with a conversion factor of 0.5 gives a
-                            // total of 6.
-                            parameterListItem.TotalQuantity = mo.ConversionFactor * mo.Quantity;
-                        }
-
-                        parameterListItem.RightList = mo.ParameterElementsNameList;
+                        parameterListItem.ItemCategoryName = mo.ItemCategoryName;
+                        parameterListItem.Definition = mo.Definition;
+                        parameterListItem.Room_name = mo.Room_name;
+                        parameterListItem.Room_number = mo.Room_number;
+                        parameterListItem.Units = mo.Units;
+                        parameterListItem.UnitElvadexValue = mo.Units;
+                        parameterListItem.UnitPrice = mo.UnitPrice;
+                        parameterListItem.Price = mo.UnitPrice;
+                        parameterListItem.Qty = mo.Qty;
+                        // Example: a quantity of 12 at a unit price of 0.5 gives a total of 6.
+                        parameterListItem.TotalPrice = mo.UnitPrice * mo.Qty;
                         result.Add(parameterListItem);
                     }
                 }
