@@ -1,8 +1,14 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
+using RENTERIX.DL;
+using RENTERIX.PL.ViewModels;
 using RENTERIX.RVT;
+using TCADCATCOM.PL.Models;
+using TCADCATCOM.SL;
 using TCADCATCOM.DL.Models.CalcSettings;
 using TCADCATCOM.Utils;
 using Xunit;
@@ -30,12 +36,30 @@ namespace Tests
             using (var t = new Transaction(_doc, "model"))
             {
                 t.Start();
-                var family = new Family(_doc) { Name = "Door" };
-                _type = new FamilySymbol(_doc, family) { Name = "90x210" };
+                _doc.ActiveView = new ViewPlan(_doc) { Name = "Level 1" };
+                var family = new Family(_doc) { Name = "Wall", FamilyCategory = Category.GetCategory(_doc, BuiltInCategory.OST_Walls) };
+                _type = new FamilySymbol(_doc, family) { Name = "Basic 200" };
                 _inst = new FamilyInstance(_doc, _type);
                 t.Commit();
             }
             _uiapp.ActiveUIDocument = new UIDocument(_doc);
+        }
+
+        /// <summary>Stores one catalog entry on the type and one on the instance.</summary>
+        private void StoreEntries()
+        {
+            var handler = new RvtRequestHandler { ActiveDataObjectArgs = new List<object> { CatUid, "A-100", new List<long> { _inst.Id.Value }, RvtCmdType.Type } };
+            RvtReqestCmds.Instance.AddCatalogDataById(_uiapp, handler);
+            handler.ActiveDataObjectArgs = new List<object> { CatUid, "B-200", new List<long> { _inst.Id.Value }, RvtCmdType.Instance };
+            RvtReqestCmds.Instance.AddCatalogDataById(_uiapp, handler);
+        }
+
+        private CatalogHost Host(CatalogHost host)
+        {
+            host.WriteSettings(CatUid);
+            host.Get<MainVM>().ActiveCatalogInfo = new CatalogInfoM { Uid = CatUid, Name = "Doors" };
+            MainVM.CurDocument = new TCADCATCOM.DL.Models.ActiveViewDocument(_doc);
+            return host;
         }
 
         private List<CatalogElement> Stored(Element e) =>
@@ -68,6 +92,45 @@ namespace Tests
             var onType = Assert.Single(Stored(_type));
             Assert.Equal("A-100", onType.CatalogElementId);
             Assert.Empty(Stored(_inst));
+        }
+    
+        [Fact]
+        public void MappingSettingsAreExportedRemovedAndImportedAgain()
+        {
+            StoreEntries();
+            using var host = Host(new CatalogHost(_uiapp));
+            host.Dlg.FilePath = Path.Combine(host.Dir, "doors.rcm");
+
+            host.Get<IDataProvider>().ExportRvtMap();
+            var rules = host.Get<IJsonSrv>().ReadEncryptedCat<MappingRules>(host.Get<IEncryptionSrv>(), host.Dlg.FilePath);
+            Assert.Equal(2, rules.RuleElements.Count);
+
+            var handler = new RvtRequestHandler { ActiveDataObjectArgs = new List<object> { new List<Element> { _inst }, CatUid } };
+            RvtReqestCmds.Instance.RemoveCatDataCommand(_uiapp, handler);
+            Assert.Empty(Stored(_type));
+            Assert.Empty(Stored(_inst));
+
+            handler.ActiveDataObjectArgs = new List<object> { rules, new List<object> { _inst }, CatUid };
+            RvtReqestCmds.Instance.ImportCatDataCommand(_uiapp, handler);
+            Assert.Equal("A-100", Assert.Single(Stored(_type)).CatalogElementId);
+            Assert.Equal("B-200", Assert.Single(Stored(_inst)).CatalogElementId);
+        }
+
+        [Fact]
+        public void DefinedAndNotDefinedElementsAreShown()
+        {
+            FamilyInstance bare;
+            using (var t = new Transaction(_doc, "model")) { t.Start(); bare = new FamilyInstance(_doc, _type); t.Commit(); }
+            var handler = new RvtRequestHandler { ActiveDataObjectArgs = new List<object> { CatUid, "B-200", new List<long> { _inst.Id.Value }, RvtCmdType.Instance } };
+            RvtReqestCmds.Instance.AddCatalogDataById(_uiapp, handler);
+            using var host = Host(new CatalogHost(_uiapp));
+            var selection = _uiapp.ActiveUIDocument.Selection;
+
+            host.Get<IDataProvider>().OnShowRevitItemsWithData();
+            Assert.Equal(new[] { _inst.Id }, selection.GetElementIds());
+
+            host.Get<IDataProvider>().OnShowRevitItemsWithoutData();
+            Assert.Equal(new[] { bare.Id }, selection.GetElementIds());
         }
     }
 }
