@@ -1,6 +1,6 @@
 using System;
 
-namespace TCADCATCOM.Utils
+namespace TCADCATCOM.Extensions
 {
     public static class StringExtensions
     {
