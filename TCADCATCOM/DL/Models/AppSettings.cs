@@ -13,7 +13,7 @@ namespace TCADCATCOM.DL.Models
         public ActiveCatalog ActiveCatalog { get; set; } = new ActiveCatalog();
         public bool IsRTL { get; set; }
         public bool IsCalcViewRTL { get; set; }
-        public GetRvtElementsRule SelectionType { get; set; } = GetRvtElementsRule.VisibleMembers;
+        public GetRvtElementsRule SelectionType { get; set; } = GetRvtElementsRule.VisEls;
         public bool IsShowId { get; set; } = true;
         public bool IsShowItemCategoryName { get; set; }
         public bool IsOnSelectShowOrSelectElements { get; set; }
@@ -37,10 +37,6 @@ namespace TCADCATCOM.DL.Models
     {
         public string Title { get; set; } = string.Empty;
         public string PathName { get; set; } = string.Empty;
-
-        public ActiveViewDocument()
-        {
-        }
 
         public ActiveViewDocument(Autodesk.Revit.DB.Document doc)
         {
@@ -67,9 +63,6 @@ namespace TCADCATCOM.DL.Models
     /// <summary>A room and the ids of the elements (and their catalog elements) it holds.</summary>
     public class RoomRvt
     {
-        public long Id { get; set; }
-        public string Name { get; set; } = string.Empty;
-        public string Number { get; set; } = string.Empty;
         public System.Collections.Generic.List<long> ElmntIdColl { get; set; } = new System.Collections.Generic.List<long>();
         public System.Collections.Generic.List<string> CatElmntIdColl { get; set; } = new System.Collections.Generic.List<string>();
 
