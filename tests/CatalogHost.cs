@@ -84,15 +84,17 @@ namespace Tests
     internal sealed class TestDlgSrv : IRvtDlgSrv
     {
         public readonly List<string> Messages = new List<string>();
-        public string FilePath = string.Empty;
+        /// <summary>The paths the file dialogs answer, one per dialog; none left is a cancel.</summary>
+        public readonly Queue<string> Paths = new Queue<string>();
         public bool Yes = true;
 
+        private string Next() => Paths.Count > 0 ? Paths.Dequeue() : string.Empty;
         public void Info(string msg, string title = "") => Messages.Add(msg);
         public void Warning(string msg, string title = "") => Messages.Add(msg);
         public void Error(string msg, string title = "") => Messages.Add(msg);
         public bool QuestionYesNo(string msg, string title = "") { Messages.Add(msg); return Yes; }
-        public string SaveFileDialogShow(string titleOrFilter, string dirOrExtension, string fileName) => FilePath;
-        public bool SelectFileDialog(out string filePath, string titleOrFilter, string filterOrExtension) { filePath = FilePath; return FilePath != string.Empty; }
-        public string SelectFolder(string initialDirectory) => FilePath;
+        public string SaveFileDialogShow(string titleOrFilter, string dirOrExtension, string fileName) => Next();
+        public bool SelectFileDialog(out string filePath, string titleOrFilter, string filterOrExtension) { filePath = Next(); return filePath != string.Empty; }
+        public string SelectFolder(string initialDirectory) => Next();
     }
 }

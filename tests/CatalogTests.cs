@@ -99,10 +99,11 @@ namespace Tests
         {
             StoreEntries();
             using var host = Host(new CatalogHost(_uiapp));
-            host.Dlg.FilePath = Path.Combine(host.Dir, "doors.rcm");
+            var rcm = Path.Combine(host.Dir, "doors.rcm");
+            host.Dlg.Paths.Enqueue(rcm);
 
             host.Get<IDataProvider>().ExportRvtMap();
-            var rules = host.Get<IJsonSrv>().ReadEncryptedCat<MappingRules>(host.Get<IEncryptionSrv>(), host.Dlg.FilePath);
+            var rules = host.Get<IJsonSrv>().ReadEncryptedCat<MappingRules>(host.Get<IEncryptionSrv>(), rcm);
             Assert.Equal(2, rules.RuleElements.Count);
 
             var handler = new RvtRequestHandler { ActiveDataObjectArgs = new List<object> { new List<Element> { _inst }, CatUid } };
@@ -131,6 +132,69 @@ namespace Tests
 
             host.Get<IDataProvider>().OnShowRevitItemsWithoutData();
             Assert.Equal(new[] { bare.Id }, selection.GetElementIds());
+        }
+    
+        [Fact]
+        public void XlsxCatalogIsConvertedToEncryptedJsonAndBack()
+        {
+            using var host = new CatalogHost(_uiapp, h =>
+            {
+                var catalog = new TCADCATCOM.DL.Models.Catalog();
+                catalog.CatalogInfo.Uid = CatUid;
+                catalog.CatalogInfo.Name = "Doors";
+                h.WriteCatalog(catalog);
+            });
+            Host(host);
+            string catPath = Path.Combine(host.Dir, "catalogs", "Doors.cat.json");
+            string xlsx = Path.Combine(host.Dir, "doors.xlsx");
+            var wb = new NPOI.XSSF.UserModel.XSSFWorkbook();
+            var sheet = wb.CreateSheet("Catalog");
+            string[][] rows = { new[] { "Id", "Description", "Unit", "Qty", "Price", "Category" }, new[] { "A-100", "Door leaf", "pcs", "1", "120.5", "Doors" } };
+            for (int r = 0; r < rows.Length; r++)
+            {
+                var row = sheet.CreateRow(r);
+                for (int c = 0; c < rows[r].Length; c++) row.CreateCell(c).SetCellValue(rows[r][c]);
+            }
+            using (var fs = File.Create(xlsx)) wb.Write(fs);
+
+            host.Dlg.Paths.Enqueue(xlsx);
+            host.Get<IDataProvider>().CatConvertFromXlsxToJson(false);
+            var converted = host.Get<IJsonSrv>().ReadEncryptedCat<TCADCATCOM.DL.Models.Catalog>(host.Get<IEncryptionSrv>(), catPath);
+            var item = converted.Data.SelectMany(x => x.Children.Prepend(x)).Single(x => x.ItemId == "A-100");
+            Assert.Equal(120.5, item.Price);
+
+            string json = Path.Combine(host.Dir, "doors.txt"), back = Path.Combine(host.Dir, "back.cat.json");
+            host.Dlg.Paths.Enqueue(catPath);
+            host.Dlg.Paths.Enqueue(json);
+            host.Get<MainVM>().CatDecryptToJsonCmd.Execute(null);
+            Assert.Contains("Door leaf", File.ReadAllText(json));
+            host.Dlg.Paths.Enqueue(json);
+            host.Dlg.Paths.Enqueue(back);
+            host.Get<MainVM>().CatEncryptToTcatCmd.Execute(null);
+            Assert.Equal(CatUid, host.Get<IJsonSrv>().ReadEncryptedCat<TCADCATCOM.DL.Models.Catalog>(host.Get<IEncryptionSrv>(), back).CatalogInfo.Uid);
+        }
+
+        [Fact]
+        public void SettingsAreSavedAndReadBack()
+        {
+            using var host = Host(new CatalogHost(_uiapp));
+            var dataProvider = host.Get<IDataProvider>();
+            var settings = host.Get<MainVM>().AppSettings;
+            settings.BrowserFontSize = 17;
+
+            Assert.True(dataProvider.AppSettingsWrite(settings));
+            Assert.Equal(17, dataProvider.AppSettingsRead().BrowserFontSize);
+        }
+
+        [Fact]
+        public void MissingCatalogFileIsRefusedWithTheCodesMessage()
+        {
+            using var host = Host(new CatalogHost(_uiapp));
+            host.Dlg.Paths.Enqueue(Path.Combine(host.Dir, "missing.cat.json"));
+
+            host.Get<MainVM>().CatDecryptToJsonCmd.Execute(null);
+
+            Assert.StartsWith("مشکل در رمزگشایی و تبدیل کاتالوگ", host.Dlg.Messages.Last());
         }
     }
 }
