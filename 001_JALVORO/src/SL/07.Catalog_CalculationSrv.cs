@@ -104,7 +104,7 @@ namespace RENTERIX.SL
         {
             var extData = new RvtExtDataStore(catUid);
 
-            if (rvtCmdType == RvtCmdType.Экземпляр)
+            if (rvtCmdType == RvtCmdType.Instance)
             {
                 var intetanceElement = doc.GetElement(rvtElmntUId);
 
@@ -116,7 +116,7 @@ namespace RENTERIX.SL
                     return true;
                 }
             }
-            else if (RvtCmdType.Типоразмер == rvtCmdType)
+            else if (RvtCmdType.Type == rvtCmdType)
             {
                 var intetanceElement = doc.GetElement(rvtElmntUId);
                 // For the type case, rvtElmntUId still identifies the instance; the check reads

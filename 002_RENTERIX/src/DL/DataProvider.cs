@@ -268,7 +268,7 @@ namespace RENTERIX.DL
                 if (isSaveByPath)
                 {
                     IRvtDlgSrv dlgSrv = HostApp.IHstApp.GetService<IRvtDlgSrv>();
-                    string desc = "Каталог Revit (json)|*.rcj";
+                    string desc = "Каталог Revit (json)|*.cat.json";
                     string dlgResPath = dlgSrv.SaveFileDialogShow(desc, Path.GetDirectoryName(catalogMainService.CatalogInfo.CatalogFullPath), Path.GetFileNameWithoutExtension(catalogMainService.CatalogInfo.CatalogFullPath));
                     HostApp.IHstApp.GetService<IJsonSrv>().WriteEncryptedCat<Catalog>(encryptionSrv, catalogFromXlsx, dlgResPath);
                 }

@@ -468,8 +468,8 @@ namespace RENTERIX.PL.ViewModels
 
         #region Relay Commands
         /// <summary>
-        /// Receives true from the web update and a message string from the conversion and settings
-        /// commands. IsRefreshTree decides from that argument whether the tree is rebuilt.
+        /// Receives the reset token from the web update, the conversion and settings commands.
+        /// IsRefreshTree decides from that argument whether the tree is rebuilt.
         /// </summary>
         private void ShowCatBrowserCmd_Executed(object obj)
         {
@@ -603,11 +603,11 @@ namespace RENTERIX.PL.ViewModels
 
         private void UpdateCatFromWebCmd_Executed()
         {
-            // The tree is refreshed only when the provider reports a successful update. Passing
-            // true lets IsRefreshTree decide on the reload.
+            // The tree is refreshed only when the provider reports a successful update. The reset
+            // token makes IsRefreshTree reload it.
             if (HostApp.IHstApp.GetService<IDataProvider>().UpdataCatalogByWeb())
             {
-                ShowCatBrowserCmd.Execute(true);
+                ShowCatBrowserCmd.Execute(Constants.ComVarables.SHOW_CAT_BROWSER_RESET);
             }
         }
 
@@ -651,7 +651,7 @@ namespace RENTERIX.PL.ViewModels
             // The flag here is true, while CatConvertFromXlsxToJsonCmd passes false to the same
             // provider call; the tree is reloaded afterwards in both cases.
             HostApp.IHstApp.GetService<IDataProvider>().CatConvertFromXlsxToJson(true);
-            ShowCatBrowserCmd_Executed("تبدیل فایل اکسل به فایل جیسون توسط برنامه با موفقیت انجام شد");
+            ShowCatBrowserCmd_Executed(Constants.ComVarables.SHOW_CAT_BROWSER_RESET);
         }
 
         private bool CatConvertFromXlsxToJsonWithSaveCmd_CanExecute()
@@ -664,7 +664,7 @@ namespace RENTERIX.PL.ViewModels
             try
             {
                 HostApp.IHstApp.GetService<IDataProvider>().CatConvertFromXlsxToJson(false);
-                ShowCatBrowserCmd_Executed("تبدیل فایل اکسل به فایل جیسون توسط برنامه با موفقیت انجام شد");
+                ShowCatBrowserCmd_Executed(Constants.ComVarables.SHOW_CAT_BROWSER_RESET);
             }
             catch (Exception ex)
             {
@@ -834,7 +834,7 @@ namespace RENTERIX.PL.ViewModels
                     dataProvider.UpdateCatalogInfo(ActiveCatalogInfo.Name, ActiveCatalogInfo.Description, ActiveCatalogInfo.Version);
                 }
                 StatusBar.Message = "تنظیمات با موفقیت ذخیره شده اند";
-                ShowCatBrowserCmd_Executed("تبدیل فایل اکسل به فایل جیسون توسط برنامه با موفقیت انجام شد");
+                ShowCatBrowserCmd_Executed(Constants.ComVarables.SHOW_CAT_BROWSER_RESET);
             }
         }
 

@@ -124,11 +124,11 @@ namespace RENTERIX.PL.Controls
         {
             if (treeViewItemM.IsInstance)
             {
-                return RvtCmdType.RvtInstance;
+                return RvtCmdType.Instance;
             }
             else if (treeViewItemM.IsType)
             {
-                return RvtCmdType.RvtType;
+                return RvtCmdType.Type;
             }
             else return RvtCmdType.RvtFamily;
         }
