@@ -36,7 +36,7 @@ public partial class CalculateItemsView : BaseView
         });
     }
     /// <summary>
-    /// In the XAML this handler is wired to dtaGrdReut, whose rows are DataRowView.
+    /// In the XAML this handler is wired to DataGrid_CalcItems, whose rows are DataRowView.
     /// </summary>
     private void dtaGrd_MouseDoubleClick(object sender, MouseButtonEventArgs e)
     {
