@@ -116,7 +116,12 @@ namespace Autodesk.Revit.DB
         {
             document.RequireModifiable();
             var level = document.GetElement(levelId) as Level;
-            return new ViewPlan(document) { ViewType = ViewType.AreaPlan, AreaSchemeId = areaSchemeId, GenLevel = level, LevelId = levelId, Name = level?.Name ?? "" };
+            var z = level?.Elevation ?? 0;
+            return new ViewPlan(document)
+            {
+                ViewType = ViewType.AreaPlan, AreaSchemeId = areaSchemeId, GenLevel = level, LevelId = levelId, Name = level?.Name ?? "",
+                Origin = new XYZ(0, 0, z), SketchPlane = SketchPlane.Create(document, Plane.CreateByNormalAndOrigin(XYZ.BasisZ, new XYZ(0, 0, z)))
+            };
         }
         internal override bool DependsOn(Element other) => base.DependsOn(other) || other.Id == AreaSchemeId;
         internal override void AfterCopy(Element source, Transform transform, Func<ElementId, ElementId> map)
