@@ -38,8 +38,6 @@ namespace Autodesk.Revit.ApplicationServices
         public LanguageType Language { get; set; } = LanguageType.English_USA;
         public string VersionNumber { get; set; } = "2025";
         public string VersionName { get; set; } = "Autodesk Revit 2025";
-        public string VersionBuild { get; set; } = "25.0.0.0";
-        public string Username { get; set; } = Environment.UserName;
         public IEnumerable<Document> Documents => _documents;
         public Autodesk.Revit.Creation.Application Create { get; } = new Autodesk.Revit.Creation.Application();
         public string SharedParametersFilename { get; set; } = "";

@@ -34,16 +34,12 @@ namespace Autodesk.Revit.DB
         private FilteredElementCollector Where(Func<Element, bool> predicate) { _items = _items.Where(predicate).ToList(); return this; }
         public FilteredElementCollector OfClass(Type type) => Where(type.IsInstanceOfType);
         public FilteredElementCollector OfCategory(BuiltInCategory category) => Where(e => e.Category != null && e.Category.BuiltInCategory == category);
-        public FilteredElementCollector OfCategoryId(ElementId categoryId) => Where(e => e.Category != null && e.Category.Id == categoryId);
         public FilteredElementCollector WhereElementIsElementType() => Where(e => e is ElementType);
         public FilteredElementCollector WhereElementIsNotElementType() => Where(e => e is not ElementType);
         public FilteredElementCollector WherePasses(ElementFilter filter) => Where(filter.PassesElement);
         public FilteredElementCollector Excluding(ICollection<ElementId> idsToExclude) => Where(e => !idsToExclude.Contains(e.Id));
         public IList<Element> ToElements() => _items.ToList();
         public ICollection<ElementId> ToElementIds() => _items.Select(e => e.Id).ToList();
-        public Element FirstElement() => _items.FirstOrDefault();
-        public ElementId FirstElementId() => _items.FirstOrDefault()?.Id ?? ElementId.InvalidElementId;
-        public int GetElementCount() => _items.Count();
         public IEnumerator<Element> GetEnumerator() => _items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         public void Dispose() { }
@@ -59,7 +55,6 @@ namespace Autodesk.Revit.DB
     public abstract partial class ElementFilter
     {
         public abstract bool PassesElement(Element element);
-        public bool PassesFilter(Element element) => PassesElement(element);
     }
 
     public partial class ElementClassFilter : ElementFilter

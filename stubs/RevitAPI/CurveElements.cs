@@ -8,7 +8,6 @@ namespace Autodesk.Revit.DB
     public partial class SketchPlane : Element
     {
         public SketchPlane(Document document) : base(document) { }
-        public Plane GetPlane() => _plane;
         internal Plane _plane = Plane.CreateByNormalAndOrigin(XYZ.BasisZ, XYZ.Zero);
         public static SketchPlane Create(Document document, Plane plane)
         {
@@ -30,7 +29,6 @@ namespace Autodesk.Revit.DB
         public Curve GeometryCurve => ((LocationCurve)Location).Curve;
         public SketchPlane SketchPlane { get; set; }
         public ElementId LineStyleId { get; set; } = ElementId.InvalidElementId;
-        public void SetGeometryCurve(Curve curve, bool overrideJoins) { Document.RequireModifiable(); ((LocationCurve)Location).Curve = curve; Touch(); }
         internal static CurveElement Make(Document doc, Curve curve, bool detail) => (detail, curve) switch
         {
             (true, Line) => new DetailLine(doc, curve),

@@ -110,22 +110,12 @@ namespace Autodesk.Revit.DB
     public partial class ProjectInfo : Element
     {
         public ProjectInfo(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_ProjectInformation); Name = "Project Information"; }
-        public string Number { get; set; } = "";
-        public string Address { get; set; } = "";
-        public string ClientName { get; set; } = "";
-        public string BuildingName { get; set; } = "";
-        public string Author { get; set; } = "";
-        public string OrganizationName { get; set; } = "";
-        public string Status { get; set; } = "";
-        public string IssueDate { get; set; } = "";
     }
 
     public partial class Reference
     {
         public Reference(Element element) { ElementId = element.Id; }
         public ElementId ElementId { get; }
-        public ElementId LinkedElementId { get; set; } = ElementId.InvalidElementId;
-        public XYZ GlobalPoint { get; set; }
     }
 }
 

@@ -18,7 +18,6 @@ namespace Autodesk.Revit.DB
         public bool Equals(ElementId other) => other is not null && other.Value == Value;
         public override bool Equals(object obj) => obj is ElementId o && o.Value == Value;
         public override int GetHashCode() => Value.GetHashCode();
-        public int Compare(ElementId other) => Value.CompareTo(other.Value);
         public int CompareTo(ElementId other) => Value.CompareTo(other.Value);
         public static bool operator ==(ElementId a, ElementId b) => a is null ? b is null : a.Equals(b);
         public static bool operator !=(ElementId a, ElementId b) => !(a == b);
@@ -92,7 +91,6 @@ namespace Autodesk.Revit.DB
         private List<Parameter> All => Own.Concat(OwnBuiltIns.Select(BuiltInParameterOf).Where(p => p != null)).ToList();
         public ParameterMap ParametersMap => new ParameterMap(All);
         public ParameterSet Parameters => new ParameterSet(All);
-        public IList<Parameter> GetOrderedParameters() => All;
         public Parameter LookupParameter(string name) => All.FirstOrDefault(p => p.Definition.Name == name);
         public IList<Parameter> GetParameters(string name) => All.Where(p => p.Definition.Name == name).ToList();
         public Parameter get_Parameter(BuiltInParameter parameterId) =>
@@ -186,9 +184,7 @@ namespace Autodesk.Revit.DB
         public CategoryType CategoryType { get; }
         public BuiltInCategory BuiltInCategory { get; }
         public bool AllowsBoundParameters => CategoryType == CategoryType.Model || CategoryType == CategoryType.Annotation;
-        public bool IsTagCategory => Name.EndsWith("Tags");
         public CategoryNameMap SubCategories { get; } = new CategoryNameMap();
-        public Category Parent => null;
         public static Category GetCategory(Document document, BuiltInCategory categoryId) => Of(categoryId);
         public static Category GetCategory(Document document, ElementId categoryId) =>
             Enum.IsDefined(typeof(BuiltInCategory), (BuiltInCategory)categoryId.Value) ? Of((BuiltInCategory)categoryId.Value) : null;

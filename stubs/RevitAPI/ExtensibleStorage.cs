@@ -58,14 +58,10 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public Guid ApplicationGUID { get; internal set; }
         public AccessLevel ReadAccessLevel { get; internal set; } = AccessLevel.Public;
         public AccessLevel WriteAccessLevel { get; internal set; } = AccessLevel.Public;
-        public bool IsValidObject => true;
         public static Schema Lookup(Guid guid) { lock (_registry) return _registry.TryGetValue(guid, out var s) ? s : null; }
-        public static IList<Schema> ListSchemas() { lock (_registry) return _registry.Values.ToList(); }
         internal static void Register(Schema s) { lock (_registry) _registry[s.GUID] = s; }
         public Field GetField(string fieldName) => _fields.FirstOrDefault(f => f.FieldName == fieldName);
         public IList<Field> ListFields() => _fields.ToList();
-        public bool ReadAccessGranted() => true;
-        public bool WriteAccessGranted() => true;
     }
 
     public partial class Field
@@ -75,7 +71,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public string FieldName { get; }
         public Type ValueType { get; }
         public string Documentation { get; internal set; }
-        public bool IsValidObject => true;
     }
 
     public partial class Entity
@@ -85,7 +80,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public Entity(Schema schema) { Schema = schema; }
         public Entity(Guid schemaGUID) { Schema = Schema.Lookup(schemaGUID) ?? throw new Autodesk.Revit.Exceptions.ArgumentException("No schema with this GUID."); }
         public Schema Schema { get; private set; }
-        public Guid SchemaGUID => Schema?.GUID ?? Guid.Empty;
         public bool IsValid() => Schema != null;
         internal Entity Copy()
         {
@@ -108,7 +102,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         }
         public void Set<FieldType>(string fieldName, FieldType value) => Set(Schema?.GetField(fieldName), value);
         public void Set<FieldType>(Field field, FieldType value) => _values[Check(field, typeof(FieldType)).FieldName] = value;
-        public void Clear(string fieldName) => _values.Remove(fieldName);
     }
 
     public partial class DataStorage : Element

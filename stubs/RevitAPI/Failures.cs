@@ -58,7 +58,6 @@ namespace Autodesk.Revit.DB
         public FailureDefinitionId GetFailureDefinitionId() => _id;
         public FailureSeverity GetSeverity() => _severity;
         public string GetDescriptionText() => _text;
-        public ICollection<ElementId> GetFailingElementIds() => FailingElementIds;
         public bool HasResolutionOfType(FailureResolutionType type) => type == FailureResolutionType.Default || type == FailureResolutionType.DeleteElements;
         public void SetCurrentResolutionType(FailureResolutionType type) => Resolution = type;
     }
@@ -68,14 +67,12 @@ namespace Autodesk.Revit.DB
         private readonly Document _doc;
         internal readonly List<FailureMessageAccessor> _messages;
         internal FailuresAccessor(Document doc, List<FailureMessageAccessor> messages) { _doc = doc; _messages = messages; }
-        public Document GetDocument() => _doc;
         public IList<FailureMessageAccessor> GetFailureMessages() => _messages.ToList();
         public void DeleteWarning(FailureMessageAccessor message)
         {
             if (message.GetSeverity() != FailureSeverity.Warning) throw new Autodesk.Revit.Exceptions.ArgumentException("The failure is not a warning.");
             _messages.Remove(message);
         }
-        public void DeleteAllWarnings() => _messages.RemoveAll(m => m.GetSeverity() == FailureSeverity.Warning);
         public bool IsFailureResolutionPermitted(FailureMessageAccessor message, FailureResolutionType type) => message.HasResolutionOfType(type);
         /// <summary>Resolves an error: the failing elements are deleted (DeleteElements/Default) or left as they are (DetachElements).</summary>
         public void ResolveFailure(FailureMessageAccessor message)
@@ -98,8 +95,6 @@ namespace Autodesk.Revit.DB
     {
         internal IFailuresPreprocessor Preprocessor { get; private set; }
         public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor preprocessor) { Preprocessor = preprocessor; return this; }
-        public bool ClearAfterRollback { get; private set; }
-        public FailureHandlingOptions SetClearAfterRollback(bool clear) { ClearAfterRollback = clear; return this; }
     }
 
     public partial class Document

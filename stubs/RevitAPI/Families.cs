@@ -21,8 +21,6 @@ namespace Autodesk.Revit.DB
             if (family != null) { FamilyName = family.Name; Category = family.FamilyCategory; }
         }
         public Family Family { get; }
-        public bool IsActive { get; private set; }
-        public void Activate() { Document.RequireModifiable(); IsActive = true; }
         internal override bool DependsOn(Element other) => base.DependsOn(other) || other == Family;
     }
 

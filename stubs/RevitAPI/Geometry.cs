@@ -27,32 +27,15 @@ namespace Autodesk.Revit.DB
         public XYZ Add(XYZ o) => this + o;
         public XYZ Subtract(XYZ o) => this - o;
         public XYZ Multiply(double d) => this * d;
-        public XYZ Divide(double d) => this / d;
         public XYZ Negate() => -this;
         public double DotProduct(XYZ o) => X * o.X + Y * o.Y + Z * o.Z;
         public XYZ CrossProduct(XYZ o) => new XYZ(Y * o.Z - Z * o.Y, Z * o.X - X * o.Z, X * o.Y - Y * o.X);
-        public double TripleProduct(XYZ m, XYZ n) => DotProduct(m.CrossProduct(n));
         public double GetLength() => Math.Sqrt(X * X + Y * Y + Z * Z);
         public XYZ Normalize() { var l = GetLength(); return l < 1e-12 ? new XYZ(0, 0, 0) : this / l; }
         public bool IsZeroLength() => GetLength() < 1e-9;
-        public bool IsUnitLength() => Math.Abs(GetLength() - 1) < 1e-9;
         public double DistanceTo(XYZ o) => (this - o).GetLength();
         public bool IsAlmostEqualTo(XYZ o) => IsAlmostEqualTo(o, 1e-9);
         public bool IsAlmostEqualTo(XYZ o, double tolerance) => DistanceTo(o) <= tolerance;
-        public double AngleTo(XYZ o)
-        {
-            var d = GetLength() * o.GetLength();
-            if (d < 1e-18) return 0;
-            return Math.Acos(Math.Max(-1, Math.Min(1, DotProduct(o) / d)));
-        }
-        public double AngleOnPlaneTo(XYZ right, XYZ normal)
-        {
-            var n = normal.Normalize();
-            var a = this - n * DotProduct(n);
-            var b = right - n * right.DotProduct(n);
-            var ang = Math.Atan2(a.CrossProduct(b).DotProduct(n), a.DotProduct(b));
-            return ang < 0 ? ang + 2 * Math.PI : ang;
-        }
         public override string ToString() => $"({X:0.000000000}, {Y:0.000000000}, {Z:0.000000000})";
     }
 
@@ -87,8 +70,6 @@ namespace Autodesk.Revit.DB
         public XYZ BasisY { get; set; } = XYZ.BasisY;
         public XYZ BasisZ { get; set; } = XYZ.BasisZ;
         public static Transform Identity => new Transform();
-        public bool IsIdentity => Origin.IsZeroLength() && BasisX.IsAlmostEqualTo(XYZ.BasisX) && BasisY.IsAlmostEqualTo(XYZ.BasisY) && BasisZ.IsAlmostEqualTo(XYZ.BasisZ);
-        public bool IsTranslation => BasisX.IsAlmostEqualTo(XYZ.BasisX) && BasisY.IsAlmostEqualTo(XYZ.BasisY) && BasisZ.IsAlmostEqualTo(XYZ.BasisZ);
         public static Transform CreateTranslation(XYZ v) => new Transform { Origin = v };
         public static Transform CreateRotation(XYZ axis, double angle) => CreateRotationAtPoint(axis, angle, XYZ.Zero);
         public static Transform CreateRotationAtPoint(XYZ axis, double angle, XYZ origin)
@@ -99,18 +80,9 @@ namespace Autodesk.Revit.DB
             t.Origin = origin - t.OfVector(origin);
             return t;
         }
-        public static Transform CreateReflection(Plane plane)
-        {
-            var n = plane.Normal.Normalize();
-            XYZ Ref(XYZ v) => v - n * (2 * v.DotProduct(n));
-            var t = new Transform { BasisX = Ref(XYZ.BasisX), BasisY = Ref(XYZ.BasisY), BasisZ = Ref(XYZ.BasisZ) };
-            t.Origin = n * (2 * plane.Origin.DotProduct(n));
-            return t;
-        }
         public XYZ OfPoint(XYZ p) => Origin + OfVector(p);
         public XYZ OfVector(XYZ v) => BasisX * v.X + BasisY * v.Y + BasisZ * v.Z;
-        public double Determinant => BasisX.TripleProduct(BasisY, BasisZ);
-        public double Scale => BasisX.GetLength();
+        private double Determinant => BasisX.DotProduct(BasisY.CrossProduct(BasisZ));
         public Transform Inverse
         {
             get
@@ -138,7 +110,6 @@ namespace Autodesk.Revit.DB
             BasisZ = OfVector(right.BasisZ)
         };
         public static Transform operator *(Transform a, Transform b) => a.Multiply(b);
-        public bool AlmostEqual(Transform o) => Origin.IsAlmostEqualTo(o.Origin) && BasisX.IsAlmostEqualTo(o.BasisX) && BasisY.IsAlmostEqualTo(o.BasisY) && BasisZ.IsAlmostEqualTo(o.BasisZ);
     }
 
     public partial class Plane
@@ -178,18 +149,9 @@ namespace Autodesk.Revit.DB
         public XYZ MinimumPoint { get; set; }
         public XYZ MaximumPoint { get; set; }
         public bool IsEmpty => MinimumPoint.X > MaximumPoint.X || MinimumPoint.Y > MaximumPoint.Y || MinimumPoint.Z > MaximumPoint.Z;
-        public void AddPoint(XYZ p)
-        {
-            MinimumPoint = new XYZ(Math.Min(MinimumPoint.X, p.X), Math.Min(MinimumPoint.Y, p.Y), Math.Min(MinimumPoint.Z, p.Z));
-            MaximumPoint = new XYZ(Math.Max(MaximumPoint.X, p.X), Math.Max(MaximumPoint.Y, p.Y), Math.Max(MaximumPoint.Z, p.Z));
-        }
         public bool Contains(XYZ p, double tolerance) =>
             p.X >= MinimumPoint.X - tolerance && p.Y >= MinimumPoint.Y - tolerance && p.Z >= MinimumPoint.Z - tolerance &&
             p.X <= MaximumPoint.X + tolerance && p.Y <= MaximumPoint.Y + tolerance && p.Z <= MaximumPoint.Z + tolerance;
-        public bool Intersects(Outline o, double tolerance) =>
-            MinimumPoint.X <= o.MaximumPoint.X + tolerance && o.MinimumPoint.X <= MaximumPoint.X + tolerance &&
-            MinimumPoint.Y <= o.MaximumPoint.Y + tolerance && o.MinimumPoint.Y <= MaximumPoint.Y + tolerance &&
-            MinimumPoint.Z <= o.MaximumPoint.Z + tolerance && o.MinimumPoint.Z <= MaximumPoint.Z + tolerance;
     }
 
     public enum SetComparisonResult { LeftEmpty = 2, RightEmpty = 4, Superset = 8, Subset = 16, Overlap = 32, Disjoint = 64, Equal = 128 }
@@ -224,12 +186,10 @@ namespace Autodesk.Revit.DB
         protected double _p0, _p1;
         protected bool _bound = true;
         public bool IsBound => _bound;
-        public bool IsCyclic => this is Arc || this is Ellipse;
         protected abstract XYZ PointAt(double rawParameter);
         protected abstract XYZ DerivativeAt(double rawParameter);
         protected abstract Curve Copy();
         public XYZ GetEndPoint(int index) => PointAt(index == 0 ? _p0 : _p1);
-        public double GetEndParameter(int index) => index == 0 ? _p0 : _p1;
         public XYZ Evaluate(double parameter, bool normalized) => PointAt(normalized ? _p0 + parameter * (_p1 - _p0) : parameter);
         public virtual double Length
         {
@@ -241,7 +201,6 @@ namespace Autodesk.Revit.DB
                 return l;
             }
         }
-        public double ApproximateLength => Length;
         public virtual IList<XYZ> Tessellate()
         {
             var n = TessellationCount();
@@ -258,8 +217,6 @@ namespace Autodesk.Revit.DB
             t.BasisX = DerivativeAt(raw);
             return t;
         }
-        public void MakeBound(double startParameter, double endParameter) { _p0 = startParameter; _p1 = endParameter; _bound = true; }
-        public void MakeUnbound() { _bound = false; }
         public Curve Clone() => Copy();
         public Curve CreateReversed()
         {
@@ -293,7 +250,6 @@ namespace Autodesk.Revit.DB
             return new IntersectionResult { Parameter = par, XYZPoint = q, Distance = q.DistanceTo(point) };
         }
         public double Distance(XYZ point) => Project(point).Distance;
-        public bool IsInside(double parameter) => parameter >= Math.Min(_p0, _p1) - 1e-9 && parameter <= Math.Max(_p0, _p1) + 1e-9;
 
         public SetComparisonResult Intersect(Curve other) => Intersect(other, out _);
         public virtual SetComparisonResult Intersect(Curve other, out IntersectionResultArray resultArray)
@@ -494,9 +450,6 @@ namespace Autodesk.Revit.DB
         private double[] _knots;
         private int _degree;
         private NurbSpline() { }
-        public IList<XYZ> CtrlPoints => _ctrl;
-        public int Degree => _degree;
-        public DoubleArray Knots => new DoubleArray(_knots);
         public static NurbSpline CreateCurve(IList<XYZ> controlPoints, IList<double> weights) => Create(controlPoints, Math.Min(3, controlPoints.Count - 1));
         public static NurbSpline CreateCurve(int degree, IList<double> knots, IList<XYZ> controlPoints) =>
             new NurbSpline { _ctrl = controlPoints.ToList(), _degree = degree, _knots = knots.ToArray(), _p0 = knots[degree], _p1 = knots[knots.Count - degree - 1] };
@@ -537,66 +490,13 @@ namespace Autodesk.Revit.DB
             new NurbSpline { _ctrl = _ctrl.Select(t.OfPoint).ToList(), _degree = _degree, _knots = (double[])_knots.Clone(), _p0 = _p0, _p1 = _p1, _bound = _bound };
     }
 
-    public partial class HermiteSpline : Curve
-    {
-        private List<XYZ> _pts;
-        private HermiteSpline() { }
-        public IList<XYZ> ControlPoints => _pts;
-        public static HermiteSpline Create(IList<XYZ> controlPoints, bool periodic) => new HermiteSpline { _pts = controlPoints.ToList(), _p0 = 0, _p1 = controlPoints.Count - 1 };
-        protected override XYZ PointAt(double t)
-        {
-            int i = Math.Max(0, Math.Min(_pts.Count - 2, (int)Math.Floor(t)));
-            var f = t - i;
-            return _pts[i] * (1 - f) + _pts[i + 1] * f;
-        }
-        protected override XYZ DerivativeAt(double t)
-        {
-            int i = Math.Max(0, Math.Min(_pts.Count - 2, (int)Math.Floor(t)));
-            return _pts[i + 1] - _pts[i];
-        }
-        protected override Curve Copy() => new HermiteSpline { _pts = _pts.ToList(), _p0 = _p0, _p1 = _p1 };
-        protected override int TessellationCount() => _pts.Count - 1;
-        public override Curve CreateTransformed(Transform t) => new HermiteSpline { _pts = _pts.Select(t.OfPoint).ToList(), _p0 = _p0, _p1 = _p1 };
-    }
-
-    public partial class DoubleArray : IEnumerable<double>
-    {
-        private readonly List<double> _items;
-        public DoubleArray() { _items = new List<double>(); }
-        internal DoubleArray(IEnumerable<double> items) { _items = items.ToList(); }
-        public int Size => _items.Count;
-        public double get_Item(int index) => _items[index];
-        public void Append(double d) => _items.Add(d);
-        public IEnumerator<double> GetEnumerator() => _items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => _items.GetEnumerator();
-    }
-
     public partial class CurveLoop : IEnumerable<Curve>
     {
         private readonly List<Curve> _curves = new();
         public CurveLoop() { }
         public static CurveLoop Create(IList<Curve> curves) { var l = new CurveLoop(); foreach (var c in curves) l.Append(c); return l; }
         public static CurveLoop CreateViaCopy(CurveLoop original) => Create(original._curves.Select(c => c.Clone()).ToList());
-        public static CurveLoop CreateViaTransform(CurveLoop loop, Transform transform) => Create(loop._curves.Select(c => c.CreateTransformed(transform)).ToList());
         public void Append(Curve curve) => _curves.Add(curve);
-        public int NumberOfCurves() => _curves.Count;
-        public bool IsOpen() => _curves.Count == 0 || !_curves[^1].GetEndPoint(1).IsAlmostEqualTo(_curves[0].GetEndPoint(0), 1e-6);
-        public double GetExactLength() => _curves.Sum(c => c.Length);
-        public void Transform(Transform transform) { for (int i = 0; i < _curves.Count; i++) _curves[i] = _curves[i].CreateTransformed(transform); }
-        public bool HasPlane() => true;
-        public bool IsCounterclockwise(XYZ normal)
-        {
-            // signed area (shoelace) projected along the normal
-            var pts = _curves.SelectMany(c => c.Tessellate().Take(c.Tessellate().Count - 1)).ToList();
-            var sum = XYZ.Zero;
-            for (int i = 0; i < pts.Count; i++) sum += pts[i].CrossProduct(pts[(i + 1) % pts.Count]);
-            return sum.DotProduct(normal) > 0;
-        }
-        public void Flip()
-        {
-            var rev = _curves.Select(c => c.CreateReversed()).Reverse().ToList();
-            _curves.Clear(); _curves.AddRange(rev);
-        }
         public IEnumerator<Curve> GetEnumerator() => _curves.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => _curves.GetEnumerator();
     }
@@ -611,15 +511,5 @@ namespace Autodesk.Revit.DB
         public void Clear() => _curves.Clear();
         public IEnumerator<Curve> GetEnumerator() => _curves.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => _curves.GetEnumerator();
-    }
-
-    public partial class CurveArrArray : IEnumerable<CurveArray>
-    {
-        private readonly List<CurveArray> _items = new();
-        public int Size => _items.Count;
-        public void Append(CurveArray a) => _items.Add(a);
-        public CurveArray get_Item(int index) => _items[index];
-        public IEnumerator<CurveArray> GetEnumerator() => _items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => _items.GetEnumerator();
     }
 }

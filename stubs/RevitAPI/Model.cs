@@ -51,17 +51,6 @@ namespace Autodesk.Revit.DB
     public partial class GroupType : ElementType
     {
         public GroupType(Document document) : base(document) { }
-        public GroupSet Groups => new GroupSet(Document.AllElements().OfType<Group>().Where(g => g.TypeId == Id));
-    }
-
-    public partial class GroupSet : IEnumerable<Group>
-    {
-        private readonly List<Group> _items;
-        internal GroupSet(IEnumerable<Group> items) { _items = items.ToList(); }
-        public int Size => _items.Count;
-        public bool IsEmpty => _items.Count == 0;
-        public IEnumerator<Group> GetEnumerator() => _items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public partial class Group : Element
@@ -73,7 +62,6 @@ namespace Autodesk.Revit.DB
             set { TypeId = value.Id; Touch(); }
         }
         public IList<ElementId> GetMemberIds() => Document.AllElements().Where(e => e.GroupId == Id).Select(e => e.Id).ToList();
-        public void AddMember(Element element) { element.GroupId = Id; }
         public ICollection<ElementId> UngroupMembers()
         {
             Document.RequireModifiable();
@@ -83,11 +71,6 @@ namespace Autodesk.Revit.DB
             return ids;
         }
         internal override bool DependsOn(Element other) => other.Id == TypeId;
-    }
-
-    public partial class RevitLinkType : ElementType
-    {
-        public RevitLinkType(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_RvtLinks); }
     }
 
     /// <summary>A placed link: another document shown through a transform.</summary>
@@ -105,7 +88,6 @@ namespace Autodesk.Revit.DB
         private Transform _transform;
         public Document GetLinkDocument() => _linked;
         public Transform GetTotalTransform() => _transform;
-        public Transform GetTransform() => _transform;
     }
 
     public partial class BasePoint : Element

@@ -13,7 +13,6 @@ namespace Autodesk.Revit.DB
     {
         public string Name { get; protected set; }
         public ForgeTypeId GetDataType() => DataType;
-        public ForgeTypeId GetGroupTypeId() => GroupTypeId ?? new ForgeTypeId("");
         internal ForgeTypeId DataType { get; set; } = new ForgeTypeId("");
         internal ForgeTypeId GroupTypeId { get; set; }
     }
@@ -82,9 +81,6 @@ namespace Autodesk.Revit.DB
             _ => false
         };
         public bool Set(ElementId value) => StorageType == StorageType.ElementId && Store(value);
-        public bool SetValueString(string valueString) =>
-            StorageType == StorageType.Double && double.TryParse(valueString, NumberStyles.Float, CultureInfo.InvariantCulture, out var d)
-                ? Store(UnitUtils.ConvertToInternalUnits(d, DisplayUnit())) : Set(valueString);
 
         public string AsString() => StorageType == StorageType.String ? (string)Value : null;
         public double AsDouble() => Value switch { double d => d, int i => i, _ => 0 };

@@ -25,7 +25,7 @@ namespace Autodesk.Revit.DB
     {
         public InSessionPrintSetting InSession { get; } = new InSessionPrintSetting();
         /// <summary>The settings in force (what the last Apply committed).</summary>
-        public PrintParameters CurrentPrintParameters { get; internal set; } = new PrintParameters();
+        internal PrintParameters CurrentPrintParameters { get; set; } = new PrintParameters();
     }
 
     public partial class PrintManager

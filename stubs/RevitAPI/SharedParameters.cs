@@ -97,7 +97,6 @@ namespace Autodesk.Revit.DB
             _items.Add(category); return true;
         }
         public bool Contains(Category category) => _items.Any(c => c.Id == category.Id);
-        public bool Erase(Category category) => _items.RemoveAll(c => c.Id == category.Id) > 0;
         public void Clear() => _items.Clear();
         public IEnumerator<Category> GetEnumerator() => _items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -157,19 +156,7 @@ namespace Autodesk.Revit.DB
         internal IEnumerable<Definition> DefinitionsFor(Element e) =>
             _items.Where(x => x.Bind is ElementBinding b && e.Category != null && b.Categories.Contains(e.Category)
                               && (x.Bind is TypeBinding) == (e is ElementType)).Select(x => x.Def);
-        public DefinitionBindingMapIterator ForwardIterator() => new DefinitionBindingMapIterator(_items.Select(x => (x.Def, x.Bind)).ToList());
         public IEnumerator GetEnumerator() => _items.Select(x => x.Bind).GetEnumerator();
-    }
-
-    public partial class DefinitionBindingMapIterator
-    {
-        private readonly List<(Definition Def, Binding Bind)> _items;
-        private int _pos = -1;
-        internal DefinitionBindingMapIterator(List<(Definition, Binding)> items) { _items = items; }
-        public bool MoveNext() => ++_pos < _items.Count;
-        public void Reset() => _pos = -1;
-        public Definition Key => _items[_pos].Def;
-        public object Current => _items[_pos].Bind;
     }
 
     public partial class Document

@@ -9,8 +9,6 @@ namespace Autodesk.Revit.DB
     {
         public AreaScheme(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_AreaSchemes); }
         public bool IsGrossBuildingArea { get; set; }
-        public ISet<ElementId> GetAreaPlanIds() =>
-            new HashSet<ElementId>(Document.AllElements().OfType<ViewPlan>().Where(v => v.AreaSchemeId == Id).Select(v => v.Id));
     }
 
     public enum SpatialElementBoundaryLocation { Finish = 0, Center = 1, CoreBoundary = 2, CoreCenter = 3 }
@@ -26,7 +24,6 @@ namespace Autodesk.Revit.DB
         private readonly Curve _curve;
         internal BoundarySegment(ElementId elementId, Curve curve) { ElementId = elementId; _curve = curve; }
         public ElementId ElementId { get; }
-        public ElementId LinkElementId => ElementId.InvalidElementId;
         public Curve GetCurve() => _curve;
     }
 
@@ -74,7 +71,6 @@ namespace Autodesk.Revit.DB
         public Area(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_Areas); }
         public ElementId AreaSchemeId { get; set; } = ElementId.InvalidElementId;
         public AreaScheme AreaScheme => Document.GetElement(AreaSchemeId) as AreaScheme;
-        public bool IsGrossInterior => AreaScheme?.IsGrossBuildingArea == true;
         internal override IEnumerable<(ElementId, Curve)> BoundaryCurves() =>
             Document.AllElements().OfType<CurveElement>()
                 .Where(c => c.AreaSchemeId == AreaSchemeId && AreaSchemeId != ElementId.InvalidElementId && c.LevelId == LevelId)
@@ -139,9 +135,6 @@ namespace Autodesk.Revit.DB
             return copy.Id;
         }
         public IList<ColorFillSchemeEntry> GetEntries() => _entries.Select(e => e.Copy()).ToList();
-        public void SetEntries(IList<ColorFillSchemeEntry> entries) { _entries.Clear(); _entries.AddRange(entries.Select(e => e.Copy())); Touch(); }
-        public bool CanUpdateEntry(ColorFillSchemeEntry entry) => _entries.Any(e => e.Key == entry.Key);
-        public void UpdateEntry(ColorFillSchemeEntry entry) { var i = _entries.FindIndex(e => e.Key == entry.Key); if (i >= 0) _entries[i] = entry.Copy(); Touch(); }
         public void AddEntry(ColorFillSchemeEntry entry)
         {
             if (_entries.Any(e => e.Key == entry.Key)) throw new Autodesk.Revit.Exceptions.ArgumentException("An entry with this value already exists.");
@@ -162,12 +155,6 @@ namespace Autodesk.Revit.DB
         private object _value;
         public string GetStringValue() => _value as string;
         public void SetStringValue(string value) => _value = value;
-        public double GetDoubleValue() => _value is double d ? d : 0;
-        public void SetDoubleValue(double value) => _value = value;
-        public int GetIntegerValue() => _value is int i ? i : 0;
-        public void SetIntegerValue(int value) => _value = value;
-        public ElementId GetElementIdValue() => _value as ElementId ?? ElementId.InvalidElementId;
-        public void SetElementIdValue(ElementId value) => _value = value;
         internal string Key => _value?.ToString() ?? "";
         internal ColorFillSchemeEntry Copy() => new ColorFillSchemeEntry(StorageType) { Color = Color, FillPatternId = FillPatternId, IsVisible = IsVisible, IsInUse = IsInUse, _value = _value };
     }
@@ -178,8 +165,6 @@ namespace Autodesk.Revit.DB
         public byte Red { get; set; }
         public byte Green { get; set; }
         public byte Blue { get; set; }
-        public bool IsValid => true;
-        public static Color InvalidColorValue => new Color(0, 0, 0);
     }
 
     /// <summary>Finds the boundary loops around a point in a set of plan curves (splits at crossings, drops dead ends, traces faces).</summary>

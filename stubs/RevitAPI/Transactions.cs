@@ -13,12 +13,8 @@ namespace Autodesk.Revit.DB
         public Transaction(Document document) : this(document, "") { }
         public Transaction(Document document, string name) { _doc = document; Name = name; }
         public string Name { get; private set; }
-        public bool IsValidObject => true;
         public TransactionStatus GetStatus() => _status;
         public bool HasStarted() => _status == TransactionStatus.Started;
-        public bool HasEnded() => _status == TransactionStatus.Committed || _status == TransactionStatus.RolledBack;
-        public string GetName() => Name;
-        public void SetName(string name) => Name = name;
         public TransactionStatus Start(string name) { Name = name; return Start(); }
         public TransactionStatus Start()
         {

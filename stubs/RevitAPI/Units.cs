@@ -74,18 +74,11 @@ namespace Autodesk.Revit.DB
         public static double ConvertFromInternalUnits(double value, ForgeTypeId unitTypeId) => value / Factor(unitTypeId);
         public static double Convert(double value, ForgeTypeId currentUnitTypeId, ForgeTypeId desiredUnitTypeId) =>
             ConvertFromInternalUnits(ConvertToInternalUnits(value, currentUnitTypeId), desiredUnitTypeId);
-        public static bool IsUnit(ForgeTypeId unitTypeId) => _toInternal.ContainsKey(unitTypeId?.TypeId ?? "");
         public static IList<ForgeTypeId> GetAllUnits()
         {
             var list = new List<ForgeTypeId>();
             foreach (var k in _toInternal.Keys) list.Add(new ForgeTypeId(k));
             return list;
-        }
-        public static string GetTypeCatalogStringForUnit(ForgeTypeId unitTypeId)
-        {
-            var id = unitTypeId.TypeId;
-            var s = id.Substring(id.IndexOf(':') + 1);
-            return s.Substring(0, s.IndexOf('-')).ToUpperInvariant();
         }
     }
 
@@ -93,7 +86,6 @@ namespace Autodesk.Revit.DB
     {
         public FormatOptions(ForgeTypeId unitTypeId) { UnitTypeId = unitTypeId; }
         public ForgeTypeId UnitTypeId { get; set; }
-        public double Accuracy { get; set; } = 0.01;
         public ForgeTypeId GetUnitTypeId() => UnitTypeId;
         /// <summary>The unit's symbol (autodesk.unit.symbol:...), empty for general units.</summary>
         public ForgeTypeId GetSymbolTypeId()
@@ -103,7 +95,6 @@ namespace Autodesk.Revit.DB
             var sym = name switch { "millimeters" => "mm", "centimeters" => "cm", "meters" => "m", "feet" => "ft", "squareMeters" => "mSup2", "squareFeet" => "ftSup2", _ => "" };
             return new ForgeTypeId(sym.Length == 0 ? "" : "autodesk.unit.symbol:" + sym + "-1.0.1");
         }
-        public void SetUnitTypeId(ForgeTypeId unitTypeId) => UnitTypeId = unitTypeId;
     }
 
     /// <summary>The document's unit settings (metric by default).</summary>
@@ -116,7 +107,6 @@ namespace Autodesk.Revit.DB
         };
         public FormatOptions GetFormatOptions(ForgeTypeId specTypeId) =>
             _options.TryGetValue(specTypeId, out var f) ? f : new FormatOptions(UnitTypeId.General);
-        public void SetFormatOptions(ForgeTypeId specTypeId, FormatOptions options) => _options[specTypeId] = options;
     }
 
     public partial class Document

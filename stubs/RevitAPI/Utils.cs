@@ -7,7 +7,6 @@ namespace Autodesk.Revit.DB
 {
     public partial class CopyPasteOptions
     {
-        public void SetDuplicateTypeNamesHandler(object handler) { }
     }
 
     public static partial class ElementTransformUtils

@@ -19,16 +19,12 @@ namespace Autodesk.Revit.DB
         public bool IsTemplate { get; set; }
         public int Scale { get; set; } = 100;
         public XYZ Origin { get; set; } = XYZ.Zero;
-        public XYZ ViewDirection { get; set; } = XYZ.BasisZ;
-        public XYZ UpDirection { get; set; } = XYZ.BasisY;
-        public XYZ RightDirection { get; set; } = XYZ.BasisX;
         public Level GenLevel { get; set; }
         public ElementId ViewTemplateId { get; set; } = ElementId.InvalidElementId;
         public bool CropBoxActive { get; set; }
         public bool CropBoxVisible { get; set; } = true;
         public BoundingBoxXYZ CropBox { get; set; } = new BoundingBoxXYZ();
         public BoundingBoxUV Outline { get; set; } = new BoundingBoxUV();
-        public bool CanBePrinted => !IsTemplate;
         internal override bool DependsOn(Element other) => base.DependsOn(other) || (GenLevel != null && other.Id == GenLevel.Id);
         internal override void AfterCopy(Element source, Transform transform, Func<ElementId, ElementId> map)
         {
@@ -45,7 +41,6 @@ namespace Autodesk.Revit.DB
         private HashSet<ElementId> _hidden;
         public bool IsTemporaryHideIsolateActive() => _hidden != null;
         public void IsolateElementsTemporary(ICollection<ElementId> elementIds) => _hidden = new HashSet<ElementId>(elementIds);
-        public void DisableTemporaryViewMode(TemporaryViewMode mode) => _hidden = null;
         public bool IsElementVisibleInTemporaryViewMode(TemporaryViewMode mode, ElementId elementId) => _hidden == null || _hidden.Contains(elementId);
         public ViewCropRegionShapeManager GetCropRegionShapeManager() => new ViewCropRegionShapeManager(this);
         protected override Parameter BuiltInParameterOf(BuiltInParameter parameterId) => parameterId switch
@@ -67,7 +62,6 @@ namespace Autodesk.Revit.DB
             [PlanViewPlane.TopClipPlane] = 7.5, [PlanViewPlane.CutPlane] = 4, [PlanViewPlane.BottomClipPlane] = 0, [PlanViewPlane.ViewDepthPlane] = 0,
         };
         public double GetOffset(PlanViewPlane plane) => _offsets.TryGetValue(plane, out var d) ? d : 0;
-        public void SetOffset(PlanViewPlane plane, double offset) => _offsets[plane] = offset;
     }
 
     /// <summary>The crop shape of a view: its crop box outline as one loop.</summary>
@@ -76,7 +70,6 @@ namespace Autodesk.Revit.DB
         private readonly View _view;
         internal ViewCropRegionShapeManager(View view) { _view = view; }
         public bool CanHaveShape => true;
-        public bool ShapeSet => _view.CropShape != null;
         public IList<CurveLoop> GetCropShape()
         {
             if (_view.CropShape != null) return new List<CurveLoop> { CurveLoop.CreateViaCopy(_view.CropShape) };
@@ -88,8 +81,6 @@ namespace Autodesk.Revit.DB
             for (int i = 0; i < 4; i++) loop.Append(Line.CreateBound(p[i], p[(i + 1) % 4]));
             return new List<CurveLoop> { loop };
         }
-        public void SetCropShape(CurveLoop boundary) { _view.CropShape = CurveLoop.CreateViaCopy(boundary); _view.CropBoxActive = true; }
-        public void RemoveCropRegionShape() => _view.CropShape = null;
     }
 
     public partial class View
@@ -135,7 +126,6 @@ namespace Autodesk.Revit.DB
         public void SetColorFillSchemeId(ElementId categoryId, ElementId schemeId) { _colorFillSchemes[categoryId] = schemeId; Touch(); }
         public DisplayStyle DisplayStyle { get; set; } = DisplayStyle.Wireframe;
         public PlanViewRange GetViewRange() => _viewRange;
-        public void SetViewRange(PlanViewRange range) => _viewRange = range;
         private PlanViewRange _viewRange = new PlanViewRange();
     }
 
@@ -143,7 +133,6 @@ namespace Autodesk.Revit.DB
     {
         public ViewSheet(Document document) : base(document) { ViewType = ViewType.DrawingSheet; Category = Category.Of(BuiltInCategory.OST_Sheets); }
         public string SheetNumber { get; set; } = "";
-        public bool IsPlaceholder { get; set; }
         public static ViewSheet Create(Document document, ElementId titleBlockTypeId)
         {
             document.RequireModifiable();
@@ -153,7 +142,6 @@ namespace Autodesk.Revit.DB
                 new FamilyInstance(document, symbol) { OwnerViewId = sheet.Id, Location = new LocationPoint(XYZ.Zero) };
             return sheet;
         }
-        public ISet<ElementId> GetAllPlacedViews() => new HashSet<ElementId>(GetAllViewports().Select(id => ((Viewport)Document.GetElement(id)).ViewId));
         public ICollection<ElementId> GetAllViewports() =>
             Document.AllElements().OfType<Viewport>().Where(v => v.SheetId == Id).Select(v => v.Id).ToList();
     }
@@ -174,7 +162,6 @@ namespace Autodesk.Revit.DB
             if (!CanAddViewToSheet(document, viewSheetId, viewId)) throw new Autodesk.Revit.Exceptions.ArgumentException("The view cannot be added to the sheet.");
             return new Viewport(document) { SheetId = viewSheetId, ViewId = viewId, OwnerViewId = viewSheetId, _center = point };
         }
-        public XYZ GetBoxCenter() => _center;
         public void SetBoxCenter(XYZ point) { _center = point; Touch(); }
         /// <summary>The viewport box on the sheet: the view's crop box (or its elements' extent) at the view scale.</summary>
         public Outline GetBoxOutline()
