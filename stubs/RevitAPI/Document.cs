@@ -116,6 +116,7 @@ namespace Autodesk.Revit.DB
     {
         public Reference(Element element) { ElementId = element.Id; }
         public ElementId ElementId { get; }
+        public XYZ GlobalPoint { get; set; }
     }
 }
 
