@@ -219,6 +219,8 @@ namespace Autodesk.Revit.DB
     public partial class Categories : CategoryNameMap
     {
         public Category get_Item(BuiltInCategory bic) { var c = Category.Of(bic); c.OwnerDocument ??= _doc; return c; }
+        [System.Runtime.CompilerServices.IndexerName("Entry")]
+        public Category this[BuiltInCategory bic] => get_Item(bic);
     }
 
     public abstract partial class Location { }
