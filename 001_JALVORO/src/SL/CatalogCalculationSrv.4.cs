@@ -1,29 +1,25 @@
 #region 命名空间
 using Autodesk.Revit.UI;
-using HostApp;
+using static RENTERIX.HostApp;
 using System.Collections.Generic;
 using System.Dynamic;
 using System;
-using JALVORO.BLL;
 using Microsoft.Extensions.DependencyInjection;
 using System.Windows.Media.Media3D;
 using TCADCATCOM.SL;
-using Autodesk.Revit.DB.Structure.StructuralSections;
-using JALVORO.Model;
 using Autodesk.Revit.DB;
 using System.Diagnostics;  //Stopwatch
 using Document = Autodesk.Revit.DB.Document;
 using System.IO.Packaging;
-using Autodesk.Revit.DB.Structure;
 #endregion
 
 
-namespace JALVORO.SL
+namespace RENTERIX.SL
 {
     /// <summary>
     /// 构件信息服务
     /// </summary>
-    public class CatalogCalculationSrv : ICatalogCalculationSrv
+    public partial class CatalogCalculationSrv : ICatalogCalculationSrv
     {
 
         /// <summary>

@@ -2,10 +2,10 @@ using Autodesk.Revit.DB;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
-using TCADCATCOMDE.DL.Models;
-using TCADCATCOMDE.DL.Models.CalcSettings;
-using TCADCATCOMDE.PL.Models;
-using TCADCATCOMDE.Utils;
+using TCADCATCOM.DL.Models;
+using TCADCATCOM.DL.Models.CalcSettings;
+using TCADCATCOM.PL.Models;
+using TCADCATCOM.Utils;
 using RENTERIX.PL.Models;
 
 namespace RENTERIX.DL
@@ -26,6 +26,8 @@ namespace RENTERIX.DL
     bool AppSettingsWrite(AppSettingsM model);
 
     void RvtTestCmd(string msg);
+
+    void LoadCatalogDataCmd();
 
     /// <summary>
     /// When isSaveByPath is false, the converted output is stored in the default location.
@@ -65,6 +67,10 @@ namespace RENTERIX.DL
     void UpdateCatalogDataById(string itemId, List<long> instIds, RvtCmdType rvtCmdType);
 
     void GetRvtSelectedItemsProps();
+
+    void CalculateRvtTypeItem(IList<SelectedTreeViewItemM> childs, string decCatUID, long rvtObjId, string catId);
+
+    void CalculateRvtInstanceItem(long rvtObjId, IList<CatalogIdM> _catalogIds, string decCatUID);
 
     void TestRvtUiDoc();
 
@@ -116,6 +122,19 @@ namespace RENTERIX.DL
     List<NotDeclaredCatItem> GetNotDeclaredCatItemColl(string notDeclaredCatId);
 
     ObservableCollection<TreeItemM> GetCatItemById(string _itemId);
+
+    void UpdateCatalogInfo(string name, string description, string version);
+
+    bool DeleteCatalog(string catUID);
+
+    /// <summary>
+    /// Schema name, field name and field documentation of the catalog data kept on elements.
+    /// </summary>
+    string GetRvtMapSchemaGuid();
+
+    string GetRvtMapFieldGuid();
+
+    string GetRvtMapFieldName();
 
     /// <summary>
     /// Copies the listed elements from sourceView; it needs an open document.
