@@ -98,6 +98,14 @@ namespace Autodesk.Revit.DB
             ClearChanges();
             Application?.RaiseDocumentChanged(args);
         }
+        /// <summary>Which elements exist: taken when a transaction starts, put back when it rolls back (elements made are dropped, deleted ones return; edits to kept elements stay).</summary>
+        internal Dictionary<long, Element> SnapshotElements() => new Dictionary<long, Element>(_elements);
+        internal void RestoreElements(Dictionary<long, Element> snapshot)
+        {
+            if (snapshot == null) return;
+            foreach (var id in _elements.Keys.Where(k => !snapshot.ContainsKey(k)).ToList()) { _elements.Remove(id); _added.Remove(new ElementId(id)); }
+            foreach (var kv in snapshot.Where(kv => !_elements.ContainsKey(kv.Key)).ToList()) { _elements[kv.Key] = kv.Value; _deleted.Remove(kv.Value.Id); }
+        }
         internal void ClearChanges() { _added.Clear(); _modified.Clear(); _deleted.Clear(); }
     }
 

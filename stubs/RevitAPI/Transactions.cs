@@ -1,4 +1,4 @@
-// Stand-in for Revit's API (RevitAPI.dll): transactions (open/close bookkeeping; no real undo).
+// Stand-in for Revit's API (RevitAPI.dll): transactions (a rollback drops the elements made and brings back those deleted).
 using System;
 using System.Collections.Generic;
 
@@ -10,6 +10,7 @@ namespace Autodesk.Revit.DB
     {
         private readonly Document _doc;
         private TransactionStatus _status = TransactionStatus.Uninitialized;
+        private Dictionary<long, Element> _snapshot;
         public Transaction(Document document) : this(document, "") { }
         public Transaction(Document document, string name) { _doc = document; Name = name; }
         public string Name { get; private set; }
@@ -21,6 +22,7 @@ namespace Autodesk.Revit.DB
             if (_doc._openTransaction != null)
                 throw new Autodesk.Revit.Exceptions.InvalidOperationException("Starting a new transaction is not permitted: another transaction is already open in the document.");
             _doc._openTransaction = this;
+            _snapshot = _doc.SnapshotElements();
             return _status = TransactionStatus.Started;
         }
         public TransactionStatus Commit()
@@ -37,6 +39,7 @@ namespace Autodesk.Revit.DB
             if (_status != TransactionStatus.Started) throw new Autodesk.Revit.Exceptions.InvalidOperationException("The transaction has not been started.");
             _doc._openTransaction = null;
             _doc._failures.Clear();
+            _doc.RestoreElements(_snapshot);
             return _status = TransactionStatus.RolledBack;
         }
         public void Dispose()
@@ -54,10 +57,12 @@ namespace Autodesk.Revit.DB
         public TransactionStatus Start()
         {
             if (!_doc.IsModifiable) throw new Autodesk.Revit.Exceptions.InvalidOperationException("A sub-transaction can only be active inside an open transaction.");
+            _snapshot = _doc.SnapshotElements();
             return _status = TransactionStatus.Started;
         }
+        private Dictionary<long, Element> _snapshot;
         public TransactionStatus Commit() => _status = TransactionStatus.Committed;
-        public TransactionStatus RollBack() => _status = TransactionStatus.RolledBack;
+        public TransactionStatus RollBack() { _doc.RestoreElements(_snapshot); return _status = TransactionStatus.RolledBack; }
         public void Dispose() { if (_status == TransactionStatus.Started) RollBack(); }
     }
 
@@ -69,6 +74,7 @@ namespace Autodesk.Revit.DB
         public TransactionGroup(Document document) : this(document, "") { }
         public TransactionGroup(Document document, string name) { _doc = document; Name = name; }
         public string Name { get; private set; }
+        private Dictionary<long, Element> _snapshot;
         internal static TransactionGroup Open(Document doc) { lock (_open) return _open.TryGetValue(doc, out var g) ? g : null; }
         public TransactionStatus GetStatus() => _status;
         public bool HasStarted() => _status == TransactionStatus.Started;
@@ -76,6 +82,7 @@ namespace Autodesk.Revit.DB
         public TransactionStatus Start()
         {
             lock (_open) { if (!_open.ContainsKey(_doc)) _open[_doc] = this; }
+            _snapshot = _doc.SnapshotElements();
             return _status = TransactionStatus.Started;
         }
         private TransactionStatus End(TransactionStatus status, bool flush)
@@ -84,6 +91,7 @@ namespace Autodesk.Revit.DB
             bool outer;
             lock (_open) { outer = _open.TryGetValue(_doc, out var g) && g == this; if (outer) _open.Remove(_doc); }
             if (outer && flush) _doc.FlushChanges(new List<string> { Name });
+            if (!flush) _doc.RestoreElements(_snapshot);
             if (outer && !flush) _doc.ClearChanges();
             return _status = status;
         }
