@@ -267,7 +267,7 @@ namespace Autodesk.Revit.DB
                 }
             if (resultArray.Size == 0)
             {
-                if (this is Line l1 && other is Line l2 && Line.Collinear(l1, l2)) return SetComparisonResult.Equal;
+                resultArray = null;
                 return SetComparisonResult.Disjoint;
             }
             return SetComparisonResult.Overlap;
@@ -287,6 +287,7 @@ namespace Autodesk.Revit.DB
         public static Line CreateUnbound(XYZ origin, XYZ direction) =>
             new Line { _origin = origin, _dir = direction.Normalize(), _p0 = -1e6, _p1 = 1e6, _bound = false };
         public XYZ Direction => _dir;
+        internal double GetEndParameterOf(int index) => index == 0 ? _p0 : _p1;
         public XYZ Origin => _origin;
         protected override XYZ PointAt(double t) => _origin + _dir * t;
         protected override XYZ DerivativeAt(double t) => _dir;
@@ -332,9 +333,13 @@ namespace Autodesk.Revit.DB
                 if (Math.Abs(Math.Min(a0, a1) - lo) < 1e-9 && Math.Abs(Math.Max(a0, a1) - hi) < 1e-9) return SetComparisonResult.Superset;
                 return SetComparisonResult.Overlap;
             }
-            var r = base.Intersect(other, out resultArray);
-            if (resultArray != null && resultArray.Size == 0) resultArray = null;
-            return r;
+            if (other is Arc arc)
+            {
+                var ar = arc.Intersect(this, out resultArray);
+                if (resultArray != null) foreach (var x in resultArray) x.Parameter = (x.XYZPoint - _origin).DotProduct(_dir);
+                return ar;
+            }
+            return base.Intersect(other, out resultArray);
         }
 
         internal static bool Collinear(Line a, Line b) =>
@@ -403,6 +408,30 @@ namespace Autodesk.Revit.DB
             var s = x.GetLength();
             return new Arc { _center = t.OfPoint(_center), _radius = _radius * s, _x = x.Normalize(), _y = y.Normalize(), _p0 = _p0, _p1 = _p1, _bound = _bound };
         }
+        /// <summary>With a line in the arc's plane: the exact circle-line crossings that lie on both.</summary>
+        public override SetComparisonResult Intersect(Curve other, out IntersectionResultArray resultArray)
+        {
+            if (other is not Line line || Math.Abs(line.Direction.DotProduct(Normal)) > 1e-9 || Math.Abs((line.Origin - _center).DotProduct(Normal)) > 1e-9)
+                return base.Intersect(other, out resultArray);
+            resultArray = new IntersectionResultArray();
+            var d = line.Direction; var f = line.Origin - _center;
+            double b = f.DotProduct(d), c = f.DotProduct(f) - _radius * _radius, disc = b * b - c;
+            if (disc >= -1e-12)
+            {
+                var s = Math.Sqrt(Math.Max(0, disc));
+                foreach (var t in disc < 1e-12 ? new[] { -b } : new[] { -b - s, -b + s })
+                {
+                    var p = line.Origin + d * t;
+                    if (line.IsBound && (t < line.GetEndParameterOf(0) - 1e-9 || t > line.GetEndParameterOf(1) + 1e-9)) continue;
+                    var pr = Project(p);
+                    if (pr.Distance > 1e-7) continue;
+                    resultArray.Append(new IntersectionResult { XYZPoint = p, Parameter = pr.Parameter });
+                }
+            }
+            if (resultArray.Size == 0) { resultArray = null; return SetComparisonResult.Disjoint; }
+            return SetComparisonResult.Overlap;
+        }
+
         public override IntersectionResult Project(XYZ point)
         {
             var v = point - _center;
