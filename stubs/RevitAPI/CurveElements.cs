@@ -26,6 +26,7 @@ namespace Autodesk.Revit.DB
         /// <summary>For area boundary lines: the area scheme they bound.</summary>
         internal ElementId AreaSchemeId { get; set; } = ElementId.InvalidElementId;
         internal override void AfterCopy(Element source, Transform transform, Func<ElementId, ElementId> map) => AreaSchemeId = map(AreaSchemeId);
+        internal override bool DependsOn(Element other) => base.DependsOn(other) || other.Id == AreaSchemeId;
         public Curve GeometryCurve => ((LocationCurve)Location).Curve;
         public SketchPlane SketchPlane { get; set; }
         public ElementId LineStyleId { get; set; } = ElementId.InvalidElementId;

@@ -133,7 +133,7 @@ namespace Autodesk.Revit.DB
 
         public ICollection<ElementId> GetDependentElements(ElementFilter filter) =>
             Document.AllElements().Where(e => e.DependsOn(this) && (filter == null || filter.PassesElement(e))).Select(e => e.Id).ToList();
-        internal virtual bool DependsOn(Element other) => other.Id == TypeId || other.Id == OwnerViewId;
+        internal virtual bool DependsOn(Element other) => other.Id == TypeId || other.Id == OwnerViewId || other.Id == GroupId;
 
         /// <summary>A copy of this element in the target document, moved by the transform (ids it refers to are mapped where given).</summary>
         internal Element CopyInto(Document target, Transform transform, IDictionary<ElementId, ElementId> idMap)
