@@ -98,6 +98,14 @@ namespace Autodesk.Revit.DB
             ClearChanges();
             Application?.RaiseDocumentChanged(args);
         }
+        /// <summary>Which elements exist: taken when a transaction starts, put back when it rolls back (elements made are dropped, deleted ones return; edits to kept elements stay).</summary>
+        internal Dictionary<long, Element> SnapshotElements() => new Dictionary<long, Element>(_elements);
+        internal void RestoreElements(Dictionary<long, Element> snapshot)
+        {
+            if (snapshot == null) return;
+            foreach (var id in _elements.Keys.Where(k => !snapshot.ContainsKey(k)).ToList()) { _elements.Remove(id); _added.Remove(new ElementId(id)); }
+            foreach (var kv in snapshot.Where(kv => !_elements.ContainsKey(kv.Key)).ToList()) { _elements[kv.Key] = kv.Value; _deleted.Remove(kv.Value.Id); }
+        }
         internal void ClearChanges() { _added.Clear(); _modified.Clear(); _deleted.Clear(); }
     }
 
@@ -110,21 +118,12 @@ namespace Autodesk.Revit.DB
     public partial class ProjectInfo : Element
     {
         public ProjectInfo(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_ProjectInformation); Name = "Project Information"; }
-        public string Number { get; set; } = "";
-        public string Address { get; set; } = "";
-        public string ClientName { get; set; } = "";
-        public string BuildingName { get; set; } = "";
-        public string Author { get; set; } = "";
-        public string OrganizationName { get; set; } = "";
-        public string Status { get; set; } = "";
-        public string IssueDate { get; set; } = "";
     }
 
     public partial class Reference
     {
         public Reference(Element element) { ElementId = element.Id; }
         public ElementId ElementId { get; }
-        public ElementId LinkedElementId { get; set; } = ElementId.InvalidElementId;
         public XYZ GlobalPoint { get; set; }
     }
 }
