@@ -19,12 +19,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 
 using FENLARIA.BL.BuisinessServices;
-using FENLARIA.BL.ResultsManagment;
 using FENLARIA.DL.Helpers;
 using FENLARIA.DL.RevitAccess.Helpers;
 using FENLARIA.Exceptions;
-using FENLARIA.PL.Commands;
-using FENLARIA.PL.Entities;
 using FENLARIA.PL.Helpers;
 using FENLARIA.PL.Models;
 using FENLARIA.PL.Pages;

@@ -10,16 +10,12 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using FENLARIA.BL.BuisinessServices;
-using FENLARIA.BL.BuisinessServices.BuisinessServicesRequest;
-using FENLARIA.BL.BuisinessServices.BuisinessServicesResponse;
 using FENLARIA.DL.RevitAccess.Helpers;
 using FENLARIA.PL.Models;
-using FENLARIA.PL.Models.Displayable;
 using FENLARIA.PL.Pages;
 using FENLARIA.PL.ViewModels;
 using FENLARIA.PL.Windows;
 using FENLARIA.SL;
-using FENLARIA.SL.RevitObjects;
 using FENLARIA.Utils;
 using Path = System.IO.Path;
 

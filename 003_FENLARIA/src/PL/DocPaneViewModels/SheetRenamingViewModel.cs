@@ -12,7 +12,6 @@ using FENLARIA.PL.Models;
 using FENLARIA.PL.Pages;
 using FENLARIA.PL.ViewModels;
 using FENLARIA.SL;
-using FENLARIA.SL.Models;
 using FENLARIA.Utils;
 
 namespace FENLARIA.PL.DocPaneViewModels

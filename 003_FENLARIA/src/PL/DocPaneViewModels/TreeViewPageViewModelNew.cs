@@ -9,7 +9,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using FENLARIA.BL.BuisinessServices;
-using FENLARIA.DL.RevitAccess.VisualElements;
 using FENLARIA.PL.Helpers;
 using FENLARIA.PL.Models;
 using FENLARIA.PL.Pages;

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Controls;
 using System.Windows.Input;
-using FENLARIA.DL.AreaTreeModel;
 using FENLARIA.DL.Models;
 using FENLARIA.PL.Windows;
 using FENLARIA.SL;

@@ -13,7 +13,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using FENLARIA.Constants.NG;
 using FENLARIA.DL.Models;
 using FENLARIA.Exceptions;
 using FENLARIA.PL.Helpers;
