@@ -1018,7 +1018,7 @@ namespace FENLARIA.PL.DocPaneViewModels
                     .Select(a => 
                     {
                         CommonAreaPM b = a as CommonAreaPM;
-                        return new { a.Parent?.Name, a.Name, a.Number, a.BuildingNumber, b.Data.UsageTypeNew?.Name, b.Data.UsageTypePrev?.Name, a.Area, b.Data.AreaByUser, b.Data.Asset, a.Id };
+                        return new { AreaPlan = a.Parent?.Name, a.Name, a.Number, a.BuildingNumber, CodeNew = b.Data.UsageTypeNew?.Name, CodePrev = b.Data.UsageTypePrev?.Name, a.Area, b.Data.AreaByUser, b.Data.Asset, a.Id };
                     })
                     .ToArray();
                     break;
@@ -1027,7 +1027,7 @@ namespace FENLARIA.PL.DocPaneViewModels
                     .Select(a =>
                     {
                         Common2AreaPM b = a as Common2AreaPM;
-                        return new { a.Parent?.Name, a.Name, a.Number, a.BuildingNumber, b.Data.UsageTypeNew?.Name, b.Data.UsageTypePrev?.Name, a.Area, b.Data.AreaByUser, b.Data.Asset, a.Id };
+                        return new { AreaPlan = a.Parent?.Name, a.Name, a.Number, a.BuildingNumber, CodeNew = b.Data.UsageTypeNew?.Name, CodePrev = b.Data.UsageTypePrev?.Name, a.Area, b.Data.AreaByUser, b.Data.Asset, a.Id };
                     })
                     .ToArray();
                     break;
@@ -1038,7 +1038,7 @@ namespace FENLARIA.PL.DocPaneViewModels
                         JerusalemAreaPM b = a as JerusalemAreaPM;
                         // For JERUSALEM the order is 7 AreaByUser, 8 Height_1, 9 Height_2, 10
                         // ApartmentNum, 11 Id, which matches the reads at 7 to 10 in ExcelImport.
-                        return new { a.Parent?.Name, a.Name, a.Number, a.BuildingName, b.Data.UsageTypeNew?.Name, b.Data.UsageTypePrev?.Name, a.Area, b.Data.AreaByUser, b.Data.Height_1, b.Data.Height_2, b.Data.ApartmentNum, a.Id };
+                        return new { AreaPlan = a.Parent?.Name, a.Name, a.Number, a.BuildingName, CodeNew = b.Data.UsageTypeNew?.Name, CodePrev = b.Data.UsageTypePrev?.Name, a.Area, b.Data.AreaByUser, b.Data.Height_1, b.Data.Height_2, b.Data.ApartmentNum, a.Id };
                     })
                     .ToArray();
                     break;
@@ -1047,7 +1047,7 @@ namespace FENLARIA.PL.DocPaneViewModels
                     .Select(a =>
                     {
                         TelAvivAreaPM b = a as TelAvivAreaPM;
-                        return new { a.Parent?.Name, a.Name, a.Number, b.BuildingNumber, b.Data.UsageTypeNew?.Name, b.Data.UsageTypePrev?.Name, a.Area, a.AreaByUser, b.Height_1, b.Height_2, b.Data.AreaIdNum, a.Id };
+                        return new { AreaPlan = a.Parent?.Name, a.Name, a.Number, b.BuildingNumber, CodeNew = b.Data.UsageTypeNew?.Name, CodePrev = b.Data.UsageTypePrev?.Name, a.Area, a.AreaByUser, b.Height_1, b.Height_2, b.Data.AreaIdNum, a.Id };
                     })
                     .ToArray();
                     break;

@@ -21,7 +21,7 @@ using FENLARIA.PL.Windows;
 using FENLARIA.SL;
 using FENLARIA.Utils;
 
-using pRes = FENLARIA.PL.Properties.Resources;
+using pRes = FENLARIA.Properties.Resources;
 
 using WM = System.Windows.Forms;
 
@@ -255,8 +255,8 @@ namespace FENLARIA.PL.DocPaneViewModels
                 // Each row holds the element id, the element name and the exception message.
                 // Warnings must be set, or Select throws and the message is shown on the notice
                 // page.
-                IEnumerable<(string ElementId, string ElementName, string Message)> warnings = Warnings!
-                    .Select(x => (x.Item.ElementId, x.Item.Name, x.Exception.Message));
+                IEnumerable<object> warnings = Warnings!
+                    .Select(x => new { x.Item.ElementId, ElementName = x.Item.Name, x.Exception.Message });
 
                 _tableExportService.ExportTable(warnings!, path, true);
             }

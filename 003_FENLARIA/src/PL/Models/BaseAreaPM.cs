@@ -418,7 +418,7 @@ namespace FENLARIA.PL.Models
                     .Select(g => g.First())
                     .ToList());
 
-                var mkLevelSettingsWindow = dialogService.ShowWindow<AreaSettingsWindow>(obj, objs: new[] { selectedItems });
+                var mkLevelSettingsWindow = dialogService.ShowWindow<AreaSettingsWindow>(obj, data: new[] { selectedItems });
                 mkLevelSettingsWindow.Closing += (sender, arg) =>
                 {
                 };
@@ -482,7 +482,7 @@ namespace FENLARIA.PL.Models
 
             if (isMatchNumber)
             {
-                BasePM.ExpandAllParents(this);
+                ExpandAllParents(this);
             }
 
 

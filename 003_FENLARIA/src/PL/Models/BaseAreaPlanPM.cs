@@ -377,7 +377,7 @@ namespace FENLARIA.PL.Models
 
                             switch (area)
                             {
-                                case CommonAreaPM commonAreaPm:
+                                case CommonAreaPM commonAreaPm when commonAreaPm is not Common2AreaPM:
                                     {
                                         (commonAreaPm.Data.UsageTypeNew, commonAreaPm.Data.UsageTypePrev) =
                                             (commonAreaPm.Data.UsageTypePrev, commonAreaPm.Data.UsageTypeNew);

@@ -72,7 +72,7 @@ namespace FENLARIA.PL.Models
             // error is written and nothing is rethrown.
             try
             {
-                var dialog = (Window)ApplicationDialogsService.ShowWindow<EditBuildingWindow>(parameters: this);
+                var dialog = (Window)ApplicationDialogsService.ShowWindow<EditBuildingWindow>(data: this);
                 // A new handler is attached for each dialog opened.
                 dialog.Closing += OnEditBldgWindowClosing;
             }
@@ -100,7 +100,7 @@ namespace FENLARIA.PL.Models
         {
             try
             {
-                ApplicationDialogsService.ShowWindow<CreatePlansWindow>(parameters: this);
+                ApplicationDialogsService.ShowWindow<CreatePlansWindow>(data: this);
             }
             catch (Exception ex)
             {
@@ -114,7 +114,7 @@ namespace FENLARIA.PL.Models
         {
             try
             {
-                ApplicationDialogsService.ShowWindow<CopyNotActiveProjectAreaPlansWindow>(parameters: this);
+                ApplicationDialogsService.ShowWindow<CopyNotActiveProjectAreaPlansWindow>(data: this);
             }
             catch (Exception ex)
             {

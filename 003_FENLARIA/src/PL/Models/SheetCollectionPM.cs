@@ -510,7 +510,7 @@ namespace FENLARIA.PL.Models
             check.IsChecked = true;
           }
           ProjectService.ActiveProject.CheckProject();
-          _ = ApplicationSettingsService.Load();
+          ApplicationSettingsService.Load();
           //Validate các sheet
           if (ProjectService.ActiveProject.IsValidToExport() == false)
           {

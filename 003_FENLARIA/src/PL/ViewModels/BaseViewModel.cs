@@ -1,22 +1,18 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using System.Diagnostics;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace FENLARIA.PL.ViewModels
 {
     public class BaseViewModel : ObservableObject
     {
         /// <summary>
-        /// Returns "Title" when called from inside set_Title, and an empty string from anywhere
-        /// else.
+        /// Returns "Title" when called from inside the getter or setter of Title.
         /// </summary>
-        public string GetPropertyName()
+        public string GetPropertyName([CallerMemberName] string propertyName = "")
         {
-            var stackTrace = new StackTrace();
-            MethodBase methodBase = stackTrace.GetFrame(1)?.GetMethod();
-            if (methodBase != null && methodBase.IsSpecialName && methodBase.Name.StartsWith("set_"))
-                return methodBase.Name.Substring(4);
-            return string.Empty;
+            return propertyName;
         }
     }
 }

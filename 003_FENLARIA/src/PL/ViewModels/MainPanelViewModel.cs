@@ -472,7 +472,7 @@ namespace FENLARIA.PL.ViewModels
         {
             LogSrv.Instance.Info("Вызов майстре создания");
             // Opened with no owner window and no view model passed.
-            Window wnd = _applicationDialogsService.ShowWindow<ProjectCreationWizardWindow>(owner: null, viewModel: null);
+            Window wnd = _applicationDialogsService.ShowWindow<ProjectCreationWizardWindow>(owner: null, dataContext: null);
             wnd.Closing += (sender, arg) =>
             {
                 try
