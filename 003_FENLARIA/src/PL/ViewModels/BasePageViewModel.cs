@@ -138,7 +138,7 @@ namespace FENLARIA.PL.ViewModels
         public virtual void SetTitle()
         {
             var appVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-            Title = ResourceEmbeddedSrv.Instance.GetResource(nameof(MultiGlaze)) + $" - {appVersion}";
+            Title = ResourceEmbeddedSrv.Instance.GetResource(nameof(FENLARIA)) + $" - {appVersion}";
         }
 
         private void NavigateTo(object args)

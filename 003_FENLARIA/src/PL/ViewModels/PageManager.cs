@@ -87,10 +87,6 @@ namespace FENLARIA.PL.ViewModels
                     vm.Warnings = warnings;
                 }
             }
-            else if(ActivePage is AreaSimpleTablePage)
-            {
-                SetActivePage<TreeViewPage>();
-            }
             else if (ActivePage is ConfirmationPage)
             {
                 var confirmationPage = ActivePage as ConfirmationPage;
