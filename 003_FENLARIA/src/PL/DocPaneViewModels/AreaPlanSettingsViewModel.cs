@@ -475,6 +475,7 @@ namespace FENLARIA.PL.DocPaneViewModels
             CheckAllCommand = new RelayCommand<object>(CheckAll);
             UncheckAllCommand = new RelayCommand<object>(UncheckAll);
             PickPointCommand = new RelayCommand(PickPoint);
+            CancelCommand = new RelayCommand<object>(a => (a as Window)?.Close());
 
             // SelectedAreaPlans comes from the base page and must exist before this constructor
             // runs. Each change to the selection re-raises the type-dependent visibility flags and

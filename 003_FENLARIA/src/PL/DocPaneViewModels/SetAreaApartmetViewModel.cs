@@ -80,7 +80,7 @@ namespace FENLARIA.PL.DocPaneViewModels
                         // are restored in reverse order.
                         StatusManager.IsService = false;
                         StatusManager.IsLoading = true;
-                        await _projectService.SaveAreasData(Areas);
+                        await _projectService.SaveAreasData(Areas, false);
                         StatusManager.IsLoading = false;
                         StatusManager.IsService = true;
                     }

@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.Input;
 using System;
+using FENLARIA.Application.Services;
 using FENLARIA.BL.BuisinessServices;
 using FENLARIA.Exceptions;
 using FENLARIA.PL.Models;
@@ -66,6 +67,7 @@ namespace FENLARIA.PL.DocPaneViewModels
             this._applicationDialogsService = applicationDialogsService;
 
             OpenSettingsCommand = new RelayCommand(OpenSettings);
+            OpenHelpCmd = new RelayCommand(() => _ = new XpsViewerSrv().ShowUserGuideAsync());
         }
 
         /// <summary>
