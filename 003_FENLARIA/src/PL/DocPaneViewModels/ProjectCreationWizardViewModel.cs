@@ -1400,7 +1400,7 @@ namespace FENLARIA.PL.DocPaneViewModels
                         switch (SelectedMuniType)
                         {
                             case MUNI_TYPE.COMMON:
-                                var areaPlanData = _internalDataRepository.GetData<CommonAreaPlanDataDM>(SD.NEW_SCHEMA_GUID, SD.SCHEMA_AREA_PLAN_EXTENSION_DATA_NAME, areaPlanId) ?? new CommonAreaPlanDataDM();
+                                var areaPlanData = _internalDataRepository.GetData<CommonAreaPlanDataDM>(SD.NEW_SCHEMA_GUID, nameof(CommonAreaPlanDataDM), areaPlanId) ?? new CommonAreaPlanDataDM();
                                 areaPlanData.BuildingNum = building.Number;
                                 areaPlanData.BuildingId = building.Id;
                                 await _dataService.SaveAreaPlanData(string.Empty, areaPlanData, areaPlanId);
@@ -1408,14 +1408,14 @@ namespace FENLARIA.PL.DocPaneViewModels
                             case MUNI_TYPE.COMMON_2:
                                 var areaPlanData2 =
                                     _internalDataRepository.GetData<Common2AreaPlanDataDM>(SD.NEW_SCHEMA_GUID,
-                                        SD.SCHEMA_AREA_PLAN_EXTENSION_DATA_NAME, areaPlanId) ??
+                                        nameof(Common2AreaPlanDataDM), areaPlanId) ??
                                     new Common2AreaPlanDataDM();
                                 areaPlanData2.BuildingNum = building.Number;
                                 areaPlanData2.BuildingId = building.Id;
                                 await _dataService.SaveAreaPlanData(string.Empty, areaPlanData2, areaPlanId);
                                 break;
                             case MUNI_TYPE.JERUSALEM:
-                                var jerusalemAreaPlanData = _internalDataRepository.GetData<JerusalemAreaPlanDataDM>(SD.NEW_SCHEMA_GUID, SD.SCHEMA_AREA_PLAN_EXTENSION_DATA_NAME, areaPlanId) ?? new JerusalemAreaPlanDataDM();
+                                var jerusalemAreaPlanData = _internalDataRepository.GetData<JerusalemAreaPlanDataDM>(SD.NEW_SCHEMA_GUID, nameof(JerusalemAreaPlanDataDM), areaPlanId) ?? new JerusalemAreaPlanDataDM();
                                 // Jerusalem records carry the building name. The other types carry
                                 // the building number.
                                 jerusalemAreaPlanData.BuildingName = building.Name;
@@ -1423,7 +1423,7 @@ namespace FENLARIA.PL.DocPaneViewModels
                                 await _dataService.SaveAreaPlanData(string.Empty, jerusalemAreaPlanData, areaPlanId);
                                 break;
                             case MUNI_TYPE.TEL_AVIV:
-                                var telAvivAreaPlanData = _internalDataRepository.GetData<TelAvivAreaPlanDataDM>(SD.NEW_SCHEMA_GUID, SD.SCHEMA_AREA_PLAN_EXTENSION_DATA_NAME, areaPlanId) ?? new TelAvivAreaPlanDataDM();
+                                var telAvivAreaPlanData = _internalDataRepository.GetData<TelAvivAreaPlanDataDM>(SD.NEW_SCHEMA_GUID, nameof(TelAvivAreaPlanDataDM), areaPlanId) ?? new TelAvivAreaPlanDataDM();
                                 telAvivAreaPlanData.BuildingNum = building.Number;
                                 telAvivAreaPlanData.BuildingId = building.Id;
                                 // Tel Aviv also stamps the current coordinates on every plan.

@@ -1235,7 +1235,7 @@ namespace FENLARIA.PL.DocPaneViewModels
                 {
                     // A saved project without stored area scheme data for its Id is left as is,
                     // and no dialog is shown.
-                    if (string.IsNullOrEmpty(_intenalDataStorageProvider.Load(SD.NEW_SCHEMA_GUID, "Proj_AreaSchemeData", Project.Id)))
+                    if (string.IsNullOrEmpty(_intenalDataStorageProvider.Load(SD.NEW_SCHEMA_GUID, nameof(DL.Models.AreaSchemaDataDM), Project.Id)))
                         return;
 
                     var resultDlg = await window.ShowAffirmativeAndNegativeMessageAsync(
