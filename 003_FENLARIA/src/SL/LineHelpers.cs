@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlTypes;
 using System.Linq;
+using FENLARIA.BL.AutoBoundary;
 namespace FENLARIA.SL {
     #region define
     /// <summary>
@@ -19,6 +20,10 @@ namespace FENLARIA.SL {
             this.x = x;
             this.y = y;
         }
+        public static Point2D operator +(Point2D a, Point2D b) => new Point2D(a.X + b.X, a.Y + b.Y);
+        public static Point2D operator -(Point2D a, Point2D b) => new Point2D(a.X - b.X, a.Y - b.Y);
+        public static Point2D operator *(Point2D a, double k) => new Point2D(a.X * k, a.Y * k);
+        public double LengthSquared() => X * X + Y * Y;
     }
 
     /// <summary>
@@ -26,19 +31,26 @@ namespace FENLARIA.SL {
     /// </summary>
     public class BaseLine {
         private readonly string elementId;
-        private readonly Point2D startPoint;
-        private readonly Point2D endPoint;
+        private Point2D startPoint;
+        private Point2D endPoint;
 
         public string ElementId => this.elementId;
-        public Point2D StartPoint => this.startPoint;
-        public Point2D EndPoint => this.endPoint;
+        public Point2D StartPoint { get => this.startPoint; set => this.startPoint = value; }
+        public Point2D EndPoint { get => this.endPoint; set => this.endPoint = value; }
+        public double WallThickness { get; }
+        /// <summary>Offset of the wall's location line, (X, Y) in plan; carried along with the line.</summary>
+        public (double X, double Y) Offset { get; }
+        public BoundaryType BoundaryType { get; set; }
+        public virtual double Length => this.StartPoint.GetDistanceTo(this.EndPoint);
 
         public Point2D CenterPoint => new Point2D((this.StartPoint.X + this.EndPoint.X) * 0.5, (this.StartPoint.Y + this.EndPoint.Y) * 0.5);
 
-        public BaseLine(string id,Point2D startPoint, Point2D endPoint) { 
+        public BaseLine(string id,Point2D startPoint, Point2D endPoint, double wallThickness = 0, (double X, double Y) offset = default) { 
             this.elementId = id;
             this.startPoint = startPoint;
             this.endPoint = endPoint;
+            this.WallThickness = wallThickness;
+            this.Offset = offset;
         }
 
         /// <summary>
@@ -70,9 +82,9 @@ namespace FENLARIA.SL {
     /// Direct line
     /// </summary>
     public class DirectLine: BaseLine {
-        public double Length => Math.Sqrt(Math.Pow(this.EndPoint.X - this.StartPoint.X, 2) + Math.Pow(this.EndPoint.Y - this.StartPoint.Y, 2));
+        public override double Length => Math.Sqrt(Math.Pow(this.EndPoint.X - this.StartPoint.X, 2) + Math.Pow(this.EndPoint.Y - this.StartPoint.Y, 2));
 
-        public DirectLine(string id, Point2D startPoint, Point2D endPoint) : base(id,startPoint,endPoint) {
+        public DirectLine(string ElementId, Point2D StartPoint, Point2D EndPoint, double wallThickness = 0, (double X, double Y) offset = default) : base(ElementId,StartPoint,EndPoint,wallThickness,offset) {
 
         }
     }
@@ -84,8 +96,18 @@ namespace FENLARIA.SL {
         private Point2D circleCenter = new Point2D(0,0);
         public Point2D OnArcPoint => this.onArcPoint;
 
-        public ArcLine(string id,Point2D startPoint,Point2D endPoint,Point2D onArcPoint) : base(id, startPoint, endPoint) {
-            this.onArcPoint = onArcPoint;
+        public ArcLine(string ElementId,Point2D StartPoint,Point2D EndPoint,Point2D middlePoint, (double X, double Y) offset = default) : base(ElementId, StartPoint, EndPoint, 0, offset) {
+            this.onArcPoint = middlePoint;
+        }
+        /// <summary>Length along the arc: radius times the sweep from start to end through OnArcPoint.</summary>
+        public override double Length {
+            get {
+                Point2D c = GetCircleCenter();
+                double a0 = Math.Atan2(StartPoint.Y - c.Y, StartPoint.X - c.X);
+                double sweep = (Math.Atan2(EndPoint.Y - c.Y, EndPoint.X - c.X) - a0 + 4 * Math.PI) % (2 * Math.PI);
+                double toMid = (Math.Atan2(OnArcPoint.Y - c.Y, OnArcPoint.X - c.X) - a0 + 4 * Math.PI) % (2 * Math.PI);
+                return GetRadius() * (toMid <= sweep ? sweep : 2 * Math.PI - sweep);
+            }
         }
         /// <summary>
         /// get direction from OnArcPoint to Center point

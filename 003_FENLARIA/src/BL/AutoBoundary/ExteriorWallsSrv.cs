@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using FENLARIA.SL;
 using System.Linq;
 
 namespace FENLARIA.BL.AutoBoundary
@@ -33,7 +34,7 @@ namespace FENLARIA.BL.AutoBoundary
             var externalPoints = pointsWrapSrv.GetBoundary(mapPpoints);
             FENLARIA.SL.LogSrv.Instance.Debug($"GetExteriorLines: convex hull produced {externalPoints.Count} external points");
 
-            var externalPoints2D = Mappers.MapToPoint2D(externalPoints);
+            var externalPoints2D = LineHelpers.MapToPoint2D(externalPoints);
 
             // A line is exterior only with three or more boundary points on it. All others go to
             // the interior pool used to fill gaps.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using FENLARIA.SL;
 
 namespace FENLARIA.BL.AutoBoundary
 {

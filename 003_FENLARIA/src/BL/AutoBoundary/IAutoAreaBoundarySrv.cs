@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using FENLARIA.SL;
 
 using Autodesk.Revit.DB;
 

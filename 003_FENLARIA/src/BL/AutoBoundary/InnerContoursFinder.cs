@@ -1,5 +1,4 @@
 using FENLARIA.BL;
-using FENLARIA.DAL.Connect;
 using FENLARIA.SL;
 
 namespace FENLARIA.BL.AutoBoundary

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using FENLARIA.SL;
 using System.Linq;
 using DD = FENLARIA.BL.AutoBoundary.Geo;
 

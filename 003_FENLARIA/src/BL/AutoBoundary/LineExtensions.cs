@@ -43,7 +43,7 @@ namespace FENLARIA.BL.AutoBoundary
                     continue;
                 }
 
-                var pts = PointExtensions.GetPointsBetween(line.StartPoint, line.EndPoint, minDistance);
+                var pts = LineHelpers.GetPointsBetween(line.StartPoint, line.EndPoint, minDistance);
 
                 // 先添加起点，再逐步添加排序后的点
                 // 检查起点是否已存在，避免添加首位重复点位

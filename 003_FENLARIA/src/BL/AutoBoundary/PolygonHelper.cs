@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using FENLARIA.SL;
 using FENLARIA.BL.AutoBoundary;
 using Autodesk.Revit.DB;
 
