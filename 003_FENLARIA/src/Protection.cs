@@ -1,5 +1,4 @@
 using Autodesk.Revit.UI;
-using Nice3point.Revit.Extensions;
 using System;
 using System.Collections.Generic;
 using System.IO;

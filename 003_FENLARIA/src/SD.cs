@@ -1,5 +1,4 @@
 using Autodesk.Revit.DB;
-using Nice3point.Revit.Extensions;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Text.Json;
 using FENLARIA.PL.Models;
 using FENLARIA.PL.ViewModels;
-using FENLARIA.PL.Views;
-using FENLARIA.USERCONTROLS.Common2;
 
 namespace FENLARIA.Mappers
 {

@@ -1,5 +1,4 @@
 using Autodesk.Revit.DB;
-using FilterDataGrid;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using System;
@@ -9,31 +8,9 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Windows.Controls;
 using FENLARIA.BL.Models;
-using FENLARIA.BL.Models.Search;
 using FENLARIA.DL.Models;
-using FENLARIA.DL.Models.Search;
-using FENLARIA.Etl;
 using FENLARIA.PL.Helpers;
 using FENLARIA.PL.Models;
-using FENLARIA.PL.Models.Errors;
-using FENLARIA.PL.Models.History;
-using FENLARIA.PL.Models.Locations;
-using FENLARIA.PL.Models.Pdf;
-using FENLARIA.PL.Models.Profile;
-using FENLARIA.PL.Models.Reports;
-using FENLARIA.PL.Models.Selections;
-using FENLARIA.PL.Models.ThisProject;
-using FENLARIA.PL.Models.Validation;
-using FENLARIA.PL.Resources;
-using FENLARIA.PL.Resources.Excel;
-using FENLARIA.PL.ViewModels.Dialogs.SettingsDialog;
-using FENLARIA.PL.ViewModels.Widows;
-using FENLARIA.PL.Views.Chart;
-using FENLARIA.PL.Views.Dialogs;
-using FENLARIA.PL.Views.Dialogs.SettingsDialog;
-using FENLARIA.PL.Views.Pdf;
-using FENLARIA.PL.Views.Report;
-using FENLARIA.PL.Views.UserControls;
 using Document = Autodesk.Revit.DB.Document;
 
 namespace FENLARIA.Mappers

@@ -7,25 +7,10 @@ using System.Linq;
 using System.Net.Http;
 using System.Windows;
 using System.Windows.Controls;
-using FENLARIA.BL.Managers;
 using FENLARIA.BL.Models;
 using FENLARIA.DL.Models;
-using FENLARIA.Etl;
 using FENLARIA.PL.Helpers;
 using FENLARIA.PL.Models;
-using FENLARIA.PL.Models.Errors;
-using FENLARIA.PL.Models.Locations;
-using FENLARIA.PL.Models.Pdf;
-using FENLARIA.PL.Models.Selections;
-using FENLARIA.PL.Models.ThisProject;
-using FENLARIA.PL.Models.Validation;
-using FENLARIA.PL.Resources.Excel;
-using FENLARIA.PL.ViewModels.Dialogs.SettingsDialog;
-using FENLARIA.PL.ViewModels.Report;
-using FENLARIA.PL.Views.Dialogs.SettingsDialog;
-using FENLARIA.PL.Views.Pdf;
-using FENLARIA.PL.Views.Report;
-using FENLARIA.PL.Views.UserControls;
 
 namespace FENLARIA.Mappers
 {

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using FENLARIA.BL.Extensions;
 using FENLARIA.BL.Models;
 using FENLARIA.DL.DataServices;
-using FENLARIA.DL.Exceptions;
 using FENLARIA.DL.LocalStorageServices;
 using FENLARIA.DL.Models;
 using FENLARIA.DL.RevitAccess;

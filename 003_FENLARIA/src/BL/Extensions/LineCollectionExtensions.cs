@@ -1,5 +1,4 @@
 using System.Windows;
-using FENLARIA.BL.Exceptions;
 using FENLARIA.BL.Models;
 using FENLARIA.Exceptions;
 

@@ -1,7 +1,6 @@
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
-using FilterDataGrid;
 using Microsoft.Extensions.DependencyInjection;
 using MiniExcelLibs;
 using System;

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using FilterDataGrid;
 using FENLARIA.BL.Validators;
 using FENLARIA.DL.LocalStorageServices;
 using FENLARIA.DL.Models;

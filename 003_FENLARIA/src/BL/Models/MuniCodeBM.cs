@@ -1,11 +1,6 @@
 using FENLARIA.BL.BuisinessServices;
 using FENLARIA.BL.Models;
-using FENLARIA.Configuration;
-using FENLARIA.DL.Converters;
-using FENLARIA.DL.Exceptions;
 using FENLARIA.DL.LocalStorageServices;
-using FENLARIA.DL.MuniPoco;
-using FENLARIA.DL.Services;
 using FENLARIA.SL;
 
 namespace FENLARIA.BL.Models

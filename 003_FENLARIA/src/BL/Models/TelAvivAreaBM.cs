@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using FilterDataGrid;
 using FENLARIA.BL.Validators;
 using FENLARIA.DL.Models;
 using FENLARIA.Exceptions;

@@ -14,18 +14,13 @@ using System.Threading.Tasks;
 
 using FENLARIA.BL.Validators;
 using FENLARIA.DL;
-using FENLARIA.DL.CommunicationServices;
 using FENLARIA.DL.DataServices;
 using FENLARIA.DL.LocalStorageServices;
 using FENLARIA.DL.Models;
-using FENLARIA.Enums;
 using FENLARIA.Exceptions;
 using FENLARIA.PL.Models;
 using FENLARIA.SL;
 using FENLARIA.Utils;
-using FENLARIA.Utils.ExceptionUtils;
-using FENLARIA.Utils.SecurityUtils;
-using FENLARIA.WPL.Interfaces;
 
 
 using static FENLARIA.Enums.BusinessSettingsStandardsEnum;

@@ -1,5 +1,4 @@
 using FENLARIA.BL.AutoBoundary;
-using FENLARIA.UL.Attributes;
 
 namespace FENLARIA.DL.Models
 {

@@ -1,6 +1,5 @@
 using Autodesk.Revit.DB.Structure;
 using FENLARIA.DL.Models;
-using FENLARIA.PL.Extentions;
 using FENLARIA.PL.Models;
 using FENLARIA.BL.Models;
 

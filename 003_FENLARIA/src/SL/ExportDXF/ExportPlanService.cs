@@ -1,6 +1,5 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
-using FENLARIA.DL.DataServices.Alpha;
 using FENLARIA.DL.RevitAccess;
 using WDxf;
 using WDxf.Sections;
@@ -15,16 +14,12 @@ using System;
 using System.Security.Cryptography;
 using System.Data;
 using FENLARIA.DL.DataServices;
-using FENLARIA.SL.Models;
 using FENLARIA.DL.Models;
 using FENLARIA.SL;
 using FENLARIA.BL;
 using CommunityToolkit.Mvvm.Messaging;
-using FENLARIA.DL.RevitAccess.Alpha;
 using FENLARIA.BL.Models;
 using FENLARIA.PL.Models;
-using FENLARIA.SL.DataManager.Models;
-using FENLARIA.SL.DataManager;
 using System.Xml.Linq;
 
 namespace FENLARIA.SL.ExportDXF
