@@ -3,7 +3,6 @@ using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.DB.ExtensibleStorage;
 using Autodesk.Revit.UI;
 using CommunityToolkit.Mvvm.Input;
-using FilterDataGrid;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Concurrent;
@@ -28,17 +27,12 @@ using FENLARIA.DL.Helpers;
 using FENLARIA.DL.RevitAccess;
 using FENLARIA.Exceptions;
 using FENLARIA.Mappers;
-using FENLARIA.PL.Assets;
-using FENLARIA.PL.Commands;
-using FENLARIA.PL.Dialogs;
 using FENLARIA.PL.Helpers;
 using FENLARIA.PL.Models;
 using FENLARIA.PL.Models.Enums;
 using FENLARIA.PL.Pages;
-using FENLARIA.PL.Pages.DockingPanels;
 using FENLARIA.PL.ViewModels;
 using FENLARIA.PL.Windows;
-using FENLARIA.PL.Windows.DialogViewModels;
 using FENLARIA.SL;
 using FENLARIA.Utils;
 
@@ -1024,7 +1018,7 @@ namespace FENLARIA.PL.DocPaneViewModels
                     .Select(a => 
                     {
                         CommonAreaPM b = a as CommonAreaPM;
-                        return new { a.Parent?.Name, a.Name, a.Number, a.BuildingNumber, b.Data.UsageTypeNew?.Name, b.Data.UsageTypePrev?.Name, a.Area, b.Data.AreaByUser, b.Data.Asset, a.Id };
+                        return new { AreaPlan = a.Parent?.Name, a.Name, a.Number, a.BuildingNumber, CodeNew = b.Data.UsageTypeNew?.Name, CodePrev = b.Data.UsageTypePrev?.Name, a.Area, b.Data.AreaByUser, b.Data.Asset, a.Id };
                     })
                     .ToArray();
                     break;
@@ -1033,7 +1027,7 @@ namespace FENLARIA.PL.DocPaneViewModels
                     .Select(a =>
                     {
                         Common2AreaPM b = a as Common2AreaPM;
-                        return new { a.Parent?.Name, a.Name, a.Number, a.BuildingNumber, b.Data.UsageTypeNew?.Name, b.Data.UsageTypePrev?.Name, a.Area, b.Data.AreaByUser, b.Data.Asset, a.Id };
+                        return new { AreaPlan = a.Parent?.Name, a.Name, a.Number, a.BuildingNumber, CodeNew = b.Data.UsageTypeNew?.Name, CodePrev = b.Data.UsageTypePrev?.Name, a.Area, b.Data.AreaByUser, b.Data.Asset, a.Id };
                     })
                     .ToArray();
                     break;
@@ -1044,7 +1038,7 @@ namespace FENLARIA.PL.DocPaneViewModels
                         JerusalemAreaPM b = a as JerusalemAreaPM;
                         // For JERUSALEM the order is 7 AreaByUser, 8 Height_1, 9 Height_2, 10
                         // ApartmentNum, 11 Id, which matches the reads at 7 to 10 in ExcelImport.
-                        return new { a.Parent?.Name, a.Name, a.Number, a.BuildingName, b.Data.UsageTypeNew?.Name, b.Data.UsageTypePrev?.Name, a.Area, b.Data.AreaByUser, b.Data.Height_1, b.Data.Height_2, b.Data.ApartmentNum, a.Id };
+                        return new { AreaPlan = a.Parent?.Name, a.Name, a.Number, a.BuildingName, CodeNew = b.Data.UsageTypeNew?.Name, CodePrev = b.Data.UsageTypePrev?.Name, a.Area, b.Data.AreaByUser, b.Data.Height_1, b.Data.Height_2, b.Data.ApartmentNum, a.Id };
                     })
                     .ToArray();
                     break;
@@ -1053,7 +1047,7 @@ namespace FENLARIA.PL.DocPaneViewModels
                     .Select(a =>
                     {
                         TelAvivAreaPM b = a as TelAvivAreaPM;
-                        return new { a.Parent?.Name, a.Name, a.Number, b.BuildingNumber, b.Data.UsageTypeNew?.Name, b.Data.UsageTypePrev?.Name, a.Area, a.AreaByUser, b.Height_1, b.Height_2, b.Data.AreaIdNum, a.Id };
+                        return new { AreaPlan = a.Parent?.Name, a.Name, a.Number, b.BuildingNumber, CodeNew = b.Data.UsageTypeNew?.Name, CodePrev = b.Data.UsageTypePrev?.Name, a.Area, a.AreaByUser, b.Height_1, b.Height_2, b.Data.AreaIdNum, a.Id };
                     })
                     .ToArray();
                     break;

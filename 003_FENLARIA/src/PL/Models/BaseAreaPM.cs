@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Controls;
 using System.Windows.Input;
-using FENLARIA.DL.AreaTreeModel;
 using FENLARIA.DL.Models;
 using FENLARIA.PL.Windows;
 using FENLARIA.SL;
@@ -419,7 +418,7 @@ namespace FENLARIA.PL.Models
                     .Select(g => g.First())
                     .ToList());
 
-                var mkLevelSettingsWindow = dialogService.ShowWindow<AreaSettingsWindow>(obj, objs: new[] { selectedItems });
+                var mkLevelSettingsWindow = dialogService.ShowWindow<AreaSettingsWindow>(obj, data: new[] { selectedItems });
                 mkLevelSettingsWindow.Closing += (sender, arg) =>
                 {
                 };
@@ -483,7 +482,7 @@ namespace FENLARIA.PL.Models
 
             if (isMatchNumber)
             {
-                BasePM.ExpandAllParents(this);
+                ExpandAllParents(this);
             }
 
 
