@@ -66,7 +66,7 @@ namespace FENLARIA
             try
             {
                 // Проверяем лицензию
-                if (!Protect.Validate())
+                if (!Protect.HasLicense())
                 {
                     // Returning before any subscription leaves OnShutdown's removals with nothing
                     // to detach.

@@ -19,7 +19,7 @@ namespace FENLARIA
         #region TCADPROT
         //------------------------------------------
         private const string ProductId = "79A8B5F9-D96E-4FB7-B370-0C25AA8A64BF";
-        private static string Name = Protect.Dr5rsx4sK;
+        private static string Name = Protect.Code;
         private static string LicenseKey = "<LICENSE_KEY>";
         private static string ProtectionTypeName = "TCADPROT.Protection";
         private const string AppName = "LorriTo Auto Area";

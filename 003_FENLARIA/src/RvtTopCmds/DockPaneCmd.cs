@@ -15,7 +15,7 @@ namespace FENLARIA.RvtTopCmds {
 				LogSrv.Instance.Info( "Revit DockPaneCmd START" );
 				// When this check fails, the pane is left as it is and the command returns
 				// Cancelled, not Failed.
-				if ( !Protect.fOB8oBhit() ) {
+				if ( !Protect.HasLicense() ) {
 					LogSrv.Instance.Error( "Validation Message: " + "ERROR: canceled" );
 					return Result.Cancelled;
 				}

@@ -31,7 +31,7 @@ public class MultiAreaSetCmd : IExternalCommand, IExternalCommandAvailability
         {
             // The license is checked before the document is read; failure returns Failed and
             // leaves the message empty.
-            if (!Protect.IsLicenseValid()) return Result.Failed;
+            if (!Protect.HasLicense()) return Result.Failed;
 
             var uiapp=commandData.Application;
             var doc = commandData.Application.ActiveUIDocument.Document;

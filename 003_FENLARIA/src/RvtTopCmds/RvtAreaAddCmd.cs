@@ -19,7 +19,7 @@ public class RvtAreaAddCmd : IExternalCommand, IExternalCommandAvailability
     {
         try
         {
-            if (!Protect.IsLicenseValid()) return Result.Failed;
+            if (!Protect.HasLicense()) return Result.Failed;
 
             RevitCommandId commandId = RevitCommandId.LookupPostableCommandId(PostableCommand.Area);
 

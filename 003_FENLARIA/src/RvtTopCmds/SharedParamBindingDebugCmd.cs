@@ -40,7 +40,7 @@ namespace FENLARIA.RvtTopCmds
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
             // The licence check runs before any UI is shown, so an invalid state opens no dialogs.
-            if (!Protect.IsValid()) return Result.Cancelled;
+            if (!Protect.HasLicense()) return Result.Cancelled;
 
             IApplicationDialogsService? dialogs = HostApp.GetSrv<IApplicationDialogsService>();
             UIApplication uiApp = commandData.Application;
@@ -195,7 +195,7 @@ namespace FENLARIA.RvtTopCmds
         {
             try
             {
-                return applicationData?.ActiveUIDocument?.Document != null && Protect.IsValid();
+                return applicationData?.ActiveUIDocument?.Document != null && Protect.HasLicense();
             }
             catch
             {

@@ -26,7 +26,7 @@ namespace FENLARIA.RvtTopCmds
         {
             // Without a valid license the command returns Cancelled before any picking or model
             // change.
-            if (!Protect.CheckLicense())
+            if (!Protect.HasLicense())
             {
                 return Result.Cancelled;
             }

@@ -18,7 +18,7 @@ namespace FENLARIA.RvtTopCmds
     {
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            if (!Protect.CheckLicense())
+            if (!Protect.HasLicense())
             {
                 return Result.Cancelled;
             }

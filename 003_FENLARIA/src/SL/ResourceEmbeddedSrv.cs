@@ -32,7 +32,7 @@ namespace FENLARIA.SL
             using var stream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(_relativePath);
             if (stream == null)
             {
-                throw new FileNotFoundException(Instance.GetResource("file.not.found"), _relativePath);
+                throw new FileNotFoundException("[file.not.found]", _relativePath);
             }
             using var reader = new StreamReader(stream);
             var json = reader.ReadToEnd();
@@ -49,6 +49,17 @@ namespace FENLARIA.SL
             // A missing key never throws; it shows as "[key]" so untranslated text is visible in
             // the UI.
             return _translations.TryGetValue(key, out string? value) ? value : $"[{key}]";
+        }
+        /// <summary>Display name of a model property, looked up like any other text.</summary>
+        public string GetPropertyValue(string propertyName) => GetResource(propertyName);
+
+        /// <summary>Keys of texts and settings the municipal data service reads from the table.</summary>
+        public static class ResourceCode
+        {
+            public const string NO_DATA_MUNI = nameof(NO_DATA_MUNI);
+            public const string MUNI_DATA_EXCEPTION = nameof(MUNI_DATA_EXCEPTION);
+            public const string METADATA_DATETIMEFORMAT = nameof(METADATA_DATETIMEFORMAT);
+            public const string MUNI_ARCH_FILE = nameof(MUNI_ARCH_FILE);
         }
         public object? GetStyleResource(string key)
         {

@@ -3,11 +3,13 @@ using System.ComponentModel;
 namespace FENLARIA.BL.AutoBoundary
 {
     /// <summary>
-    /// There is only one member, so the default value is WALL_CENTER.
+    /// WALL_CENTER comes first, so it is the default value.
     /// </summary>
     public enum LocationLineOption
     {
         [Description("Wall Center")]
         WALL_CENTER,
+        [Description("External by Full")]
+        ExternalByFull,
     }
 }

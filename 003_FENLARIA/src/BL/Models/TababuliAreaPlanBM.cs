@@ -60,7 +60,7 @@ public class TababuliAreaPlanBM : BaseAreaPlanBM
                 exceptions.Add(new AAreaException(ValidationManager.Instance.GetErrorContent()));
             if (!ValidationManager.Instance.Validate<AreaPlanBuildingNameValidationRules>(DevelopmentName))
                 exceptions.Add(new AAreaException(ValidationManager.Instance.GetErrorContent()));
-            if (!ValidationManager.Instance.Validate<AreaPlanBuildingNumValidationRules>(DevelopmentNum))
+            if (!ValidationManager.Instance.Validate<AreaProjBuildingNumberValidationRules>(DevelopmentNum))
                 exceptions.Add(new AAreaException(ValidationManager.Instance.GetErrorContent()));
         }
         

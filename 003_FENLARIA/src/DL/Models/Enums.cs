@@ -59,7 +59,9 @@ namespace FENLARIA.DL.Models
         [Description("Existing Area")]
         TYPE_OLD,
         [Description("Revit Area Number")]
-        NUMBER
+        NUMBER,
+        [Description("Area Body")]
+        BODY
     }
 
     /// <summary>
