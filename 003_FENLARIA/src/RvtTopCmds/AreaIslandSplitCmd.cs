@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using FENLARIA.Properties;
 using FENLARIA.SL;
-using FENLARIA.SL.Windows;
 using FENLARIA.Utils;
 
 namespace FENLARIA.RvtTopCmds {

@@ -4,7 +4,6 @@ using Autodesk.Revit.UI;
 using System;
 using FENLARIA.Properties;
 using FENLARIA.SL;
-using FENLARIA.SL.Windows;
 using FENLARIA.Utils;
 
 namespace FENLARIA.RvtTopCmds {

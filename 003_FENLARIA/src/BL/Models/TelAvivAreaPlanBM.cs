@@ -23,7 +23,6 @@ using FENLARIA.SL;
 using FENLARIA.Utils;
 
 
-using static FENLARIA.Enums.BusinessSettingsStandardsEnum;
 
 namespace FENLARIA.BL.Models
 {

@@ -1,4 +1,4 @@
-using Autodesk.Revit.DB.Structure;
+using Autodesk.Revit.DB;
 using FENLARIA.DL.Models;
 using FENLARIA.PL.Models;
 using FENLARIA.BL.Models;

@@ -8,7 +8,6 @@ using FENLARIA.DL.Models;
 using FENLARIA.DL.RevitAccess;
 using FENLARIA.PL.Models;
 using FENLARIA.RvtTopCmds;
-using FENLARIA.SL.Windows;
 using FENLARIA.Utils;
 using WDxf;
 using WDxf.Entities;

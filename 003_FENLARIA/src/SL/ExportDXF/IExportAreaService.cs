@@ -1,3 +1,4 @@
+using Autodesk.Revit.DB;
 using FENLARIA.PL.Models;
 
 namespace FENLARIA.SL.ExportDXF;

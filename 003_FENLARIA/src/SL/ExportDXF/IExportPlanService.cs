@@ -1,3 +1,4 @@
+using Autodesk.Revit.DB;
 using FENLARIA.DL.Models;
 using FENLARIA.PL.Models;
 
