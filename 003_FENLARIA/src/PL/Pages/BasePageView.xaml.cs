@@ -9,6 +9,9 @@ namespace FENLARIA.PL.Pages
     {
         public BasePageView()
         {
+            // The page's view model learns of loading and unloading through its page commands.
+            Loaded += (_, _) => (DataContext as ViewModels.BasePageViewModel)?.PageLoadedCommand.Execute(this);
+            Unloaded += (_, _) => (DataContext as ViewModels.BasePageViewModel)?.PageUnloadedCommand.Execute(this);
         }
     }
 }

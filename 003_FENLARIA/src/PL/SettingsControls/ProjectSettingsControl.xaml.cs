@@ -43,5 +43,21 @@ namespace FENLARIA.PL.SettingsControls
             }
 
         }
+
+        // The pickers hand this control (or the municipality box) to their view-model commands.
+        private void SelectProject_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as DocPaneViewModels.ProjectCreationWizardViewModel)?.SetProjectCommand.Execute(this);
+        }
+
+        private void EditProject_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as DocPaneViewModels.ProjectSettingsViewModel)?.SetEditProjectCommand.Execute(this);
+        }
+
+        private void MuniType_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as DocPaneViewModels.ProjectSettingsViewModel)?.SetMuniTypeCommand.Execute(sender);
+        }
     }
 }

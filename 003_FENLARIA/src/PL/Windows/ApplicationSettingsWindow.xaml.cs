@@ -30,6 +30,10 @@ namespace FENLARIA.PL.Windows
 
             DataContext = vm;
             InitializeComponent();
+            // The view model loads the settings when the window loads and asks about unsaved
+            // changes when it closes.
+            Loaded += (_, _) => vm.PageLoadedCommand.Execute(this);
+            Closing += (_, _) => vm.PageClosingCommand.Execute(this);
 
             // Переподписаться при смене DataContext.
             DataContextChanged += (_, e) =>

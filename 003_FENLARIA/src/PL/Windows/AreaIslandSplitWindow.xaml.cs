@@ -10,6 +10,8 @@ public partial class AreaIslandSplitWindow : BaseDialogWindow
     {
         InitializeComponent();
         DataContext = vm;
+        // The view model draws its preview on this window's canvas once the window is loaded.
+        Loaded += (_, __) => vm.WindowLoadedCommand.Execute(previewCanvas);
         SizeChanged += (_, __) =>
         {
             // Перерисовать Canvas при изменении размера окна

@@ -11,6 +11,10 @@ namespace FENLARIA.PL.Windows
             MinWidth = 680;
             DataContext = vm;
             InitializeComponent();
+            // The view model reads the plan when the window loads and undoes unsaved virtual-plan
+            // changes when it closes.
+            Loaded += (_, _) => vm.PageLoadedCommand.Execute(this);
+            Closing += (_, _) => vm.PageClosingCommand.Execute(this);
         }
     }
 }

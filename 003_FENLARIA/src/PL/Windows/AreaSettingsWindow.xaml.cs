@@ -11,6 +11,8 @@ namespace FENLARIA.PL.Windows
         {
             DataContext = vm;
             InitializeComponent();
+            // The view model reads its data once the window is loaded.
+            Loaded += (_, _) => vm.PageLoadedAsyncCommand.Execute(this);
         }
     }
 }

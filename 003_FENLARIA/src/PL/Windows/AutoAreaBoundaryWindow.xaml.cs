@@ -21,6 +21,8 @@ namespace FENLARIA.PL.Windows
             KeyDown += OnKeyDown;
             Closing += OnClosing;
             DataContext = vm;
+            // The view model reads the Revit data and draws its preview on this canvas once loaded.
+            Loaded += (_, _) => vm.WindowLoadedCommand.Execute(previewCanvas);
             vm.PreviewCanvas?.InvalidateVisual();
         }
 

@@ -12,6 +12,8 @@ namespace FENLARIA.PL.Windows
             MinHeight = 300;
             Height = MinHeight;
             InitializeComponent();
+            // The caller sets the view model; it is told of the loading through its page command.
+            Loaded += (_, _) => (DataContext as ViewModels.BasePageViewModel)?.PageLoadedCommand.Execute(this);
             // Установить курсор в поле ввода схемы при загрузке окна.
             text.Focus();
         }

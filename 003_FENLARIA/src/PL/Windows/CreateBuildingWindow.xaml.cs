@@ -15,6 +15,8 @@ namespace FENLARIA.PL.Windows
             // Set before InitializeComponent so the XAML bindings start against this view model.
             DataContext = vm;
             InitializeComponent();
+            // The view model reads its data once the window is loaded.
+            Loaded += (_, _) => vm.PageLoadedCommand.Execute(this);
         }
     }
 }

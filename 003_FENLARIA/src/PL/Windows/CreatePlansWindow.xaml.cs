@@ -13,6 +13,8 @@ namespace FENLARIA.PL.Windows
             // Resolved from the service container, not passed in by the caller.
             DataContext = HostApp.GetSrv<CreatePlansViewModel>();
             InitializeComponent();
+            // The view model reads the levels once the window is loaded.
+            Loaded += (_, _) => (DataContext as CreatePlansViewModel)?.PageLoadedCommand.Execute(this);
         }
     }
 }

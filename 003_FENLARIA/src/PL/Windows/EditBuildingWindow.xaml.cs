@@ -12,6 +12,8 @@ namespace FENLARIA.PL.Windows
             // The caller supplies the view model; it is bound before the XAML loads.
             DataContext = vm;
             InitializeComponent();
+            // The view model reads its data once the window is loaded.
+            Loaded += (_, _) => vm.PageLoadedCommand.Execute(this);
         }
     }
 }

@@ -17,6 +17,8 @@ namespace FENLARIA.PL.Windows
             Height = 170;
             DataContext = vm;
             InitializeComponent();
+            // The view model reads its data once the window is loaded.
+            Loaded += (_, _) => vm.PageLoadedCommand.Execute(this);
         }
     }
 }

@@ -16,6 +16,8 @@ namespace FENLARIA.PL.Windows
             // against the view model from their first evaluation.
             DataContext = vm;
             InitializeComponent();
+            // The view model reads its data once the window is loaded.
+            Loaded += (_, _) => vm.PageLoadedCommand.Execute(this);
 
         }
 

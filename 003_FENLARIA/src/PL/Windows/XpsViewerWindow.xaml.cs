@@ -142,7 +142,7 @@ namespace FENLARIA.PL.Windows
 
         private void OnViewModelOnPropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(XpsViewerViewModel.DocumentSet))
+            if (e.PropertyName == nameof(XpsViewerViewModel.DocumentSequence))
             {
                 if (sender is XpsViewerViewModel vm)
                 {
