@@ -3,6 +3,7 @@ using FENLARIA.BL.Models;
 using FENLARIA.DL.Helpers;
 using FENLARIA.DL.Models;
 using FENLARIA.PL.Models;
+using FENLARIA.Utils;
 
 namespace FENLARIA.Mappers
 {

@@ -79,7 +79,7 @@ public class MultiAreaSetCmd : IExternalCommand, IExternalCommandAvailability
             }
 
             // A cancelled group handling ends the command as Failed, not Cancelled.
-            if(groupProcessingResult.HandlingOption == GroupProcessing.Cancelled)return Result.Failed;
+            if(groupProcessingResult.HandlingOption == GroupHandlingOption.Cancel)return Result.Failed;
 
             dialogSrvc.ShowGroupProcessingInfo(groupProcessingResult);
 

@@ -335,10 +335,10 @@ namespace FENLARIA.RvtTopCmds
                     Margin = new Thickness(0, 8, 0, 0)
                 };
 
-                Button ok = new() { Content = "OK", Width = 90, Margin = new Thickness(0, 0, 8, 0) };
+                System.Windows.Controls.Button ok = new() { Content = "OK", Width = 90, Margin = new Thickness(0, 0, 8, 0) };
                 ok.Click += (_, _) => Submit();
 
-                Button cancel = new() { Content = "Отмена", Width = 90 };
+                System.Windows.Controls.Button cancel = new() { Content = "Отмена", Width = 90 };
                 cancel.Click += (_, _) =>
                 {
                     // Setting DialogResult on a modal window makes ShowDialog return false.

@@ -14,4 +14,6 @@ public static class UnitsConverter
     /// The factor is rounded, so 1 m² → 10.76391 ft².
     /// </summary>
     public static double MetersSquareToFeetsSquare(this double value) { return value * 10.76391; }//square meters and square feet
+    /// <summary>Revit's internal square feet to square meters: 10.76391 ft² → 1 m².</summary>
+    public static double ConvertFromInternalArea(this double value) { return value * 0.09290304; }
 }

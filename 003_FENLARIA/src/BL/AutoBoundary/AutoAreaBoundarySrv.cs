@@ -87,7 +87,7 @@ public class AutoAreaBoundarySrv : IAutoAreaBoundarySrv
                 // returned again as balcony lines.
                 balconyWallsLines = bySquare.SelectMany(f => f.Edges).Distinct().ToList().Where(x => !outer.Edges.Any(o => LineExtensions.IsDuplicate(x, o))).ToList();
                 // One interior point per balcony contour, in the same order as bySquare.
-                balconyPoints = bySquare.Select(x => InnerContoursFinder.FindInteriorPoint(x.Vertices)).ToList();
+                balconyPoints = bySquare.Select(x => InnerContoursFinder.FindInteriorPoint(x.Vertices, 0.01)).ToList();
                 LogSrv.Instance.Debug($"Balcony contours count: {bySquare.Count}, balconyWallsLines: {balconyWallsLines.Count}, balconyPoints: {balconyPoints.Count}");
             }
             else

@@ -37,16 +37,16 @@ namespace FENLARIA.BL.BuisinessServices
             SelectionCategories selectionCategories = CategorizeSelection(selectedElementIds);
             // With no groups selected, no dialog is shown and only the directly picked elements
             // are returned.
-            if (!selectionCategories.GetGroups().Any())
+            if (!selectionCategories.Groups.Any())
             {
                 AddDirectSelection(groupProcessingResult, selectionCategories);
                 RemoveDuplicates(groupProcessingResult);
                 return groupProcessingResult;
             }
-            int groupsWithNestedGroups = selectionCategories.GetGroups().Count((Group g) =>
+            int groupsWithNestedGroups = selectionCategories.Groups.Count((Group g) =>
                 HasNestedGroups(g));
 
-            int count = selectionCategories.GetGroups().Count;
+            int count = selectionCategories.Groups.Count;
             GroupHandlingOption groupHandlingOption = AskGroupHandling(count, groupsWithNestedGroups);
 
             if (groupHandlingOption == GroupHandlingOption.Cancel)
@@ -69,12 +69,12 @@ namespace FENLARIA.BL.BuisinessServices
             if (groupHandlingOption == GroupHandlingOption.ProcessInPlace)
             {
                 groupProcessingResult.HandlingOption = GroupHandlingOption.ProcessInPlace;
-                list = SelectAreasInPlace(selectionCategories.GetGroups(), GroupHandlingOption.ProcessInPlace, out groupsProcessed);
+                list = SelectAreasInPlace(selectionCategories.Groups, GroupHandlingOption.ProcessInPlace, out groupsProcessed);
             }
             else
             {
                 List<ElementId> ungroupedElementIds;
-                bool ungrouped = UngroupRecursively(selectionCategories.GetGroups(), out ungroupedElementIds, out groupsProcessed);
+                bool ungrouped = UngroupRecursively(selectionCategories.Groups, out ungroupedElementIds, out groupsProcessed);
                 // An ungroup failure is reported as a cancellation. Direct-selection areas and
                 // tags added above stay in the result without duplicate removal.
                 if (!ungrouped)
@@ -112,24 +112,24 @@ namespace FENLARIA.BL.BuisinessServices
                 Group group = element as Group;
                 if (group != null)
                 {
-                    selectionCategories.GetGroups().Add(group);
+                    selectionCategories.Groups.Add(group);
                     continue;
                 }
 
                 Area area = element as Area;
                 if (area != null)
                 {
-                    selectionCategories.GetAreas().Add(area);
+                    selectionCategories.Areas.Add(area);
                     if (GroupHelper.IsGrouped(area))
                     {
-                        selectionCategories.GetAreaGroupIds().Add(area.GroupId);
+                        selectionCategories.ProcessedGroupIds.Add(area.GroupId);
                     }
                     continue;
                 }
                 AreaTag areaTag = element as AreaTag;
                 if (areaTag != null)
                 {
-                    selectionCategories.GetAreaTags().Add(areaTag);
+                    selectionCategories.AreaTags.Add(areaTag);
                 }
             }
             return selectionCategories;
@@ -140,8 +140,8 @@ namespace FENLARIA.BL.BuisinessServices
         }
         private static void AddDirectSelection(GroupProcessingResult result, SelectionCategories selectionCategories)
         {
-            result.Areas.AddRange(selectionCategories.GetAreas());
-            result.AreaTags.AddRange(selectionCategories.GetAreaTags());
+            result.Areas.AddRange(selectionCategories.Areas);
+            result.AreaTags.AddRange(selectionCategories.AreaTags);
         }
         private static void RemoveDuplicates(GroupProcessingResult result)
         {

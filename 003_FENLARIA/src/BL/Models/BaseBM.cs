@@ -71,4 +71,14 @@ public class BaseBM
         // Returns a new empty list, which means no problems; validationData is not read here.
         return new List<Exception>();
     }
+
+    /// <summary>
+    /// Stores the value in the field and tells whether it changed.
+    /// </summary>
+    protected bool SetProperty<T>(ref T field, T value)
+    {
+        if (EqualityComparer<T>.Default.Equals(field, value)) return false;
+        field = value;
+        return true;
+    }
 }

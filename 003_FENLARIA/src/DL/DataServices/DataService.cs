@@ -95,7 +95,7 @@ namespace FENLARIA.DL.DataServices
             foreach (RevitLinkInstance link in links)
             {
                 LinkBM item = LinkMapper.ToBuisiness(link);
-                BasePoint basePoint = _revitElementRepository.GetProjectBasePoint(link.Document);
+                Autodesk.Revit.DB.BasePoint basePoint = _revitElementRepository.GetProjectBasePoint(link.Document);
                 Transform totalT = link.GetTotalTransform();
                 XYZ xyz = XYZ.Zero;
                 switch (coordSystem)
@@ -125,7 +125,7 @@ namespace FENLARIA.DL.DataServices
             // Returns X, Y, Z of the base point in the chosen system. PROJECT, or any other value,
             // gives zeros.
             double[] coords = new double[3];
-            BasePoint basePoint = _revitElementRepository.GetProjectBasePoint(doc);
+            Autodesk.Revit.DB.BasePoint basePoint = _revitElementRepository.GetProjectBasePoint(doc);
             switch (coordSystem)
             {
                 case COORD_SYSTEM.INTERNAL:

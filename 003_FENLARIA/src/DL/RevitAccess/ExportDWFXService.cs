@@ -98,7 +98,7 @@ namespace FENLARIA.DL.RevitAccess
             catch (Exception ex)
             {
                 // Every error, including the one above, is rewrapped with the export prefix.
-                var err = GetMsg(ex);
+                var err = ex.GetMsg();
                 throw new Exception(SL.ResourceEmbeddedSrv.Instance.GetResource("Export error: ") + err);
             }
         }

@@ -55,7 +55,7 @@ namespace FENLARIA.DL.RevitAccess
             }
             catch (Exception ex)
             {
-                throw new Exception(ResourceEmbeddedSrv.Instance.GetResource("ErrorLoadData") + GetMsg(ex));
+                throw new Exception(ResourceEmbeddedSrv.Instance.GetResource("ErrorLoadData") + ex.GetMsg());
             }
         }
 
@@ -97,7 +97,7 @@ namespace FENLARIA.DL.RevitAccess
             }
             catch (Exception ex)
             {
-                var msg =GetMsg(ex);
+                var msg =ex.GetMsg();
                 throw new Exception(ResourceEmbeddedSrv.Instance.GetResource("ErrorLoadData") + msg);
             }
         }

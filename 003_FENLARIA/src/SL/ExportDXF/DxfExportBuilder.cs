@@ -103,7 +103,7 @@ public class DxfExportBuilder
             foreach (Underlay item5 in mDxfFile.Entities.Underlays)
             {
                 string file = item5.Definition.File;
-                string hostTemp = Path.Combine(SheetExporter.MExportAssemblyDirectory() ?? "", file);
+                string hostTemp = Path.Combine(Utils.DllHelpers.AssemblyDirectory ?? "", file);
                 // Underlays are rebuilt from their file name, with the file looked up next to the
                 // export assembly. They are placed at the sheet's offset and keep their own scale;
                 // their original position is not kept.

@@ -53,7 +53,7 @@ namespace FENLARIA.DL.DataServices.SharedParameters
 
             // An empty result after normalizing means there is nothing to bind, which fails as
             // InvalidName before the file is opened.
-            List<BuiltInCategory> normalizedCategories = SharedParamBindingUtils.NormalizeBuiltInCategories(categories);
+            List<BuiltInCategory> normalizedCategories = SharedParamBindingUtils.Distinct(categories);
             if (normalizedCategories.Count == 0)
             {
                 return OperationResult<bool>.Fail(SharedParamErrorCode.InvalidName, $"{SharedParamErrorCodeInfo.GetFullDescription(SharedParamErrorCode.InvalidName)} categories hợp lệ");

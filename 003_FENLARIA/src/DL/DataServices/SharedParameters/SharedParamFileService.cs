@@ -361,7 +361,7 @@ namespace FENLARIA.DL.DataServices.SharedParameters
             }
 
             // Shared Parameter 名称清洗：去除空格/连字符等非法字符
-            var nameValidation = SharedParamNameValidator.ValidateAndSanitizeName(definition.Name);
+            var nameValidation = SharedParamNameValidator.ValidateParameterName(definition.Name);
             if (!nameValidation.Success)
             {
                 return OperationResult<SharedParameterDefinition>.Fail(
@@ -470,7 +470,7 @@ namespace FENLARIA.DL.DataServices.SharedParameters
             }
 
             // Shared Parameter 名称清洗：去除空格/连字符等非法字符
-            var nameValidation = SharedParamNameValidator.ValidateAndSanitizeName(newName);
+            var nameValidation = SharedParamNameValidator.ValidateParameterName(newName);
             if (!nameValidation.Success)
             {
                 return OperationResult<bool>.Fail(

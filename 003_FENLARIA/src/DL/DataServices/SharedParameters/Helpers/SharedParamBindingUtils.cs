@@ -37,6 +37,9 @@ namespace FENLARIA.DL.DataServices.SharedParameters.Helpers
                 .GetFullDescription(SharedParamErrorCode.BindingFailed) + suffix;
         }
 
+        /// <summary>BindingFailed message whose detail starts with what could not be done.</summary>
+        public static string BuildFailMessage(string prefix, string detail) => BindingFailed($"{prefix}: {detail}");
+
         /// <summary>Chuẩn hóa thông điệp lỗi cho mã NotBound.</summary>
         public static string NotBoundDetected(string name)
         {
