@@ -35,6 +35,9 @@ namespace FENLARIA
         /// Static and shared by all instances. It is filled once by _registerServices at startup.
         /// </summary>
         private static readonly ServiceCollection Services = new ServiceCollection();
+        /// <summary>Host program and version the help pages are filed under.</summary>
+        public static string HostName = "revit";
+        public static string Year = "2025";
         private UIControlledApplication _uiControlledApplication;
         public static DockablePaneProviderData CachedPaneData;
         /// <summary>

@@ -4,6 +4,7 @@ namespace FENLARIA.SL
     public static class Language
     {
         public const string AUTOMATIC = nameof(AUTOMATIC);
+        public const string NONE = nameof(NONE);
         public const string CODE_NEW = nameof(CODE_NEW);
         public const string CODE_OLD = nameof(CODE_OLD);
         public const string NAME = nameof(NAME);

@@ -48,7 +48,8 @@ namespace FENLARIA
         public const string LogSetProjectName = nameof(LogSetProjectName) + " ";
         public const string LogSetProjectNameDebug = nameof(LogSetProjectNameDebug) + " ";
         public const string MuniTypeDebug = nameof(MuniTypeDebug) + " ";
-        public const string NoneUniqueId = SD.INVALID_ID_VALUE;
+        /// <summary>The id an unset reference holds: the translated "none" the data models default to.</summary>
+        public static string NoneUniqueId => FENLARIA.SL.TraduccionBL._(FENLARIA.SL.Language.NONE);
         public const string ProjectBasePointDelta = nameof(ProjectBasePointDelta) + " ";
         public const string RestoreViewsIdsDebug1 = nameof(RestoreViewsIdsDebug1) + " ";
         public const string SHEETS = "Sheets";

@@ -87,7 +87,7 @@ public class TababuliAreaPlanBM : BaseAreaPlanBM
         if (VirtualPlanIds.Count > 0)
         {
             var areaPlans =
-                await dataService.GetAreaPlans(ProjectId, MUNI_TYPE.TABABULI, ignoreCache:true);
+                await dataService.GetAreaPlans(ProjectId, MUNI_TYPE.TABABULI, null, false);
             var vPlans = VirtualPlanIds.Select(x => areaPlans.FirstOrDefault(y => y.Id == x)).Where(x => x != null)
                 .ToList();
             var names = vPlans.Select(x => x.Name).ToList();

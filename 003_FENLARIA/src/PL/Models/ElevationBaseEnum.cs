@@ -16,4 +16,7 @@ public enum ElevationBaseEnum
     
     [Description(AppTexts.BASE_PROJ_RELATIVE_LEVEL)]
     RELATIVE,
+
+    /// <summary>Elevations as they are, from zero.</summary>
+    ZERO,
 }

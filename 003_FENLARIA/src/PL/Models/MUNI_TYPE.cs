@@ -20,4 +20,11 @@ public enum MUNI_TYPE
     
     [Description(AppTexts.TELAVIV)]
     TEL_AVIV = 2,
+
+    BNEI_BRAQ = 4,
+
+    TABABULI = 5,
+
+    /// <summary>No municipality chosen yet.</summary>
+    NULL = -1,
 }

@@ -41,6 +41,27 @@ namespace FENLARIA.SL.ExportDXF {
             return Path.Combine(directory, fileName + ".tcadrevitblockplugin");
         }
 
+        internal static string BuildSheetExportPath(string exportPath, string sheetName) => GetFullFileNameToSave(exportPath, sheetName);
+
+        /// <summary>The sheet's elevation file next to its DXF, e.g. "A-101.dat".</summary>
+        internal static string BuildElevationExportPath(string exportPath, string sheetName) => Path.Combine(exportPath, sheetName + ".dat");
+
+        /// <summary>Written with the invariant culture, e.g. 10 gives "10" and 2.5 gives "2.5".</summary>
+        internal static string ConvertScaleToMeters(double meters) => meters.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture);
+
+        /// <summary>The exported files named for ArcGIS (the name holds "ArcGIS", any case).</summary>
+        internal static List<string> FilterArcGisFeatures(List<string> paths) =>
+            paths.Where(p => Path.GetFileNameWithoutExtension(p).Contains("ArcGIS", StringComparison.OrdinalIgnoreCase)).ToList();
+
+        /// <summary>
+        /// Splits the ArcGIS files into the main sheet (the first whose name has no "scale") and
+        /// the scale sheets (those whose name has "scale", any case).
+        /// </summary>
+        internal static (string MainSheet, List<string> ScaleSheets) ParseArcGisSheets(List<string> features) {
+            var scaleSheets = features.Where(p => Path.GetFileNameWithoutExtension(p).Contains("scale", StringComparison.OrdinalIgnoreCase)).ToList();
+            return (features.Except(scaleSheets).FirstOrDefault(), scaleSheets);
+        }
+
         internal static string GetAutocadVersionText(double dxfVersion) {
             // For example, 2018 gives "AutoCAD 2018".
             return string.Format("{0} {1}", "AutoCAD", dxfVersion);
@@ -75,6 +96,9 @@ namespace FENLARIA.SL.ExportDXF {
             public bool IsDefinitive => _isDefinitive;
             public int Scale => _scale;
             public List<string> ConflictingNames => _conflictingNames;
+            public bool HasScale => _isResolved;
+            public bool IsValid => _isDefinitive;
+            public List<string> MismatchedViews => _conflictingNames;
         }
         internal static (string Scale, List<string> ExtraViews) ExtractScaleAndExtraViews(List<string> viewNames) {
             // The first name is taken as the scale and the rest as extra views. An empty list
