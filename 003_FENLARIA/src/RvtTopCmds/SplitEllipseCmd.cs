@@ -1,6 +1,5 @@
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Exceptions;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Events;
 using Autodesk.Revit.UI.Selection;
@@ -26,7 +25,7 @@ namespace FENLARIA.RvtTopCmds
         {
             // Without a valid license the command returns Cancelled before any picking or model
             // change.
-            if (!Protect.CheckLicense())
+            if (!Protect.HasLicense())
             {
                 return Result.Cancelled;
             }
