@@ -70,7 +70,7 @@ namespace FENLARIA.SL
 
         private static string GetAssemblyDirectory()
         {
-            var uriBuilder = new UriBuilder(System.Reflection.Assembly.GetCallingAssembly().Location);
+            var uriBuilder = new UriBuilder(new Uri(System.Reflection.Assembly.GetCallingAssembly().Location));
             // Unescaping turns escaped characters such as %20 back into the real folder path.
             return Path.GetDirectoryName(Uri.UnescapeDataString(uriBuilder.Path))!;
         }

@@ -1,0 +1,185 @@
+// Rules the area add-in's jobs rest on: the auto-boundary pipeline and the line geometry.
+using System.Collections.Generic;
+using System.Linq;
+using FENLARIA.BL.AutoBoundary;
+using FENLARIA.SL;
+using Xunit;
+
+namespace Tests
+{
+    public class AreaRulesTests
+    {
+        static Point2D P(double x, double y) => new(x, y);
+
+        static DirectLine Wall(string id, double x0, double y0, double x1, double y1) =>
+            new(id, P(x0, y0), P(x1, y1), 0.5) { BoundaryType = BoundaryType.CUT };
+
+        static List<AutoAreaBoundaryBaseRule> Rules(double gapCm = 30, bool innerWalls = true) => new()
+        {
+            new WallGapAccuracyRule { GapAccuracy = gapCm },
+            new IncludeInnerWallsRule { IncludeInnerWalls = innerWalls },
+            new MinimalAreaAreaRule { MinimalArea = 1 },
+            new ExternalLinePositionRule { ExternalLinePosition = LocationLineOption.WALL_CENTER },
+        };
+
+        /// <summary>A 40 x 20 ft house split by one partition into two rooms of 20 x 20 ft.</summary>
+        static List<BaseLine> TwoRooms(double partitionGap = 0) => new()
+        {
+            Wall("1", 0, 0, 40, 0),
+            Wall("2", 40, 0, 40, 20),
+            Wall("3", 40, 20, 0, 20),
+            Wall("4", 0, 20, 0, 0),
+            Wall("5", 20, partitionGap, 20, 20),
+        };
+
+        static bool Inside(Point2D p, double x0, double y0, double x1, double y1) =>
+            p.X > x0 && p.X < x1 && p.Y > y0 && p.Y < y1;
+
+        [Fact]
+        public void AutoBoundary_turns_wall_lines_into_one_point_per_room()
+        {
+            var result = new AutoAreaBoundarySrv().Execute(TwoRooms(), Rules());
+
+            Assert.Equal(2, result.AreaPoints.Count);
+            Assert.Single(result.AreaPoints, p => Inside(p, 0, 0, 20, 20));
+            Assert.Single(result.AreaPoints, p => Inside(p, 20, 0, 40, 20));
+            // The partition is the only inner wall; the four outer walls (split at the partition) form the shell.
+            Assert.All(result.InternalWallLines, l => Assert.Equal(20, l.StartPoint.X, 3));
+            Assert.Equal(40 * 2 + 20 * 2, result.ExternalWallLines.Sum(l => l.Length), 3);
+        }
+
+        [Fact]
+        public void AutoBoundary_closes_a_gap_within_the_accuracy_and_leaves_a_wider_one_open()
+        {
+            // The partition stops 0.5 ft (15 cm) short of the bottom wall.
+            var patched = new AutoAreaBoundarySrv().Execute(TwoRooms(0.5), Rules(gapCm: 30));
+            var open = new AutoAreaBoundarySrv().Execute(TwoRooms(0.5), Rules(gapCm: 5));
+
+            Assert.Equal(2, patched.AreaPoints.Count);
+            Assert.Single(open.AreaPoints);
+        }
+
+        [Fact]
+        public void AutoBoundary_without_inner_walls_gives_no_inner_lines_and_needs_every_rule()
+        {
+            var result = new AutoAreaBoundarySrv().Execute(TwoRooms(), Rules(innerWalls: false));
+            Assert.Empty(result.InternalWallLines);
+
+            var missing = Rules().Where(r => r is not MinimalAreaAreaRule).ToList();
+            Assert.Throws<System.InvalidOperationException>(() => new AutoAreaBoundarySrv().Execute(TwoRooms(), missing));
+        }
+
+        [Fact]
+        public void LineSplitter_cuts_crossing_walls_at_their_crossing()
+        {
+            var pieces = LineSplitter.SplitLines(new List<BaseLine> { Wall("a", 0, 5, 10, 5), Wall("b", 5, 0, 5, 10) });
+
+            Assert.Equal(4, pieces.Count);
+            Assert.All(pieces, l => Assert.Equal(5, l.Length, 6));
+            Assert.All(pieces, l => Assert.True(l.StartPoint.IsEqualTo(P(5, 5)) || l.EndPoint.IsEqualTo(P(5, 5))));
+            // Pieces keep the wall they came from.
+            Assert.Equal(2, pieces.Count(l => l.ElementId == "a"));
+        }
+
+        [Fact]
+        public void LineGapPatcher_extends_a_wall_end_to_the_wall_it_falls_short_of()
+        {
+            var lines = new List<BaseLine> { Wall("a", 0, 0, 10, 0), Wall("b", 5, 0.3, 5, 10) };
+
+            var joined = LineGapPatcher.ConnectAll(lines, 0.5);
+            var none = LineGapPatcher.ConnectAll(lines, 0.1);
+
+            Assert.Contains(joined, l => l.ElementId == "b" && (l.StartPoint.IsEqualTo(P(5, 0)) || l.EndPoint.IsEqualTo(P(5, 0))));
+            Assert.DoesNotContain(none, l => l.StartPoint.IsEqualTo(P(5, 0)) || l.EndPoint.IsEqualTo(P(5, 0)));
+        }
+
+        [Fact]
+        public void InnerContoursFinder_finds_each_closed_room_with_a_point_inside_and_drops_small_ones()
+        {
+            var square = new List<BaseLine> { Wall("1", 0, 0, 10, 0), Wall("2", 10, 0, 10, 10), Wall("3", 10, 10, 0, 10), Wall("4", 0, 10, 0, 0) };
+
+            var found = InnerContoursFinder.GetContoursParameters(square, 0.01, 1);
+            var tooSmall = InnerContoursFinder.GetContoursParameters(square, 0.01, 150);
+
+            var contour = Assert.Single(found.Contours);
+            Assert.Equal(100, System.Math.Abs(contour.Area), 6);
+            Assert.True(Inside(Assert.Single(found.Points), 0, 0, 10, 10));
+            Assert.Empty(tooSmall.Contours);
+        }
+
+        [Fact]
+        public void PolygonPointResolver_moves_a_point_that_lies_in_another_polygon_out_of_it()
+        {
+            var outer = new List<Point2D> { P(0, 0), P(10, 0), P(10, 10), P(0, 10) };
+            var inner = new List<Point2D> { P(4, 4), P(6, 4), P(6, 6), P(4, 6) };
+
+            var points = PolygonPointResolver.ResolvePointConflicts(new List<PolygonWithPoint>
+            {
+                new(outer, P(5, 5)),
+                new(inner, P(5, 5)),
+            }, 0.01);
+
+            Assert.Equal(2, points.Count);
+            // The outer room's point leaves the inner room but stays in its own; the inner one keeps its point.
+            Assert.False(Inside(points[0], 4, 4, 6, 6));
+            Assert.True(PolygonPointResolver.IsPointInPolygon(points[0], outer, 0.01));
+            Assert.True(points[1].IsEqualTo(P(5, 5)));
+        }
+
+        [Fact]
+        public void LineHelpers_corner_point_of_two_walls_and_none_for_parallel_ones()
+        {
+            Assert.True(Wall("a", 0, 0, 10, 0).GetCornerPoint(Wall("b", 12, 3, 12, 8)).IsEqualTo(P(12, 0)));
+            Assert.True(Wall("a", 0, 0, 10, 10).GetCornerPoint(Wall("b", 0, 10, 10, 0)).IsEqualTo(P(5, 5)));
+            Assert.Null(Wall("a", 0, 0, 10, 0).GetCornerPoint(Wall("b", 0, 2, 10, 2)));
+        }
+
+        [Fact]
+        public void LineHelpers_point_on_a_line_within_tolerance_and_inside_it_only_between_the_ends()
+        {
+            var line = Wall("a", 0, 0, 10, 0);
+
+            Assert.True(LineHelpers.IsOnLine(P(5, 0.001), line));
+            Assert.True(LineHelpers.IsOnLine(P(10, 0), line));
+            Assert.False(LineHelpers.IsOnLine(P(5, 1), line));
+            Assert.False(LineHelpers.IsOnLine(P(11, 0), line));
+            Assert.True(LineHelpers.IsOnLineInsert(P(5, 0), line));
+            Assert.False(LineHelpers.IsOnLineInsert(P(10, 0), line));
+        }
+
+        [Fact]
+        public void LineHelpers_arc_centre_radius_and_length_along_the_arc()
+        {
+            // Half circle of radius 5 round (0,0), from (5,0) through (0,5) to (-5,0).
+            var arc = new ArcLine("a", P(5, 0), P(-5, 0), P(0, 5));
+            // The other half, through (0,-5).
+            var lower = new ArcLine("b", P(5, 0), P(-5, 0), P(0, -5));
+            // A quarter, through the middle of its sweep.
+            var quarter = new ArcLine("c", P(5, 0), P(0, 5), P(5 * System.Math.Sqrt(0.5), 5 * System.Math.Sqrt(0.5)));
+
+            Assert.True(arc.GetCircleCenter().IsEqualTo(P(0, 0)));
+            Assert.Equal(5, arc.GetRadius(), 9);
+            Assert.Equal(5 * System.Math.PI, arc.Length, 9);
+            Assert.Equal(5 * System.Math.PI, lower.Length, 9);
+            Assert.Equal(2.5 * System.Math.PI, quarter.Length, 9);
+            Assert.Equal(10, Wall("d", 0, 0, 6, 8).Length, 9);
+        }
+
+        [Fact]
+        public void LineHelpers_sort_chains_lines_end_to_end_and_free_points_are_the_open_ends()
+        {
+            var lines = new List<BaseLine> { Wall("3", 10, 10, 0, 10), Wall("1", 0, 0, 10, 0), Wall("2", 10, 0, 10, 10) };
+
+            LineHelpers.SortLine(lines);
+
+            for (int i = 1; i < lines.Count; i++)
+            {
+                var prev = lines[i - 1];
+                var next = lines[i];
+                Assert.Contains(new[] { prev.StartPoint, prev.EndPoint }, p => p.IsEqualTo(next.StartPoint) || p.IsEqualTo(next.EndPoint));
+            }
+            Assert.True(Assert.Single(LineHelpers.GetFreePoints(lines[0], lines)).IsEqualTo(lines[0].ElementId == "1" ? P(0, 0) : P(0, 10)));
+            Assert.Empty(LineHelpers.GetFreePoints(lines[1], lines));
+        }
+    }
+}
