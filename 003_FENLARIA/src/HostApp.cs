@@ -4,7 +4,6 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Events;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection;
-using FilterDataGrid;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -67,7 +66,7 @@ namespace FENLARIA
             try
             {
                 // Проверяем лицензию
-                if (!Protect.Validate())
+                if (!Protect.HasLicense())
                 {
                     // Returning before any subscription leaves OnShutdown's removals with nothing
                     // to detach.
