@@ -110,7 +110,7 @@ namespace FENLARIA.PL.ControlsBehavior
             ClearAllSelection(parentControl);
             // ClearAllSelection reaches only generated containers. Clearing the model flags across
             // the whole schema also covers items whose containers do not exist.
-            foreach (var child in (parentControl.DataContext as TreeViewPageViewModelNew).ActiveAreaSchema.GetAllChildren<BasePM>())
+            foreach (var child in InheritanceHelper.GetAllChildren<BasePM>((parentControl.DataContext as TreeViewPageViewModelNew).ActiveAreaSchema))
             {
                 if(child is null) continue;
                 child.IsSelected = false;

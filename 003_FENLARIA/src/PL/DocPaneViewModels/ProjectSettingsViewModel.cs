@@ -896,7 +896,7 @@ namespace FENLARIA.PL.DocPaneViewModels
             var newProject = new ProjectPM
             {
                 Name = "בחר תכנית חדשה", // "Select New Project" in Hebrew
-                Id = ModelConstants.NonSavedValue
+                Id = Constants.NoneUniqueId
             };
             // The blank entry always sits at index 0 with NonSavedValue as its Id, so
             // Projects.Count is one more than the service returned.
@@ -914,7 +914,7 @@ namespace FENLARIA.PL.DocPaneViewModels
             // project, the first saved entry is chosen. If only the blank entry exists, First
             // throws, and PageLoadedAsync reports that as a page-load error.
             Project = Projects.FirstOrDefault(x => x.Id == activeProject?.Id)
-                      ?? Projects.First(x => x.Id != ModelConstants.NonSavedValue);
+                      ?? Projects.First(x => x.Id != Constants.NoneUniqueId);
         }
 
         /// <summary>
@@ -925,7 +925,7 @@ namespace FENLARIA.PL.DocPaneViewModels
         {
             // For the blank entry every field keeps its previous value; nothing is loaded or
             // reset.
-            if (Project.Id == ModelConstants.NonSavedValue)
+            if (Project.Id == Constants.NoneUniqueId)
             {
                 return; // No project selected, skip further logic
             }
@@ -1014,14 +1014,14 @@ namespace FENLARIA.PL.DocPaneViewModels
                 // null rather than NonSavedValue.
                 Project.Data.DefaultViewTemplateId = IsSelectViewTemplate
                     ? SelectedViewTemplate?.Id
-                    : ModelConstants.NonSavedValue;
+                    : Constants.NoneUniqueId;
                 Project.Data.ElevationBase = SelectedElevationBase;
                 // With a RELATIVE base a level must be selected, because SelectedLevel.Id is read
                 // directly. Any exception lands in the catch below, which closes the window and
                 // shows the save error.
                 Project.Data.RelativeLevelId = (SelectedElevationBase == ElevationBaseEnum.RELATIVE)
                     ? SelectedLevel.Id
-                    : ModelConstants.NonSavedValue;
+                    : Constants.NoneUniqueId;
                 if (SelectedMuniType == MUNI_TYPE.JERUSALEM)
                 {
                     // int.Parse throws on text that is not an integer. The earlier IsVerified
@@ -1201,7 +1201,7 @@ namespace FENLARIA.PL.DocPaneViewModels
                 }
 
                 // Branch logic based on project saved status
-                if (Project.Id == ModelConstants.NonSavedValue)
+                if (Project.Id == Constants.NoneUniqueId)
                 {
                     // This window is only hidden, not closed, while the wizard is open. The
                     // Closing handler below shows it and then closes it, so it never outlives the

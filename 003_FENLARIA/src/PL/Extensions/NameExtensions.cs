@@ -1,5 +1,6 @@
 using System.Reflection;
 using FENLARIA.PL.Models.Enums;
+using FENLARIA.SL;
 
 namespace FENLARIA.PL
 {
@@ -19,6 +20,26 @@ namespace FENLARIA.PL
         public static string GetPropertyName(this MethodBase method)
         {
             return method.Name.GetPropertyName();
+        }
+
+        /// <summary>
+        /// The resource keyed by the calling method's name; an async method is named after itself,
+        /// not after its state machine's MoveNext.
+        /// </summary>
+        public static string GetResource(this ResourceEmbeddedSrv resources, MethodBase method)
+        {
+            return resources.GetResource(GetMethodName(method));
+        }
+
+        public static void Info(this ILog log, MethodBase method)
+        {
+            log.Info(GetMethodName(method));
+        }
+
+        private static string GetMethodName(MethodBase method)
+        {
+            string typeName = method.DeclaringType?.Name ?? string.Empty;
+            return method.Name == "MoveNext" && typeName.StartsWith("<") ? typeName.Substring(1, typeName.IndexOf('>') - 1) : method.Name;
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ namespace FENLARIA.PL.Helpers
         /// <summary>
         /// The nearest ancestor of type T, or null; the start element itself is not checked.
         /// </summary>
-        public static T FindParent<T>(DependencyObject child) where T : DependencyObject
+        public static T FindParent<T>(this DependencyObject child) where T : DependencyObject
         {
             if (child is null) return null;
             DependencyObject parentObject = VisualTreeHelper.GetParent(child);
@@ -24,7 +24,7 @@ namespace FENLARIA.PL.Helpers
         /// Depth-first search that checks each child before its descendants and returns the first
         /// match.
         /// </summary>
-        public static T FindChild<T>(DependencyObject parent) where T : DependencyObject
+        public static T FindChild<T>(this DependencyObject parent) where T : DependencyObject
         {
             if (parent is null) return null;
             int count = VisualTreeHelper.GetChildrenCount(parent);

@@ -435,7 +435,7 @@ namespace FENLARIA.PL.Models
             var dialogService = HostApp.GetSrv<IApplicationDialogsService>();
 
             //Получение всех комнат в проекте
-            var rooms = HostApp.GetSrv<IProjectService>().ActiveProject.GetAllChildren<BaseAreaPM>();
+            var rooms = InheritanceHelper.GetAllChildren<BaseAreaPM>(HostApp.GetSrv<IProjectService>().ActiveProject);
 
             return new ObservableCollection<BaseAreaPM>(rooms.Where(x => x.IsSelected).ToList());
         }

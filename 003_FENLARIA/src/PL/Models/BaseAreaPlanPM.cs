@@ -1,6 +1,5 @@
 #region Usings
 
-using MahApps.Metro.IconPacks;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -227,7 +226,7 @@ namespace FENLARIA.PL.Models
 
             // Copies the result onto the viewport with the same Id: its virtual-children flag, the
             // virtual children themselves, and IsDataFilled.
-            List<ViewportPM>? viewports = ProjectService.ActiveProject.GetAllChildren<ViewportPM>();
+            List<ViewportPM>? viewports = InheritanceHelper.GetAllChildren<ViewportPM>(ProjectService.ActiveProject);
 
             if (viewports != null)
             {
@@ -323,7 +322,7 @@ namespace FENLARIA.PL.Models
             IApplicationDialogsService? service = HostApp.GetSrv<IApplicationDialogsService>();
             IProjectService? projectService = HostApp.GetSrv<IProjectService>();
             var result = new ObservableCollection<BaseAreaPlanPM>(
-                   projectService.ActiveProject.GetAllChildren<BaseAreaPlanPM>()
+                   InheritanceHelper.GetAllChildren<BaseAreaPlanPM>(projectService.ActiveProject)
                        .Where(x => x.IsSelected == true)
                        .ToList());
 
@@ -345,7 +344,7 @@ namespace FENLARIA.PL.Models
         /// </summary>
         public override async void OpenSettings2(object obj)
         {
-            if (this.GetParent<ProjectPM>() == null)
+            if (InheritanceHelper.GetParent<ProjectPM>(this) == null)
             {
                 return;
             }
@@ -546,7 +545,7 @@ namespace FENLARIA.PL.Models
         {
             bool result = base.IsMatchFilter(search);
 
-            double bottomElevation = this.GetParent<ProjectPM>() != null ? this.GetParent<ProjectPM>().Data.ElevationDelta : 0;
+            double bottomElevation = InheritanceHelper.GetParent<ProjectPM>(this) != null ? InheritanceHelper.GetParent<ProjectPM>(this).Data.ElevationDelta : 0;
             // Filtering uses centimeters above ElevationDelta (0 outside a project), while the
             // display uses meters. For example, Elevation 10 with delta 0 gives 304.8, so the
             // search "304" matches.

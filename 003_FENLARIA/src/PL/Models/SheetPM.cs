@@ -186,7 +186,7 @@ namespace FENLARIA.PL.Models
                 Id
             };
 
-            ProjectPM? projectPM = this.GetParent<ProjectPM>();
+            ProjectPM? projectPM = InheritanceHelper.GetParent<ProjectPM>(this);
             if (projectPM is null)
             {
                 return;
