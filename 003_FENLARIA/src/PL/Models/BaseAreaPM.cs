@@ -54,6 +54,11 @@ namespace FENLARIA.PL.Models
         /// </summary>
         public string FloorName => Parent.Name;
 
+        /// <summary>
+        /// The status image of the row; the table groups by it.
+        /// </summary>
+        public string StatusColumn => GetPropByName(ColumnName.StatusColumn);
+
         #region Props for Export
 
         /// <summary>

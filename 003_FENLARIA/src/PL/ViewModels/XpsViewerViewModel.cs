@@ -56,7 +56,7 @@ namespace FENLARIA.PL.ViewModels
             // rethrown unchanged to the caller.
             try
             {
-                StreamResourceInfo? sri = Application.GetResourceStream(new Uri(packUri, UriKind.Absolute));
+                StreamResourceInfo? sri = System.Windows.Application.GetResourceStream(new Uri(packUri, UriKind.Absolute));
                 // A null result falls through to the file path below.
                 if (sri != null)
                 {
@@ -127,7 +127,7 @@ namespace FENLARIA.PL.ViewModels
             }
 
             // Requires a running WPF Application; without one, loading fails here.
-            var dispatcher = Application.Current?.Dispatcher
+            var dispatcher = System.Windows.Application.Current?.Dispatcher
                              ?? throw new InvalidOperationException("Dispatcher του Application είναι null.");
 
             // The document and its sequence are created on the UI thread, so the bound viewer can
@@ -258,7 +258,7 @@ namespace FENLARIA.PL.ViewModels
             // Dispose never throws; errors are only logged.
             try
             {
-                var dispatcher = Application.Current?.Dispatcher;
+                var dispatcher = System.Windows.Application.Current?.Dispatcher;
                 // Cleanup must run on the UI thread where the document was opened, and Invoke
                 // blocks until it finishes. Without a dispatcher, it runs on the calling thread.
                 if (dispatcher != null && !dispatcher.CheckAccess())
