@@ -8,25 +8,11 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 
-using Core.Extensions.Commons;
-using Core.Extensions.DocumentServices;
-using Core.Extensions.SelectionClasses;
-
 using Autodesk.Revit.DB;
 
-using ELLERIACommon.COM;
-using ELLERIACommon.CoreExtensions;
-using ELLERIACommon.RevitUtils.Organizer;
-
-using FENLARIA.DT.Models;
-using FENLARIA.DT.Services;
-using FENLARIA.PL.Data;
 using FENLARIA.PL.Helpers;
 using FENLARIA.PL.Models;
 using FENLARIA.PL.Models.Enums;
-using FENLARIA.PL.Models.ObservableObjects;
-using FENLARIA.PL.ObservableObjects;
-using FENLARIA.PL.Services;
 using FENLARIA.SL;
 using FENLARIA.PL.DocPaneViewModels;
 

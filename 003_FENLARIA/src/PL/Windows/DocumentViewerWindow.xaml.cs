@@ -52,7 +52,7 @@ namespace FENLARIA.PL.Windows
                 if (uri == null)
                     return;
 
-                var streamInfo = Application.GetResourceStream(uri);
+                var streamInfo = System.Windows.Application.GetResourceStream(uri);
 
                 if (streamInfo?.Stream == null)
                     throw new FileNotFoundException($"Ресурс не найден: {uri}");
