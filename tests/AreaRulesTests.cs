@@ -1,6 +1,9 @@
 // Rules the area add-in's jobs rest on: the auto-boundary pipeline and the line geometry.
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.UI;
 using FENLARIA.BL.AutoBoundary;
 using FENLARIA.SL;
 using Xunit;
@@ -34,6 +37,26 @@ namespace Tests
 
         static bool Inside(Point2D p, double x0, double y0, double x1, double y1) =>
             p.X > x0 && p.X < x1 && p.Y > y0 && p.Y < y1;
+
+        [Fact]
+        public void Area_add_in_without_the_licence_library_stops_at_the_check_and_makes_no_ribbon()
+        {
+            var revit = new Application();
+            var application = new UIControlledApplication(new UIApplication(revit), new ControlledApplication(revit));
+
+            var result = new FENLARIA.HostApp().OnStartup(application);
+
+            // The refusal's warning dialog reads the text table, whose WPF part can't load here: then the start fails
+            // and logs why; where it loads, the check answers no and the start is cancelled.
+            Assert.Contains(result, new[] { Result.Cancelled, Result.Failed });
+            Assert.Empty(application.GetRibbonPanels("Auto-Area"));
+            Assert.DoesNotContain(Autodesk.Windows.ComponentManager.Ribbon.Tabs, t => t.Id == "Auto-Area");
+            if (result == Result.Failed)
+            {
+                var logs = Path.Combine(Path.GetDirectoryName(typeof(FENLARIA.HostApp).Assembly.Location)!, "logs");
+                Assert.Contains(Directory.GetFiles(logs), f => File.ReadAllText(f).Contains("[ERROR] aarea_v2_logger - " + FENLARIA.SD.CREATE_RIBBON_EXCEPTION));
+            }
+        }
 
         [Fact]
         public void AutoBoundary_turns_wall_lines_into_one_point_per_room()
