@@ -334,8 +334,6 @@ namespace FENLARIA
 
         /// <summary>Level id of plans measured from the project base point; no element has it.</summary>
         public const string BASE_POINT_ID = "BASE_POINT";
-        /// <summary>Height of the area top boundary over the level, in feet; names the stored area scheme offset.</summary>
-        public const double AREATOP_BOUNDARY_OFFSET = 0;
         // Extensible storage names.
         public const string WARNING_MARK_EXCEED = nameof(WARNING_MARK_EXCEED);
         public const string SCHEMA_AREA_PLAN_EXTENSION_DATA_NAME = nameof(SCHEMA_AREA_PLAN_EXTENSION_DATA_NAME);

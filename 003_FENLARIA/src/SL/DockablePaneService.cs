@@ -162,7 +162,7 @@ namespace FENLARIA.SL {
                 // check ribbon
                 foreach (RibbonPanel ribbonPanel in _application.GetRibbonPanels(SD.RIBBON_NAME)) {
                     // Nếu đúng là bảng
-                    if (ribbonPanel.Name == SD.RIBBON_PANEL_NAME_AUTO_AREA) {
+                    if (ribbonPanel.Name == SD.RIBBON_PANEL_NAME) {
                         // kiểm tra đối tượng
                         foreach (RibbonItem item in ribbonPanel.GetItems()) {
                             if (item.Name.Contains(itemName)) {

@@ -979,7 +979,7 @@ namespace FENLARIA.DL.DataServices
             }
             else if (areaPlan is CommonAreaPlanBM)
             {
-                CommonAreaDataDM data = _internalDataRepository.GetData<CommonAreaDataDM>(SD.NEW_SCHEMA_GUID, nameof(Autodesk.Revit.DB.Area), area.UniqueId);
+                CommonAreaDataDM data = _internalDataRepository.GetData<CommonAreaDataDM>(SD.NEW_SCHEMA_GUID, nameof(CommonAreaDataDM), area.UniqueId);
 
                 var notDefaultMunicodes = _muniDataService.GetLocalMuniData(MUNI_TYPE.COMMON).Codes;
                 var defaultCode = notDefaultMunicodes.FirstOrDefault(x => x.Code == codeDeafult);
@@ -1016,7 +1016,7 @@ namespace FENLARIA.DL.DataServices
             }
             else if (areaPlan is JerusalemAreaPlanBM)
             {
-                JerusalemAreaDataDM data = _internalDataRepository.GetData<JerusalemAreaDataDM>(SD.NEW_SCHEMA_GUID, nameof(Autodesk.Revit.DB.Area), area.UniqueId);
+                JerusalemAreaDataDM data = _internalDataRepository.GetData<JerusalemAreaDataDM>(SD.NEW_SCHEMA_GUID, nameof(JerusalemAreaDataDM), area.UniqueId);
 
                 var notDefaultMunicodes = _muniDataService.GetLocalMuniData(MUNI_TYPE.JERUSALEM).Codes;
                 var defaultCode = notDefaultMunicodes.FirstOrDefault(x => x.Code == codeDeafult);
@@ -1061,7 +1061,7 @@ namespace FENLARIA.DL.DataServices
             }
             else if (areaPlan is TelAvivAreaPlanBM)
             {
-                TelAvivAreaDataDM data = _internalDataRepository.GetData<TelAvivAreaDataDM>(SD.NEW_SCHEMA_GUID, nameof(Autodesk.Revit.DB.Area), area.UniqueId);
+                TelAvivAreaDataDM data = _internalDataRepository.GetData<TelAvivAreaDataDM>(SD.NEW_SCHEMA_GUID, nameof(TelAvivAreaDataDM), area.UniqueId);
                 
                 var notDefaultMunicodes = _muniDataService.GetLocalMuniData(MUNI_TYPE.TEL_AVIV).Codes;
                 var defaultCode = notDefaultMunicodes.FirstOrDefault(x => x.Code == codeDeafult);
@@ -1199,7 +1199,7 @@ namespace FENLARIA.DL.DataServices
                 }
                 else if (areaPlan is CommonAreaPlanBM)
                 {
-                    CommonAreaDataDM data = _internalDataRepository.GetData<CommonAreaDataDM>(SD.NEW_SCHEMA_GUID, nameof(Autodesk.Revit.DB.Area), area.UniqueId);
+                    CommonAreaDataDM data = _internalDataRepository.GetData<CommonAreaDataDM>(SD.NEW_SCHEMA_GUID, nameof(CommonAreaDataDM), area.UniqueId);
 
                     var notDefaultMunicodes = _muniDataService.GetLocalMuniData(MUNI_TYPE.COMMON).Codes;
                     var defaultCode = notDefaultMunicodes.FirstOrDefault(x => x.Code == codeDeafult);
@@ -1250,7 +1250,7 @@ namespace FENLARIA.DL.DataServices
                 }
                 else if (areaPlan is JerusalemAreaPlanBM)
                 {
-                    JerusalemAreaDataDM data = _internalDataRepository.GetData<JerusalemAreaDataDM>(SD.NEW_SCHEMA_GUID, nameof(Autodesk.Revit.DB.Area), area.UniqueId);
+                    JerusalemAreaDataDM data = _internalDataRepository.GetData<JerusalemAreaDataDM>(SD.NEW_SCHEMA_GUID, nameof(JerusalemAreaDataDM), area.UniqueId);
                     var notDefaultMunicodes = _muniDataService.GetLocalMuniData(MUNI_TYPE.JERUSALEM).Codes;
                     var defaultCode = notDefaultMunicodes.FirstOrDefault(x => x.Code == codeDeafult);
                     if (data is null)
@@ -1303,7 +1303,7 @@ namespace FENLARIA.DL.DataServices
                 }
                 else if (areaPlan is TelAvivAreaPlanBM)
                 {
-                    TelAvivAreaDataDM data = _internalDataRepository.GetData<TelAvivAreaDataDM>(SD.NEW_SCHEMA_GUID, nameof(Autodesk.Revit.DB.Area), area.UniqueId);
+                    TelAvivAreaDataDM data = _internalDataRepository.GetData<TelAvivAreaDataDM>(SD.NEW_SCHEMA_GUID, nameof(TelAvivAreaDataDM), area.UniqueId);
                     var notDefaultMunicodes = _muniDataService.GetLocalMuniData(MUNI_TYPE.TEL_AVIV).Codes;
                     var defaultCode = notDefaultMunicodes.FirstOrDefault(x => x.Code == codeDeafult);
                     if (data is null)
@@ -2133,7 +2133,7 @@ namespace FENLARIA.DL.DataServices
 
             foreach (Element element in allMarks)
             {
-                string value = _internalDataRepository.GetString(SD.NEW_SCHEMA_GUID, nameof(name), element.UniqueId);
+                string value = _internalDataRepository.GetString(SD.NEW_SCHEMA_GUID, name, element.UniqueId);
                 if (string.IsNullOrWhiteSpace(value)) { continue; }
 
                 marksToDelete.Add(element.UniqueId);

@@ -6,8 +6,9 @@ using static FENLARIA.Utils.ExceptionMsg;
 namespace FENLARIA.DL.RevitAccess
 {
     /// <summary>
-    /// Reads and writes one string per element in extensible storage. Both the schema name and its
-    /// single field name are schemaName.
+    /// Reads and writes one string per element in extensible storage. A schema made here is named
+    /// schemaName and has one field of that name; as one GUID serves every kind of record, each call
+    /// reads and writes that one field whatever name it passes.
     /// </summary>
     public class InternalDataStorageProvider : IInternalDataStorageProvider
     {
@@ -38,8 +39,7 @@ namespace FENLARIA.DL.RevitAccess
                 {
                     return jsonData;
                 }
-                // A schema found by GUID alone may not contain a field with this name, so the
-                // field is checked before GetField.
+                schemaName = schema.ListFields().FirstOrDefault()?.FieldName ?? schemaName;
                 var test = (schema.ListFields() ?? new List<Field>()).Any(x => x.FieldName == schemaName);
                 if (!test)
                 {
@@ -71,7 +71,7 @@ namespace FENLARIA.DL.RevitAccess
                 // Saving registers the schema if the GUID is unknown. The schema and entity are
                 // built before the Revit context is entered.
                 var schema = GetSchema(schemaGuid, schemaName, schemaName, true);
-                var field = schema.GetField(schemaName);
+                var field = schema.ListFields().First();
                 var writeEntity = new Entity(schema);
                 if (transactionName == null)
                 {

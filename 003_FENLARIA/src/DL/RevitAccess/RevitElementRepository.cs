@@ -1735,7 +1735,7 @@ namespace FENLARIA.DL.RevitAccess
                     throw new Exception(ResourceEmbeddedSrv.Instance.GetResource("AreaSchemaNotFound"));
 
                 _internalDataRepository
-                    .GetData<AreaSchemaDataDM>(SD.NEW_SCHEMA_GUID, "PluginInfoData", areaSchemaId);
+                    .GetData<AreaSchemaDataDM>(SD.NEW_SCHEMA_GUID, nameof(AreaSchemaDataDM), areaSchemaId);
                 
                 var template = _revitDataProvider.ActiveDocument.GetElement(templateId);
                 await _revitDataProvider.ExternalEventRunner.Run((_ ) =>
@@ -1826,7 +1826,7 @@ namespace FENLARIA.DL.RevitAccess
                     throw new Exception(ResourceEmbeddedSrv.Instance.GetResource("AreaSchemaNotFound"));
 
                 _internalDataRepository
-                    .GetData<AreaSchemaDataDM>(SD.NEW_SCHEMA_GUID, "PluginInfoData", areaSchemaId);
+                    .GetData<AreaSchemaDataDM>(SD.NEW_SCHEMA_GUID, nameof(AreaSchemaDataDM), areaSchemaId);
 
                 var template = _revitDataProvider.ActiveDocument.GetElement(templateId);
                 await _revitDataProvider.ExternalEventRunner.Run((_) =>
@@ -2401,7 +2401,7 @@ namespace FENLARIA.DL.RevitAccess
                     ids.ForEach(x => result.Add(x));
                     foreach (var id in ids)
                     {
-                        await _internalDataRepository.SaveString(SD.NEW_SCHEMA_GUID, "PluginInfoData",
+                        await _internalDataRepository.SaveString(SD.NEW_SCHEMA_GUID, SD.WARNING_MARK_EXCEED,
                             id, "MarkData");
                         result.Add(id);
                     }

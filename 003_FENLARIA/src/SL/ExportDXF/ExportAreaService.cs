@@ -115,7 +115,7 @@ namespace FENLARIA.SL.ExportDXF {
             IInternalDataRepository dataRepository = HostApp.GetSrv<IInternalDataRepository>();
             BaseAreaBM muniAreaData;
             if (muniType == MUNI_TYPE.COMMON) {
-                var areaDataDM = dataRepository.GetData<CommonAreaDataDM>(SD.NEW_SCHEMA_GUID, "MuniAreaData", area!.UniqueId);
+                var areaDataDM = dataRepository.GetData<CommonAreaDataDM>(SD.NEW_SCHEMA_GUID, nameof(CommonAreaDataDM), area!.UniqueId);
 
                 var commonAreaBM = AreaMapper.ToBuisiness(area, muniType) as CommonAreaBM;
                 // The null test keeps MuniMapper from being called when nothing is stored for this
@@ -128,7 +128,7 @@ namespace FENLARIA.SL.ExportDXF {
 
             }
             else if (muniType == MUNI_TYPE.COMMON_2) {
-                var areaDataDM = dataRepository.GetData<Common2AreaDataDM>(SD.NEW_SCHEMA_GUID, "MuniAreaData", area!.UniqueId);
+                var areaDataDM = dataRepository.GetData<Common2AreaDataDM>(SD.NEW_SCHEMA_GUID, nameof(Common2AreaDataDM), area!.UniqueId);
                 var common2AreaBM = AreaMapper.ToBuisiness(area, muniType) as Common2AreaBM;
                 common2AreaBM.UsageTypeNew = areaDataDM != null ? MuniMapper.ToBuisiness(areaDataDM!.UsageTypeNew) : null;
                 common2AreaBM.UsageTypePrev = areaDataDM != null ? MuniMapper.ToBuisiness(areaDataDM!.UsageTypePrev) : null;
@@ -138,7 +138,7 @@ namespace FENLARIA.SL.ExportDXF {
 
             }
             else if (muniType == MUNI_TYPE.JERUSALEM) {
-                var areaDataDM = dataRepository.GetData<JerusalemAreaDataDM>(SD.NEW_SCHEMA_GUID, "MuniAreaData", area!.UniqueId);
+                var areaDataDM = dataRepository.GetData<JerusalemAreaDataDM>(SD.NEW_SCHEMA_GUID, nameof(JerusalemAreaDataDM), area!.UniqueId);
 
                 var jerusalemAreaBM = AreaMapper.ToBuisiness(area, muniType) as JerusalemAreaBM;
                 jerusalemAreaBM.UsageTypeNew = areaDataDM != null ? MuniMapper.ToBuisiness(areaDataDM!.UsageTypeNew) : null;
@@ -151,7 +151,7 @@ namespace FENLARIA.SL.ExportDXF {
 
             }
             else if (muniType == MUNI_TYPE.TEL_AVIV) {
-                var areaDataDM = dataRepository.GetData<TelAvivAreaDataDM>(SD.NEW_SCHEMA_GUID, "MuniAreaData", area!.UniqueId);
+                var areaDataDM = dataRepository.GetData<TelAvivAreaDataDM>(SD.NEW_SCHEMA_GUID, nameof(TelAvivAreaDataDM), area!.UniqueId);
 
                 var telAvivAreaBM = AreaMapper.ToBuisiness(area, muniType) as TelAvivAreaBM;
                 telAvivAreaBM!.UsageTypeNew = areaDataDM != null ? MuniMapper.ToBuisiness(areaDataDM!.UsageTypeNew) : null;

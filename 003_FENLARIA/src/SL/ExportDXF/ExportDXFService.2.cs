@@ -199,7 +199,7 @@ namespace FENLARIA.SL.ExportDXF
             if (muniType == MUNI_TYPE.JERUSALEM)
             {
                 // Stored scale data is keyed by the area scheme's UniqueId.
-                var prevScaleUpdate = dataService.GetData<AreaSchemaDataDM>(SD.NEW_SCHEMA_GUID, "Data", areaScheme.UniqueId);
+                var prevScaleUpdate = dataService.GetData<AreaSchemaDataDM>(SD.NEW_SCHEMA_GUID, nameof(AreaSchemaDataDM), areaScheme.UniqueId);
                 if (prevScaleUpdate.Scale != scale)
                 {
                     ProjectPM prj = HostApp.GetSrv<IProjectService>().ActiveProject;

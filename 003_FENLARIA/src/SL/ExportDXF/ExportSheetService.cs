@@ -115,7 +115,7 @@ namespace FENLARIA.SL.ExportDXF {
 			areaSchemaBM.MuniType = muniType;
 			if ( muniType == MUNI_TYPE.JERUSALEM ) {
 				AreaSchemaDataDM areaSchemaDataDM = _internalDataRepository.GetData<AreaSchemaDataDM>( SD.NEW_SCHEMA_GUID,
-						nameof( SD.AREATOP_BOUNDARY_OFFSET ), areaScheme.UniqueId );
+						nameof( AreaSchemaDataDM ), areaScheme.UniqueId );
 				areaSchemaBM.ProjectName = areaSchemaDataDM?.ProjectName ?? string.Empty;
 				areaSchemaBM.BuildingHeght = areaSchemaDataDM?.BuildingHeght ?? 0;
 				areaSchemaBM.CoordX = areaSchemaDataDM?.CoordX ?? 0;
