@@ -4,7 +4,11 @@ using System.IO;
 using System.Linq;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.UI;
+using FENLARIA;
 using FENLARIA.BL.AutoBoundary;
+using FENLARIA.DL.Helpers;
+using FENLARIA.DL.Models;
+using FENLARIA.DL.RevitAccess;
 using FENLARIA.SL;
 using Xunit;
 
@@ -46,16 +50,33 @@ namespace Tests
 
             var result = new FENLARIA.HostApp().OnStartup(application);
 
-            // The refusal's warning dialog reads the text table, whose WPF part can't load here: then the start fails
-            // and logs why; where it loads, the check answers no and the start is cancelled.
-            Assert.Contains(result, new[] { Result.Cancelled, Result.Failed });
+            // The licence library can't be loaded: the refusal is logged (and shown) and the start cancelled.
+            Assert.Equal(Result.Cancelled, result);
             Assert.Empty(application.GetRibbonPanels("Auto-Area"));
             Assert.DoesNotContain(Autodesk.Windows.ComponentManager.Ribbon.Tabs, t => t.Id == "Auto-Area");
-            if (result == Result.Failed)
-            {
-                var logs = Path.Combine(Path.GetDirectoryName(typeof(FENLARIA.HostApp).Assembly.Location)!, "logs");
-                Assert.Contains(Directory.GetFiles(logs), f => File.ReadAllText(f).Contains("[ERROR] aarea_v2_logger - " + FENLARIA.SD.CREATE_RIBBON_EXCEPTION));
-            }
+            var logs = Path.Combine(Path.GetDirectoryName(typeof(FENLARIA.HostApp).Assembly.Location)!, "logs");
+            Assert.Contains(Directory.GetFiles(logs), f => File.ReadAllText(f).Contains("TCADPROT.dll"));
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task Stored_records_of_several_kinds_under_one_schema_read_back_under_their_writer_names()
+        {
+            var doc = new Autodesk.Revit.DB.Document(new Application());
+            var provider = new RevitDataProvider(new ExternalEventRunner()) { ActiveDocument = doc };
+            var json = new JsonSrv();
+            var repository = new InternalDataRepository(new InternalDataStorageProvider(provider, null), json,
+                new DataStorageConverter(), new ApplicationSettingsService(json));
+            var scheme = new Autodesk.Revit.DB.AreaScheme(doc);
+            var info = doc.ProjectInformation;
+
+            await repository.SaveData(SD.NEW_SCHEMA_GUID, nameof(ProjectInfoDataDM), info.UniqueId, new ProjectInfoDataDM { ActiveAreaSchemaId = scheme.UniqueId }, "save");
+            await repository.SaveData(SD.NEW_SCHEMA_GUID, nameof(AreaSchemaDataDM), scheme.UniqueId, new AreaSchemaDataDM { ProjectName = "Tower A", Scale = 250 }, "save");
+
+            Assert.Equal(scheme.UniqueId, repository.GetData<ProjectInfoDataDM>(SD.NEW_SCHEMA_GUID, nameof(ProjectInfoDataDM), info.UniqueId).ActiveAreaSchemaId);
+            var read = repository.GetData<AreaSchemaDataDM>(SD.NEW_SCHEMA_GUID, nameof(AreaSchemaDataDM), scheme.UniqueId);
+            Assert.Equal(("Tower A", 250), (read.ProjectName, read.Scale));
+            // An element nothing was written to has no record.
+            Assert.Null(repository.GetData<AreaSchemaDataDM>(SD.NEW_SCHEMA_GUID, nameof(AreaSchemaDataDM), new Autodesk.Revit.DB.AreaScheme(doc).UniqueId));
         }
 
         [Fact]

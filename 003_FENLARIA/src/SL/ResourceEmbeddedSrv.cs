@@ -9,7 +9,7 @@ namespace FENLARIA.SL
     public class ResourceEmbeddedSrv : IResourceService
     {
         private readonly Dictionary<string, string> _translations;
-        private readonly ResourceDictionary _styleResources;
+        private ResourceDictionary _styleResources;
         private static readonly object Lock = new();
         private static ResourceEmbeddedSrv? _instance = null;
         public static ResourceEmbeddedSrv Instance
@@ -39,10 +39,6 @@ namespace FENLARIA.SL
             // A null JSON document yields an empty table, so every lookup falls back to the
             // bracketed key.
             _translations = JsonConvert.DeserializeObject<Dictionary<string, string>>(json) ?? new();
-            _styleResources = new ResourceDictionary()
-            {
-                Source = new System.Uri("pack://application:,,,/FENLARIA;component/" + _styleResourceName),
-            };
         }
         public string GetResource(string key)
         {
@@ -63,6 +59,11 @@ namespace FENLARIA.SL
         }
         public object? GetStyleResource(string key)
         {
+            // The WPF styles load on first use, so the texts serve code that runs without WPF.
+            _styleResources ??= new ResourceDictionary()
+            {
+                Source = new System.Uri("pack://application:,,,/FENLARIA;component/" + _styleResourceName),
+            };
             return _styleResources == null ? null : _styleResources[key];
         }
     }
