@@ -54,6 +54,11 @@ namespace FENLARIA.PL.Models
         /// </summary>
         public string FloorName => Parent.Name;
 
+        /// <summary>
+        /// The status image of the row; the table groups by it.
+        /// </summary>
+        public string StatusColumn => GetPropByName(ColumnName.StatusColumn);
+
         #region Props for Export
 
         /// <summary>
@@ -435,7 +440,7 @@ namespace FENLARIA.PL.Models
             var dialogService = HostApp.GetSrv<IApplicationDialogsService>();
 
             //Получение всех комнат в проекте
-            var rooms = HostApp.GetSrv<IProjectService>().ActiveProject.GetAllChildren<BaseAreaPM>();
+            var rooms = InheritanceHelper.GetAllChildren<BaseAreaPM>(HostApp.GetSrv<IProjectService>().ActiveProject);
 
             return new ObservableCollection<BaseAreaPM>(rooms.Where(x => x.IsSelected).ToList());
         }
