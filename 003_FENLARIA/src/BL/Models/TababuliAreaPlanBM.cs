@@ -60,7 +60,7 @@ public class TababuliAreaPlanBM : BaseAreaPlanBM
                 exceptions.Add(new AAreaException(ValidationManager.Instance.GetErrorContent()));
             if (!ValidationManager.Instance.Validate<AreaPlanBuildingNameValidationRules>(DevelopmentName))
                 exceptions.Add(new AAreaException(ValidationManager.Instance.GetErrorContent()));
-            if (!ValidationManager.Instance.Validate<AreaPlanBuildingNumValidationRules>(DevelopmentNum))
+            if (!ValidationManager.Instance.Validate<AreaProjBuildingNumberValidationRules>(DevelopmentNum))
                 exceptions.Add(new AAreaException(ValidationManager.Instance.GetErrorContent()));
         }
         
@@ -87,7 +87,7 @@ public class TababuliAreaPlanBM : BaseAreaPlanBM
         if (VirtualPlanIds.Count > 0)
         {
             var areaPlans =
-                await dataService.GetAreaPlans(ProjectId, MUNI_TYPE.TABABULI, ignoreCache:true);
+                await dataService.GetAreaPlans(ProjectId, MUNI_TYPE.TABABULI, null, false);
             var vPlans = VirtualPlanIds.Select(x => areaPlans.FirstOrDefault(y => y.Id == x)).Where(x => x != null)
                 .ToList();
             var names = vPlans.Select(x => x.Name).ToList();

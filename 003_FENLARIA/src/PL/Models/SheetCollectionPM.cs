@@ -13,7 +13,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using FENLARIA.Constants.NG;
 using FENLARIA.DL.Models;
 using FENLARIA.Exceptions;
 using FENLARIA.PL.Helpers;
@@ -511,7 +510,7 @@ namespace FENLARIA.PL.Models
             check.IsChecked = true;
           }
           ProjectService.ActiveProject.CheckProject();
-          _ = ApplicationSettingsService.Load();
+          ApplicationSettingsService.Load();
           //Validate các sheet
           if (ProjectService.ActiveProject.IsValidToExport() == false)
           {
