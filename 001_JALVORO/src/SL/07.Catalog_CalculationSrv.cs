@@ -4,15 +4,15 @@ using System.Dynamic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
-using HostApp;
-using JALVORO.RVT;
+using static RENTERIX.HostApp;
+using RENTERIX.RVT;
 using TCADCATCOM.PL.Models;
 using TCADCATCOM.SL;
 using TCADCATCOM.Utils;
 
-namespace JALVORO.SL
+namespace RENTERIX.SL
 {
-    public class CatalogCalculationSrv : ICatalogCalculationSrv
+    public partial class CatalogCalculationSrv : ICatalogCalculationSrv
     {
         /// <summary> Сформировать список не установленых id </summary>
         /// <param name="list">Список объектов, проверить принадлежность к каталогу</param>
@@ -29,9 +29,9 @@ namespace JALVORO.SL
 
                 foreach (dynamic innerOne in innerList)
                 {
-                    // An entry counts as undeclared only when its id is 0 and its code is empty;
-                    // each name is added once, in first-seen order.
-                    if (innerOne.CatalogElmId == 0 && innerOne.CatalogElmCode == "" && !createDecCmd.Contains(innerOne.ElementsNames))
+                    // An entry counts as undeclared when the catalog gave it no code; each name is
+                    // added once, in first-seen order.
+                    if (innerOne.CatalogElmCode == "" && !createDecCmd.Contains(innerOne.ElementsNames))
                     {
                         createDecCmd.Add(innerOne.ElementsNames);
                     }
@@ -102,7 +102,7 @@ namespace JALVORO.SL
         /// <param name="catUid">Id каталога</param>
         public bool IsRvtElmntContainCatElmnt(Document doc, RvtCmdType rvtCmdType, string rvtElmntUId, string catElmntId, string catUid)
         {
-            var extData = new RvtExtDataStore(catUid, "catalog", "code", "Notice", AccessLevel.Public, AccessLevel.Public);
+            var extData = new RvtExtDataStore(catUid);
 
             if (rvtCmdType == RvtCmdType.Экземпляр)
             {
