@@ -21,6 +21,7 @@ namespace Autodesk.Revit.DB
             Create = new Autodesk.Revit.Creation.Document(this);
             Settings = new Settings(this);
             ProjectInformation = new ProjectInfo(this);
+            ClearChanges();
             application?.AddDocument(this);
         }
 
@@ -29,8 +30,6 @@ namespace Autodesk.Revit.DB
         public string PathName { get; set; }
         public bool IsFamilyDocument { get; set; }
         public bool IsLinked { get; set; }
-        public bool IsReadOnly { get; set; }
-        public bool IsModified { get; internal set; }
         public bool IsModifiable => _openTransaction != null;
         public Autodesk.Revit.Creation.Document Create { get; }
         public ProjectInfo ProjectInformation { get; }
@@ -43,7 +42,6 @@ namespace Autodesk.Revit.DB
             e.Id = new ElementId(_nextId++);
             _elements[e.Id.Value] = e;
             _added.Add(e.Id);
-            IsModified = true;
         }
         internal bool Contains(Element e) => e.Id != null && _elements.TryGetValue(e.Id.Value, out var x) && ReferenceEquals(x, e);
         internal IEnumerable<Element> AllElements() => _elements.Values;
@@ -51,7 +49,6 @@ namespace Autodesk.Revit.DB
         {
             if (!Contains(e)) return;
             if (!_added.Contains(e.Id)) _modified.Add(e.Id);
-            IsModified = true;
         }
         internal void RequireModifiable()
         {
@@ -80,13 +77,13 @@ namespace Autodesk.Revit.DB
                 _modified.Remove(id);
                 foreach (var dep in _elements.Values.Where(x => x.DependsOn(e)).Select(x => x.Id).ToList()) queue.Enqueue(dep);
             }
-            IsModified = true;
             return result;
         }
 
         public void Regenerate() => RequireModifiable();
-        public void Save() { IsModified = false; }
-        public void SaveAs(string filepath) { PathName = filepath; Title = System.IO.Path.GetFileNameWithoutExtension(filepath); IsModified = false; }
+        /// <summary>The document lives in memory: saving keeps it as it is.</summary>
+        public void Save() { }
+        internal void SaveAs(string filepath) { PathName = filepath; Title = System.IO.Path.GetFileNameWithoutExtension(filepath); }
         public bool Close() => Close(false);
         public bool Close(bool saveModified) { Application?.RemoveDocument(this); return true; }
         public void Dispose() { }

@@ -54,13 +54,13 @@ namespace Autodesk.Revit.DB
         public ElementId OwnerViewId { get; set; } = ElementId.InvalidElementId;
         public ElementId GroupId { get; set; } = ElementId.InvalidElementId;
         public bool Pinned { get; set; }
-        public bool ViewSpecific => OwnerViewId != ElementId.InvalidElementId;
         internal ElementId TypeId { get; set; } = ElementId.InvalidElementId;
         public ElementId GetTypeId() => TypeId;
         public ElementId ChangeTypeId(ElementId typeId) { TypeId = typeId; Touch(); return Id; }
-        public virtual Location Location { get; internal set; }
+        /// <summary>Where the element stands (settable here so a document can be set up in memory).</summary>
+        public virtual Location Location { get; set; }
 
-        /// <summary>Bounding box: the one set on the element, else from its location.</summary>
+        /// <summary>Bounding box: the one set on the element (for setting up a document in memory), else from its location.</summary>
         public BoundingBoxXYZ BoundingBox { internal get; set; }
         public BoundingBoxXYZ get_BoundingBox(View view) => BoundingBox ?? ComputeBoundingBox();
         protected virtual BoundingBoxXYZ ComputeBoundingBox()
