@@ -23,16 +23,16 @@ namespace Autodesk.Revit.DB
     public static partial class BuiltInFailures
     {
         private static FailureDefinitionId Id(string g) => new FailureDefinitionId(new Guid(g));
-        public static class InaccurateFailures
+        public static partial class InaccurateFailures
         {
             public static FailureDefinitionId InaccurateAreaLine { get; } = Id("3c4a5e1b-0001-4d21-9a57-000000000001");
         }
-        public static class OverlapFailures
+        public static partial class OverlapFailures
         {
             public static FailureDefinitionId CurvesOverlap { get; } = Id("3c4a5e1b-0002-4d21-9a57-000000000001");
             public static FailureDefinitionId AreaBoundaryLinesOverlap { get; } = Id("3c4a5e1b-0002-4d21-9a57-000000000002");
         }
-        public static class JoinElementsFailures
+        public static partial class JoinElementsFailures
         {
             public static FailureDefinitionId CannotKeepJoined { get; } = Id("3c4a5e1b-0003-4d21-9a57-000000000001");
             public static FailureDefinitionId CannotJoinElements { get; } = Id("3c4a5e1b-0003-4d21-9a57-000000000002");

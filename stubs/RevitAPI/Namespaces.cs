@@ -1,5 +1,5 @@
 // Stand-in for Revit's API (RevitAPI.dll): namespaces the add-ins import but take no member from (each needs one type to exist).
-namespace Autodesk.Revit.DB.Structure { internal static class NamespaceMarker { } }
-namespace Autodesk.Revit.DB.Structure.StructuralSections { internal static class NamespaceMarker { } }
-namespace Autodesk.Revit.DB.Mechanical { internal static class NamespaceMarker { } }
-namespace Autodesk.Revit.DB.Exceptions { internal static class NamespaceMarker { } }
+namespace Autodesk.Revit.DB.Structure { internal static partial class NamespaceMarker { } }
+namespace Autodesk.Revit.DB.Structure.StructuralSections { internal static partial class NamespaceMarker { } }
+namespace Autodesk.Revit.DB.Mechanical { internal static partial class NamespaceMarker { } }
+namespace Autodesk.Revit.DB.Exceptions { internal static partial class NamespaceMarker { } }

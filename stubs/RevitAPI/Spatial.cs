@@ -168,7 +168,7 @@ namespace Autodesk.Revit.DB
     }
 
     /// <summary>Finds the boundary loops around a point in a set of plan curves (splits at crossings, drops dead ends, traces faces).</summary>
-    internal static class BoundaryLoops
+    internal static partial class BoundaryLoops
     {
         private const double Tol = 1e-6;
 

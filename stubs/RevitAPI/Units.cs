@@ -37,11 +37,11 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId Area { get; } = new("autodesk.spec.aec:area-2.0.0");
         public static ForgeTypeId Angle { get; } = new("autodesk.spec.aec:angle-2.0.0");
         public static ForgeTypeId Number { get; } = new("autodesk.spec:number-2.0.0");
-        public static class String
+        public static partial class String
         {
             public static ForgeTypeId Text { get; } = new("autodesk.spec:string-2.0.0");
         }
-        public static class Int
+        public static partial class Int
         {
             public static ForgeTypeId Integer { get; } = new("autodesk.spec:int64-2.0.0");
         }
