@@ -21,7 +21,7 @@ namespace Autodesk.Revit.DB
         public CurveElement(Document document, Curve curve) : base(document)
         {
             Location = new LocationCurve(curve);
-            Category = Category.Of(BuiltInCategory.OST_Lines);
+            Category = Category.Of(document, BuiltInCategory.OST_Lines);
         }
         /// <summary>For area boundary lines: the area scheme they bound.</summary>
         internal ElementId AreaSchemeId { get; set; } = ElementId.InvalidElementId;
@@ -65,7 +65,7 @@ namespace Autodesk.Revit.Creation
             Owner.RequireModifiable();
             if (areaView == null || areaView.ViewType != ViewType.AreaPlan) throw new Autodesk.Revit.Exceptions.ArgumentException("The view is not an area plan.");
             var c = (ModelCurve)CurveElement.Make(Owner, geometryCurve, false);
-            c.Category = Category.Of(BuiltInCategory.OST_AreaSchemeLines);
+            c.Category = Category.Of(Owner, BuiltInCategory.OST_AreaSchemeLines);
             c.AreaSchemeId = areaView.AreaSchemeId;
             c.LevelId = areaView.GenLevel?.Id ?? ElementId.InvalidElementId;
             c.SketchPlane = sketchPlane;

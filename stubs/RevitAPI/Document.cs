@@ -114,7 +114,7 @@ namespace Autodesk.Revit.DB
 
     public partial class ProjectInfo : Element
     {
-        public ProjectInfo(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_ProjectInformation); Name = "Project Information"; }
+        public ProjectInfo(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_ProjectInformation); Name = "Project Information"; }
     }
 
     public partial class Reference

@@ -26,6 +26,11 @@ namespace Autodesk.Revit.DB
         public override string ToString() => Value.ToString();
     }
 
+    public partial class Document
+    {
+        internal readonly Dictionary<BuiltInCategory, Category> _categories = new();
+    }
+
     public partial class Element : IDisposable
     {
         private Dictionary<Guid, Entity> _entities = new();
@@ -141,6 +146,7 @@ namespace Autodesk.Revit.DB
             var copy = (Element)MemberwiseClone();
             copy.Document = target;
             copy.UniqueId = Guid.NewGuid().ToString();
+            if (Category != null && Category.BuiltInCategory != BuiltInCategory.INVALID) copy.Category = Category.Of(target, Category.BuiltInCategory);
             copy._entities = _entities.ToDictionary(kv => kv.Key, kv => kv.Value.Copy());
             copy._parameters = _parameters.Select(p => p.CopyFor(copy)).Where(p => p != null).ToList();
             copy.Location = Location switch
@@ -174,7 +180,6 @@ namespace Autodesk.Revit.DB
 
     public partial class Category
     {
-        private static readonly Dictionary<BuiltInCategory, Category> _builtIn = new();
         internal Category(BuiltInCategory bic, string name, CategoryType type)
         {
             BuiltInCategory = bic; Name = name; CategoryType = type; Id = new ElementId(bic);
@@ -185,23 +190,23 @@ namespace Autodesk.Revit.DB
         public BuiltInCategory BuiltInCategory { get; }
         public bool AllowsBoundParameters => CategoryType == CategoryType.Model || CategoryType == CategoryType.Annotation;
         public CategoryNameMap SubCategories { get; } = new CategoryNameMap();
-        public static Category GetCategory(Document document, BuiltInCategory categoryId) => Of(categoryId);
+        public static Category GetCategory(Document document, BuiltInCategory categoryId) => Of(document, categoryId);
         public static Category GetCategory(Document document, ElementId categoryId) =>
-            Enum.IsDefined(typeof(BuiltInCategory), (BuiltInCategory)categoryId.Value) ? Of((BuiltInCategory)categoryId.Value) : null;
-        internal static Category Of(BuiltInCategory bic)
+            Enum.IsDefined(typeof(BuiltInCategory), (BuiltInCategory)categoryId.Value) ? Of(document, (BuiltInCategory)categoryId.Value) : null;
+        /// <summary>The document's category object for a built-in category (one per document, made on first use).</summary>
+        internal static Category Of(Document doc, BuiltInCategory bic)
         {
-            lock (_builtIn)
-            {
-                if (!_builtIn.TryGetValue(bic, out var c))
-                {
-                    var name = bic.ToString().StartsWith("OST_") ? bic.ToString().Substring(4) : bic.ToString();
-                    var type = name.EndsWith("Tags") || name is "Dimensions" or "TextNotes" or "Viewports" or "AreaSchemeLines" or "Lines" or "TitleBlocks"
-                        ? CategoryType.Annotation
-                        : name is "Views" or "Sheets" or "AreaSchemes" or "ColorFillSchema" or "ProjectInformation" or "Levels" or "RvtLinks" or "RasterImages" ? CategoryType.Internal : CategoryType.Model;
-                    _builtIn[bic] = c = new Category(bic, name, type);
-                }
-                return c;
-            }
+            if (doc == null) return Make(bic, null);
+            if (!doc._categories.TryGetValue(bic, out var c)) doc._categories[bic] = c = Make(bic, doc);
+            return c;
+        }
+        private static Category Make(BuiltInCategory bic, Document doc)
+        {
+            var name = bic.ToString().StartsWith("OST_") ? bic.ToString().Substring(4) : bic.ToString();
+            var type = name.EndsWith("Tags") || name is "Dimensions" or "TextNotes" or "Viewports" or "AreaSchemeLines" or "Lines" or "TitleBlocks"
+                ? CategoryType.Annotation
+                : name is "Views" or "Sheets" or "AreaSchemes" or "ColorFillSchema" or "ProjectInformation" or "Levels" or "RvtLinks" or "RasterImages" ? CategoryType.Internal : CategoryType.Model;
+            return new Category(bic, name, type) { OwnerDocument = doc };
         }
     }
 
@@ -218,7 +223,7 @@ namespace Autodesk.Revit.DB
 
     public partial class Categories : CategoryNameMap
     {
-        public Category get_Item(BuiltInCategory bic) { var c = Category.Of(bic); c.OwnerDocument ??= _doc; return c; }
+        public Category get_Item(BuiltInCategory bic) => Category.Of(_doc, bic);
         [System.Runtime.CompilerServices.IndexerName("Entry")]
         public Category this[BuiltInCategory bic] => get_Item(bic);
     }
@@ -240,7 +245,7 @@ namespace Autodesk.Revit.DB
 
     public partial class Level : Element
     {
-        public Level(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_Levels); }
+        public Level(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_Levels); }
         public double Elevation { get; set; }
         public double ProjectElevation => Elevation;
         public static Level Create(Document document, double elevation)

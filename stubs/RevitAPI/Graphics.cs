@@ -75,18 +75,16 @@ namespace Autodesk.Revit.DB
     public partial class Category
     {
         public Color LineColor { get; set; } = new Color(0, 0, 0);
-        private readonly Dictionary<(Document, GraphicsStyleType), GraphicsStyle> _styles = new();
-        /// <summary>The category's graphics style in a document (made on first use).</summary>
-        public GraphicsStyle GetGraphicsStyle(GraphicsStyleType type) => GetGraphicsStyle(OwnerDocument, type);
+        private readonly Dictionary<GraphicsStyleType, GraphicsStyle> _styles = new();
         internal Document OwnerDocument { get; set; }
-        internal GraphicsStyle GetGraphicsStyle(Document doc, GraphicsStyleType type)
+        /// <summary>The category's graphics style in its document (made on first use).</summary>
+        public GraphicsStyle GetGraphicsStyle(GraphicsStyleType type)
         {
-            if (doc == null) return null;
-            if (!_styles.TryGetValue((doc, type), out var s) || !s.IsValidObject) _styles[(doc, type)] = s = new GraphicsStyle(doc, this, type);
+            if (OwnerDocument == null) return null;
+            if (!_styles.TryGetValue(type, out var s) || !s.IsValidObject) _styles[type] = s = new GraphicsStyle(OwnerDocument, this, type);
             return s;
         }
-        internal Category(Category parent, string name) : this(BuiltInCategory.INVALID, name, parent.CategoryType) { _parent = parent; }
-        private Category _parent;
+        internal Category(Category parent, string name) : this(BuiltInCategory.INVALID, name, parent.CategoryType) { }
     }
 
     public partial class Categories
@@ -130,7 +128,7 @@ namespace Autodesk.Revit.DB
 
     public partial class Dimension : Element
     {
-        public Dimension(Document document, Curve curve) : base(document) { Curve = curve; Category = Category.Of(BuiltInCategory.OST_Dimensions); }
+        public Dimension(Document document, Curve curve) : base(document) { Curve = curve; Category = Category.Of(document, BuiltInCategory.OST_Dimensions); }
         public Curve Curve { get; }
         public FamilyParameter FamilyLabel { get; set; }
     }

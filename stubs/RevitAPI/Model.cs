@@ -8,7 +8,7 @@ namespace Autodesk.Revit.DB
 {
     public partial class WallType : ElementType
     {
-        public WallType(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_Walls); }
+        public WallType(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_Walls); }
         public double Width { get; set; }
         protected override Parameter BuiltInParameterOf(BuiltInParameter parameterId) => parameterId switch
         {
@@ -21,7 +21,7 @@ namespace Autodesk.Revit.DB
     {
         public Wall(Document document, Curve locationCurve, WallType type = null) : base(document)
         {
-            Category = Category.Of(BuiltInCategory.OST_Walls);
+            Category = Category.Of(document, BuiltInCategory.OST_Walls);
             Location = new LocationCurve(locationCurve);
             if (type != null) TypeId = type.Id;
         }
@@ -79,7 +79,7 @@ namespace Autodesk.Revit.DB
         private readonly Document _linked;
         public RevitLinkInstance(Document document, Document linkedDocument, Transform transform) : base(document)
         {
-            Category = Category.Of(BuiltInCategory.OST_RvtLinks);
+            Category = Category.Of(document, BuiltInCategory.OST_RvtLinks);
             _linked = linkedDocument;
             if (_linked != null) _linked.IsLinked = true;
             _transform = transform ?? Transform.Identity;
@@ -92,7 +92,7 @@ namespace Autodesk.Revit.DB
 
     public partial class BasePoint : Element
     {
-        public BasePoint(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_ProjectBasePoint); }
+        public BasePoint(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_ProjectBasePoint); }
         public bool IsShared { get; set; }
         public XYZ Position { get; set; } = XYZ.Zero;
         public XYZ SharedPosition { get; set; } = XYZ.Zero;

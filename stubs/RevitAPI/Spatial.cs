@@ -7,7 +7,7 @@ namespace Autodesk.Revit.DB
 {
     public partial class AreaScheme : Element
     {
-        public AreaScheme(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_AreaSchemes); }
+        public AreaScheme(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_AreaSchemes); }
         public bool IsGrossBuildingArea { get; set; }
     }
 
@@ -68,7 +68,7 @@ namespace Autodesk.Revit.DB
 
     public partial class Area : SpatialElement
     {
-        public Area(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_Areas); }
+        public Area(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_Areas); }
         public ElementId AreaSchemeId { get; set; } = ElementId.InvalidElementId;
         public AreaScheme AreaScheme => Document.GetElement(AreaSchemeId) as AreaScheme;
         internal override IEnumerable<(ElementId, Curve)> BoundaryCurves() =>
@@ -86,12 +86,12 @@ namespace Autodesk.Revit.DB
 
     public partial class AreaTagType : ElementType
     {
-        public AreaTagType(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_AreaTags); }
+        public AreaTagType(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_AreaTags); }
     }
 
     public partial class AreaTag : Element
     {
-        public AreaTag(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_AreaTags); }
+        public AreaTag(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_AreaTags); }
         internal ElementId AreaId { get; set; } = ElementId.InvalidElementId;
         public Area Area => Document.GetElement(AreaId) as Area;
         public XYZ TagHeadPosition { get; set; } = XYZ.Zero;
@@ -116,7 +116,7 @@ namespace Autodesk.Revit.DB
             _entries = ((ColorFillScheme)source)._entries.Select(e => e.Copy()).ToList();
             AreaSchemeId = map(AreaSchemeId); CategoryId = map(CategoryId);
         }
-        public ColorFillScheme(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_ColorFillSchema); }
+        public ColorFillScheme(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_ColorFillSchema); }
         public ElementId CategoryId { get; set; } = ElementId.InvalidElementId;
         public ElementId AreaSchemeId { get; set; } = ElementId.InvalidElementId;
         public ElementId ParameterDefinition { get; set; } = ElementId.InvalidElementId;
@@ -337,7 +337,7 @@ namespace Autodesk.Revit.DB.Architecture
 {
     public partial class Room : SpatialElement
     {
-        public Room(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_Rooms); }
+        public Room(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_Rooms); }
         internal override IEnumerable<(ElementId, Curve)> BoundaryCurves() =>
             Document.AllElements().OfType<Wall>().Where(w => w.LevelId == LevelId && w.Location is LocationCurve)
                 .Select(w => (w.Id, ((LocationCurve)w.Location).Curve));

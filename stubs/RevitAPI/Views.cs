@@ -14,7 +14,7 @@ namespace Autodesk.Revit.DB
 
     public partial class View : Element
     {
-        public View(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_Views); }
+        public View(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_Views); }
         public ViewType ViewType { get; set; }
         public bool IsTemplate { get; set; }
         public int Scale { get; set; } = 100;
@@ -131,7 +131,7 @@ namespace Autodesk.Revit.DB
 
     public partial class ViewSheet : View
     {
-        public ViewSheet(Document document) : base(document) { ViewType = ViewType.DrawingSheet; Category = Category.Of(BuiltInCategory.OST_Sheets); }
+        public ViewSheet(Document document) : base(document) { ViewType = ViewType.DrawingSheet; Category = Category.Of(document, BuiltInCategory.OST_Sheets); }
         public string SheetNumber { get; set; } = "";
         public static ViewSheet Create(Document document, ElementId titleBlockTypeId)
         {
@@ -148,7 +148,7 @@ namespace Autodesk.Revit.DB
 
     public partial class Viewport : Element
     {
-        public Viewport(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_Viewports); }
+        public Viewport(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_Viewports); }
         public ElementId SheetId { get; internal set; } = ElementId.InvalidElementId;
         public ElementId ViewId { get; internal set; } = ElementId.InvalidElementId;
         private XYZ _center = XYZ.Zero;
