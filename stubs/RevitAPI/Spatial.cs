@@ -171,6 +171,8 @@ namespace Autodesk.Revit.DB
     internal static partial class BoundaryLoops
     {
         private const double Tol = 1e-6;
+        /// <summary>Ends closer than this join (about Revit's vertex tolerance).</summary>
+        private const double Join = 5e-4;
 
         private sealed class Piece { public ElementId Id; public Curve Source; public XYZ A, B; }
 
@@ -182,7 +184,7 @@ namespace Autodesk.Revit.DB
             var verts = new List<XYZ>();
             int V(XYZ p)
             {
-                for (int i = 0; i < verts.Count; i++) if (Math.Abs(verts[i].X - p.X) < 1e-5 && Math.Abs(verts[i].Y - p.Y) < 1e-5) return i;
+                for (int i = 0; i < verts.Count; i++) if (Math.Abs(verts[i].X - p.X) < Join && Math.Abs(verts[i].Y - p.Y) < Join) return i;
                 verts.Add(new XYZ(p.X, p.Y, point.Z)); return verts.Count - 1;
             }
             var edges = pieces.Select(p => (a: V(p.A), b: V(p.B), p)).Where(e => e.a != e.b).ToList();
@@ -279,7 +281,7 @@ namespace Autodesk.Revit.DB
             return list;
         }
 
-        private static bool Same(XYZ a, XYZ b) => a != null && b != null && a.DistanceTo(b) < 1e-5;
+        private static bool Same(XYZ a, XYZ b) => a != null && b != null && a.DistanceTo(b) < Join;
 
         private static Curve Rebuild(Curve source, List<XYZ> pts)
         {
@@ -314,14 +316,14 @@ namespace Autodesk.Revit.DB
                     foreach (var e in new[] { q.A, q.B })
                     {
                         var s = (e - p.A).DotProduct(d) / len2;
-                        if (s > 0 && s < 1 && (p.A + d * s).DistanceTo(e) < 1e-5) cuts.Add(s);
+                        if (s > 0 && s < 1 && (p.A + d * s).DistanceTo(e) < Join) cuts.Add(s);
                     }
                 }
                 cuts = cuts.Distinct().OrderBy(s => s).ToList();
                 for (int i = 1; i < cuts.Count; i++)
                 {
                     var a = p.A + d * cuts[i - 1]; var b = p.A + d * cuts[i];
-                    if (a.DistanceTo(b) > 1e-5) result.Add(new Piece { Id = p.Id, Source = p.Source, A = a, B = b });
+                    if (a.DistanceTo(b) > Join) result.Add(new Piece { Id = p.Id, Source = p.Source, A = a, B = b });
                 }
             }
             // collinear overlaps give duplicates: keep one
