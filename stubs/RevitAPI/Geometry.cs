@@ -190,6 +190,7 @@ namespace Autodesk.Revit.DB
         protected abstract XYZ DerivativeAt(double rawParameter);
         protected abstract Curve Copy();
         public XYZ GetEndPoint(int index) => PointAt(index == 0 ? _p0 : _p1);
+        internal double GetEndParameter(int index) => index == 0 ? _p0 : _p1;
         public XYZ Evaluate(double parameter, bool normalized) => PointAt(normalized ? _p0 + parameter * (_p1 - _p0) : parameter);
         public virtual double Length
         {
@@ -287,7 +288,6 @@ namespace Autodesk.Revit.DB
         public static Line CreateUnbound(XYZ origin, XYZ direction) =>
             new Line { _origin = origin, _dir = direction.Normalize(), _p0 = -1e6, _p1 = 1e6, _bound = false };
         public XYZ Direction => _dir;
-        internal double GetEndParameterOf(int index) => index == 0 ? _p0 : _p1;
         public XYZ Origin => _origin;
         protected override XYZ PointAt(double t) => _origin + _dir * t;
         protected override XYZ DerivativeAt(double t) => _dir;
@@ -422,7 +422,7 @@ namespace Autodesk.Revit.DB
                 foreach (var t in disc < 1e-12 ? new[] { -b } : new[] { -b - s, -b + s })
                 {
                     var p = line.Origin + d * t;
-                    if (line.IsBound && (t < line.GetEndParameterOf(0) - 1e-9 || t > line.GetEndParameterOf(1) + 1e-9)) continue;
+                    if (line.IsBound && (t < line.GetEndParameter(0) - 1e-9 || t > line.GetEndParameter(1) + 1e-9)) continue;
                     var pr = Project(p);
                     if (pr.Distance > 1e-7) continue;
                     resultArray.Append(new IntersectionResult { XYZPoint = p, Parameter = pr.Parameter });

@@ -238,12 +238,21 @@ namespace Autodesk.Revit.DB
             return result;
         }
 
+        /// <summary>Signed plan area of a loop: chords by the shoelace sum, plus the exact circular segment of each arc.</summary>
         public static double SignedArea(IList<BoundarySegment> loop)
         {
-            var pts = loop.SelectMany(s => { var t = s.GetCurve().Tessellate(); return t.Take(t.Count - 1); }).ToList();
             double a = 0;
-            for (int i = 0; i < pts.Count; i++) { var p = pts[i]; var q = pts[(i + 1) % pts.Count]; a += p.X * q.Y - q.X * p.Y; }
-            return a / 2;
+            foreach (var c in loop.Select(s => s.GetCurve()))
+            {
+                var pts = c is Arc ? new List<XYZ> { c.GetEndPoint(0), c.GetEndPoint(1) } : c.Tessellate();
+                for (int i = 1; i < pts.Count; i++) a += (pts[i - 1].X * pts[i].Y - pts[i].X * pts[i - 1].Y) / 2;
+                if (c is Arc arc)
+                {
+                    var theta = Math.Abs(arc.GetEndParameter(1) - arc.GetEndParameter(0));
+                    a += Math.Sign(arc.Normal.Z) * arc.Radius * arc.Radius / 2 * (theta - Math.Sin(theta));
+                }
+            }
+            return a;
         }
 
         private static bool Inside(List<XYZ> poly, XYZ p)
