@@ -4,9 +4,12 @@ using System.IO;
 using System.Linq;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.UI;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection;
 using FENLARIA;
 using FENLARIA.BL.AutoBoundary;
 using FENLARIA.DL.Helpers;
+using FENLARIA.DL.LocalStorageServices;
 using FENLARIA.DL.Models;
 using FENLARIA.DL.RevitAccess;
 using FENLARIA.SL;
@@ -16,6 +19,14 @@ namespace Tests
 {
     public class AreaRulesTests
     {
+        /// <summary>The services HostApp.GetSrv hands the data code (the settings, left unloaded).</summary>
+        static AreaRulesTests()
+        {
+            var services = new ServiceCollection().AddSingleton<IApplicationSettingsService>(new ApplicationSettingsService(new JsonSrv()));
+            try { Ioc.Default.ConfigureServices(services.BuildServiceProvider()); }
+            catch (System.InvalidOperationException) { } // another test class set the services up first
+        }
+
         static Point2D P(double x, double y) => new(x, y);
 
         static DirectLine Wall(string id, double x0, double y0, double x1, double y1) =>
@@ -77,6 +88,30 @@ namespace Tests
             Assert.Equal(("Tower A", 250), (read.ProjectName, read.Scale));
             // An element nothing was written to has no record.
             Assert.Null(repository.GetData<AreaSchemaDataDM>(SD.NEW_SCHEMA_GUID, nameof(AreaSchemaDataDM), new Autodesk.Revit.DB.AreaScheme(doc).UniqueId));
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task Municipal_data_downloads_from_the_data_server_and_names_find_their_code()
+        {
+            using var server = new MuniDataServer.MuniDataServer(MuniDataServer.MuniDataServer.DataFolder);
+            SD.GITHUB_DATA_FOLDER_URL = server.Url;
+            if (Directory.Exists(SD.APP_DATA_FOLDER_PATH))
+                Directory.Delete(SD.APP_DATA_FOLDER_PATH, true);
+            var service = new MuniDataService(new JsonSrv());
+
+            var data = await service.GetActualMuniData(FENLARIA.PL.Models.MUNI_TYPE.JERUSALEM);
+
+            Assert.Equal("jerusalem-data.aarea", data.FileName);
+            Assert.Contains(data.Codes, c => c.Code == 2 && c.Name == "Balcony");
+            Assert.True(File.Exists(Path.Combine(SD.APP_DATA_FOLDER_PATH, "metadata.aarea")));
+            // A misspelt name finds the nearest code; the local copy serves once downloaded.
+            Assert.Equal(1, service.GetMuniCodeByName("Residental", FENLARIA.PL.Models.MUNI_TYPE.JERUSALEM).Code);
+            Assert.Null(service.GetLocalMuniData(FENLARIA.PL.Models.MUNI_TYPE.TEL_AVIV));
+
+            // The block the export inserts for a Jerusalem area comes down beside the data, with its attribute tags.
+            var block = await service.GetActualMuniBlockPath(SD.JERUSALEM_AREA_BLOCK_NAME);
+            Assert.Equal(Path.Combine(SD.APP_DATA_FOLDER_PATH, JO_Munis.JERUSALEM_AREA_BLOCK_NAME), block);
+            Assert.Contains(FENLARIA.BL.Models.ShareParameterKeys.HEIGHT_1, File.ReadAllText(block));
         }
 
         [Fact]
