@@ -6,16 +6,15 @@ using Microsoft.Extensions.DependencyInjection;
 using System.Diagnostics;
 using System.Linq;
 using System.Text;
-using TCADCATCOMDE; 
-using TCADCATCOMDE.SL;
-using TCADCATCOMDE.Utils;
+using TCADCATCOM; 
+using TCADCATCOM.SL;
+using TCADCATCOM.Utils;
 using RENTERIX.RVT.Commands;
 using RENTERIX.RVT;
 using RENTERIX.SL;
 using RENTERIX.DL;
 using RENTERIX.PL.Views;
 using RENTERIX.PL.ViewModels;
-using Microsoft.Extensions.Hosting;
 using System.Reflection;
 using System.IO;
 using System.Windows.Controls;
@@ -28,11 +27,11 @@ namespace RENTERIX
         public static IHostApp IHstApp { get; set; } = null;
         public static IServiceProvider Services { get; private set; } = null;
         public static ServiceCollection ServicesColl { get; private set; } = null;
-        public static RvtWindow RvtMainWindow { get; private set; } = null;
+        public static RvtWindow RvtMainWindow { get; private set; }
         public static RvtEvents RvtAppEvents { get; private set; } = null;
         public static Ribbon RvtRibbon { get; private set; } = null;
         public static HostVM HostVM { get; set; } = null;
-        public static HostView HostView { get; set; } = null;
+        public static HostView HostView { get; set; }
         
         public static string _img_dir = @"opt_img";
         public static string CURR_DIR = string.Empty;
@@ -40,7 +39,7 @@ namespace RENTERIX
      
         public static string AppPath = @"TCADCATDEKEL.dll";
         public static IntPtr WinHendler = 0;
-        public static System.Windows.Forms.NativeWindow RvtNativeWindow = null;
+        public static System.Windows.Forms.NativeWindow RvtNativeWindow;
 
            
 
@@ -80,12 +79,12 @@ namespace RENTERIX
                 _logSrv.INF("Старт программы.");
             
 
-                TCADCATCOMDE.Utils.DllHelper.Load("System.Diagnostics.Process.dll"       , _logSrv);
-                TCADCATCOMDE.Utils.DllHelper.Load("RandomName.dll"                       , _logSrv);  
-                TCADCATCOMDE.Utils.DllHelper.Load("eState.dll"                           , _logSrv);  
-                TCADCATCOMDE.Utils.DllHelper.Load("TMessenger.dll"                       , _logSrv);  
-                TCADCATCOMDE.Utils.DllHelper.Load("ThandleManager.dll"                   , _logSrv);   
-                TCADCATCOMDE.Utils.DllHelper.Load("SlRevitAPI.dll"                       , _logSrv);
+                TCADCATCOM.Utils.DllHelper.Load("System.Diagnostics.Process.dll"       , _logSrv);
+                TCADCATCOM.Utils.DllHelper.Load("RandomName.dll"                       , _logSrv);  
+                TCADCATCOM.Utils.DllHelper.Load("eState.dll"                           , _logSrv);  
+                TCADCATCOM.Utils.DllHelper.Load("TMessenger.dll"                       , _logSrv);  
+                TCADCATCOM.Utils.DllHelper.Load("ThandleManager.dll"                   , _logSrv);   
+                TCADCATCOM.Utils.DllHelper.Load("SlRevitAPI.dll"                       , _logSrv);
 
                
       
@@ -158,6 +157,11 @@ namespace RENTERIX
             // Throws if T is not registered, or if Services has not been built yet.
             var rtn = HostApp.Services.GetRequiredService<T>();
             return rtn;
+        }
+
+        public object GetService(Type serviceType)
+        {
+            return HostApp.Services.GetRequiredService(serviceType);
         }
 
         private void InitRegistratorServicies()
@@ -259,7 +263,7 @@ namespace RENTERIX
                 // Example: a Location of C:\Addins\X\TCADCATDEKEL.dll gives the Uri path
                 // C:/Addins/X/TCADCATDEKEL.dll, and GetDirectoryName then returns C:\Addins\X.
                 string codeBase = System.Reflection.Assembly.GetExecutingAssembly().Location;
-                UriBuilder uri = new UriBuilder(codeBase);
+                UriBuilder uri = new UriBuilder(new Uri(codeBase));
                 string path = Uri.UnescapeDataString(uri.Path);
                    return System.IO.Path.GetDirectoryName(path);
             }
@@ -379,6 +383,19 @@ namespace RENTERIX
         internal static bool ShowRegistration()
         {
             return Protection.ShowRegistrationForm();
+        }
+
+        /// <summary>
+        /// The check before each Revit request: the licence alone, without messages or views.
+        /// </summary>
+        internal static bool CheckSM()
+        {
+            return Protection.GetLicense();
+        }
+
+        internal static bool Unlock()
+        {
+            return ShowRegistration();
         }
     }
 }

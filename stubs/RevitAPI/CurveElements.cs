@@ -8,7 +8,6 @@ namespace Autodesk.Revit.DB
     public partial class SketchPlane : Element
     {
         public SketchPlane(Document document) : base(document) { }
-        public Plane GetPlane() => _plane;
         internal Plane _plane = Plane.CreateByNormalAndOrigin(XYZ.BasisZ, XYZ.Zero);
         public static SketchPlane Create(Document document, Plane plane)
         {
@@ -22,15 +21,15 @@ namespace Autodesk.Revit.DB
         public CurveElement(Document document, Curve curve) : base(document)
         {
             Location = new LocationCurve(curve);
-            Category = Category.Of(BuiltInCategory.OST_Lines);
+            Category = Category.Of(document, BuiltInCategory.OST_Lines);
         }
         /// <summary>For area boundary lines: the area scheme they bound.</summary>
         internal ElementId AreaSchemeId { get; set; } = ElementId.InvalidElementId;
         internal override void AfterCopy(Element source, Transform transform, Func<ElementId, ElementId> map) => AreaSchemeId = map(AreaSchemeId);
+        internal override bool DependsOn(Element other) => base.DependsOn(other) || other.Id == AreaSchemeId;
         public Curve GeometryCurve => ((LocationCurve)Location).Curve;
         public SketchPlane SketchPlane { get; set; }
         public ElementId LineStyleId { get; set; } = ElementId.InvalidElementId;
-        public void SetGeometryCurve(Curve curve, bool overrideJoins) { Document.RequireModifiable(); ((LocationCurve)Location).Curve = curve; Touch(); }
         internal static CurveElement Make(Document doc, Curve curve, bool detail) => (detail, curve) switch
         {
             (true, Line) => new DetailLine(doc, curve),
@@ -66,7 +65,7 @@ namespace Autodesk.Revit.Creation
             Owner.RequireModifiable();
             if (areaView == null || areaView.ViewType != ViewType.AreaPlan) throw new Autodesk.Revit.Exceptions.ArgumentException("The view is not an area plan.");
             var c = (ModelCurve)CurveElement.Make(Owner, geometryCurve, false);
-            c.Category = Category.Of(BuiltInCategory.OST_AreaSchemeLines);
+            c.Category = Category.Of(Owner, BuiltInCategory.OST_AreaSchemeLines);
             c.AreaSchemeId = areaView.AreaSchemeId;
             c.LevelId = areaView.GenLevel?.Id ?? ElementId.InvalidElementId;
             c.SketchPlane = sketchPlane;

@@ -18,13 +18,17 @@ namespace Autodesk.Revit.DB
         public bool Equals(ElementId other) => other is not null && other.Value == Value;
         public override bool Equals(object obj) => obj is ElementId o && o.Value == Value;
         public override int GetHashCode() => Value.GetHashCode();
-        public int Compare(ElementId other) => Value.CompareTo(other.Value);
         public int CompareTo(ElementId other) => Value.CompareTo(other.Value);
         public static bool operator ==(ElementId a, ElementId b) => a is null ? b is null : a.Equals(b);
         public static bool operator !=(ElementId a, ElementId b) => !(a == b);
         public static bool operator <(ElementId a, ElementId b) => a.Value < b.Value;
         public static bool operator >(ElementId a, ElementId b) => a.Value > b.Value;
         public override string ToString() => Value.ToString();
+    }
+
+    public partial class Document
+    {
+        internal readonly Dictionary<BuiltInCategory, Category> _categories = new();
     }
 
     public partial class Element : IDisposable
@@ -55,13 +59,13 @@ namespace Autodesk.Revit.DB
         public ElementId OwnerViewId { get; set; } = ElementId.InvalidElementId;
         public ElementId GroupId { get; set; } = ElementId.InvalidElementId;
         public bool Pinned { get; set; }
-        public bool ViewSpecific => OwnerViewId != ElementId.InvalidElementId;
         internal ElementId TypeId { get; set; } = ElementId.InvalidElementId;
         public ElementId GetTypeId() => TypeId;
         public ElementId ChangeTypeId(ElementId typeId) { TypeId = typeId; Touch(); return Id; }
-        public virtual Location Location { get; internal set; }
+        /// <summary>Where the element stands (settable here so a document can be set up in memory).</summary>
+        public virtual Location Location { get; set; }
 
-        /// <summary>Bounding box: the one set on the element, else from its location.</summary>
+        /// <summary>Bounding box: the one set on the element (for setting up a document in memory), else from its location.</summary>
         public BoundingBoxXYZ BoundingBox { internal get; set; }
         public BoundingBoxXYZ get_BoundingBox(View view) => BoundingBox ?? ComputeBoundingBox();
         protected virtual BoundingBoxXYZ ComputeBoundingBox()
@@ -92,7 +96,6 @@ namespace Autodesk.Revit.DB
         private List<Parameter> All => Own.Concat(OwnBuiltIns.Select(BuiltInParameterOf).Where(p => p != null)).ToList();
         public ParameterMap ParametersMap => new ParameterMap(All);
         public ParameterSet Parameters => new ParameterSet(All);
-        public IList<Parameter> GetOrderedParameters() => All;
         public Parameter LookupParameter(string name) => All.FirstOrDefault(p => p.Definition.Name == name);
         public IList<Parameter> GetParameters(string name) => All.Where(p => p.Definition.Name == name).ToList();
         public Parameter get_Parameter(BuiltInParameter parameterId) =>
@@ -135,7 +138,7 @@ namespace Autodesk.Revit.DB
 
         public ICollection<ElementId> GetDependentElements(ElementFilter filter) =>
             Document.AllElements().Where(e => e.DependsOn(this) && (filter == null || filter.PassesElement(e))).Select(e => e.Id).ToList();
-        internal virtual bool DependsOn(Element other) => other.Id == TypeId || other.Id == OwnerViewId;
+        internal virtual bool DependsOn(Element other) => other.Id == TypeId || other.Id == OwnerViewId || other.Id == GroupId;
 
         /// <summary>A copy of this element in the target document, moved by the transform (ids it refers to are mapped where given).</summary>
         internal Element CopyInto(Document target, Transform transform, IDictionary<ElementId, ElementId> idMap)
@@ -143,6 +146,7 @@ namespace Autodesk.Revit.DB
             var copy = (Element)MemberwiseClone();
             copy.Document = target;
             copy.UniqueId = Guid.NewGuid().ToString();
+            if (Category != null && Category.BuiltInCategory != BuiltInCategory.INVALID) copy.Category = Category.Of(target, Category.BuiltInCategory);
             copy._entities = _entities.ToDictionary(kv => kv.Key, kv => kv.Value.Copy());
             copy._parameters = _parameters.Select(p => p.CopyFor(copy)).Where(p => p != null).ToList();
             copy.Location = Location switch
@@ -176,7 +180,6 @@ namespace Autodesk.Revit.DB
 
     public partial class Category
     {
-        private static readonly Dictionary<BuiltInCategory, Category> _builtIn = new();
         internal Category(BuiltInCategory bic, string name, CategoryType type)
         {
             BuiltInCategory = bic; Name = name; CategoryType = type; Id = new ElementId(bic);
@@ -186,26 +189,24 @@ namespace Autodesk.Revit.DB
         public CategoryType CategoryType { get; }
         public BuiltInCategory BuiltInCategory { get; }
         public bool AllowsBoundParameters => CategoryType == CategoryType.Model || CategoryType == CategoryType.Annotation;
-        public bool IsTagCategory => Name.EndsWith("Tags");
         public CategoryNameMap SubCategories { get; } = new CategoryNameMap();
-        public Category Parent => null;
-        public static Category GetCategory(Document document, BuiltInCategory categoryId) => Of(categoryId);
+        public static Category GetCategory(Document document, BuiltInCategory categoryId) => Of(document, categoryId);
         public static Category GetCategory(Document document, ElementId categoryId) =>
-            Enum.IsDefined(typeof(BuiltInCategory), (BuiltInCategory)categoryId.Value) ? Of((BuiltInCategory)categoryId.Value) : null;
-        internal static Category Of(BuiltInCategory bic)
+            Enum.IsDefined(typeof(BuiltInCategory), (BuiltInCategory)categoryId.Value) ? Of(document, (BuiltInCategory)categoryId.Value) : null;
+        /// <summary>The document's category object for a built-in category (one per document, made on first use).</summary>
+        internal static Category Of(Document doc, BuiltInCategory bic)
         {
-            lock (_builtIn)
-            {
-                if (!_builtIn.TryGetValue(bic, out var c))
-                {
-                    var name = bic.ToString().StartsWith("OST_") ? bic.ToString().Substring(4) : bic.ToString();
-                    var type = name.EndsWith("Tags") || name is "Dimensions" or "TextNotes" or "Viewports" or "AreaSchemeLines" or "Lines" or "TitleBlocks"
-                        ? CategoryType.Annotation
-                        : name is "Views" or "Sheets" or "AreaSchemes" or "ColorFillSchema" or "ProjectInformation" or "Levels" or "RvtLinks" or "RasterImages" ? CategoryType.Internal : CategoryType.Model;
-                    _builtIn[bic] = c = new Category(bic, name, type);
-                }
-                return c;
-            }
+            if (doc == null) return Make(bic, null);
+            if (!doc._categories.TryGetValue(bic, out var c)) doc._categories[bic] = c = Make(bic, doc);
+            return c;
+        }
+        private static Category Make(BuiltInCategory bic, Document doc)
+        {
+            var name = bic.ToString().StartsWith("OST_") ? bic.ToString().Substring(4) : bic.ToString();
+            var type = name.EndsWith("Tags") || name is "Dimensions" or "TextNotes" or "Viewports" or "AreaSchemeLines" or "Lines" or "TitleBlocks"
+                ? CategoryType.Annotation
+                : name is "Views" or "Sheets" or "AreaSchemes" or "ColorFillSchema" or "ProjectInformation" or "Levels" or "RvtLinks" or "RasterImages" ? CategoryType.Internal : CategoryType.Model;
+            return new Category(bic, name, type) { OwnerDocument = doc };
         }
     }
 
@@ -222,7 +223,9 @@ namespace Autodesk.Revit.DB
 
     public partial class Categories : CategoryNameMap
     {
-        public Category get_Item(BuiltInCategory bic) { var c = Category.Of(bic); c.OwnerDocument ??= _doc; return c; }
+        public Category get_Item(BuiltInCategory bic) => Category.Of(_doc, bic);
+        [System.Runtime.CompilerServices.IndexerName("Entry")]
+        public Category this[BuiltInCategory bic] => get_Item(bic);
     }
 
     public abstract partial class Location { }
@@ -242,7 +245,7 @@ namespace Autodesk.Revit.DB
 
     public partial class Level : Element
     {
-        public Level(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_Levels); }
+        public Level(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_Levels); }
         public double Elevation { get; set; }
         public double ProjectElevation => Elevation;
         public static Level Create(Document document, double elevation)

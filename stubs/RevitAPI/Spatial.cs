@@ -7,10 +7,8 @@ namespace Autodesk.Revit.DB
 {
     public partial class AreaScheme : Element
     {
-        public AreaScheme(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_AreaSchemes); }
+        public AreaScheme(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_AreaSchemes); }
         public bool IsGrossBuildingArea { get; set; }
-        public ISet<ElementId> GetAreaPlanIds() =>
-            new HashSet<ElementId>(Document.AllElements().OfType<ViewPlan>().Where(v => v.AreaSchemeId == Id).Select(v => v.Id));
     }
 
     public enum SpatialElementBoundaryLocation { Finish = 0, Center = 1, CoreBoundary = 2, CoreCenter = 3 }
@@ -26,7 +24,6 @@ namespace Autodesk.Revit.DB
         private readonly Curve _curve;
         internal BoundarySegment(ElementId elementId, Curve curve) { ElementId = elementId; _curve = curve; }
         public ElementId ElementId { get; }
-        public ElementId LinkElementId => ElementId.InvalidElementId;
         public Curve GetCurve() => _curve;
     }
 
@@ -71,10 +68,9 @@ namespace Autodesk.Revit.DB
 
     public partial class Area : SpatialElement
     {
-        public Area(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_Areas); }
+        public Area(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_Areas); }
         public ElementId AreaSchemeId { get; set; } = ElementId.InvalidElementId;
         public AreaScheme AreaScheme => Document.GetElement(AreaSchemeId) as AreaScheme;
-        public bool IsGrossInterior => AreaScheme?.IsGrossBuildingArea == true;
         internal override IEnumerable<(ElementId, Curve)> BoundaryCurves() =>
             Document.AllElements().OfType<CurveElement>()
                 .Where(c => c.AreaSchemeId == AreaSchemeId && AreaSchemeId != ElementId.InvalidElementId && c.LevelId == LevelId)
@@ -90,12 +86,12 @@ namespace Autodesk.Revit.DB
 
     public partial class AreaTagType : ElementType
     {
-        public AreaTagType(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_AreaTags); }
+        public AreaTagType(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_AreaTags); }
     }
 
     public partial class AreaTag : Element
     {
-        public AreaTag(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_AreaTags); }
+        public AreaTag(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_AreaTags); }
         internal ElementId AreaId { get; set; } = ElementId.InvalidElementId;
         public Area Area => Document.GetElement(AreaId) as Area;
         public XYZ TagHeadPosition { get; set; } = XYZ.Zero;
@@ -120,7 +116,7 @@ namespace Autodesk.Revit.DB
             _entries = ((ColorFillScheme)source)._entries.Select(e => e.Copy()).ToList();
             AreaSchemeId = map(AreaSchemeId); CategoryId = map(CategoryId);
         }
-        public ColorFillScheme(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_ColorFillSchema); }
+        public ColorFillScheme(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_ColorFillSchema); }
         public ElementId CategoryId { get; set; } = ElementId.InvalidElementId;
         public ElementId AreaSchemeId { get; set; } = ElementId.InvalidElementId;
         public ElementId ParameterDefinition { get; set; } = ElementId.InvalidElementId;
@@ -139,9 +135,6 @@ namespace Autodesk.Revit.DB
             return copy.Id;
         }
         public IList<ColorFillSchemeEntry> GetEntries() => _entries.Select(e => e.Copy()).ToList();
-        public void SetEntries(IList<ColorFillSchemeEntry> entries) { _entries.Clear(); _entries.AddRange(entries.Select(e => e.Copy())); Touch(); }
-        public bool CanUpdateEntry(ColorFillSchemeEntry entry) => _entries.Any(e => e.Key == entry.Key);
-        public void UpdateEntry(ColorFillSchemeEntry entry) { var i = _entries.FindIndex(e => e.Key == entry.Key); if (i >= 0) _entries[i] = entry.Copy(); Touch(); }
         public void AddEntry(ColorFillSchemeEntry entry)
         {
             if (_entries.Any(e => e.Key == entry.Key)) throw new Autodesk.Revit.Exceptions.ArgumentException("An entry with this value already exists.");
@@ -162,12 +155,6 @@ namespace Autodesk.Revit.DB
         private object _value;
         public string GetStringValue() => _value as string;
         public void SetStringValue(string value) => _value = value;
-        public double GetDoubleValue() => _value is double d ? d : 0;
-        public void SetDoubleValue(double value) => _value = value;
-        public int GetIntegerValue() => _value is int i ? i : 0;
-        public void SetIntegerValue(int value) => _value = value;
-        public ElementId GetElementIdValue() => _value as ElementId ?? ElementId.InvalidElementId;
-        public void SetElementIdValue(ElementId value) => _value = value;
         internal string Key => _value?.ToString() ?? "";
         internal ColorFillSchemeEntry Copy() => new ColorFillSchemeEntry(StorageType) { Color = Color, FillPatternId = FillPatternId, IsVisible = IsVisible, IsInUse = IsInUse, _value = _value };
     }
@@ -178,14 +165,14 @@ namespace Autodesk.Revit.DB
         public byte Red { get; set; }
         public byte Green { get; set; }
         public byte Blue { get; set; }
-        public bool IsValid => true;
-        public static Color InvalidColorValue => new Color(0, 0, 0);
     }
 
     /// <summary>Finds the boundary loops around a point in a set of plan curves (splits at crossings, drops dead ends, traces faces).</summary>
-    internal static class BoundaryLoops
+    internal static partial class BoundaryLoops
     {
         private const double Tol = 1e-6;
+        /// <summary>Ends closer than this join (about Revit's vertex tolerance).</summary>
+        private const double Join = 5e-4;
 
         private sealed class Piece { public ElementId Id; public Curve Source; public XYZ A, B; }
 
@@ -197,7 +184,7 @@ namespace Autodesk.Revit.DB
             var verts = new List<XYZ>();
             int V(XYZ p)
             {
-                for (int i = 0; i < verts.Count; i++) if (Math.Abs(verts[i].X - p.X) < 1e-5 && Math.Abs(verts[i].Y - p.Y) < 1e-5) return i;
+                for (int i = 0; i < verts.Count; i++) if (Math.Abs(verts[i].X - p.X) < Join && Math.Abs(verts[i].Y - p.Y) < Join) return i;
                 verts.Add(new XYZ(p.X, p.Y, point.Z)); return verts.Count - 1;
             }
             var edges = pieces.Select(p => (a: V(p.A), b: V(p.B), p)).Where(e => e.a != e.b).ToList();
@@ -294,7 +281,7 @@ namespace Autodesk.Revit.DB
             return list;
         }
 
-        private static bool Same(XYZ a, XYZ b) => a != null && b != null && a.DistanceTo(b) < 1e-5;
+        private static bool Same(XYZ a, XYZ b) => a != null && b != null && a.DistanceTo(b) < Join;
 
         private static Curve Rebuild(Curve source, List<XYZ> pts)
         {
@@ -329,14 +316,14 @@ namespace Autodesk.Revit.DB
                     foreach (var e in new[] { q.A, q.B })
                     {
                         var s = (e - p.A).DotProduct(d) / len2;
-                        if (s > 0 && s < 1 && (p.A + d * s).DistanceTo(e) < 1e-5) cuts.Add(s);
+                        if (s > 0 && s < 1 && (p.A + d * s).DistanceTo(e) < Join) cuts.Add(s);
                     }
                 }
                 cuts = cuts.Distinct().OrderBy(s => s).ToList();
                 for (int i = 1; i < cuts.Count; i++)
                 {
                     var a = p.A + d * cuts[i - 1]; var b = p.A + d * cuts[i];
-                    if (a.DistanceTo(b) > 1e-5) result.Add(new Piece { Id = p.Id, Source = p.Source, A = a, B = b });
+                    if (a.DistanceTo(b) > Join) result.Add(new Piece { Id = p.Id, Source = p.Source, A = a, B = b });
                 }
             }
             // collinear overlaps give duplicates: keep one
@@ -352,7 +339,7 @@ namespace Autodesk.Revit.DB.Architecture
 {
     public partial class Room : SpatialElement
     {
-        public Room(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_Rooms); }
+        public Room(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_Rooms); }
         internal override IEnumerable<(ElementId, Curve)> BoundaryCurves() =>
             Document.AllElements().OfType<Wall>().Where(w => w.LevelId == LevelId && w.Location is LocationCurve)
                 .Select(w => (w.Id, ((LocationCurve)w.Location).Curve));

@@ -1,26 +1,24 @@
 using Autodesk.Revit.DB.ExtensibleStorage;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using HostApp;
+using static RENTERIX.HostApp;
 using System.Windows.Media.Converters;
-using JALVORO.Services;
-using JALVORO.RVT;
-using JALVORO.SL;
+using RENTERIX.RVT;
+using RENTERIX.SL;
 using System;
 using System.Collections.Generic;
-using JALVORO.Utils;
-using JALVORO.DL;
+using RENTERIX.Utils;
+using RENTERIX.DL;
 using System.Text.Json;
 using TCADCATCOM.DL.Models.CalcSettings;
 using TCADCATCOM.SL;
 using TCADCATCOM.Utils;
-using Autodesk.Revit.DB.Structure;
 
 
 
 
 
-namespace JALVORO.SL
+namespace RENTERIX.SL
 {
     public partial class CatalogCalculationSrv : ICatalogCalculationSrv
     {
@@ -36,7 +34,7 @@ namespace JALVORO.SL
         /// </summary>
         public CatalogElement GetCatElmntFromRvtElmnt(Document doc, RvtCmdType rvtCmdType, string rvtElmntInstId, string catElmntId, string catalogUid)
         {
-            RvtExtDataStore MyDataStore = new RvtExtDataStore(catalogUid, "test_TCAD_Schema", "Field 1", "Vendor Id", AccessLevel.Public, AccessLevel.Public);
+            RvtExtDataStore MyDataStore = new RvtExtDataStore(catalogUid);
 
             if (rvtCmdType == RvtCmdType.Instance)
             {
@@ -73,7 +71,7 @@ namespace JALVORO.SL
             try
             {
                 var currentDoc = uiDoc.Document;
-                RvtExtDataStore MyDataStore = new RvtExtDataStore(elvadexCatUid, "test_TCAD_Schema", "Field 1", "Vendor Id", AccessLevel.Public, AccessLevel.Public);
+                RvtExtDataStore MyDataStore = new RvtExtDataStore(elvadexCatUid);
 
                 foreach (Element rvtElmnt in elements)
                 {

@@ -1,18 +1,17 @@
 using Autodesk.Revit.DB;
-using static HostApp;
+using static RENTERIX.HostApp;
 using Microsoft.CSharp.RuntimeBinder;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using TCADCATCOMDE.DL.Models;
-using TCADCATCOMDE.PL.Models;
-using TCADCATCOMDE.SL;
-using TCADCATCOMDE.Utils;
+using TCADCATCOM.DL.Models;
+using TCADCATCOM.PL.Models;
+using TCADCATCOM.SL;
+using TCADCATCOM.Utils;
 using RENTERIX.PL.ViewModels;
 using RENTERIX.SL;
-using Unit = TCADCATCOMDE.DL.Models.Unit;
-using Units = TCADCATCOMDE.DL.Models.Units;
+using Units = TCADCATCOM.DL.Models.Units;
 namespace RENTERIX.PL.Models
 {
     /// <summary>
@@ -555,9 +554,9 @@ namespace RENTERIX.PL.Models
         /// </summary>
         /// <param name="modelObj"></param>
 
-        public static ObservableCollection<TCADCATCOMDE.PL.Models.CalculateItemM> MapToCalcItemM(this List<object> modelObj)
+        public static ObservableCollection<TCADCATCOM.PL.Models.CalculateItemM> MapToCalcItemM(this List<object> modelObj)
         {
-            var colVm = new ObservableCollection<TCADCATCOMDE.PL.Models.CalculateItemM>();
+            var colVm = new ObservableCollection<TCADCATCOM.PL.Models.CalculateItemM>();
             var elemList = modelObj.ToList();
             foreach (var item in elemList)
             {
@@ -594,9 +593,9 @@ namespace RENTERIX.PL.Models
         }//MapToCatalogItemVM
 
 
-        public static ObservableCollection<TCADCATCOMDE.PL.Models.CommonCalcReportM> MapToResult1(this List<object> modelObj)
+        public static ObservableCollection<TCADCATCOM.PL.Models.CommonCalcReportM> MapToResult1(this List<object> modelObj)
         {
-            var colVm = new ObservableCollection<TCADCATCOMDE.PL.Models.CommonCalcReportM>();
+            var colVm = new ObservableCollection<TCADCATCOM.PL.Models.CommonCalcReportM>();
             var elemList = modelObj.ToList();
             foreach (var item in elemList)
             {
@@ -612,7 +611,7 @@ namespace RENTERIX.PL.Models
                 vm.TotalPrice = (double)obj.TotalPrice;
                 vm.Description = obj.Description;
                 vm.InstId = obj.InstId;
-                vm.UnitElvadexValue = obj.UnitElvadexValue;
+                vm.UnitDekelValue = obj.UnitElvadexValue;
                 vm.ItemCategoryName = obj.ItemCategoryName;
                 vm.Room_name = obj.Room_name;
                 vm.Room_number = obj.Room_number;
@@ -764,6 +763,22 @@ namespace RENTERIX.PL.Models
             vm.Inst_UId = model.Inst_UId;
             return vm;
         }//MapTo
+
+        public static ExcelConfiguration Map(this ExcelConfigurationM model)
+        {
+            return new()
+            {
+                IndexShit = model.IndexShit,
+                StartRow = model.StartRow,
+                MaxAmountColumns = model.MaxAmountColumns,
+                ItemId = model.ItemId,
+                Description = model.Description,
+                Unit = model.Unit,
+                Quantity = model.Quantity,
+                Price = model.Price,
+                ItemCategoryName = model.ItemCategoryName,
+            };
+        }
 
     }//Mapper
 }//namespace
