@@ -18,7 +18,6 @@ namespace Autodesk.Revit.DB
         public bool Equals(ElementId other) => other is not null && other.Value == Value;
         public override bool Equals(object obj) => obj is ElementId o && o.Value == Value;
         public override int GetHashCode() => Value.GetHashCode();
-        public int Compare(ElementId other) => Value.CompareTo(other.Value);
         public int CompareTo(ElementId other) => Value.CompareTo(other.Value);
         public static bool operator ==(ElementId a, ElementId b) => a is null ? b is null : a.Equals(b);
         public static bool operator !=(ElementId a, ElementId b) => !(a == b);
@@ -55,13 +54,13 @@ namespace Autodesk.Revit.DB
         public ElementId OwnerViewId { get; set; } = ElementId.InvalidElementId;
         public ElementId GroupId { get; set; } = ElementId.InvalidElementId;
         public bool Pinned { get; set; }
-        public bool ViewSpecific => OwnerViewId != ElementId.InvalidElementId;
         internal ElementId TypeId { get; set; } = ElementId.InvalidElementId;
         public ElementId GetTypeId() => TypeId;
         public ElementId ChangeTypeId(ElementId typeId) { TypeId = typeId; Touch(); return Id; }
-        public virtual Location Location { get; internal set; }
+        /// <summary>Where the element stands (settable here so a document can be set up in memory).</summary>
+        public virtual Location Location { get; set; }
 
-        /// <summary>Bounding box: the one set on the element, else from its location.</summary>
+        /// <summary>Bounding box: the one set on the element (for setting up a document in memory), else from its location.</summary>
         public BoundingBoxXYZ BoundingBox { internal get; set; }
         public BoundingBoxXYZ get_BoundingBox(View view) => BoundingBox ?? ComputeBoundingBox();
         protected virtual BoundingBoxXYZ ComputeBoundingBox()
@@ -92,7 +91,6 @@ namespace Autodesk.Revit.DB
         private List<Parameter> All => Own.Concat(OwnBuiltIns.Select(BuiltInParameterOf).Where(p => p != null)).ToList();
         public ParameterMap ParametersMap => new ParameterMap(All);
         public ParameterSet Parameters => new ParameterSet(All);
-        public IList<Parameter> GetOrderedParameters() => All;
         public Parameter LookupParameter(string name) => All.FirstOrDefault(p => p.Definition.Name == name);
         public IList<Parameter> GetParameters(string name) => All.Where(p => p.Definition.Name == name).ToList();
         public Parameter get_Parameter(BuiltInParameter parameterId) =>
@@ -135,7 +133,7 @@ namespace Autodesk.Revit.DB
 
         public ICollection<ElementId> GetDependentElements(ElementFilter filter) =>
             Document.AllElements().Where(e => e.DependsOn(this) && (filter == null || filter.PassesElement(e))).Select(e => e.Id).ToList();
-        internal virtual bool DependsOn(Element other) => other.Id == TypeId || other.Id == OwnerViewId;
+        internal virtual bool DependsOn(Element other) => other.Id == TypeId || other.Id == OwnerViewId || other.Id == GroupId;
 
         /// <summary>A copy of this element in the target document, moved by the transform (ids it refers to are mapped where given).</summary>
         internal Element CopyInto(Document target, Transform transform, IDictionary<ElementId, ElementId> idMap)
@@ -186,9 +184,7 @@ namespace Autodesk.Revit.DB
         public CategoryType CategoryType { get; }
         public BuiltInCategory BuiltInCategory { get; }
         public bool AllowsBoundParameters => CategoryType == CategoryType.Model || CategoryType == CategoryType.Annotation;
-        public bool IsTagCategory => Name.EndsWith("Tags");
         public CategoryNameMap SubCategories { get; } = new CategoryNameMap();
-        public Category Parent => null;
         public static Category GetCategory(Document document, BuiltInCategory categoryId) => Of(categoryId);
         public static Category GetCategory(Document document, ElementId categoryId) =>
             Enum.IsDefined(typeof(BuiltInCategory), (BuiltInCategory)categoryId.Value) ? Of((BuiltInCategory)categoryId.Value) : null;
@@ -223,6 +219,8 @@ namespace Autodesk.Revit.DB
     public partial class Categories : CategoryNameMap
     {
         public Category get_Item(BuiltInCategory bic) { var c = Category.Of(bic); c.OwnerDocument ??= _doc; return c; }
+        [System.Runtime.CompilerServices.IndexerName("Entry")]
+        public Category this[BuiltInCategory bic] => get_Item(bic);
     }
 
     public abstract partial class Location { }

@@ -6,7 +6,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.IO;
 using System.Reflection;
-using SOLTEVIKCOMDE.SL;
+using TCADCATCOM.SL;
 using Shape = System.Windows.Shapes.Shape;
 
 namespace RENTERIX.Utils;
@@ -113,7 +113,7 @@ public class ResourceHelper
         get
         {
             string codeBase = Assembly.GetExecutingAssembly().Location;
-            UriBuilder uri = new UriBuilder(codeBase);
+            UriBuilder uri = new UriBuilder(new Uri(codeBase));
             // UnescapeDataString turns escapes such as %20 back into characters before the folder
             // is taken.
             string path = Uri.UnescapeDataString(uri.Path);
