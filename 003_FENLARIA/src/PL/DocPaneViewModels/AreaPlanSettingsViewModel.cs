@@ -19,12 +19,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 
 using FENLARIA.BL.BuisinessServices;
-using FENLARIA.BL.ResultsManagment;
 using FENLARIA.DL.Helpers;
 using FENLARIA.DL.RevitAccess.Helpers;
 using FENLARIA.Exceptions;
-using FENLARIA.PL.Commands;
-using FENLARIA.PL.Entities;
 using FENLARIA.PL.Helpers;
 using FENLARIA.PL.Models;
 using FENLARIA.PL.Pages;
@@ -478,6 +475,7 @@ namespace FENLARIA.PL.DocPaneViewModels
             CheckAllCommand = new RelayCommand<object>(CheckAll);
             UncheckAllCommand = new RelayCommand<object>(UncheckAll);
             PickPointCommand = new RelayCommand(PickPoint);
+            CancelCommand = new RelayCommand<object>(a => (a as Window)?.Close());
 
             // SelectedAreaPlans comes from the base page and must exist before this constructor
             // runs. Each change to the selection re-raises the type-dependent visibility flags and

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Controls;
 using System.Windows.Input;
-using FENLARIA.DL.AreaTreeModel;
 using FENLARIA.DL.Models;
 using FENLARIA.PL.Windows;
 using FENLARIA.SL;
@@ -54,6 +53,11 @@ namespace FENLARIA.PL.Models
         /// Исh за чего в методе GetPropByName() для конкретных свойств приходится указывать значение вручную
         /// </summary>
         public string FloorName => Parent.Name;
+
+        /// <summary>
+        /// The status image of the row; the table groups by it.
+        /// </summary>
+        public string StatusColumn => GetPropByName(ColumnName.StatusColumn);
 
         #region Props for Export
 
@@ -419,7 +423,7 @@ namespace FENLARIA.PL.Models
                     .Select(g => g.First())
                     .ToList());
 
-                var mkLevelSettingsWindow = dialogService.ShowWindow<AreaSettingsWindow>(obj, objs: new[] { selectedItems });
+                var mkLevelSettingsWindow = dialogService.ShowWindow<AreaSettingsWindow>(obj, data: new[] { selectedItems });
                 mkLevelSettingsWindow.Closing += (sender, arg) =>
                 {
                 };
@@ -436,7 +440,7 @@ namespace FENLARIA.PL.Models
             var dialogService = HostApp.GetSrv<IApplicationDialogsService>();
 
             //Получение всех комнат в проекте
-            var rooms = HostApp.GetSrv<IProjectService>().ActiveProject.GetAllChildren<BaseAreaPM>();
+            var rooms = InheritanceHelper.GetAllChildren<BaseAreaPM>(HostApp.GetSrv<IProjectService>().ActiveProject);
 
             return new ObservableCollection<BaseAreaPM>(rooms.Where(x => x.IsSelected).ToList());
         }
@@ -483,7 +487,7 @@ namespace FENLARIA.PL.Models
 
             if (isMatchNumber)
             {
-                BasePM.ExpandAllParents(this);
+                ExpandAllParents(this);
             }
 
 
