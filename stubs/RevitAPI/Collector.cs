@@ -47,9 +47,16 @@ namespace Autodesk.Revit.DB
 
     public partial class View
     {
-        /// <summary>Whether a model element shows in this view: plans show their level's elements (and those with no level), others all.</summary>
-        internal virtual bool Shows(Element e) =>
-            this is not ViewPlan || GenLevel == null || e.LevelId == ElementId.InvalidElementId || e.LevelId == GenLevel.Id;
+        /// <summary>Whether a model element shows in this view: sheets show none; plans show their level's elements
+        /// (and those with no level), areas and area boundary lines only on area plans of their scheme; other views all.</summary>
+        internal virtual bool Shows(Element e)
+        {
+            if (this is ViewSheet) return false;
+            if (this is not ViewPlan plan) return true;
+            var scheme = e is Area a ? a.AreaSchemeId : e is CurveElement c ? c.AreaSchemeId : ElementId.InvalidElementId;
+            if (scheme != ElementId.InvalidElementId && scheme != plan.AreaSchemeId) return false;
+            return GenLevel == null || e.LevelId == ElementId.InvalidElementId || e.LevelId == GenLevel.Id;
+        }
     }
 
     public abstract partial class ElementFilter
