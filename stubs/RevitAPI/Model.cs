@@ -28,14 +28,14 @@ namespace Autodesk.Revit.DB
         public WallType WallType => Document.GetElement(TypeId) as WallType;
         public double Width => WallType?.Width ?? 0;
         public bool Flipped { get; set; }
-        /// <summary>The exterior side: the location line's direction turned clockwise in plan (flipped walls face the other way).</summary>
+        /// <summary>The exterior side: left of the location line's direction in plan, as for walls drawn clockwise (flipped walls face the other way).</summary>
         public XYZ Orientation
         {
             get
             {
                 var c = ((LocationCurve)Location).Curve;
                 var d = c.ComputeDerivatives(0.5, true).BasisX.Normalize();
-                var o = new XYZ(d.Y, -d.X, 0);
+                var o = new XYZ(-d.Y, d.X, 0);
                 return Flipped ? -o : o;
             }
         }
