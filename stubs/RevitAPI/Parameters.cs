@@ -23,6 +23,8 @@ namespace Autodesk.Revit.DB
         public BuiltInParameter BuiltInParameter { get; }
         public ElementId Id => BuiltInParameter != BuiltInParameter.INVALID ? new ElementId(BuiltInParameter) : ElementId.InvalidElementId;
         public bool VariesAcrossGroups { get; set; }
+        /// <summary>For a shared parameter's definition in a document: the shared GUID.</summary>
+        internal Guid? SharedGuid { get; set; }
         public void SetAllowVaryBetweenGroups(Document document, bool allowVaryBetweenGroups) => VariesAcrossGroups = allowVaryBetweenGroups;
     }
 
@@ -46,15 +48,16 @@ namespace Autodesk.Revit.DB
         public Definition Definition { get; }
         public StorageType StorageType { get; }
         public bool IsReadOnly { get; set; }
-        public bool IsShared => Definition is ExternalDefinition;
-        public Guid GUID => Definition is ExternalDefinition ed ? ed.GUID : throw new Autodesk.Revit.Exceptions.InvalidOperationException("The parameter is not a shared parameter.");
+        internal bool FromBinding { get; set; }
+        public bool IsShared => BindingMap.GuidOf(Definition) != null;
+        public Guid GUID => BindingMap.GuidOf(Definition) ?? throw new Autodesk.Revit.Exceptions.InvalidOperationException("The parameter is not a shared parameter.");
         public ElementId Id => Definition is InternalDefinition d ? d.Id : ElementId.InvalidElementId;
         internal BuiltInParameter BuiltIn => Definition is InternalDefinition d ? d.BuiltInParameter : BuiltInParameter.INVALID;
         public bool HasValue => Value != null;
         private object Value => _get != null ? _get() : _value;
 
         internal Parameter CopyFor(Element owner) =>
-            _get != null ? null : new Parameter(owner, Definition, StorageType) { _value = _value, IsReadOnly = IsReadOnly };
+            _get != null ? null : new Parameter(owner, Definition, StorageType) { _value = _value, IsReadOnly = IsReadOnly, FromBinding = FromBinding };
         internal void SetValue(object v)
         {
             if (_set != null) _set(v); else _value = v;

@@ -128,7 +128,8 @@ namespace Autodesk.Revit.DB
         public bool IsEmpty => _items.Count == 0;
         private int IndexOf(Definition d) => _items.FindIndex(x => Same(x.Def, d));
         private static bool Same(Definition a, Definition b) =>
-            a == b || (a is ExternalDefinition ea && b is ExternalDefinition eb ? ea.GUID == eb.GUID : a.Name == b.Name);
+            a == b || (GuidOf(a) is Guid ga && GuidOf(b) is Guid gb ? ga == gb : GuidOf(a) == null && GuidOf(b) == null && a.Name == b.Name);
+        internal static Guid? GuidOf(Definition d) => d is ExternalDefinition e ? e.GUID : (d as InternalDefinition)?.SharedGuid;
         public bool Contains(Definition key) => IndexOf(key) >= 0;
         public Binding this[Definition key] { get { var i = IndexOf(key); return i < 0 ? null : _items[i].Bind; } }
         public bool Insert(Definition key, Binding item) => Insert(key, item, GroupTypeId.Data);
@@ -167,13 +168,15 @@ namespace Autodesk.Revit.DB
 
     public partial class Element
     {
-        /// <summary>Gives the element its parameters for the shared definitions bound to its category.</summary>
+        /// <summary>Gives the element parameters for the definitions bound to its category (and drops those unbound since).</summary>
         internal void EnsureBoundParameters()
         {
             if (Document == null) return;
-            foreach (var d in Document.ParameterBindings.DefinitionsFor(this))
-                if (!_parameters.Any(p => p.Definition == d || (p.IsShared && d is ExternalDefinition ed && p.GUID == ed.GUID)))
-                    _parameters.Add(new Parameter(this, d, StorageOf(d.GetDataType())));
+            var bound = Document.ParameterBindings.DefinitionsFor(this).ToList();
+            _parameters.RemoveAll(p => p.FromBinding && !bound.Contains(p.Definition));
+            foreach (var d in bound)
+                if (!_parameters.Any(p => p.Definition == d))
+                    _parameters.Add(new Parameter(this, d, StorageOf(d.GetDataType())) { FromBinding = true });
         }
         internal static StorageType StorageOf(ForgeTypeId spec) =>
             spec == SpecTypeId.Length || spec == SpecTypeId.Area || spec == SpecTypeId.Angle || spec == SpecTypeId.Number ? StorageType.Double
