@@ -3,8 +3,8 @@ using System;
 
 namespace Autodesk.Revit.Attributes
 {
-    public enum TransactionMode { Automatic, Manual, ReadOnly }
-    public enum RegenerationOption { Automatic, Manual }
+    public enum TransactionMode { Manual }
+    public enum RegenerationOption { Manual }
 
     [AttributeUsage(AttributeTargets.Class)]
     public partial class TransactionAttribute : Attribute

@@ -176,7 +176,7 @@ namespace Autodesk.Revit.DB
         public string FamilyName { get; set; } = "";
     }
 
-    public enum CategoryType { Invalid = 0, Model = 1, Annotation = 2, Internal = 3, AnalyticalModel = 4 }
+    public enum CategoryType { Invalid = 0, Model = 1, Annotation = 2, Internal = 3 }
 
     public partial class Category
     {

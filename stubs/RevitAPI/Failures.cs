@@ -5,9 +5,9 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    public enum FailureSeverity { None = 0, Warning = 1, Error = 2, DocumentCorruption = 3 }
-    public enum FailureResolutionType { Invalid = -1, Default = 0, DetachElements = 5, DeleteElements = 10 }
-    public enum FailureProcessingResult { Continue = 0, ProceedWithRollBack = 1, ProceedWithCommit = 2, WaitForUserInput = 3 }
+    public enum FailureSeverity { None = 0, Warning = 1, Error = 2 }
+    public enum FailureResolutionType { Default = 0, DetachElements = 5, DeleteElements = 10 }
+    public enum FailureProcessingResult { Continue = 0, ProceedWithRollBack = 1, ProceedWithCommit = 2 }
 
     public partial class FailureDefinitionId : IEquatable<FailureDefinitionId>
     {

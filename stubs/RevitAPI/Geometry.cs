@@ -154,7 +154,7 @@ namespace Autodesk.Revit.DB
             p.X <= MaximumPoint.X + tolerance && p.Y <= MaximumPoint.Y + tolerance && p.Z <= MaximumPoint.Z + tolerance;
     }
 
-    public enum SetComparisonResult { LeftEmpty = 2, RightEmpty = 4, Superset = 8, Subset = 16, Overlap = 32, Disjoint = 64, Equal = 128 }
+    public enum SetComparisonResult { Superset = 8, Subset = 16, Overlap = 32, Disjoint = 64, Equal = 128 }
 
     public partial class IntersectionResult
     {

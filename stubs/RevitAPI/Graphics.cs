@@ -5,10 +5,10 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    public enum ShellLayerType { Exterior = 0, Interior = 1 }
-    public enum GraphicsStyleType { Projection = 1, Cut = 2 }
-    public enum FillPatternTarget { Drafting = 0, Model = 1 }
-    public enum CurveIntersectResultOption { Simple = 0, Detailed = 1 }
+    public enum ShellLayerType { Exterior = 0 }
+    public enum GraphicsStyleType { Projection = 1 }
+    public enum FillPatternTarget { Drafting = 0 }
+    public enum CurveIntersectResultOption { Simple = 0 }
 
     public abstract partial class Face : GeometryObject
     {

@@ -2,8 +2,8 @@
 namespace Autodesk.Revit.DB
 {
     public enum ZoomType { FitToPage = 0, Zoom = 1 }
-    public enum PaperPlacementType { Center = 0, LowerLeft = 1, Margins = 2 }
-    public enum MarginType { NoMargin = 0, PrinterLimit = 1, UserDefined = 2 }
+    public enum PaperPlacementType { Center = 0, LowerLeft = 1 }
+    public enum MarginType { NoMargin = 0, UserDefined = 2 }
 
     public partial class PrintParameters
     {

@@ -11,7 +11,7 @@ namespace Autodesk.Revit.DB
         public bool IsGrossBuildingArea { get; set; }
     }
 
-    public enum SpatialElementBoundaryLocation { Finish = 0, Center = 1, CoreBoundary = 2, CoreCenter = 3 }
+    public enum SpatialElementBoundaryLocation { Finish = 0, Center = 1 }
 
     public partial class SpatialElementBoundaryOptions
     {

@@ -7,9 +7,7 @@ namespace Autodesk.Revit.DB
 {
     public enum ViewType
     {
-        Undefined = 0, FloorPlan = 1, EngineeringPlan = 115, AreaPlan = 116, CeilingPlan = 2, Elevation = 3, Section = 117,
-        Detail = 118, ThreeD = 4, Schedule = 5, DraftingView = 10, DrawingSheet = 6, Legend = 11, Report = 8, ProjectBrowser = 7,
-        SystemBrowser = 12, CostReport = 13, LoadsReport = 14, PresureLossReport = 15, PanelSchedule = 16, ColumnSchedule = 17, Walkthrough = 124, Rendering = 125, Internal = 214
+        FloorPlan = 1, AreaPlan = 116, DrawingSheet = 6
     }
 
     public partial class View : Element
@@ -51,9 +49,9 @@ namespace Autodesk.Revit.DB
         internal override IEnumerable<BuiltInParameter> OwnBuiltIns => base.OwnBuiltIns.Append(BuiltInParameter.VIS_GRAPHICS_EXT_REFS);
     }
 
-    public enum TemporaryViewMode { TemporaryHideIsolate = 1, RevealHiddenElements = 2 }
-    public enum DisplayStyle { Undefined = -1, Wireframe = 1, HLR = 2, Shading = 3, ShadingWithEdges = 4, Rendering = 5, Realistic = 6, FlatColors = 7 }
-    public enum PlanViewPlane { TopClipPlane = 0, CutPlane = 1, BottomClipPlane = 2, UnderlayBottom = 3, ViewDepthPlane = 4 }
+    public enum TemporaryViewMode { TemporaryHideIsolate = 1 }
+    public enum DisplayStyle { Wireframe = 1, HLR = 2 }
+    public enum PlanViewPlane { TopClipPlane = 0, CutPlane = 1, BottomClipPlane = 2, ViewDepthPlane = 4 }
 
     public partial class PlanViewRange
     {
