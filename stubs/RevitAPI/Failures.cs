@@ -5,9 +5,9 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    public enum FailureSeverity { None = 0, Warning = 1, Error = 2, DocumentCorruption = 3 }
-    public enum FailureResolutionType { Invalid = -1, Default = 0, DetachElements = 5, DeleteElements = 10 }
-    public enum FailureProcessingResult { Continue = 0, ProceedWithRollBack = 1, ProceedWithCommit = 2, WaitForUserInput = 3 }
+    public enum FailureSeverity { None = 0, Warning = 1, Error = 2 }
+    public enum FailureResolutionType { Default = 0, DetachElements = 5, DeleteElements = 10 }
+    public enum FailureProcessingResult { Continue = 0, ProceedWithRollBack = 1, ProceedWithCommit = 2 }
 
     public partial class FailureDefinitionId : IEquatable<FailureDefinitionId>
     {
@@ -23,16 +23,16 @@ namespace Autodesk.Revit.DB
     public static partial class BuiltInFailures
     {
         private static FailureDefinitionId Id(string g) => new FailureDefinitionId(new Guid(g));
-        public static class InaccurateFailures
+        public static partial class InaccurateFailures
         {
             public static FailureDefinitionId InaccurateAreaLine { get; } = Id("3c4a5e1b-0001-4d21-9a57-000000000001");
         }
-        public static class OverlapFailures
+        public static partial class OverlapFailures
         {
             public static FailureDefinitionId CurvesOverlap { get; } = Id("3c4a5e1b-0002-4d21-9a57-000000000001");
             public static FailureDefinitionId AreaBoundaryLinesOverlap { get; } = Id("3c4a5e1b-0002-4d21-9a57-000000000002");
         }
-        public static class JoinElementsFailures
+        public static partial class JoinElementsFailures
         {
             public static FailureDefinitionId CannotKeepJoined { get; } = Id("3c4a5e1b-0003-4d21-9a57-000000000001");
             public static FailureDefinitionId CannotJoinElements { get; } = Id("3c4a5e1b-0003-4d21-9a57-000000000002");

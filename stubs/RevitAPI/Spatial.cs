@@ -7,11 +7,11 @@ namespace Autodesk.Revit.DB
 {
     public partial class AreaScheme : Element
     {
-        public AreaScheme(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_AreaSchemes); }
+        public AreaScheme(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_AreaSchemes); }
         public bool IsGrossBuildingArea { get; set; }
     }
 
-    public enum SpatialElementBoundaryLocation { Finish = 0, Center = 1, CoreBoundary = 2, CoreCenter = 3 }
+    public enum SpatialElementBoundaryLocation { Finish = 0, Center = 1 }
 
     public partial class SpatialElementBoundaryOptions
     {
@@ -68,7 +68,7 @@ namespace Autodesk.Revit.DB
 
     public partial class Area : SpatialElement
     {
-        public Area(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_Areas); }
+        public Area(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_Areas); }
         public ElementId AreaSchemeId { get; set; } = ElementId.InvalidElementId;
         public AreaScheme AreaScheme => Document.GetElement(AreaSchemeId) as AreaScheme;
         internal override IEnumerable<(ElementId, Curve)> BoundaryCurves() =>
@@ -86,12 +86,12 @@ namespace Autodesk.Revit.DB
 
     public partial class AreaTagType : ElementType
     {
-        public AreaTagType(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_AreaTags); }
+        public AreaTagType(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_AreaTags); }
     }
 
     public partial class AreaTag : Element
     {
-        public AreaTag(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_AreaTags); }
+        public AreaTag(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_AreaTags); }
         internal ElementId AreaId { get; set; } = ElementId.InvalidElementId;
         public Area Area => Document.GetElement(AreaId) as Area;
         public XYZ TagHeadPosition { get; set; } = XYZ.Zero;
@@ -116,7 +116,7 @@ namespace Autodesk.Revit.DB
             _entries = ((ColorFillScheme)source)._entries.Select(e => e.Copy()).ToList();
             AreaSchemeId = map(AreaSchemeId); CategoryId = map(CategoryId);
         }
-        public ColorFillScheme(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_ColorFillSchema); }
+        public ColorFillScheme(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_ColorFillSchema); }
         public ElementId CategoryId { get; set; } = ElementId.InvalidElementId;
         public ElementId AreaSchemeId { get; set; } = ElementId.InvalidElementId;
         public ElementId ParameterDefinition { get; set; } = ElementId.InvalidElementId;
@@ -168,9 +168,11 @@ namespace Autodesk.Revit.DB
     }
 
     /// <summary>Finds the boundary loops around a point in a set of plan curves (splits at crossings, drops dead ends, traces faces).</summary>
-    internal static class BoundaryLoops
+    internal static partial class BoundaryLoops
     {
         private const double Tol = 1e-6;
+        /// <summary>Ends closer than this join (about Revit's vertex tolerance).</summary>
+        private const double Join = 5e-4;
 
         private sealed class Piece { public ElementId Id; public Curve Source; public XYZ A, B; }
 
@@ -182,7 +184,7 @@ namespace Autodesk.Revit.DB
             var verts = new List<XYZ>();
             int V(XYZ p)
             {
-                for (int i = 0; i < verts.Count; i++) if (Math.Abs(verts[i].X - p.X) < 1e-5 && Math.Abs(verts[i].Y - p.Y) < 1e-5) return i;
+                for (int i = 0; i < verts.Count; i++) if (Math.Abs(verts[i].X - p.X) < Join && Math.Abs(verts[i].Y - p.Y) < Join) return i;
                 verts.Add(new XYZ(p.X, p.Y, point.Z)); return verts.Count - 1;
             }
             var edges = pieces.Select(p => (a: V(p.A), b: V(p.B), p)).Where(e => e.a != e.b).ToList();
@@ -236,12 +238,21 @@ namespace Autodesk.Revit.DB
             return result;
         }
 
+        /// <summary>Signed plan area of a loop: chords by the shoelace sum, plus the exact circular segment of each arc.</summary>
         public static double SignedArea(IList<BoundarySegment> loop)
         {
-            var pts = loop.SelectMany(s => { var t = s.GetCurve().Tessellate(); return t.Take(t.Count - 1); }).ToList();
             double a = 0;
-            for (int i = 0; i < pts.Count; i++) { var p = pts[i]; var q = pts[(i + 1) % pts.Count]; a += p.X * q.Y - q.X * p.Y; }
-            return a / 2;
+            foreach (var c in loop.Select(s => s.GetCurve()))
+            {
+                var pts = c is Arc ? new List<XYZ> { c.GetEndPoint(0), c.GetEndPoint(1) } : c.Tessellate();
+                for (int i = 1; i < pts.Count; i++) a += (pts[i - 1].X * pts[i].Y - pts[i].X * pts[i - 1].Y) / 2;
+                if (c is Arc arc)
+                {
+                    var theta = Math.Abs(arc.GetEndParameter(1) - arc.GetEndParameter(0));
+                    a += Math.Sign(arc.Normal.Z) * arc.Radius * arc.Radius / 2 * (theta - Math.Sin(theta));
+                }
+            }
+            return a;
         }
 
         private static bool Inside(List<XYZ> poly, XYZ p)
@@ -279,7 +290,7 @@ namespace Autodesk.Revit.DB
             return list;
         }
 
-        private static bool Same(XYZ a, XYZ b) => a != null && b != null && a.DistanceTo(b) < 1e-5;
+        private static bool Same(XYZ a, XYZ b) => a != null && b != null && a.DistanceTo(b) < Join;
 
         private static Curve Rebuild(Curve source, List<XYZ> pts)
         {
@@ -314,14 +325,14 @@ namespace Autodesk.Revit.DB
                     foreach (var e in new[] { q.A, q.B })
                     {
                         var s = (e - p.A).DotProduct(d) / len2;
-                        if (s > 0 && s < 1 && (p.A + d * s).DistanceTo(e) < 1e-5) cuts.Add(s);
+                        if (s > 0 && s < 1 && (p.A + d * s).DistanceTo(e) < Join) cuts.Add(s);
                     }
                 }
                 cuts = cuts.Distinct().OrderBy(s => s).ToList();
                 for (int i = 1; i < cuts.Count; i++)
                 {
                     var a = p.A + d * cuts[i - 1]; var b = p.A + d * cuts[i];
-                    if (a.DistanceTo(b) > 1e-5) result.Add(new Piece { Id = p.Id, Source = p.Source, A = a, B = b });
+                    if (a.DistanceTo(b) > Join) result.Add(new Piece { Id = p.Id, Source = p.Source, A = a, B = b });
                 }
             }
             // collinear overlaps give duplicates: keep one
@@ -337,7 +348,7 @@ namespace Autodesk.Revit.DB.Architecture
 {
     public partial class Room : SpatialElement
     {
-        public Room(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_Rooms); }
+        public Room(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_Rooms); }
         internal override IEnumerable<(ElementId, Curve)> BoundaryCurves() =>
             Document.AllElements().OfType<Wall>().Where(w => w.LevelId == LevelId && w.Location is LocationCurve)
                 .Select(w => (w.Id, ((LocationCurve)w.Location).Curve));
