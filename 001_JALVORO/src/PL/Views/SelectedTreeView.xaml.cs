@@ -62,7 +62,7 @@ namespace RENTERIX.PL.Views
             // Each queued pair is the element id first, then the catalog value.
             sl_vm.ListElementsForDelete.Add(new object[] { data_ctx.RvtObjId, data_ctx.Value });
             var vm = HostApp.IHstApp.GetService<MainVM>();
-            var lv = (ListView)FindName("ListProps");
+            var lv = (ListView)FindName("lvSelectedTreeItemDetails");
             // Items.Remove works only while the list is filled through Items, not ItemsSource.
             lv.Items.Remove(data_ctx);
             lv.UpdateLayout();
