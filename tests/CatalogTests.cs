@@ -196,5 +196,37 @@ namespace Tests
 
             Assert.StartsWith("مشکل در رمزگشایی و تبدیل کاتالوگ", host.Dlg.Messages.Last());
         }
+    
+        [Fact]
+        public void NewerCatalogIsLoadedFromTheWebService()
+        {
+            TCADCATCOM.DL.Models.Catalog Doors(string version)
+            {
+                var catalog = new TCADCATCOM.DL.Models.Catalog();
+                catalog.CatalogInfo.Uid = CatUid;
+                catalog.CatalogInfo.Name = "Doors";
+                catalog.CatalogInfo.Version = version;
+                return catalog;
+            }
+            using var host = new CatalogHost(_uiapp, h => h.WriteCatalog(Doors("1.0")));
+            Host(host);
+            string web = Directory.CreateDirectory(Path.Combine(host.Dir, "web")).FullName;
+            var newer = Doors("2.0");
+            newer.Data.Add(new TCADCATCOM.DL.Models.TreeItem { ItemId = "A-100", Description = "Door leaf" });
+            new TCADCATCOM.SL.JsonSrv().WriteEncryptedCat(new RENTERIX.SL.EncryptionSrv(), newer, Path.Combine(web, "catalog"));
+            File.WriteAllText(Path.Combine(web, "catalog.info"), Newtonsoft.Json.JsonConvert.SerializeObject(Doors("2.0")));
+            var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            port.Start();
+            int free = ((System.Net.IPEndPoint)port.LocalEndpoint).Port;
+            port.Stop();
+            using var server = new CatalogServer.Server(web, free);
+            File.WriteAllText(Path.Combine(host.Dir, "settings", "catalog_service.txt"), server.Uri + "catalog");
+
+            Assert.True(host.Get<IDataProvider>().UpdataCatalogByWeb());
+
+            var local = host.Get<IJsonSrv>().ReadEncryptedCat<TCADCATCOM.DL.Models.Catalog>(host.Get<IEncryptionSrv>(), Path.Combine(host.Dir, "catalogs", "Doors.cat.json"));
+            Assert.Equal("2.0", local.CatalogInfo.Version);
+            Assert.Equal("A-100", Assert.Single(local.Data).ItemId);
+        }
     }
 }

@@ -23,7 +23,7 @@ namespace RENTERIX.SL
             Catalog objCat = new Catalog();
             try
             {
-                string temp = GetCatFromWebViaStream("https://api.contoso.example:8443/catalog");
+                string temp = GetCatFromWebViaStream(CatalogServiceUri());
                 if (!string.IsNullOrEmpty(temp))
                 {
                     string resultTest = _encryptionSrv.DecryptCatalog(temp);
@@ -48,7 +48,7 @@ namespace RENTERIX.SL
             try
             {
                 HttpClient httpClient = new HttpClient();
-                httpClient.BaseAddress = new Uri("https://api.contoso.example:8443/catalog/info");
+                httpClient.BaseAddress = new Uri(CatalogServiceUri() + "/info");
 
                 // Blocking on Result waits synchronously for the response; a non-success status is
                 // turned into an exception below.
@@ -147,6 +147,15 @@ namespace RENTERIX.SL
             }
         }
 
+        /// <summary>
+        /// The catalog service, https://api.contoso.example:8443/catalog, unless the add-in's
+        /// settings\catalog_service.txt names another address (its first line).
+        /// </summary>
+        private static string CatalogServiceUri()
+        {
+            string setting = Path.Combine(HostApp.IHstApp.GetCurrentDir(), Consts.APPSETTINGS_FOLDER, "catalog_service.txt");
+            return File.Exists(setting) ? File.ReadAllLines(setting)[0].Trim() : "https://api.contoso.example:8443/catalog";
+        }
     }
 
 }
