@@ -8,7 +8,7 @@ namespace Autodesk.Revit.DB
 {
     public partial class WallType : ElementType
     {
-        public WallType(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_Walls); }
+        public WallType(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_Walls); }
         public double Width { get; set; }
         protected override Parameter BuiltInParameterOf(BuiltInParameter parameterId) => parameterId switch
         {
@@ -21,7 +21,7 @@ namespace Autodesk.Revit.DB
     {
         public Wall(Document document, Curve locationCurve, WallType type = null) : base(document)
         {
-            Category = Category.Of(BuiltInCategory.OST_Walls);
+            Category = Category.Of(document, BuiltInCategory.OST_Walls);
             Location = new LocationCurve(locationCurve);
             if (type != null) TypeId = type.Id;
         }
@@ -51,17 +51,6 @@ namespace Autodesk.Revit.DB
     public partial class GroupType : ElementType
     {
         public GroupType(Document document) : base(document) { }
-        public GroupSet Groups => new GroupSet(Document.AllElements().OfType<Group>().Where(g => g.TypeId == Id));
-    }
-
-    public partial class GroupSet : IEnumerable<Group>
-    {
-        private readonly List<Group> _items;
-        internal GroupSet(IEnumerable<Group> items) { _items = items.ToList(); }
-        public int Size => _items.Count;
-        public bool IsEmpty => _items.Count == 0;
-        public IEnumerator<Group> GetEnumerator() => _items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public partial class Group : Element
@@ -73,7 +62,6 @@ namespace Autodesk.Revit.DB
             set { TypeId = value.Id; Touch(); }
         }
         public IList<ElementId> GetMemberIds() => Document.AllElements().Where(e => e.GroupId == Id).Select(e => e.Id).ToList();
-        public void AddMember(Element element) { element.GroupId = Id; }
         public ICollection<ElementId> UngroupMembers()
         {
             Document.RequireModifiable();
@@ -85,18 +73,13 @@ namespace Autodesk.Revit.DB
         internal override bool DependsOn(Element other) => other.Id == TypeId;
     }
 
-    public partial class RevitLinkType : ElementType
-    {
-        public RevitLinkType(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_RvtLinks); }
-    }
-
     /// <summary>A placed link: another document shown through a transform.</summary>
     public partial class RevitLinkInstance : Element
     {
         private readonly Document _linked;
         public RevitLinkInstance(Document document, Document linkedDocument, Transform transform) : base(document)
         {
-            Category = Category.Of(BuiltInCategory.OST_RvtLinks);
+            Category = Category.Of(document, BuiltInCategory.OST_RvtLinks);
             _linked = linkedDocument;
             if (_linked != null) _linked.IsLinked = true;
             _transform = transform ?? Transform.Identity;
@@ -105,12 +88,11 @@ namespace Autodesk.Revit.DB
         private Transform _transform;
         public Document GetLinkDocument() => _linked;
         public Transform GetTotalTransform() => _transform;
-        public Transform GetTransform() => _transform;
     }
 
     public partial class BasePoint : Element
     {
-        public BasePoint(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_ProjectBasePoint); }
+        public BasePoint(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_ProjectBasePoint); }
         public bool IsShared { get; set; }
         public XYZ Position { get; set; } = XYZ.Zero;
         public XYZ SharedPosition { get; set; } = XYZ.Zero;
