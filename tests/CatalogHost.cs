@@ -25,7 +25,7 @@ namespace Tests
         public readonly TestDlgSrv Dlg = new TestDlgSrv();
         public IServiceProvider Services;
 
-        public CatalogHost(UIApplication uiapp, Action<CatalogHost> prepare = null)
+        public CatalogHost(UIApplication uiapp, Action<CatalogHost> prepare = null, Action<ServiceCollection> replace = null)
         {
             Directory.CreateDirectory(Path.Combine(Dir, "catalogs"));
             HostApp.IHstApp = new HostApp();
@@ -52,6 +52,7 @@ namespace Tests
             srvc.AddSingleton<IWebServiceSrv, WebServiceSrv>();
             srvc.AddSingleton<HostVM>(HostApp.HostVM);
             srvc.AddSingleton<MainVM, MainVM>();
+            replace?.Invoke(srvc);
             Services = srvc.BuildServiceProvider();
             typeof(HostApp).GetProperty(nameof(HostApp.Services)).SetValue(null, Services);
         }
@@ -79,6 +80,29 @@ namespace Tests
         {
             try { Directory.Delete(Dir, true); } catch (IOException) { }
         }
+    }
+
+    /// <summary>
+    /// The catalog items by id. CatalogSrv itself builds its trees with WPF icons, which can't
+    /// load here.
+    /// </summary>
+    internal sealed class TestCatalogSrv : ICatalogSrv
+    {
+        public readonly List<RENTERIX.PL.Models.TreeItemM> Items = new List<RENTERIX.PL.Models.TreeItemM>();
+
+        public RENTERIX.PL.Models.TreeItemM GetCatalogItemById(string _catId, string _itemId) =>
+            Items.Find(x => x.ItemId == _itemId) ?? new RENTERIX.PL.Models.TreeItemM();
+        public RENTERIX.PL.Models.CatalogM GetCatalogM(string fullPath) => null;
+        public void LoadAllCatalogs(string dirPath) { }
+        public void UpdateCatalogUnitDefinitions(TCADCATCOM.PL.Models.CatalogInfoM catalogInfoM) { }
+        public TCADCATCOM.PL.Models.UnitsRvtCatalogM LoadUnitsRvtCatalog(string fileFullPass) => null;
+        public TCADCATCOM.PL.Models.UnitsRvtCatalogM GetUnitsRvtCatalog() => null;
+        public RENTERIX.PL.Models.CatalogM GetCatalogMById(string catalogId) => null;
+        public Catalog GetCatalogById(string catalogId) => null;
+        public RENTERIX.PL.Models.CatalogM GetFirstCatalogM() => null;
+        public List<TCADCATCOM.PL.Models.CatalogInfoM> GetCatalogInfoColl() => new List<TCADCATCOM.PL.Models.CatalogInfoM>();
+        public List<RENTERIX.PL.Models.TreeItemM> GetCatItemCollById(string _catId, string _itemId) => Items.FindAll(x => x.ItemId == _itemId);
+        public RENTERIX.PL.Models.CatalogM SearchTree(string _catId, string searchCriteria) => null;
     }
 
     internal sealed class TestDlgSrv : IRvtDlgSrv

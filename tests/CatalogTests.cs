@@ -4,6 +4,8 @@ using System.Linq;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
+using Microsoft.Extensions.DependencyInjection;
+using RENTERIX;
 using RENTERIX.DL;
 using RENTERIX.PL.ViewModels;
 using RENTERIX.RVT;
@@ -227,6 +229,56 @@ namespace Tests
             var local = host.Get<IJsonSrv>().ReadEncryptedCat<TCADCATCOM.DL.Models.Catalog>(host.Get<IEncryptionSrv>(), Path.Combine(host.Dir, "catalogs", "Doors.cat.json"));
             Assert.Equal("2.0", local.CatalogInfo.Version);
             Assert.Equal("A-100", Assert.Single(local.Data).ItemId);
+        }
+    
+        [Fact]
+        public void CalculationReportIsComputedFromTheElementsAndExportedToExcel()
+        {
+            using (var t = new Transaction(_doc, "length"))
+            {
+                t.Start();
+                _inst.AddParameter(new InternalDefinition("Length"), StorageType.Double, 10.0 / 0.3048);
+                t.Commit();
+            }
+            var handler = new RvtRequestHandler { ActiveDataObjectArgs = new List<object> { CatUid, "A-100", new List<long> { _inst.Id.Value }, RvtCmdType.Instance } };
+            RvtReqestCmds.Instance.AddCatalogDataById(_uiapp, handler);
+            handler.ActiveDataObjectArgs = new List<object> { RvtCmdType.Instance, new CatalogElement(CatUid, "A-100", "[Length] * 2"), _inst.UniqueId, CatUid };
+            RvtReqestCmds.Instance.UpdateCatDataCommand(_uiapp, handler);
+            handler.ActiveDataObjectArgs = new List<object> { CatUid, "Z-999", new List<long> { _inst.Id.Value }, RvtCmdType.Type };
+            RvtReqestCmds.Instance.AddCatalogDataById(_uiapp, handler);
+            var catalogSrv = new TestCatalogSrv();
+            catalogSrv.Items.Add(new RENTERIX.PL.Models.TreeItemM
+            {
+                ItemId = "A-100", Description = "Skirting", Price = 5, ItemCategoryName = "Finishes",
+                UnitsCatalogM = new UnitsCatalogM
+                {
+                    UnitValue = "m",
+                    UnitsRvt = new UnitsRvtM { Type = "Distance" },
+                    CalculationUnit = new CalculationUnitM { rvt_mapping_2023 = UnitTypeId.Meters.TypeId },
+                },
+            });
+            using var host = Host(new CatalogHost(_uiapp, null, s => s.AddSingleton<RENTERIX.SL.ICatalogSrv>(catalogSrv)));
+            var calcSrv = host.Get<RENTERIX.SL.ICatalogCalculationSrv>();
+
+            // The stages of DataProvider.Calculte, whose progress bar needs WPF.
+            var rows = HostApp.HostVM.RvtDataProvider.GetRvtElements(GetRvtElementsRule.AllRvt, CatUid);
+            Assert.Equal(new[] { "Z-999" }, calcSrv.GetNotDeclaredCatIds(rows));
+            var result1 = calcSrv.Result1(rows);
+            var items = RENTERIX.PL.Models.Mapper.MapToCalcItemM(calcSrv.CalculateData(result1));
+            var report = RENTERIX.PL.Models.Mapper.MapToResult1(result1);
+
+            var item = Assert.Single(items);
+            Assert.Equal("A-100", item.Id);
+            Assert.Equal(20, item.TotalValue, 6);
+            Assert.Equal(100, item.Sum, 6);
+            Assert.Equal(_inst.Id.Value, Assert.Single(report).InstId);
+
+            string xlsx = Path.Combine(host.Dir, "report.xlsx");
+            Assert.True(host.Get<IDataProvider>().ExportCalculateItemToExcel(xlsx, items, "now", "Project1"));
+            using var wb = new NPOI.XSSF.UserModel.XSSFWorkbook(xlsx);
+            var cells = Enumerable.Range(0, wb.GetSheetAt(0).LastRowNum + 1).Select(wb.GetSheetAt(0).GetRow).Where(r => r != null)
+                .SelectMany(r => r.Cells).Select(c => c.ToString()).ToList();
+            Assert.Contains("A-100", cells);
         }
     }
 }

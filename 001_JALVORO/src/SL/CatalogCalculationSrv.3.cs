@@ -88,7 +88,7 @@ public partial class CatalogCalculationSrv : ICatalogCalculationSrv
                     var catalogElement = catalog.GetCatalogItemById(rvtMap.CatalogUid, rvtMap.CatalogElementId);
 
                     // An id the catalog does not hold is kept as not declared, without a price.
-                    if (catalogElement == null)
+                    if (catalogElement?.ItemId != rvtMap.CatalogElementId)
                     {
                         dynamic notDeclared = new ExpandoObject();
                         notDeclared.CatalogElmCode = string.Empty;
@@ -154,7 +154,7 @@ public partial class CatalogCalculationSrv : ICatalogCalculationSrv
                     var catalogElement = catalog.GetCatalogItemById(rvtMap.CatalogUid, rvtMap.CatalogElementId);
 
                     // An id the catalog does not hold is kept as not declared, without a price.
-                    if (catalogElement == null)
+                    if (catalogElement?.ItemId != rvtMap.CatalogElementId)
                     {
                         dynamic notDeclared = new ExpandoObject();
                         notDeclared.CatalogElmCode = string.Empty;
