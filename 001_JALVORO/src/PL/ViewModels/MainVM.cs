@@ -54,7 +54,8 @@ namespace RENTERIX.PL.ViewModels
                 // code that reads MainVM.UnitsRvtCatalogM directly.
                 UnitsRvtCatalogM = HostApp.IHstApp.GetService<IDataProvider>().LoadUnitsRvtCatalog(path);
 
-                var rootPath = AppSettings.CatalogsRootPath;
+                // A relative catalogs folder is taken under the add-in's directory, like CalcProp.json.
+                var rootPath = Path.Combine(HostApp.IHstApp.GetCurrentDir(), AppSettings.CatalogsRootPath);
                HostApp.IHstApp.GetService<IDataProvider>().LoadAllCatalogs(rootPath);
                 CatalogInfoMColl = new ObservableCollection<CatalogInfoM>(HostApp.IHstApp.GetService<IDataProvider>().GetCatalogInfoColl());
             }
