@@ -280,5 +280,26 @@ namespace Tests
                 .SelectMany(r => r.Cells).Select(c => c.ToString()).ToList();
             Assert.Contains("A-100", cells);
         }
+    
+        private sealed class TestLicenseIssueSrv : RENTERIX.SL.ILicenseIssueSrv
+        {
+            public readonly List<string> Shown = new List<string>();
+            public void ShowLicenseIssueView(string message, string title) => Shown.Add(message);
+        }
+
+        [Fact]
+        public void RibbonCommandIsRefusedWhileTheLicenceCheckRefuses()
+        {
+            var licenceIssue = new TestLicenseIssueSrv();
+            using var host = Host(new CatalogHost(_uiapp, null, s => s.AddSingleton<RENTERIX.SL.ILicenseIssueSrv>(licenceIssue)));
+            host.Dlg.Paths.Enqueue(Path.Combine(host.Dir, "doors.rcm"));
+            string message = null;
+
+            var result = new RENTERIX.RVT.Commands.ImportProjElementsCmd().Execute(new ExternalCommandData(_uiapp), ref message, null);
+
+            Assert.Equal(Result.Cancelled, result);
+            Assert.Single(licenceIssue.Shown);
+            Assert.Single(host.Dlg.Paths);
+        }
     }
 }
