@@ -4,6 +4,8 @@ using System.Linq;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
+using Microsoft.Extensions.DependencyInjection;
+using RENTERIX;
 using RENTERIX.DL;
 using RENTERIX.PL.ViewModels;
 using RENTERIX.RVT;
@@ -195,6 +197,109 @@ namespace Tests
             host.Get<MainVM>().CatDecryptToJsonCmd.Execute(null);
 
             Assert.StartsWith("مشکل در رمزگشایی و تبدیل کاتالوگ", host.Dlg.Messages.Last());
+        }
+    
+        [Fact]
+        public void NewerCatalogIsLoadedFromTheWebService()
+        {
+            TCADCATCOM.DL.Models.Catalog Doors(string version)
+            {
+                var catalog = new TCADCATCOM.DL.Models.Catalog();
+                catalog.CatalogInfo.Uid = CatUid;
+                catalog.CatalogInfo.Name = "Doors";
+                catalog.CatalogInfo.Version = version;
+                return catalog;
+            }
+            using var host = new CatalogHost(_uiapp, h => h.WriteCatalog(Doors("1.0")));
+            Host(host);
+            string web = Directory.CreateDirectory(Path.Combine(host.Dir, "web")).FullName;
+            var newer = Doors("2.0");
+            newer.Data.Add(new TCADCATCOM.DL.Models.TreeItem { ItemId = "A-100", Description = "Door leaf" });
+            new TCADCATCOM.SL.JsonSrv().WriteEncryptedCat(new RENTERIX.SL.EncryptionSrv(), newer, Path.Combine(web, "catalog"));
+            File.WriteAllText(Path.Combine(web, "catalog.info"), Newtonsoft.Json.JsonConvert.SerializeObject(Doors("2.0")));
+            var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            port.Start();
+            int free = ((System.Net.IPEndPoint)port.LocalEndpoint).Port;
+            port.Stop();
+            using var server = new CatalogServer.Server(web, free);
+            File.WriteAllText(Path.Combine(host.Dir, "settings", "catalog_service.txt"), server.Uri + "catalog");
+
+            Assert.True(host.Get<IDataProvider>().UpdataCatalogByWeb());
+
+            var local = host.Get<IJsonSrv>().ReadEncryptedCat<TCADCATCOM.DL.Models.Catalog>(host.Get<IEncryptionSrv>(), Path.Combine(host.Dir, "catalogs", "Doors.cat.json"));
+            Assert.Equal("2.0", local.CatalogInfo.Version);
+            Assert.Equal("A-100", Assert.Single(local.Data).ItemId);
+        }
+    
+        [Fact]
+        public void CalculationReportIsComputedFromTheElementsAndExportedToExcel()
+        {
+            using (var t = new Transaction(_doc, "length"))
+            {
+                t.Start();
+                _inst.AddParameter(new InternalDefinition("Length"), StorageType.Double, 10.0 / 0.3048);
+                t.Commit();
+            }
+            var handler = new RvtRequestHandler { ActiveDataObjectArgs = new List<object> { CatUid, "A-100", new List<long> { _inst.Id.Value }, RvtCmdType.Instance } };
+            RvtReqestCmds.Instance.AddCatalogDataById(_uiapp, handler);
+            handler.ActiveDataObjectArgs = new List<object> { RvtCmdType.Instance, new CatalogElement(CatUid, "A-100", "[Length] * 2"), _inst.UniqueId, CatUid };
+            RvtReqestCmds.Instance.UpdateCatDataCommand(_uiapp, handler);
+            handler.ActiveDataObjectArgs = new List<object> { CatUid, "Z-999", new List<long> { _inst.Id.Value }, RvtCmdType.Type };
+            RvtReqestCmds.Instance.AddCatalogDataById(_uiapp, handler);
+            var catalogSrv = new TestCatalogSrv();
+            catalogSrv.Items.Add(new RENTERIX.PL.Models.TreeItemM
+            {
+                ItemId = "A-100", Description = "Skirting", Price = 5, ItemCategoryName = "Finishes",
+                UnitsCatalogM = new UnitsCatalogM
+                {
+                    UnitValue = "m",
+                    UnitsRvt = new UnitsRvtM { Type = "Distance" },
+                    CalculationUnit = new CalculationUnitM { rvt_mapping_2023 = UnitTypeId.Meters.TypeId },
+                },
+            });
+            using var host = Host(new CatalogHost(_uiapp, null, s => s.AddSingleton<RENTERIX.SL.ICatalogSrv>(catalogSrv)));
+            var calcSrv = host.Get<RENTERIX.SL.ICatalogCalculationSrv>();
+
+            // The stages of DataProvider.Calculte, whose progress bar needs WPF.
+            var rows = HostApp.HostVM.RvtDataProvider.GetRvtElements(GetRvtElementsRule.AllRvt, CatUid);
+            Assert.Equal(new[] { "Z-999" }, calcSrv.GetNotDeclaredCatIds(rows));
+            var result1 = calcSrv.Result1(rows);
+            var items = RENTERIX.PL.Models.Mapper.MapToCalcItemM(calcSrv.CalculateData(result1));
+            var report = RENTERIX.PL.Models.Mapper.MapToResult1(result1);
+
+            var item = Assert.Single(items);
+            Assert.Equal("A-100", item.Id);
+            Assert.Equal(20, item.TotalValue, 6);
+            Assert.Equal(100, item.Sum, 6);
+            Assert.Equal(_inst.Id.Value, Assert.Single(report).InstId);
+
+            string xlsx = Path.Combine(host.Dir, "report.xlsx");
+            Assert.True(host.Get<IDataProvider>().ExportCalculateItemToExcel(xlsx, items, "now", "Project1"));
+            using var wb = new NPOI.XSSF.UserModel.XSSFWorkbook(xlsx);
+            var cells = Enumerable.Range(0, wb.GetSheetAt(0).LastRowNum + 1).Select(wb.GetSheetAt(0).GetRow).Where(r => r != null)
+                .SelectMany(r => r.Cells).Select(c => c.ToString()).ToList();
+            Assert.Contains("A-100", cells);
+        }
+    
+        private sealed class TestLicenseIssueSrv : RENTERIX.SL.ILicenseIssueSrv
+        {
+            public readonly List<string> Shown = new List<string>();
+            public void ShowLicenseIssueView(string message, string title) => Shown.Add(message);
+        }
+
+        [Fact]
+        public void RibbonCommandIsRefusedWhileTheLicenceCheckRefuses()
+        {
+            var licenceIssue = new TestLicenseIssueSrv();
+            using var host = Host(new CatalogHost(_uiapp, null, s => s.AddSingleton<RENTERIX.SL.ILicenseIssueSrv>(licenceIssue)));
+            host.Dlg.Paths.Enqueue(Path.Combine(host.Dir, "doors.rcm"));
+            string message = null;
+
+            var result = new RENTERIX.RVT.Commands.ImportProjElementsCmd().Execute(new ExternalCommandData(_uiapp), ref message, null);
+
+            Assert.Equal(Result.Cancelled, result);
+            Assert.Single(licenceIssue.Shown);
+            Assert.Single(host.Dlg.Paths);
         }
     }
 }
