@@ -22,7 +22,8 @@ namespace Tests
         /// <summary>The services HostApp.GetSrv hands the data code (the settings, left unloaded).</summary>
         static AreaRulesTests()
         {
-            var services = new ServiceCollection().AddSingleton<IApplicationSettingsService>(new ApplicationSettingsService(new JsonSrv()));
+            var services = new ServiceCollection().AddSingleton<IApplicationSettingsService>(new ApplicationSettingsService(new JsonSrv()))
+                .AddSingleton<IRevitDataProvider>(new RevitDataProvider(new ExternalEventRunner()));
             try { Ioc.Default.ConfigureServices(services.BuildServiceProvider()); }
             catch (System.InvalidOperationException) { } // another test class set the services up first
         }
@@ -112,6 +113,29 @@ namespace Tests
             var block = await service.GetActualMuniBlockPath(SD.JERUSALEM_AREA_BLOCK_NAME);
             Assert.Equal(Path.Combine(SD.APP_DATA_FOLDER_PATH, JO_Munis.JERUSALEM_AREA_BLOCK_NAME), block);
             Assert.Contains(FENLARIA.BL.Models.ShareParameterKeys.HEIGHT_1, File.ReadAllText(block));
+        }
+
+        [Fact]
+        public void AutoBoundary_from_the_walls_of_the_active_plan()
+        {
+            var doc = new Autodesk.Revit.DB.Document(new Application());
+            var level = new Autodesk.Revit.DB.Level(doc);
+            doc.ActiveView = new Autodesk.Revit.DB.ViewPlan(doc) { GenLevel = level };
+            var type = new Autodesk.Revit.DB.WallType(doc) { Width = 0.5 };
+            foreach (var (x0, y0, x1, y1) in new[] { (0, 0, 40, 0), (40, 0, 40, 20), (40, 20, 0, 20), (0, 20, 0, 0), (20, 0, 20, 20) })
+            {
+                var wall = new Autodesk.Revit.DB.Wall(doc, Autodesk.Revit.DB.Line.CreateBound(new Autodesk.Revit.DB.XYZ(x0, y0, 0), new Autodesk.Revit.DB.XYZ(x1, y1, 0)), type) { LevelId = level.Id };
+                // 10 ft high, so the plan's cut plane (4 ft over the level) cuts it.
+                wall.BoundingBox = new Autodesk.Revit.DB.BoundingBoxXYZ { Min = new(System.Math.Min(x0, x1) - 0.25, System.Math.Min(y0, y1) - 0.25, 0), Max = new(System.Math.Max(x0, x1) + 0.25, System.Math.Max(y0, y1) + 0.25, 10) };
+            }
+            Ioc.Default.GetService<IRevitDataProvider>().ActiveDocument = doc;
+
+            var lines = RvtHelpers.GetLines(Rules());
+            var result = new AutoAreaBoundarySrv().Execute(lines, Rules());
+
+            Assert.Equal(5, lines.Count);
+            Assert.All(lines, l => Assert.Equal((BoundaryType.CUT, 0.5), (l.BoundaryType, l.WallThickness)));
+            Assert.Equal(2, result.AreaPoints.Count);
         }
 
         [Fact]
