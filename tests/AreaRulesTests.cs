@@ -139,6 +139,37 @@ namespace Tests
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task Split_island_cuts_the_area_round_an_island_into_two()
+        {
+            var doc = new Autodesk.Revit.DB.Document(new Application());
+            var provider = new RevitDataProvider(new ExternalEventRunner()) { ActiveDocument = doc };
+            Autodesk.Revit.DB.Area outer, island;
+            using (var t = new Autodesk.Revit.DB.Transaction(doc, "setup"))
+            {
+                t.Start();
+                var level = new Autodesk.Revit.DB.Level(doc);
+                var plan = Autodesk.Revit.DB.ViewPlan.CreateAreaPlan(doc, new Autodesk.Revit.DB.AreaScheme(doc).Id, level.Id);
+                doc.ActiveView = plan;
+                foreach (var (x0, y0, x1, y1) in new[] { (0, 0, 30, 30), (10, 10, 20, 20) })
+                    foreach (var (a, b) in new[] { ((x0, y0), (x1, y0)), ((x1, y0), (x1, y1)), ((x1, y1), (x0, y1)), ((x0, y1), (x0, y0)) })
+                        doc.Create.NewAreaBoundaryLine(plan.SketchPlane, Autodesk.Revit.DB.Line.CreateBound(new(a.Item1, a.Item2, 0), new(b.Item1, b.Item2, 0)), plan);
+                outer = doc.Create.NewArea(plan, new Autodesk.Revit.DB.UV(5, 5));
+                island = doc.Create.NewArea(plan, new Autodesk.Revit.DB.UV(15, 15));
+                t.Commit();
+            }
+            var service = new RevitAreaSplitService(provider, new RevitElementRepository(provider, null, null, null, null));
+
+            var split = await service.ComputePreviewAsync(new[] { outer, island }, FENLARIA.DL.RevitAccess.Helpers.SplitDirection.Y, 0);
+            await service.SplitAsync(split);
+
+            var areas = new Autodesk.Revit.DB.FilteredElementCollector(doc).OfClass(typeof(Autodesk.Revit.DB.Area)).Cast<Autodesk.Revit.DB.Area>().ToList();
+            var parts = areas.Where(a => a.Id != island.Id).ToList();
+            Assert.Equal(2, parts.Count);
+            // The ring of 30 x 30 round the 10 x 10 island is now two enclosed halves.
+            Assert.All(parts, a => Assert.Equal(400, a.Area, 3));
+        }
+
+        [Fact]
         public void AutoBoundary_turns_wall_lines_into_one_point_per_room()
         {
             var result = new AutoAreaBoundarySrv().Execute(TwoRooms(), Rules());
