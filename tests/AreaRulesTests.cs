@@ -170,6 +170,26 @@ namespace Tests
         }
 
         [Fact]
+        public void Ellipse_creator_replaces_an_ellipse_with_a_chain_of_arcs_lying_on_it()
+        {
+            // Half of an ellipse with radii 10 and 5, from (10,0) over (0,5) to (-10,0).
+            var ellipse = Autodesk.Revit.DB.Ellipse.CreateCurve(Autodesk.Revit.DB.XYZ.Zero, 10, 5, Autodesk.Revit.DB.XYZ.BasisX, Autodesk.Revit.DB.XYZ.BasisY, 0, System.Math.PI);
+
+            var arcs = new FENLARIA.RvtTopCmds.SplitEllipseCmd().GenerateArcsFromEllipse(ellipse);
+
+            Assert.Equal(FENLARIA.RvtTopCmds.SplitEllipseCmd.GetOptimalSegments(10, 5), arcs.Count);
+            Assert.True(arcs[0].GetEndPoint(0).IsAlmostEqualTo(ellipse.GetEndPoint(0)));
+            Assert.True(arcs[^1].GetEndPoint(1).IsAlmostEqualTo(ellipse.GetEndPoint(1)));
+            for (int i = 1; i < arcs.Count; i++)
+                Assert.True(arcs[i].GetEndPoint(0).IsAlmostEqualTo(arcs[i - 1].GetEndPoint(1)));
+            Assert.All(arcs, a =>
+            {
+                var m = a.Evaluate(0.5, true);
+                Assert.Equal(1, m.X * m.X / 100 + m.Y * m.Y / 25, 2);
+            });
+        }
+
+        [Fact]
         public void AutoBoundary_turns_wall_lines_into_one_point_per_room()
         {
             var result = new AutoAreaBoundarySrv().Execute(TwoRooms(), Rules());
