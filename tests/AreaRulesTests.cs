@@ -96,8 +96,9 @@ namespace Tests
         {
             using var server = new MuniDataServer.MuniDataServer(MuniDataServer.MuniDataServer.DataFolder);
             SD.GITHUB_DATA_FOLDER_URL = server.Url;
-            if (Directory.Exists(SD.APP_DATA_FOLDER_PATH))
-                Directory.Delete(SD.APP_DATA_FOLDER_PATH, true);
+            foreach (var name in new[] { "metadata.aarea", "jerusalem-data.aarea", "tlv-data.aarea", JO_Munis.JERUSALEM_AREA_BLOCK_NAME })
+                if (File.Exists(Path.Combine(SD.APP_DATA_FOLDER_PATH, name)))
+                    File.Delete(Path.Combine(SD.APP_DATA_FOLDER_PATH, name));
             var service = new MuniDataService(new JsonSrv());
 
             var data = await service.GetActualMuniData(FENLARIA.PL.Models.MUNI_TYPE.JERUSALEM);
