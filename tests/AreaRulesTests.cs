@@ -22,7 +22,8 @@ namespace Tests
         /// <summary>The services HostApp.GetSrv hands the data code (the settings, left unloaded).</summary>
         static AreaRulesTests()
         {
-            var services = new ServiceCollection().AddSingleton<IApplicationSettingsService>(new ApplicationSettingsService(new JsonSrv()));
+            var services = new ServiceCollection().AddSingleton<IApplicationSettingsService>(new ApplicationSettingsService(new JsonSrv()))
+                .AddSingleton<IRevitDataProvider>(new RevitDataProvider(new ExternalEventRunner()));
             try { Ioc.Default.ConfigureServices(services.BuildServiceProvider()); }
             catch (System.InvalidOperationException) { } // another test class set the services up first
         }
@@ -95,8 +96,9 @@ namespace Tests
         {
             using var server = new MuniDataServer.MuniDataServer(MuniDataServer.MuniDataServer.DataFolder);
             SD.GITHUB_DATA_FOLDER_URL = server.Url;
-            if (Directory.Exists(SD.APP_DATA_FOLDER_PATH))
-                Directory.Delete(SD.APP_DATA_FOLDER_PATH, true);
+            foreach (var name in new[] { "metadata.aarea", "jerusalem-data.aarea", "tlv-data.aarea", JO_Munis.JERUSALEM_AREA_BLOCK_NAME })
+                if (File.Exists(Path.Combine(SD.APP_DATA_FOLDER_PATH, name)))
+                    File.Delete(Path.Combine(SD.APP_DATA_FOLDER_PATH, name));
             var service = new MuniDataService(new JsonSrv());
 
             var data = await service.GetActualMuniData(FENLARIA.PL.Models.MUNI_TYPE.JERUSALEM);
@@ -112,6 +114,80 @@ namespace Tests
             var block = await service.GetActualMuniBlockPath(SD.JERUSALEM_AREA_BLOCK_NAME);
             Assert.Equal(Path.Combine(SD.APP_DATA_FOLDER_PATH, JO_Munis.JERUSALEM_AREA_BLOCK_NAME), block);
             Assert.Contains(FENLARIA.BL.Models.ShareParameterKeys.HEIGHT_1, File.ReadAllText(block));
+        }
+
+        [Fact]
+        public void AutoBoundary_from_the_walls_of_the_active_plan()
+        {
+            var doc = new Autodesk.Revit.DB.Document(new Application());
+            var level = new Autodesk.Revit.DB.Level(doc);
+            doc.ActiveView = new Autodesk.Revit.DB.ViewPlan(doc) { GenLevel = level };
+            var type = new Autodesk.Revit.DB.WallType(doc) { Width = 0.5 };
+            foreach (var (x0, y0, x1, y1) in new[] { (0, 0, 40, 0), (40, 0, 40, 20), (40, 20, 0, 20), (0, 20, 0, 0), (20, 0, 20, 20) })
+            {
+                var wall = new Autodesk.Revit.DB.Wall(doc, Autodesk.Revit.DB.Line.CreateBound(new Autodesk.Revit.DB.XYZ(x0, y0, 0), new Autodesk.Revit.DB.XYZ(x1, y1, 0)), type) { LevelId = level.Id };
+                // 10 ft high, so the plan's cut plane (4 ft over the level) cuts it.
+                wall.BoundingBox = new Autodesk.Revit.DB.BoundingBoxXYZ { Min = new(System.Math.Min(x0, x1) - 0.25, System.Math.Min(y0, y1) - 0.25, 0), Max = new(System.Math.Max(x0, x1) + 0.25, System.Math.Max(y0, y1) + 0.25, 10) };
+            }
+            Ioc.Default.GetService<IRevitDataProvider>().ActiveDocument = doc;
+
+            var lines = RvtHelpers.GetLines(Rules());
+            var result = new AutoAreaBoundarySrv().Execute(lines, Rules());
+
+            Assert.Equal(5, lines.Count);
+            Assert.All(lines, l => Assert.Equal((BoundaryType.CUT, 0.5), (l.BoundaryType, l.WallThickness)));
+            Assert.Equal(2, result.AreaPoints.Count);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task Split_island_cuts_the_area_round_an_island_into_two()
+        {
+            var doc = new Autodesk.Revit.DB.Document(new Application());
+            var provider = new RevitDataProvider(new ExternalEventRunner()) { ActiveDocument = doc };
+            Autodesk.Revit.DB.Area outer, island;
+            using (var t = new Autodesk.Revit.DB.Transaction(doc, "setup"))
+            {
+                t.Start();
+                var level = new Autodesk.Revit.DB.Level(doc);
+                var plan = Autodesk.Revit.DB.ViewPlan.CreateAreaPlan(doc, new Autodesk.Revit.DB.AreaScheme(doc).Id, level.Id);
+                doc.ActiveView = plan;
+                foreach (var (x0, y0, x1, y1) in new[] { (0, 0, 30, 30), (10, 10, 20, 20) })
+                    foreach (var (a, b) in new[] { ((x0, y0), (x1, y0)), ((x1, y0), (x1, y1)), ((x1, y1), (x0, y1)), ((x0, y1), (x0, y0)) })
+                        doc.Create.NewAreaBoundaryLine(plan.SketchPlane, Autodesk.Revit.DB.Line.CreateBound(new(a.Item1, a.Item2, 0), new(b.Item1, b.Item2, 0)), plan);
+                outer = doc.Create.NewArea(plan, new Autodesk.Revit.DB.UV(5, 5));
+                island = doc.Create.NewArea(plan, new Autodesk.Revit.DB.UV(15, 15));
+                t.Commit();
+            }
+            var service = new RevitAreaSplitService(provider, new RevitElementRepository(provider, null, null, null, null));
+
+            var split = await service.ComputePreviewAsync(new[] { outer, island }, FENLARIA.DL.RevitAccess.Helpers.SplitDirection.Y, 0);
+            await service.SplitAsync(split);
+
+            var areas = new Autodesk.Revit.DB.FilteredElementCollector(doc).OfClass(typeof(Autodesk.Revit.DB.Area)).Cast<Autodesk.Revit.DB.Area>().ToList();
+            var parts = areas.Where(a => a.Id != island.Id).ToList();
+            Assert.Equal(2, parts.Count);
+            // The ring of 30 x 30 round the 10 x 10 island is now two enclosed halves.
+            Assert.All(parts, a => Assert.Equal(400, a.Area, 3));
+        }
+
+        [Fact]
+        public void Ellipse_creator_replaces_an_ellipse_with_a_chain_of_arcs_lying_on_it()
+        {
+            // Half of an ellipse with radii 10 and 5, from (10,0) over (0,5) to (-10,0).
+            var ellipse = Autodesk.Revit.DB.Ellipse.CreateCurve(Autodesk.Revit.DB.XYZ.Zero, 10, 5, Autodesk.Revit.DB.XYZ.BasisX, Autodesk.Revit.DB.XYZ.BasisY, 0, System.Math.PI);
+
+            var arcs = new FENLARIA.RvtTopCmds.SplitEllipseCmd().GenerateArcsFromEllipse(ellipse);
+
+            Assert.Equal(FENLARIA.RvtTopCmds.SplitEllipseCmd.GetOptimalSegments(10, 5), arcs.Count);
+            Assert.True(arcs[0].GetEndPoint(0).IsAlmostEqualTo(ellipse.GetEndPoint(0)));
+            Assert.True(arcs[^1].GetEndPoint(1).IsAlmostEqualTo(ellipse.GetEndPoint(1)));
+            for (int i = 1; i < arcs.Count; i++)
+                Assert.True(arcs[i].GetEndPoint(0).IsAlmostEqualTo(arcs[i - 1].GetEndPoint(1)));
+            Assert.All(arcs, a =>
+            {
+                var m = a.Evaluate(0.5, true);
+                Assert.Equal(1, m.X * m.X / 100 + m.Y * m.Y / 25, 2);
+            });
         }
 
         [Fact]

@@ -1,5 +1,5 @@
 // Stand-in for Revit API members the area add-in (003_FENLARIA) uses and the stand-in lacked:
-// the C# indexers of CurveArray (curve by position).
+// the C# indexer of CurveArray (curve by position).
 using System.Runtime.CompilerServices;
 
 namespace Autodesk.Revit.DB
