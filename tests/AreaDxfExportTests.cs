@@ -26,48 +26,6 @@ namespace Tests
 {
     public class AreaDxfExportTests
     {
-        /// <summary>The municipality's layer names, as its downloaded rule file gives them.</summary>
-        private class LocalMuniData : IMuniDataService
-        {
-            public static readonly MuniDataDM Data = new MuniDataDM
-            {
-                LayerNameProjectFrame = "PROJECT_FRAME", LayerNameProjectBlock = "PROJECT_BLOCK",
-                LayerNameFloorFrame = "FLOOR_FRAME", LayerNameFloorBlock = "FLOOR_BLOCK",
-                LayerNameAreaFrame = "area_frame", LayerNameAreaBlock = "area_block", Codes = new List<MuniCodeDM>()
-            };
-            public Task<MuniDataDM> GetActualMuniData(MUNI_TYPE muniType) => Task.FromResult(Data);
-            public MuniDataDM GetLocalMuniData(MUNI_TYPE muniType) => Data;
-            public Task<string> GetActualMuniBlockPath(string fileName) => Task.FromResult<string>(null);
-            public MuniCodeDM GetMuniCodeByName(string name, MUNI_TYPE muniType) => null;
-        }
-
-        private static readonly Lazy<IServiceProvider> Services = new(() =>
-        {
-            var services = new ServiceCollection();
-            services.AddSingleton<IRevitDataProvider, RevitDataProvider>();
-            services.AddSingleton<IApplicationSettingsService, ApplicationSettingsService>();
-            services.AddSingleton<StatusManager>();
-            services.AddSingleton<IRevitNamingValidator, RevitNamingValidator>();
-            services.AddTransient<IMuniDataService, LocalMuniData>();
-            services.AddTransient<IDataService, DataService>();
-            services.AddTransient<IRevitElementRepository, RevitElementRepository>();
-            services.AddTransient<IInternalDataRepository, InternalDataRepository>();
-            services.AddTransient<IInternalDataStorageProvider, InternalDataStorageProvider>();
-            services.AddTransient<IExternalEventRunner, ExternalEventRunner>();
-            services.AddTransient<IJsonSrv, JsonSrv>();
-            services.AddTransient<IDatSrv, DatSrv>();
-            services.AddTransient<IDataStorageConverter, DataStorageConverter>();
-            services.AddTransient<IExportDXFService, ExportDXFService>();
-            services.AddTransient<IExportDWFXService, ExportDWFXService>();
-            services.AddTransient<IExportSheetServiceFactory, ExportSheetServiceFactory>();
-            services.AddTransient<IExportPlanServiceFactory, ExportPlanServiceFactory>();
-            services.AddTransient<IExportAreaServiceFactory, ExportAreaServiceFactory>();
-            IServiceProvider provider = services.BuildServiceProvider();
-            Ioc.Default.ConfigureServices(provider);
-            provider.GetRequiredService<IApplicationSettingsService>().Load();
-            return provider;
-        });
-
         /// <summary>An A3 sheet (420 x 297 mm) holding a 1:100 area plan with one area: a 30 x 20 ft
         /// rectangle whose top side bows out 5 ft as an arc.</summary>
         private static ViewSheet SheetWithOneArea(Document doc)
@@ -109,7 +67,7 @@ namespace Tests
         [Fact]
         public async Task Sheet_export_writes_the_frames_and_texts_of_sheet_plan_and_area_to_a_dxf_that_reads_back()
         {
-            IServiceProvider services = Services.Value;
+            IServiceProvider services = AreaServices.Provider.Value;
             var doc = new Application().NewProjectDocument("");
             services.GetRequiredService<IRevitDataProvider>().ActiveDocument = doc;
             ExportSettings export = services.GetRequiredService<IApplicationSettingsService>().ApplicationSettings.ExportSettings;

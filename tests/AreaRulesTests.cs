@@ -19,14 +19,8 @@ namespace Tests
 {
     public class AreaRulesTests
     {
-        /// <summary>The services HostApp.GetSrv hands the data code (the settings, left unloaded).</summary>
-        static AreaRulesTests()
-        {
-            var services = new ServiceCollection().AddSingleton<IApplicationSettingsService>(new ApplicationSettingsService(new JsonSrv()))
-                .AddSingleton<IRevitDataProvider>(new RevitDataProvider(new ExternalEventRunner()));
-            try { Ioc.Default.ConfigureServices(services.BuildServiceProvider()); }
-            catch (System.InvalidOperationException) { } // another test class set the services up first
-        }
+        /// <summary>The services HostApp.GetSrv hands the data code.</summary>
+        static AreaRulesTests() => _ = AreaServices.Provider.Value;
 
         static Point2D P(double x, double y) => new(x, y);
 

@@ -1,0 +1,71 @@
+// The area add-in's services as HostApp registers them (its windows aside), configured once for every area test.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.DB;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using FENLARIA;
+using FENLARIA.BL.BuisinessServices;
+using FENLARIA.DL.DataServices;
+using FENLARIA.DL.Helpers;
+using FENLARIA.DL.LocalStorageServices;
+using FENLARIA.DL.Models;
+using FENLARIA.DL.RevitAccess;
+using FENLARIA.PL.Helpers;
+using FENLARIA.PL.Models;
+using FENLARIA.SL;
+using FENLARIA.SL.ExportDXF;
+using Microsoft.Extensions.DependencyInjection;
+using WDxf;
+using Xunit;
+
+namespace Tests
+{
+    internal static class AreaServices
+    {
+        /// <summary>The municipality's layer names, as its downloaded rule file gives them.</summary>
+        internal class LocalMuniData : IMuniDataService
+        {
+            public static readonly MuniDataDM Data = new MuniDataDM
+            {
+                LayerNameProjectFrame = "PROJECT_FRAME", LayerNameProjectBlock = "PROJECT_BLOCK",
+                LayerNameFloorFrame = "FLOOR_FRAME", LayerNameFloorBlock = "FLOOR_BLOCK",
+                LayerNameAreaFrame = "area_frame", LayerNameAreaBlock = "area_block", Codes = new List<MuniCodeDM>()
+            };
+            public Task<MuniDataDM> GetActualMuniData(MUNI_TYPE muniType) => Task.FromResult(Data);
+            public MuniDataDM GetLocalMuniData(MUNI_TYPE muniType) => Data;
+            public Task<string> GetActualMuniBlockPath(string fileName) => Task.FromResult<string>(null);
+            public MuniCodeDM GetMuniCodeByName(string name, MUNI_TYPE muniType) => null;
+        }
+
+        internal static readonly Lazy<IServiceProvider> Provider = new(() =>
+        {
+            var services = new ServiceCollection();
+            services.AddSingleton<IRevitDataProvider, RevitDataProvider>();
+            services.AddSingleton<IApplicationSettingsService, ApplicationSettingsService>();
+            services.AddSingleton<StatusManager>();
+            services.AddSingleton<IRevitNamingValidator, RevitNamingValidator>();
+            services.AddTransient<IMuniDataService, LocalMuniData>();
+            services.AddTransient<IDataService, DataService>();
+            services.AddTransient<IRevitElementRepository, RevitElementRepository>();
+            services.AddTransient<IInternalDataRepository, InternalDataRepository>();
+            services.AddTransient<IInternalDataStorageProvider, InternalDataStorageProvider>();
+            services.AddTransient<IExternalEventRunner, ExternalEventRunner>();
+            services.AddTransient<IJsonSrv, JsonSrv>();
+            services.AddTransient<IDatSrv, DatSrv>();
+            services.AddTransient<IDataStorageConverter, DataStorageConverter>();
+            services.AddTransient<IExportDXFService, ExportDXFService>();
+            services.AddTransient<IExportDWFXService, ExportDWFXService>();
+            services.AddTransient<IExportSheetServiceFactory, ExportSheetServiceFactory>();
+            services.AddTransient<IExportPlanServiceFactory, ExportPlanServiceFactory>();
+            services.AddTransient<IExportAreaServiceFactory, ExportAreaServiceFactory>();
+            IServiceProvider provider = services.BuildServiceProvider();
+            Ioc.Default.ConfigureServices(provider);
+            provider.GetRequiredService<IApplicationSettingsService>().Load();
+            return provider;
+        });
+    }
+}
