@@ -850,12 +850,13 @@ namespace RENTERIX.DL
         }
 
         /// <summary>
-        /// Reloads every catalog under the catalogs root of the settings in use.
+        /// Reloads every catalog under the catalogs root of the settings in use (a relative root is
+        /// under the add-in directory, as MainVM takes it).
         /// </summary>
         public void LoadCatalogDataCmd()
         {
             MainVM mainVM = HostApp.IHstApp.GetService<MainVM>();
-            LoadAllCatalogs(mainVM.AppSettings.CatalogsRootPath);
+            LoadAllCatalogs(Path.Combine(HostApp.IHstApp.GetCurrentDir(), mainVM.AppSettings.CatalogsRootPath));
         }
 
         public void CalculateRvtTypeItem(IList<SelectedTreeViewItemM> childs, string decCatUID, long rvtObjId, string catId)
