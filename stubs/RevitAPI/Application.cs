@@ -18,8 +18,6 @@ namespace Autodesk.Revit.ApplicationServices
         public ControlledApplication(Application application) { Application = application; }
         internal Application Application { get; }
         public LanguageType Language => Application.Language;
-        public string VersionNumber => Application.VersionNumber;
-        public string VersionName => Application.VersionName;
         public event EventHandler<ApplicationInitializedEventArgs> ApplicationInitialized
         {
             add => Application.ApplicationInitialized += value;
@@ -36,8 +34,6 @@ namespace Autodesk.Revit.ApplicationServices
     {
         private readonly List<Document> _documents = new();
         public LanguageType Language { get; set; } = LanguageType.English_USA;
-        public string VersionNumber { get; set; } = "2025";
-        public string VersionName { get; set; } = "Autodesk Revit 2025";
         public IEnumerable<Document> Documents => _documents;
         public Autodesk.Revit.Creation.Application Create { get; } = new Autodesk.Revit.Creation.Application();
         public string SharedParametersFilename { get; set; } = "";
@@ -87,15 +83,13 @@ namespace Autodesk.Revit.DB.Events
     {
         private readonly Document _doc;
         private readonly ICollection<ElementId> _added, _modified, _deleted;
-        private readonly IList<string> _names;
-        public DocumentChangedEventArgs(Document document, ICollection<ElementId> added, ICollection<ElementId> modified, ICollection<ElementId> deleted, IList<string> transactionNames)
+        public DocumentChangedEventArgs(Document document, ICollection<ElementId> added, ICollection<ElementId> modified, ICollection<ElementId> deleted)
         {
-            _doc = document; _added = added; _modified = modified; _deleted = deleted; _names = transactionNames;
+            _doc = document; _added = added; _modified = modified; _deleted = deleted;
         }
         public Document GetDocument() => _doc;
         public ICollection<ElementId> GetAddedElementIds() => _added;
         public ICollection<ElementId> GetModifiedElementIds() => _modified;
         public ICollection<ElementId> GetDeletedElementIds() => _deleted;
-        public IList<string> GetTransactionNames() => _names;
     }
 }

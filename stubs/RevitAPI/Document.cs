@@ -29,7 +29,7 @@ namespace Autodesk.Revit.DB
         public string Title { get; set; }
         public string PathName { get; set; }
         public bool IsFamilyDocument { get; set; }
-        public bool IsLinked { get; set; }
+        internal bool IsLinked { get; set; }
         public bool IsModifiable => _openTransaction != null;
         public Autodesk.Revit.Creation.Document Create { get; }
         public ProjectInfo ProjectInformation { get; }
@@ -89,9 +89,9 @@ namespace Autodesk.Revit.DB
         public void Dispose() { }
 
         /// <summary>Raises the application's DocumentChanged with what the committed transaction did.</summary>
-        internal void FlushChanges(IList<string> transactionNames)
+        internal void FlushChanges()
         {
-            var args = new Autodesk.Revit.DB.Events.DocumentChangedEventArgs(this, _added.ToList(), _modified.ToList(), _deleted.ToList(), transactionNames);
+            var args = new Autodesk.Revit.DB.Events.DocumentChangedEventArgs(this, _added.ToList(), _modified.ToList(), _deleted.ToList());
             ClearChanges();
             Application?.RaiseDocumentChanged(args);
         }

@@ -97,7 +97,6 @@ namespace Autodesk.Revit.DB
         public ParameterMap ParametersMap => new ParameterMap(All);
         public ParameterSet Parameters => new ParameterSet(All);
         public Parameter LookupParameter(string name) => All.FirstOrDefault(p => p.Definition.Name == name);
-        public IList<Parameter> GetParameters(string name) => All.Where(p => p.Definition.Name == name).ToList();
         public Parameter get_Parameter(BuiltInParameter parameterId) =>
             Own.FirstOrDefault(p => p.BuiltIn == parameterId) ?? BuiltInParameterOf(parameterId);
         public Parameter get_Parameter(Guid guid) => Own.FirstOrDefault(p => p.IsShared && p.GUID == guid);

@@ -12,7 +12,6 @@ namespace Autodesk.Revit.DB
         ROOM_NAME = -1001008,
         ROOM_NUMBER = -1001009,
         ROOM_AREA = -1001011,
-        ROOM_PERIMETER = -1001012,
     }
 
     public enum BuiltInCategory

@@ -53,11 +53,11 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         internal Schema(Guid guid) { GUID = guid; }
         public Guid GUID { get; }
         public string SchemaName { get; internal set; }
-        public string VendorId { get; internal set; }
-        public string Documentation { get; internal set; }
-        public Guid ApplicationGUID { get; internal set; }
-        public AccessLevel ReadAccessLevel { get; internal set; } = AccessLevel.Public;
-        public AccessLevel WriteAccessLevel { get; internal set; } = AccessLevel.Public;
+        internal string VendorId { get; set; }
+        internal string Documentation { get; set; }
+        internal Guid ApplicationGUID { get; set; }
+        internal AccessLevel ReadAccessLevel { get; set; } = AccessLevel.Public;
+        internal AccessLevel WriteAccessLevel { get; set; } = AccessLevel.Public;
         public static Schema Lookup(Guid guid) { lock (_registry) return _registry.TryGetValue(guid, out var s) ? s : null; }
         internal static void Register(Schema s) { lock (_registry) _registry[s.GUID] = s; }
         public Field GetField(string fieldName) => _fields.FirstOrDefault(f => f.FieldName == fieldName);
@@ -69,8 +69,8 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         internal Field(Schema schema, string name, Type valueType) { Schema = schema; FieldName = name; ValueType = valueType; }
         public Schema Schema { get; }
         public string FieldName { get; }
-        public Type ValueType { get; }
-        public string Documentation { get; internal set; }
+        internal Type ValueType { get; }
+        internal string Documentation { get; set; }
     }
 
     public partial class Entity

@@ -28,9 +28,7 @@ namespace Autodesk.Revit.DB
     {
         public FamilyInstance(Document document, FamilySymbol symbol) : base(document)
         {
-            Symbol = symbol;
             if (symbol != null) { TypeId = symbol.Id; Category = symbol.Category; Name = symbol.Name; }
         }
-        public FamilySymbol Symbol { get; }
     }
 }

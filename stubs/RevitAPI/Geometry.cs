@@ -116,8 +116,8 @@ namespace Autodesk.Revit.DB
     {
         public XYZ Origin { get; private set; }
         public XYZ Normal { get; private set; }
-        public XYZ XVec { get; private set; }
-        public XYZ YVec { get; private set; }
+        internal XYZ XVec { get; private set; }
+        internal XYZ YVec { get; private set; }
         public static Plane CreateByNormalAndOrigin(XYZ normal, XYZ origin)
         {
             var n = normal.Normalize();
@@ -177,7 +177,6 @@ namespace Autodesk.Revit.DB
 
     public abstract partial class GeometryObject
     {
-        public ElementId GraphicsStyleId { get; set; } = ElementId.InvalidElementId;
     }
 
     /// <summary>A curve over a parameter range [start,end]; subclasses give the point at a raw parameter.</summary>

@@ -20,10 +20,10 @@ namespace Autodesk.Revit.DB
     public partial class PlanarFace : Face
     {
         internal PlanarFace(XYZ origin, XYZ xVector, XYZ yVector) { Origin = origin; XVector = xVector.Normalize(); YVector = yVector.Normalize(); }
-        public XYZ Origin { get; }
-        public XYZ XVector { get; }
-        public XYZ YVector { get; }
-        public XYZ FaceNormal => XVector.CrossProduct(YVector).Normalize();
+        internal XYZ Origin { get; }
+        internal XYZ XVector { get; }
+        internal XYZ YVector { get; }
+        internal XYZ FaceNormal => XVector.CrossProduct(YVector).Normalize();
         public override IntersectionResult Project(XYZ point)
         {
             var d = point - Origin;
@@ -66,10 +66,8 @@ namespace Autodesk.Revit.DB
     {
         public GraphicsStyle(Document document, Category category, GraphicsStyleType type) : base(document)
         {
-            GraphicsStyleCategory = category; GraphicsStyleType = type; Name = category.Name;
+            Name = category.Name;
         }
-        public Category GraphicsStyleCategory { get; }
-        public GraphicsStyleType GraphicsStyleType { get; }
     }
 
     public partial class Category

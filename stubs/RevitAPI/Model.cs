@@ -27,7 +27,7 @@ namespace Autodesk.Revit.DB
         }
         public WallType WallType => Document.GetElement(TypeId) as WallType;
         public double Width => WallType?.Width ?? 0;
-        public bool Flipped { get; set; }
+        internal bool Flipped { get; set; }
         /// <summary>The exterior side: left of the location line's direction in plan, as for walls drawn clockwise (flipped walls face the other way).</summary>
         public XYZ Orientation
         {

@@ -22,7 +22,7 @@ namespace Autodesk.Revit.DB
         public InternalDefinition(string name, BuiltInParameter builtIn = BuiltInParameter.INVALID) { Name = name; BuiltInParameter = builtIn; }
         public BuiltInParameter BuiltInParameter { get; }
         public ElementId Id => BuiltInParameter != BuiltInParameter.INVALID ? new ElementId(BuiltInParameter) : ElementId.InvalidElementId;
-        public bool VariesAcrossGroups { get; set; }
+        internal bool VariesAcrossGroups { get; set; }
         /// <summary>For a shared parameter's definition in a document: the shared GUID.</summary>
         internal Guid? SharedGuid { get; set; }
         public void SetAllowVaryBetweenGroups(Document document, bool allowVaryBetweenGroups) => VariesAcrossGroups = allowVaryBetweenGroups;

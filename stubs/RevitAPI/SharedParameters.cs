@@ -14,7 +14,6 @@ namespace Autodesk.Revit.DB
         public string Description { get; set; } = "";
         public bool Visible { get; set; } = true;
         public bool UserModifiable { get; set; } = true;
-        public DefinitionGroup OwnerGroup { get; internal set; }
     }
 
     public partial class Definitions : IEnumerable<Definition>
@@ -46,11 +45,10 @@ namespace Autodesk.Revit.DB
     /// <summary>A shared parameter file (Revit's tab-separated text: *META, *GROUP, *PARAM lines).</summary>
     public partial class DefinitionFile
     {
-        public string Filename { get; private set; }
         public DefinitionGroups Groups { get; } = new DefinitionGroups();
         internal static DefinitionFile Read(string path)
         {
-            var file = new DefinitionFile { Filename = path };
+            var file = new DefinitionFile();
             var byId = new Dictionary<int, DefinitionGroup>();
             foreach (var raw in File.ReadAllLines(path))
             {
@@ -65,7 +63,6 @@ namespace Autodesk.Revit.DB
                 {
                     var d = new ExternalDefinition(f[2], guid, SpecOf(f[3]))
                     {
-                        OwnerGroup = grp,
                         Visible = f.Length <= 7 || f[6] != "0",
                         Description = f.Length > 7 ? f[7] : "",
                         UserModifiable = f.Length <= 8 || f[8] != "0",

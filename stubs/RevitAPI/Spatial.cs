@@ -46,20 +46,18 @@ namespace Autodesk.Revit.DB
                 return loops.Count == 0 ? 0 : Math.Abs(BoundaryLoops.SignedArea(loops[0])) - loops.Skip(1).Sum(l => Math.Abs(BoundaryLoops.SignedArea(l)));
             }
         }
-        public double Perimeter => GetBoundarySegments(new SpatialElementBoundaryOptions()).SelectMany(l => l).Sum(s => s.GetCurve().Length);
         protected override BoundingBoxXYZ ComputeBoundingBox()
         {
             var loops = GetBoundarySegments(new SpatialElementBoundaryOptions());
             return loops.Count == 0 ? base.ComputeBoundingBox() : BoxOf(loops[0].SelectMany(s => s.GetCurve().Tessellate()));
         }
-        /// <summary>The parameters Revit shows for rooms and areas, under their labels.</summary>
-        internal override IEnumerable<BuiltInParameter> OwnBuiltIns => base.OwnBuiltIns.Concat(new[] { BuiltInParameter.ROOM_NAME, BuiltInParameter.ROOM_NUMBER, BuiltInParameter.ROOM_AREA, BuiltInParameter.ROOM_PERIMETER });
+        /// <summary>Parameters Revit shows for rooms and areas (name, number, area), under their labels.</summary>
+        internal override IEnumerable<BuiltInParameter> OwnBuiltIns => base.OwnBuiltIns.Concat(new[] { BuiltInParameter.ROOM_NAME, BuiltInParameter.ROOM_NUMBER, BuiltInParameter.ROOM_AREA });
         protected override Parameter BuiltInParameterOf(BuiltInParameter parameterId) => parameterId switch
         {
             BuiltInParameter.ROOM_NAME => Parameter.Live(this, parameterId, StorageType.String, () => Name, v => Name = (string)v, "Name"),
             BuiltInParameter.ROOM_NUMBER => Parameter.Live(this, parameterId, StorageType.String, () => Number, v => { Number = (string)v; Touch(); }, "Number"),
             BuiltInParameter.ROOM_AREA => Parameter.Live(this, parameterId, StorageType.Double, () => Area, null, "Area"),
-            BuiltInParameter.ROOM_PERIMETER => Parameter.Live(this, parameterId, StorageType.Double, () => Perimeter, null, "Perimeter"),
             _ => base.BuiltInParameterOf(parameterId)
         };
         internal static string NextNumber(Document doc) =>
@@ -94,7 +92,7 @@ namespace Autodesk.Revit.DB
         public AreaTag(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_AreaTags); }
         internal ElementId AreaId { get; set; } = ElementId.InvalidElementId;
         public Area Area => Document.GetElement(AreaId) as Area;
-        public XYZ TagHeadPosition { get; set; } = XYZ.Zero;
+        internal XYZ TagHeadPosition { get; set; } = XYZ.Zero;
         public bool HasLeader { get; set; }
         public AreaTagType AreaTagType
         {
@@ -121,7 +119,6 @@ namespace Autodesk.Revit.DB
         public ElementId AreaSchemeId { get; set; } = ElementId.InvalidElementId;
         public ElementId ParameterDefinition { get; set; } = ElementId.InvalidElementId;
         public string Title { get; set; } = "";
-        public bool IsByRange { get; set; }
         public StorageType StorageType { get; set; } = StorageType.String;
         public ElementId Duplicate(string name)
         {
@@ -129,7 +126,7 @@ namespace Autodesk.Revit.DB
             var copy = new ColorFillScheme(Document)
             {
                 Name = name, CategoryId = CategoryId, AreaSchemeId = AreaSchemeId, ParameterDefinition = ParameterDefinition,
-                Title = Title, IsByRange = IsByRange, StorageType = StorageType
+                Title = Title, StorageType = StorageType
             };
             copy._entries.AddRange(_entries.Select(e => e.Copy()));
             return copy.Id;
@@ -151,12 +148,11 @@ namespace Autodesk.Revit.DB
         public Color Color { get; set; } = new Color(255, 255, 255);
         public ElementId FillPatternId { get; set; } = ElementId.InvalidElementId;
         public bool IsVisible { get; set; } = true;
-        public bool IsInUse { get; internal set; }
         private object _value;
         public string GetStringValue() => _value as string;
         public void SetStringValue(string value) => _value = value;
         internal string Key => _value?.ToString() ?? "";
-        internal ColorFillSchemeEntry Copy() => new ColorFillSchemeEntry(StorageType) { Color = Color, FillPatternId = FillPatternId, IsVisible = IsVisible, IsInUse = IsInUse, _value = _value };
+        internal ColorFillSchemeEntry Copy() => new ColorFillSchemeEntry(StorageType) { Color = Color, FillPatternId = FillPatternId, IsVisible = IsVisible, _value = _value };
     }
 
     public partial class Color

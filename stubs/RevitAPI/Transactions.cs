@@ -31,7 +31,7 @@ namespace Autodesk.Revit.DB
             if (!ProcessFailures()) return RollBack();
             _doc._openTransaction = null;
             _status = TransactionStatus.Committed;
-            if (TransactionGroup.Open(_doc) == null) _doc.FlushChanges(new List<string> { Name });
+            if (TransactionGroup.Open(_doc) == null) _doc.FlushChanges();
             return _status;
         }
         public TransactionStatus RollBack()
@@ -90,7 +90,7 @@ namespace Autodesk.Revit.DB
             if (_status != TransactionStatus.Started) throw new Autodesk.Revit.Exceptions.InvalidOperationException("The transaction group has not been started.");
             bool outer;
             lock (_open) { outer = _open.TryGetValue(_doc, out var g) && g == this; if (outer) _open.Remove(_doc); }
-            if (outer && flush) _doc.FlushChanges(new List<string> { Name });
+            if (outer && flush) _doc.FlushChanges();
             if (!flush) _doc.RestoreElements(_snapshot);
             if (outer && !flush) _doc.ClearChanges();
             return _status = status;
