@@ -224,6 +224,8 @@ namespace Autodesk.Revit.DB
     public partial class Categories : CategoryNameMap
     {
         public Category get_Item(BuiltInCategory bic) => Category.Of(_doc, bic);
+        [System.Runtime.CompilerServices.IndexerName("Entry")]
+        public Category this[BuiltInCategory bic] => get_Item(bic);
     }
 
     public abstract partial class Location { }
