@@ -26,7 +26,7 @@ namespace Tests
 {
     public class AreaDxfExportTests
     {
-        /// <summary>The municipality's layer names, as its downloaded rule file gives them.</summary>
+        /// <summary>The municipality's layer names, as its rule file gives them, and its blocks, as the data server ships them.</summary>
         private class LocalMuniData : IMuniDataService
         {
             public static readonly MuniDataDM Data = new MuniDataDM
@@ -37,11 +37,14 @@ namespace Tests
             };
             public Task<MuniDataDM> GetActualMuniData(MUNI_TYPE muniType) => Task.FromResult(Data);
             public MuniDataDM GetLocalMuniData(MUNI_TYPE muniType) => Data;
-            public Task<string> GetActualMuniBlockPath(string fileName) => Task.FromResult<string>(null);
+            public Task<string> GetActualMuniBlockPath(string fileName) => Task.FromResult(Path.Combine(MuniDataServer.MuniDataServer.DataFolder, fileName));
             public MuniCodeDM GetMuniCodeByName(string name, MUNI_TYPE muniType) => null;
         }
 
-        private static readonly Lazy<IServiceProvider> Services = new(() =>
+        /// <summary>The services HostApp.GetSrv hands the export code. Ioc.Default can be set only once per
+        /// process, so this is done when the test assembly loads, for every test class.</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void ConfigureAreaServices()
         {
             var services = new ServiceCollection();
             services.AddSingleton<IRevitDataProvider, RevitDataProvider>();
@@ -62,11 +65,9 @@ namespace Tests
             services.AddTransient<IExportSheetServiceFactory, ExportSheetServiceFactory>();
             services.AddTransient<IExportPlanServiceFactory, ExportPlanServiceFactory>();
             services.AddTransient<IExportAreaServiceFactory, ExportAreaServiceFactory>();
-            IServiceProvider provider = services.BuildServiceProvider();
-            Ioc.Default.ConfigureServices(provider);
-            provider.GetRequiredService<IApplicationSettingsService>().Load();
-            return provider;
-        });
+            Ioc.Default.ConfigureServices(services.BuildServiceProvider());
+            HostApp.GetSrv<IApplicationSettingsService>().Load();
+        }
 
         /// <summary>An A3 sheet (420 x 297 mm) holding a 1:100 area plan with one area: a 30 x 20 ft
         /// rectangle whose top side bows out 5 ft as an arc.</summary>
@@ -106,21 +107,27 @@ namespace Tests
 
         private static double Width(WDxf.Entities.Polyline2D p) => p.Vertexes.Max(v => v.Position.X) - p.Vertexes.Min(v => v.Position.X);
 
+        /// <summary>Exports the sheet of a new project (texts or blocks for the data) and reads the DXF back.</summary>
+        private static async Task<(string Path, string Folder, DxfDocument Dxf)> ExportSheet(bool useBlocks)
+        {
+            var doc = new Application().NewProjectDocument("");
+            HostApp.GetSrv<IRevitDataProvider>().ActiveDocument = doc;
+            ExportSettings export = HostApp.GetSrv<IApplicationSettingsService>().ApplicationSettings.ExportSettings;
+            export.ExportPath = Directory.CreateTempSubdirectory("dxf").FullName;
+            export.IsUseBlocks = useBlocks;
+            ViewSheet sheet = SheetWithOneArea(doc);
+
+            string path = await HostApp.GetSrv<IExportDXFService>().Export(MUNI_TYPE.COMMON, sheet, 1, null, 0, 0);
+
+            return (path, export.ExportPath, DxfDocument.Load(path));
+        }
+
         [Fact]
         public async Task Sheet_export_writes_the_frames_and_texts_of_sheet_plan_and_area_to_a_dxf_that_reads_back()
         {
-            IServiceProvider services = Services.Value;
-            var doc = new Application().NewProjectDocument("");
-            services.GetRequiredService<IRevitDataProvider>().ActiveDocument = doc;
-            ExportSettings export = services.GetRequiredService<IApplicationSettingsService>().ApplicationSettings.ExportSettings;
-            export.ExportPath = Directory.CreateTempSubdirectory("dxf").FullName;
-            export.IsUseBlocks = false;
-            ViewSheet sheet = SheetWithOneArea(doc);
+            var (path, folder, dxf) = await ExportSheet(useBlocks: false);
 
-            string path = await services.GetRequiredService<IExportDXFService>().Export(MUNI_TYPE.COMMON, sheet, 1, null, 0, 0);
-
-            Assert.Equal(Path.Combine(export.ExportPath, "A-101.dxf"), path);
-            DxfDocument dxf = DxfDocument.Load(path);
+            Assert.Equal(Path.Combine(folder, "A-101.dxf"), path);
             var frames = dxf.Entities.Polylines2D.ToDictionary(p => p.Layer.Name);
             Assert.Equal(new[] { "AREA_FRAME", "FLOOR_FRAME", "PROJECT_FRAME" }, frames.Keys.OrderBy(k => k));
             // Drawn at model size in centimetres: the A3 sheet at 1:100 is 42 m wide, the area 30 ft.
@@ -132,6 +139,27 @@ namespace Tests
             Assert.Equal(2 * 5 / 30.0, Math.Abs(frames["AREA_FRAME"].Vertexes.Single(v => v.Bulge != 0).Bulge), 3);
             Assert.Equal(new[] { "AREA_BLOCK", "FLOOR_BLOCK", "PROJECT_BLOCK" }, dxf.Entities.Texts.Select(x => x.Layer.Name).OrderBy(k => k));
             Assert.All(dxf.Entities.Texts, x => Assert.False(string.IsNullOrWhiteSpace(x.Value)));
+        }
+
+        [Fact]
+        public async Task Sheet_export_with_blocks_inserts_the_municipal_blocks_with_their_attributes_filled()
+        {
+            var (_, _, dxf) = await ExportSheet(useBlocks: true);
+
+            Assert.Empty(dxf.Entities.Texts);
+            var inserts = dxf.Entities.Inserts.ToDictionary(i => i.Layer.Name);
+            Assert.Equal(new[] { "AREA_BLOCK", "FLOOR_BLOCK", "PROJECT_BLOCK" }, inserts.Keys.OrderBy(k => k));
+            // Each block is named after its file and keeps the file's drawing and attribute definitions.
+            Assert.Equal("COMMON_AREA", inserts["AREA_BLOCK"].Block.Name);
+            Assert.NotEmpty(inserts["AREA_BLOCK"].Block.Entities);
+            string Value(string layer, string tag) => inserts[layer].Attributes.Single(a => a.Tag == tag).Value;
+            Assert.Equal("1", Value("PROJECT_BLOCK", "level"));
+            Assert.Equal("Floor 1", Value("FLOOR_BLOCK", "ROOM_NAME"));
+            Assert.Equal("1", Value("AREA_BLOCK", "NUMBER"));
+            // Attributes stay where the block file puts them relative to the insertion point.
+            WDxf.Entities.Insert area = inserts["AREA_BLOCK"];
+            WDxf.Entities.AttributeDefinition number = area.Block.AttributeDefinitions.Single(d => d.Tag == "NUMBER");
+            Assert.Equal(area.Position.Y + number.Position.Y - area.Block.Origin.Y, area.Attributes.Single(a => a.Tag == "NUMBER").Position.Y, 6);
         }
     }
 }
