@@ -64,21 +64,27 @@ namespace Tests
 
         private static double Width(WDxf.Entities.Polyline2D p) => p.Vertexes.Max(v => v.Position.X) - p.Vertexes.Min(v => v.Position.X);
 
+        /// <summary>Exports the sheet of a new project (texts or blocks for the data) and reads the DXF back.</summary>
+        private static async Task<(string Path, string Folder, DxfDocument Dxf)> ExportSheet(bool useBlocks)
+        {
+            var doc = new Application().NewProjectDocument("");
+            HostApp.GetSrv<IRevitDataProvider>().ActiveDocument = doc;
+            ExportSettings export = HostApp.GetSrv<IApplicationSettingsService>().ApplicationSettings.ExportSettings;
+            export.ExportPath = Directory.CreateTempSubdirectory("dxf").FullName;
+            export.IsUseBlocks = useBlocks;
+            ViewSheet sheet = SheetWithOneArea(doc);
+
+            string path = await HostApp.GetSrv<IExportDXFService>().Export(MUNI_TYPE.COMMON, sheet, 1, null, 0, 0);
+
+            return (path, export.ExportPath, DxfDocument.Load(path));
+        }
+
         [Fact]
         public async Task Sheet_export_writes_the_frames_and_texts_of_sheet_plan_and_area_to_a_dxf_that_reads_back()
         {
-            IServiceProvider services = AreaServices.Provider.Value;
-            var doc = new Application().NewProjectDocument("");
-            services.GetRequiredService<IRevitDataProvider>().ActiveDocument = doc;
-            ExportSettings export = services.GetRequiredService<IApplicationSettingsService>().ApplicationSettings.ExportSettings;
-            export.ExportPath = Directory.CreateTempSubdirectory("dxf").FullName;
-            export.IsUseBlocks = false;
-            ViewSheet sheet = SheetWithOneArea(doc);
+            var (path, folder, dxf) = await ExportSheet(useBlocks: false);
 
-            string path = await services.GetRequiredService<IExportDXFService>().Export(MUNI_TYPE.COMMON, sheet, 1, null, 0, 0);
-
-            Assert.Equal(Path.Combine(export.ExportPath, "A-101.dxf"), path);
-            DxfDocument dxf = DxfDocument.Load(path);
+            Assert.Equal(Path.Combine(folder, "A-101.dxf"), path);
             var frames = dxf.Entities.Polylines2D.ToDictionary(p => p.Layer.Name);
             Assert.Equal(new[] { "AREA_FRAME", "FLOOR_FRAME", "PROJECT_FRAME" }, frames.Keys.OrderBy(k => k));
             // Drawn at model size in centimetres: the A3 sheet at 1:100 is 42 m wide, the area 30 ft.
@@ -90,6 +96,27 @@ namespace Tests
             Assert.Equal(2 * 5 / 30.0, Math.Abs(frames["AREA_FRAME"].Vertexes.Single(v => v.Bulge != 0).Bulge), 3);
             Assert.Equal(new[] { "AREA_BLOCK", "FLOOR_BLOCK", "PROJECT_BLOCK" }, dxf.Entities.Texts.Select(x => x.Layer.Name).OrderBy(k => k));
             Assert.All(dxf.Entities.Texts, x => Assert.False(string.IsNullOrWhiteSpace(x.Value)));
+        }
+
+        [Fact]
+        public async Task Sheet_export_with_blocks_inserts_the_municipal_blocks_with_their_attributes_filled()
+        {
+            var (_, _, dxf) = await ExportSheet(useBlocks: true);
+
+            Assert.Empty(dxf.Entities.Texts);
+            var inserts = dxf.Entities.Inserts.ToDictionary(i => i.Layer.Name);
+            Assert.Equal(new[] { "AREA_BLOCK", "FLOOR_BLOCK", "PROJECT_BLOCK" }, inserts.Keys.OrderBy(k => k));
+            // Each block is named after its file and keeps the file's drawing and attribute definitions.
+            Assert.Equal("COMMON_AREA", inserts["AREA_BLOCK"].Block.Name);
+            Assert.NotEmpty(inserts["AREA_BLOCK"].Block.Entities);
+            string Value(string layer, string tag) => inserts[layer].Attributes.Single(a => a.Tag == tag).Value;
+            Assert.Equal("1", Value("PROJECT_BLOCK", "level"));
+            Assert.Equal("Floor 1", Value("FLOOR_BLOCK", "ROOM_NAME"));
+            Assert.Equal("1", Value("AREA_BLOCK", "NUMBER"));
+            // Attributes stay where the block file puts them relative to the insertion point.
+            WDxf.Entities.Insert area = inserts["AREA_BLOCK"];
+            WDxf.Entities.AttributeDefinition number = area.Block.AttributeDefinitions.Single(d => d.Tag == "NUMBER");
+            Assert.Equal(area.Position.Y + number.Position.Y - area.Block.Origin.Y, area.Attributes.Single(a => a.Tag == "NUMBER").Position.Y, 6);
         }
     }
 }

@@ -26,7 +26,7 @@ namespace Tests
 {
     internal static class AreaServices
     {
-        /// <summary>The municipality's layer names, as its downloaded rule file gives them.</summary>
+        /// <summary>The municipality's layer names, as its rule file gives them, and its blocks, as the data server ships them.</summary>
         internal class LocalMuniData : IMuniDataService
         {
             public static readonly MuniDataDM Data = new MuniDataDM
@@ -37,11 +37,14 @@ namespace Tests
             };
             public Task<MuniDataDM> GetActualMuniData(MUNI_TYPE muniType) => Task.FromResult(Data);
             public MuniDataDM GetLocalMuniData(MUNI_TYPE muniType) => Data;
-            public Task<string> GetActualMuniBlockPath(string fileName) => Task.FromResult<string>(null);
+            public Task<string> GetActualMuniBlockPath(string fileName) => Task.FromResult(Path.Combine(MuniDataServer.MuniDataServer.DataFolder, fileName));
             public MuniCodeDM GetMuniCodeByName(string name, MUNI_TYPE muniType) => null;
         }
 
-        internal static readonly Lazy<IServiceProvider> Provider = new(() =>
+        /// <summary>The services HostApp.GetSrv hands the export code. Ioc.Default can be set only once per
+        /// process, so this is done when the test assembly loads, for every test class.</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void ConfigureAreaServices()
         {
             var services = new ServiceCollection();
             services.AddSingleton<IRevitDataProvider, RevitDataProvider>();
@@ -62,10 +65,8 @@ namespace Tests
             services.AddTransient<IExportSheetServiceFactory, ExportSheetServiceFactory>();
             services.AddTransient<IExportPlanServiceFactory, ExportPlanServiceFactory>();
             services.AddTransient<IExportAreaServiceFactory, ExportAreaServiceFactory>();
-            IServiceProvider provider = services.BuildServiceProvider();
-            Ioc.Default.ConfigureServices(provider);
-            provider.GetRequiredService<IApplicationSettingsService>().Load();
-            return provider;
-        });
+            Ioc.Default.ConfigureServices(services.BuildServiceProvider());
+            HostApp.GetSrv<IApplicationSettingsService>().Load();
+        }
     }
 }
