@@ -190,6 +190,27 @@ namespace Tests
             });
         }
 
+        [Theory]
+        [InlineData(".xlsx")]
+        [InlineData(".csv")]
+        public void Area_table_exports_to_a_sheet_and_imports_back_row_by_row(string extension)
+        {
+            var file = Path.Combine(Path.GetTempPath(), $"area-table-{System.Guid.NewGuid():N}{extension}");
+            var rows = new List<object> { new { Number = "1", Name = "Living", Area = 24.5 }, new { Number = "2", Name = "Balcony", Area = 6.0 } };
+            var service = new TableExportService();
+
+            service.ExportTable(rows, file, false);
+            var table = service.ImportTable(file);
+            File.Delete(file);
+
+            // A header row of the column names, then one row per area.
+            Assert.Equal(new object[] { "Number", "Name", "Area" }, table[0].Select(c => c?.ToString()));
+            Assert.Equal(3, table.Count);
+            Assert.Equal("Balcony", table[2][1]?.ToString());
+            Assert.Equal(6.0, System.Convert.ToDouble(table[2][2], System.Globalization.CultureInfo.InvariantCulture));
+            Assert.Empty(service.ImportTable(file));
+        }
+
         [Fact]
         public void AutoBoundary_turns_wall_lines_into_one_point_per_room()
         {
