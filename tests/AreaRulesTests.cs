@@ -212,6 +212,34 @@ namespace Tests
         }
 
         [Fact]
+        public void Sheet_DXFs_join_side_by_side_in_the_project_index()
+        {
+            var folder = Directory.CreateTempSubdirectory("area-index").FullName;
+            var paths = new List<string>();
+            foreach (var name in new[] { "A-101", "A-102" })
+            {
+                // An A3 frame (420 x 297) ending at its right edge, as a sheet export draws it.
+                var sheet = new WDxf.DxfDocument();
+                sheet.Entities.Add(new WDxf.Entities.Polyline2D(new List<WDxf.Entities.Polyline2DVertex> { new(0, 297), new(0, 0), new(420, 0), new(420, 297) }, true));
+                sheet.Save(Path.Combine(folder, name + ".dxf"));
+                paths.Add(Path.Combine(folder, name + ".dxf"));
+            }
+            var settings = new ApplicationSettingsService(new JsonSrv());
+            settings.Load();
+            settings.ApplicationSettings.ExportSettings.ExportPath = folder;
+            var export = new FENLARIA.SL.ExportDXF.ExportDXFService(null, null, null, settings, null, null, null, null);
+
+            var index = export.ExportIndex(FENLARIA.PL.Models.MUNI_TYPE.COMMON, paths, "Tower");
+
+            Assert.Equal(Path.Combine(folder, "Tower.dxf"), index);
+            Assert.All(paths, p => Assert.False(File.Exists(p)));
+            var frames = WDxf.DxfDocument.Load(index).Entities.Polylines2D.ToList();
+            Assert.Equal(2, frames.Count);
+            Assert.Equal(new[] { 0.0, 420.0 }, frames.Select(f => f.Vertexes.Min(v => v.Position.X)).OrderBy(x => x));
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
         public void AutoBoundary_turns_wall_lines_into_one_point_per_room()
         {
             var result = new AutoAreaBoundarySrv().Execute(TwoRooms(), Rules());
