@@ -176,7 +176,7 @@ namespace Autodesk.Revit.DB
         public string FamilyName { get; set; } = "";
     }
 
-    public enum CategoryType { Invalid = 0, Model = 1, Annotation = 2, Internal = 3, AnalyticalModel = 4 }
+    public enum CategoryType { Invalid = 0, Model = 1, Annotation = 2, Internal = 3 }
 
     public partial class Category
     {
@@ -224,8 +224,6 @@ namespace Autodesk.Revit.DB
     public partial class Categories : CategoryNameMap
     {
         public Category get_Item(BuiltInCategory bic) => Category.Of(_doc, bic);
-        [System.Runtime.CompilerServices.IndexerName("Entry")]
-        public Category this[BuiltInCategory bic] => get_Item(bic);
     }
 
     public abstract partial class Location { }
