@@ -1,5 +1,5 @@
 // Stand-in for Revit API members the area add-in (003_FENLARIA) uses and the stand-in lacked:
-// the C# indexers of CurveArray (curve by position) and Categories (category by built-in id).
+// the C# indexer of CurveArray (curve by position).
 using System.Runtime.CompilerServices;
 
 namespace Autodesk.Revit.DB
@@ -8,11 +8,5 @@ namespace Autodesk.Revit.DB
     {
         [IndexerName("Items")]
         public Curve this[int index] => get_Item(index);
-    }
-
-    public partial class Categories
-    {
-        [IndexerName("Items")]
-        public Category this[BuiltInCategory category] => get_Item(category);
     }
 }
