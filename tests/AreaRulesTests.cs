@@ -17,6 +17,11 @@ using Xunit;
 
 namespace Tests
 {
+    /// <summary>These tests set the document of the shared Revit data provider: they run apart from other classes.</summary>
+    [CollectionDefinition(nameof(AreaRulesTests), DisableParallelization = true)]
+    public class AreaRulesCollection { }
+
+    [Collection(nameof(AreaRulesTests))]
     public class AreaRulesTests
     {
         /// <summary>The services HostApp.GetSrv hands the data code.</summary>
