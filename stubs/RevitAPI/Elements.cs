@@ -223,6 +223,8 @@ namespace Autodesk.Revit.DB
     public partial class Categories : CategoryNameMap
     {
         public Category get_Item(BuiltInCategory bic) => Category.Of(_doc, bic);
+        [System.Runtime.CompilerServices.IndexerName("Items")]
+        public Category this[BuiltInCategory bic] => get_Item(bic);
     }
 
     public abstract partial class Location { }
