@@ -17,6 +17,11 @@ using Xunit;
 
 namespace Tests
 {
+    /// <summary>These tests set the document of the shared Revit data provider: they run apart from other classes.</summary>
+    [CollectionDefinition(nameof(AreaRulesTests), DisableParallelization = true)]
+    public class AreaRulesCollection { }
+
+    [Collection(nameof(AreaRulesTests))]
     public class AreaRulesTests
     {
         /// <summary>The services HostApp.GetSrv hands the data code.</summary>
@@ -182,6 +187,55 @@ namespace Tests
                 var m = a.Evaluate(0.5, true);
                 Assert.Equal(1, m.X * m.X / 100 + m.Y * m.Y / 25, 2);
             });
+        }
+
+        [Theory]
+        [InlineData(".xlsx")]
+        [InlineData(".csv")]
+        public void Area_table_exports_to_a_sheet_and_imports_back_row_by_row(string extension)
+        {
+            var file = Path.Combine(Path.GetTempPath(), $"area-table-{System.Guid.NewGuid():N}{extension}");
+            var rows = new List<object> { new { Number = "1", Name = "Living", Area = 24.5 }, new { Number = "2", Name = "Balcony", Area = 6.0 } };
+            var service = new TableExportService();
+
+            service.ExportTable(rows, file, false);
+            var table = service.ImportTable(file);
+            File.Delete(file);
+
+            // A header row of the column names, then one row per area.
+            Assert.Equal(new object[] { "Number", "Name", "Area" }, table[0].Select(c => c?.ToString()));
+            Assert.Equal(3, table.Count);
+            Assert.Equal("Balcony", table[2][1]?.ToString());
+            Assert.Equal(6.0, System.Convert.ToDouble(table[2][2], System.Globalization.CultureInfo.InvariantCulture));
+            Assert.Empty(service.ImportTable(file));
+        }
+
+        [Fact]
+        public void Sheet_DXFs_join_side_by_side_in_the_project_index()
+        {
+            var folder = Directory.CreateTempSubdirectory("area-index").FullName;
+            var paths = new List<string>();
+            foreach (var name in new[] { "A-101", "A-102" })
+            {
+                // An A3 frame (420 x 297) ending at its right edge, as a sheet export draws it.
+                var sheet = new WDxf.DxfDocument();
+                sheet.Entities.Add(new WDxf.Entities.Polyline2D(new List<WDxf.Entities.Polyline2DVertex> { new(0, 297), new(0, 0), new(420, 0), new(420, 297) }, true));
+                sheet.Save(Path.Combine(folder, name + ".dxf"));
+                paths.Add(Path.Combine(folder, name + ".dxf"));
+            }
+            var settings = new ApplicationSettingsService(new JsonSrv());
+            settings.Load();
+            settings.ApplicationSettings.ExportSettings.ExportPath = folder;
+            var export = new FENLARIA.SL.ExportDXF.ExportDXFService(null, null, null, settings, null, null, null, null);
+
+            var index = export.ExportIndex(FENLARIA.PL.Models.MUNI_TYPE.COMMON, paths, "Tower");
+
+            Assert.Equal(Path.Combine(folder, "Tower.dxf"), index);
+            Assert.All(paths, p => Assert.False(File.Exists(p)));
+            var frames = WDxf.DxfDocument.Load(index).Entities.Polylines2D.ToList();
+            Assert.Equal(2, frames.Count);
+            Assert.Equal(new[] { 0.0, 420.0 }, frames.Select(f => f.Vertexes.Min(v => v.Position.X)).OrderBy(x => x));
+            Directory.Delete(folder, true);
         }
 
         [Fact]
