@@ -71,7 +71,7 @@ namespace Tests
 
         /// <summary>An A3 sheet (420 x 297 mm) holding a 1:100 area plan with one area: a 30 x 20 ft
         /// rectangle whose top side bows out 5 ft as an arc.</summary>
-        private static ViewSheet SheetWithOneArea(Document doc)
+        private static ViewSheet SheetWithOneArea(Document doc, string name)
         {
             using var t = new Transaction(doc, "setup");
             t.Start();
@@ -97,7 +97,7 @@ namespace Tests
 
             var family = new Family(doc) { Name = "Title", FamilyCategory = Category.GetCategory(doc, BuiltInCategory.OST_TitleBlocks) };
             var sheet = ViewSheet.Create(doc, new FamilySymbol(doc, family) { Name = "A3" }.Id);
-            sheet.Name = "A-101";
+            sheet.Name = name;
             new FilteredElementCollector(doc, sheet.Id).OfCategory(BuiltInCategory.OST_TitleBlocks).First().BoundingBox =
                 new BoundingBoxXYZ { Min = XYZ.Zero, Max = new XYZ(420 / 304.8, 297 / 304.8, 0) };
             Viewport.Create(doc, sheet.Id, plan.Id, new XYZ(0.7, 0.5, 0));
@@ -108,14 +108,14 @@ namespace Tests
         private static double Width(WDxf.Entities.Polyline2D p) => p.Vertexes.Max(v => v.Position.X) - p.Vertexes.Min(v => v.Position.X);
 
         /// <summary>Exports the sheet of a new project (texts or blocks for the data) and reads the DXF back.</summary>
-        private static async Task<(string Path, string Folder, DxfDocument Dxf)> ExportSheet(bool useBlocks)
+        private static async Task<(string Path, string Folder, DxfDocument Dxf)> ExportSheet(bool useBlocks, string sheetName = "A-101")
         {
             var doc = new Application().NewProjectDocument("");
             HostApp.GetSrv<IRevitDataProvider>().ActiveDocument = doc;
             ExportSettings export = HostApp.GetSrv<IApplicationSettingsService>().ApplicationSettings.ExportSettings;
             export.ExportPath = Directory.CreateTempSubdirectory("dxf").FullName;
             export.IsUseBlocks = useBlocks;
-            ViewSheet sheet = SheetWithOneArea(doc);
+            ViewSheet sheet = SheetWithOneArea(doc, sheetName);
 
             string path = await HostApp.GetSrv<IExportDXFService>().Export(MUNI_TYPE.COMMON, sheet, 1, null, 0, 0);
 
@@ -160,6 +160,24 @@ namespace Tests
             WDxf.Entities.Insert area = inserts["AREA_BLOCK"];
             WDxf.Entities.AttributeDefinition number = area.Block.AttributeDefinitions.Single(d => d.Tag == "NUMBER");
             Assert.Equal(area.Position.Y + number.Position.Y - area.Block.Origin.Y, area.Attributes.Single(a => a.Tag == "NUMBER").Position.Y, 6);
+        }
+
+        [Fact]
+        public async Task Index_export_sets_the_sheet_dxfs_side_by_side_in_one_file_and_removes_them()
+        {
+            var first = await ExportSheet(useBlocks: true, "A-101");
+            var second = await ExportSheet(useBlocks: true, "A-102");
+
+            string index = HostApp.GetSrv<IExportDXFService>().ExportIndex(MUNI_TYPE.COMMON, new List<string> { first.Path, second.Path }, "Tower");
+
+            Assert.Equal(Path.Combine(second.Folder, "Tower.dxf"), index);
+            Assert.False(File.Exists(first.Path) || File.Exists(second.Path));
+            DxfDocument dxf = DxfDocument.Load(index);
+            // The last sheet sits at X = 0 and the one before it one sheet width (4200 cm) to its right.
+            var sheetFrames = dxf.Entities.Polylines2D.Where(p => p.Layer.Name == "PROJECT_FRAME").Select(p => p.Vertexes.Min(v => v.Position.X)).OrderBy(x => x);
+            Assert.Equal(new[] { 0.0, 4200.0 }, sheetFrames.Select(x => Math.Round(x, 1)));
+            Assert.Equal(6, dxf.Entities.Inserts.Count());
+            Assert.All(dxf.Entities.Inserts, i => Assert.NotEmpty(i.Attributes));
         }
     }
 }
