@@ -24,51 +24,9 @@ using Xunit;
 
 namespace Tests
 {
+    [Collection(nameof(AreaRulesTests))]
     public class AreaDxfExportTests
     {
-        /// <summary>The municipality's layer names, as its rule file gives them, and its blocks, as the data server ships them.</summary>
-        private class LocalMuniData : IMuniDataService
-        {
-            public static readonly MuniDataDM Data = new MuniDataDM
-            {
-                LayerNameProjectFrame = "PROJECT_FRAME", LayerNameProjectBlock = "PROJECT_BLOCK",
-                LayerNameFloorFrame = "FLOOR_FRAME", LayerNameFloorBlock = "FLOOR_BLOCK",
-                LayerNameAreaFrame = "area_frame", LayerNameAreaBlock = "area_block", Codes = new List<MuniCodeDM>()
-            };
-            public Task<MuniDataDM> GetActualMuniData(MUNI_TYPE muniType) => Task.FromResult(Data);
-            public MuniDataDM GetLocalMuniData(MUNI_TYPE muniType) => Data;
-            public Task<string> GetActualMuniBlockPath(string fileName) => Task.FromResult(Path.Combine(MuniDataServer.MuniDataServer.DataFolder, fileName));
-            public MuniCodeDM GetMuniCodeByName(string name, MUNI_TYPE muniType) => null;
-        }
-
-        /// <summary>The services HostApp.GetSrv hands the export code. Ioc.Default can be set only once per
-        /// process, so this is done when the test assembly loads, for every test class.</summary>
-        [System.Runtime.CompilerServices.ModuleInitializer]
-        internal static void ConfigureAreaServices()
-        {
-            var services = new ServiceCollection();
-            services.AddSingleton<IRevitDataProvider, RevitDataProvider>();
-            services.AddSingleton<IApplicationSettingsService, ApplicationSettingsService>();
-            services.AddSingleton<StatusManager>();
-            services.AddSingleton<IRevitNamingValidator, RevitNamingValidator>();
-            services.AddTransient<IMuniDataService, LocalMuniData>();
-            services.AddTransient<IDataService, DataService>();
-            services.AddTransient<IRevitElementRepository, RevitElementRepository>();
-            services.AddTransient<IInternalDataRepository, InternalDataRepository>();
-            services.AddTransient<IInternalDataStorageProvider, InternalDataStorageProvider>();
-            services.AddTransient<IExternalEventRunner, ExternalEventRunner>();
-            services.AddTransient<IJsonSrv, JsonSrv>();
-            services.AddTransient<IDatSrv, DatSrv>();
-            services.AddTransient<IDataStorageConverter, DataStorageConverter>();
-            services.AddTransient<IExportDXFService, ExportDXFService>();
-            services.AddTransient<IExportDWFXService, ExportDWFXService>();
-            services.AddTransient<IExportSheetServiceFactory, ExportSheetServiceFactory>();
-            services.AddTransient<IExportPlanServiceFactory, ExportPlanServiceFactory>();
-            services.AddTransient<IExportAreaServiceFactory, ExportAreaServiceFactory>();
-            Ioc.Default.ConfigureServices(services.BuildServiceProvider());
-            HostApp.GetSrv<IApplicationSettingsService>().Load();
-        }
-
         /// <summary>An A3 sheet (420 x 297 mm) holding a 1:100 area plan with one area: a 30 x 20 ft
         /// rectangle whose top side bows out 5 ft as an arc.</summary>
         private static ViewSheet SheetWithOneArea(Document doc, string name)
@@ -110,6 +68,7 @@ namespace Tests
         /// <summary>Exports the sheet of a new project (texts or blocks for the data) and reads the DXF back.</summary>
         private static async Task<(string Path, string Folder, DxfDocument Dxf)> ExportSheet(bool useBlocks, string sheetName = "A-101")
         {
+            _ = AreaServices.Provider.Value;
             var doc = new Application().NewProjectDocument("");
             HostApp.GetSrv<IRevitDataProvider>().ActiveDocument = doc;
             ExportSettings export = HostApp.GetSrv<IApplicationSettingsService>().ApplicationSettings.ExportSettings;

@@ -97,7 +97,6 @@ namespace Autodesk.Revit.DB
         public ParameterMap ParametersMap => new ParameterMap(All);
         public ParameterSet Parameters => new ParameterSet(All);
         public Parameter LookupParameter(string name) => All.FirstOrDefault(p => p.Definition.Name == name);
-        public IList<Parameter> GetParameters(string name) => All.Where(p => p.Definition.Name == name).ToList();
         public Parameter get_Parameter(BuiltInParameter parameterId) =>
             Own.FirstOrDefault(p => p.BuiltIn == parameterId) ?? BuiltInParameterOf(parameterId);
         public Parameter get_Parameter(Guid guid) => Own.FirstOrDefault(p => p.IsShared && p.GUID == guid);
@@ -176,7 +175,7 @@ namespace Autodesk.Revit.DB
         public string FamilyName { get; set; } = "";
     }
 
-    public enum CategoryType { Invalid = 0, Model = 1, Annotation = 2, Internal = 3, AnalyticalModel = 4 }
+    public enum CategoryType { Invalid = 0, Model = 1, Annotation = 2, Internal = 3 }
 
     public partial class Category
     {
@@ -224,7 +223,7 @@ namespace Autodesk.Revit.DB
     public partial class Categories : CategoryNameMap
     {
         public Category get_Item(BuiltInCategory bic) => Category.Of(_doc, bic);
-        [System.Runtime.CompilerServices.IndexerName("Entry")]
+        [System.Runtime.CompilerServices.IndexerName("Items")]
         public Category this[BuiltInCategory bic] => get_Item(bic);
     }
 

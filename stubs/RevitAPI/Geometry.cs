@@ -116,8 +116,8 @@ namespace Autodesk.Revit.DB
     {
         public XYZ Origin { get; private set; }
         public XYZ Normal { get; private set; }
-        public XYZ XVec { get; private set; }
-        public XYZ YVec { get; private set; }
+        internal XYZ XVec { get; private set; }
+        internal XYZ YVec { get; private set; }
         public static Plane CreateByNormalAndOrigin(XYZ normal, XYZ origin)
         {
             var n = normal.Normalize();
@@ -154,7 +154,7 @@ namespace Autodesk.Revit.DB
             p.X <= MaximumPoint.X + tolerance && p.Y <= MaximumPoint.Y + tolerance && p.Z <= MaximumPoint.Z + tolerance;
     }
 
-    public enum SetComparisonResult { LeftEmpty = 2, RightEmpty = 4, Superset = 8, Subset = 16, Overlap = 32, Disjoint = 64, Equal = 128 }
+    public enum SetComparisonResult { Superset = 8, Subset = 16, Overlap = 32, Disjoint = 64, Equal = 128 }
 
     public partial class IntersectionResult
     {
@@ -177,7 +177,6 @@ namespace Autodesk.Revit.DB
 
     public abstract partial class GeometryObject
     {
-        public ElementId GraphicsStyleId { get; set; } = ElementId.InvalidElementId;
     }
 
     /// <summary>A curve over a parameter range [start,end]; subclasses give the point at a raw parameter.</summary>

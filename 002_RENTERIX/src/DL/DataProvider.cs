@@ -268,7 +268,7 @@ namespace RENTERIX.DL
                 if (isSaveByPath)
                 {
                     IRvtDlgSrv dlgSrv = HostApp.IHstApp.GetService<IRvtDlgSrv>();
-                    string desc = "Каталог Revit (json)|*.rcj";
+                    string desc = "Каталог Revit (json)|*.cat.json";
                     string dlgResPath = dlgSrv.SaveFileDialogShow(desc, Path.GetDirectoryName(catalogMainService.CatalogInfo.CatalogFullPath), Path.GetFileNameWithoutExtension(catalogMainService.CatalogInfo.CatalogFullPath));
                     HostApp.IHstApp.GetService<IJsonSrv>().WriteEncryptedCat<Catalog>(encryptionSrv, catalogFromXlsx, dlgResPath);
                 }
@@ -850,12 +850,13 @@ namespace RENTERIX.DL
         }
 
         /// <summary>
-        /// Reloads every catalog under the catalogs root of the settings in use.
+        /// Reloads every catalog under the catalogs root of the settings in use (a relative root is
+        /// under the add-in directory, as MainVM takes it).
         /// </summary>
         public void LoadCatalogDataCmd()
         {
             MainVM mainVM = HostApp.IHstApp.GetService<MainVM>();
-            LoadAllCatalogs(mainVM.AppSettings.CatalogsRootPath);
+            LoadAllCatalogs(Path.Combine(HostApp.IHstApp.GetCurrentDir(), mainVM.AppSettings.CatalogsRootPath));
         }
 
         public void CalculateRvtTypeItem(IList<SelectedTreeViewItemM> childs, string decCatUID, long rvtObjId, string catId)
