@@ -6,24 +6,18 @@ using System.Linq;
 using System.Threading.Tasks;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
-using CommunityToolkit.Mvvm.DependencyInjection;
 using FENLARIA;
-using FENLARIA.BL.BuisinessServices;
-using FENLARIA.DL.DataServices;
-using FENLARIA.DL.Helpers;
-using FENLARIA.DL.LocalStorageServices;
 using FENLARIA.DL.Models;
 using FENLARIA.DL.RevitAccess;
-using FENLARIA.PL.Helpers;
 using FENLARIA.PL.Models;
 using FENLARIA.SL;
 using FENLARIA.SL.ExportDXF;
-using Microsoft.Extensions.DependencyInjection;
 using WDxf;
 using Xunit;
 
 namespace Tests
 {
+    [Collection(nameof(AreaRulesTests))]
     public class AreaDxfExportTests
     {
         /// <summary>An A3 sheet (420 x 297 mm) holding a 1:100 area plan with one area: a 30 x 20 ft
@@ -67,6 +61,7 @@ namespace Tests
         /// <summary>Exports the sheet of a new project (texts or blocks for the data) and reads the DXF back.</summary>
         private static async Task<(string Path, string Folder, DxfDocument Dxf)> ExportSheet(bool useBlocks, string sheetName = "A-101")
         {
+            _ = AreaServices.Provider.Value;
             var doc = new Application().NewProjectDocument("");
             HostApp.GetSrv<IRevitDataProvider>().ActiveDocument = doc;
             ExportSettings export = HostApp.GetSrv<IApplicationSettingsService>().ApplicationSettings.ExportSettings;
