@@ -281,8 +281,15 @@ namespace Autodesk.Revit.DB
         public static Line CreateBound(XYZ endpoint1, XYZ endpoint2)
         {
             var len = endpoint1.DistanceTo(endpoint2);
-            if (len < 1e-9) throw new Autodesk.Revit.Exceptions.ArgumentsInconsistentException("Curve length is too small for Revit's tolerance.");
+            // Revit refuses lines shorter than its short-curve tolerance (about 0.78 mm)
+            if (len < 0.00256) throw new Autodesk.Revit.Exceptions.ArgumentsInconsistentException("Curve length is too small for Revit's tolerance.");
             return new Line { _origin = endpoint1, _dir = (endpoint2 - endpoint1) / len, _p0 = 0, _p1 = len };
+        }
+        /// <summary>A bound line with no length check (for pieces the stand-in derives itself).</summary>
+        internal static Line Between(XYZ a, XYZ b)
+        {
+            var len = a.DistanceTo(b);
+            return new Line { _origin = a, _dir = (b - a) / len, _p0 = 0, _p1 = len };
         }
         public static Line CreateUnbound(XYZ origin, XYZ direction) =>
             new Line { _origin = origin, _dir = direction.Normalize(), _p0 = -1e6, _p1 = 1e6, _bound = false };

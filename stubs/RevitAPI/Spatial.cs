@@ -291,9 +291,13 @@ namespace Autodesk.Revit.DB
         private static Curve Rebuild(Curve source, List<XYZ> pts)
         {
             var a = pts[0]; var b = pts[^1];
-            if (source is Line || pts.Count == 2 && source is not Arc) return Line.CreateBound(a, b);
-            if (source is Arc && pts.Count >= 3) return Arc.Create(a, b, pts[pts.Count / 2]);
-            return pts.Count == 2 ? Line.CreateBound(a, b) : NurbSpline.CreateCurve(pts, pts.Select(_ => 1.0).ToList());
+            if (source is Line || pts.Count == 2 && source is not Arc) return Line.Between(a, b);
+            if (source is Arc && pts.Count >= 3)
+            {
+                try { return Arc.Create(a, b, pts[pts.Count / 2]); }
+                catch (Autodesk.Revit.Exceptions.ArgumentException) { return Line.Between(a, b); }
+            }
+            return pts.Count == 2 ? Line.Between(a, b) : NurbSpline.CreateCurve(pts, pts.Select(_ => 1.0).ToList());
         }
 
         /// <summary>Flattens the curves to straight pieces (arcs and splines tessellated) and splits them where they cross.</summary>
