@@ -61,7 +61,6 @@ namespace Tests
         /// <summary>Exports the sheet of a new project (texts or blocks for the data) and reads the DXF back.</summary>
         private static async Task<(string Path, string Folder, DxfDocument Dxf)> ExportSheet(bool useBlocks, string sheetName = "A-101")
         {
-            _ = AreaServices.Provider.Value;
             var doc = new Application().NewProjectDocument("");
             HostApp.GetSrv<IRevitDataProvider>().ActiveDocument = doc;
             ExportSettings export = HostApp.GetSrv<IApplicationSettingsService>().ApplicationSettings.ExportSettings;
