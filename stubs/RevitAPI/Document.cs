@@ -8,7 +8,7 @@ namespace Autodesk.Revit.DB
 {
     public partial class Document : IDisposable
     {
-        private readonly Dictionary<long, Element> _elements = new();
+        private readonly SortedDictionary<long, Element> _elements = new(); // by id, the order Revit collects in
         private long _nextId = 1000;
         internal readonly HashSet<ElementId> _added = new(), _modified = new(), _deleted = new();
         internal Transaction _openTransaction;

@@ -12,7 +12,7 @@ namespace Autodesk.Revit.DB
         public double Width { get; set; }
         protected override Parameter BuiltInParameterOf(BuiltInParameter parameterId) => parameterId switch
         {
-            BuiltInParameter.WALL_ATTR_WIDTH_PARAM => Parameter.Live(this, parameterId, StorageType.Double, () => Width, v => Width = (double)v),
+            BuiltInParameter.WALL_ATTR_WIDTH_PARAM => Parameter.Live(this, parameterId, StorageType.Double, () => Width, v => Width = (double)v).WithSpec(SpecTypeId.Length),
             _ => base.BuiltInParameterOf(parameterId)
         };
     }

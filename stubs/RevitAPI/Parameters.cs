@@ -44,6 +44,8 @@ namespace Autodesk.Revit.DB
         internal static Parameter Live(Element element, BuiltInParameter bip, StorageType storageType, Func<object> get, Action<object> set, string label = null) =>
             new Parameter(element, bip, label, storageType, get, set);
 
+        /// <summary>Gives a built-in parameter its spec (so its value shows in the spec's unit).</summary>
+        internal Parameter WithSpec(ForgeTypeId spec) { Definition.DataType = spec; return this; }
         public Element Element { get; }
         public Definition Definition { get; }
         public StorageType StorageType { get; }
@@ -104,8 +106,9 @@ namespace Autodesk.Revit.DB
                     if (!HasValue) return null;
                     var unit = DisplayUnit();
                     var v = UnitUtils.ConvertFromInternalUnits(AsDouble(), unit);
-                    var sym = unit == UnitTypeId.SquareMeters ? " m²" : unit == UnitTypeId.Millimeters ? "" : "";
-                    return v.ToString(unit == UnitTypeId.SquareMeters ? "0.00" : "0.##", CultureInfo.InvariantCulture) + sym;
+                    return unit == UnitTypeId.SquareMeters
+                        ? v.ToString("0.00", CultureInfo.InvariantCulture) + " m²"
+                        : v.ToString("0.##", CultureInfo.InvariantCulture);
                 default: return null;
             }
         }

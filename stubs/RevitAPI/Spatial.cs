@@ -57,7 +57,7 @@ namespace Autodesk.Revit.DB
         {
             BuiltInParameter.ROOM_NAME => Parameter.Live(this, parameterId, StorageType.String, () => Name, v => Name = (string)v, "Name"),
             BuiltInParameter.ROOM_NUMBER => Parameter.Live(this, parameterId, StorageType.String, () => Number, v => { Number = (string)v; Touch(); }, "Number"),
-            BuiltInParameter.ROOM_AREA => Parameter.Live(this, parameterId, StorageType.Double, () => Area, null, "Area"),
+            BuiltInParameter.ROOM_AREA => Parameter.Live(this, parameterId, StorageType.Double, () => Area, null, "Area").WithSpec(SpecTypeId.Area),
             _ => base.BuiltInParameterOf(parameterId)
         };
         internal static string NextNumber(Document doc) =>
