@@ -14,6 +14,23 @@ namespace Autodesk.Revit.DB
     {
         public View(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_Views); }
         public ViewType ViewType { get; set; }
+        /// <summary>As in Revit, two views of one type can't share a name.</summary>
+        public override string Name
+        {
+            get => base.Name;
+            set
+            {
+                if (Document != null && Document.AllElements().OfType<View>().Any(v => v != this && v.ViewType == ViewType && v.Name == value))
+                    throw new Autodesk.Revit.Exceptions.ArgumentException("Name must be unique among views of the same type.");
+                base.Name = value;
+            }
+        }
+        internal string UniqueName(string name)
+        {
+            var n = name; int i = 1;
+            while (Document.AllElements().OfType<View>().Any(v => v != this && v.ViewType == ViewType && v.Name == n)) n = $"{name} ({i++})";
+            return n;
+        }
         public bool IsTemplate { get; set; }
         public int Scale { get; set; } = 100;
         public XYZ Origin { get; set; } = XYZ.Zero;
@@ -106,11 +123,13 @@ namespace Autodesk.Revit.DB
             document.RequireModifiable();
             var level = document.GetElement(levelId) as Level;
             var z = level?.Elevation ?? 0;
-            return new ViewPlan(document)
+            var plan = new ViewPlan(document)
             {
-                ViewType = ViewType.AreaPlan, AreaSchemeId = areaSchemeId, GenLevel = level, LevelId = levelId, Name = level?.Name ?? "",
+                ViewType = ViewType.AreaPlan, AreaSchemeId = areaSchemeId, GenLevel = level, LevelId = levelId,
                 Origin = new XYZ(0, 0, z), SketchPlane = SketchPlane.Create(document, Plane.CreateByNormalAndOrigin(XYZ.BasisZ, new XYZ(0, 0, z)))
             };
+            plan.Name = plan.UniqueName(level?.Name ?? "Area Plan");
+            return plan;
         }
         internal override bool DependsOn(Element other) => base.DependsOn(other) || other.Id == AreaSchemeId;
         internal override void AfterCopy(Element source, Transform transform, Func<ElementId, ElementId> map)
@@ -135,7 +154,8 @@ namespace Autodesk.Revit.DB
         {
             document.RequireModifiable();
             var n = document.AllElements().OfType<ViewSheet>().Count() + 1;
-            var sheet = new ViewSheet(document) { SheetNumber = "A" + n, Name = "Unnamed" };
+            var sheet = new ViewSheet(document) { SheetNumber = "A" + n };
+            sheet.Name = sheet.UniqueName("Unnamed");
             if (titleBlockTypeId != ElementId.InvalidElementId && document.GetElement(titleBlockTypeId) is FamilySymbol symbol)
                 new FamilyInstance(document, symbol) { OwnerViewId = sheet.Id, Location = new LocationPoint(XYZ.Zero) };
             return sheet;
