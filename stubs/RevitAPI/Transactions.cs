@@ -31,7 +31,7 @@ namespace Autodesk.Revit.DB
             if (!ProcessFailures()) return RollBack();
             _doc._openTransaction = null;
             _status = TransactionStatus.Committed;
-            if (TransactionGroup.Open(_doc) == null) _doc.FlushChanges();
+            _doc.FlushChanges();
             return _status;
         }
         public TransactionStatus RollBack()
@@ -66,38 +66,32 @@ namespace Autodesk.Revit.DB
         public void Dispose() { if (_status == TransactionStatus.Started) RollBack(); }
     }
 
+    /// <summary>Groups transactions (each still raises DocumentChanged at its commit); rolling the group back drops what its transactions made.</summary>
     public partial class TransactionGroup : IDisposable
     {
-        private static readonly Dictionary<Document, TransactionGroup> _open = new();
         private readonly Document _doc;
         private TransactionStatus _status = TransactionStatus.Uninitialized;
+        private Dictionary<long, Element> _snapshot;
         public TransactionGroup(Document document) : this(document, "") { }
         public TransactionGroup(Document document, string name) { _doc = document; Name = name; }
         public string Name { get; private set; }
-        private Dictionary<long, Element> _snapshot;
-        internal static TransactionGroup Open(Document doc) { lock (_open) return _open.TryGetValue(doc, out var g) ? g : null; }
         public TransactionStatus GetStatus() => _status;
         public bool HasStarted() => _status == TransactionStatus.Started;
         public TransactionStatus Start(string name) { Name = name; return Start(); }
         public TransactionStatus Start()
         {
-            lock (_open) { if (!_open.ContainsKey(_doc)) _open[_doc] = this; }
             _snapshot = _doc.SnapshotElements();
             return _status = TransactionStatus.Started;
         }
-        private TransactionStatus End(TransactionStatus status, bool flush)
+        private TransactionStatus End(TransactionStatus status)
         {
             if (_status != TransactionStatus.Started) throw new Autodesk.Revit.Exceptions.InvalidOperationException("The transaction group has not been started.");
-            bool outer;
-            lock (_open) { outer = _open.TryGetValue(_doc, out var g) && g == this; if (outer) _open.Remove(_doc); }
-            if (outer && flush) _doc.FlushChanges();
-            if (!flush) _doc.RestoreElements(_snapshot);
-            if (outer && !flush) _doc.ClearChanges();
+            if (status == TransactionStatus.RolledBack) { _doc.RestoreElements(_snapshot); _doc.ClearChanges(); }
             return _status = status;
         }
-        public TransactionStatus Commit() => End(TransactionStatus.Committed, true);
-        public TransactionStatus Assimilate() => End(TransactionStatus.Committed, true);
-        public TransactionStatus RollBack() => End(TransactionStatus.RolledBack, false);
+        public TransactionStatus Commit() => End(TransactionStatus.Committed);
+        public TransactionStatus Assimilate() => End(TransactionStatus.Committed);
+        public TransactionStatus RollBack() => End(TransactionStatus.RolledBack);
         public void Dispose() { if (_status == TransactionStatus.Started) RollBack(); }
     }
 }
