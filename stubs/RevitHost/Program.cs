@@ -122,7 +122,7 @@ namespace RevitHost
                 string path = Path.GetFullPath(button.AssemblyName);
                 Assembly assembly = context.Assemblies.FirstOrDefault(a => a.Location == path) ?? context.LoadFromAssemblyPath(path);
                 var command = (IExternalCommand)Activator.CreateInstance(assembly.GetType(button.ClassName, true));
-                uiApplication.ActiveUIDocument = new UIDocument(new Document(uiApplication.Application));
+                uiApplication.ActiveUIDocument = new UIDocument(uiApplication.Application.NewProjectDocument(""));
                 string message = "";
                 Result result = command.Execute(new ExternalCommandData(uiApplication), ref message, new ElementSet());
                 Console.WriteLine($"{buttonName}: {result} \"{message}\"");
