@@ -223,7 +223,7 @@ namespace Autodesk.Revit.DB
     public partial class Categories : CategoryNameMap
     {
         public Category get_Item(BuiltInCategory bic) => Category.Of(_doc, bic);
-        [System.Runtime.CompilerServices.IndexerName("Entry")]
+        [System.Runtime.CompilerServices.IndexerName("Items")]
         public Category this[BuiltInCategory bic] => get_Item(bic);
     }
 
