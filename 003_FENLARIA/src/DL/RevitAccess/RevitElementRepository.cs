@@ -1685,6 +1685,8 @@ namespace FENLARIA.DL.RevitAccess
                 // built by replacing it in the saved path.
                 string familyName = "area_sheet.rfa";
                 var newFamily = await CreateTitleBlockFamilyDocument(familyName);
+                if (newFamily == null)
+                    throw new Exception(ResourceEmbeddedSrv.Instance.GetResource("FailedToCreateFamilyDocument"));
                 Family result = null;
                 // Loading changes the active document, so it runs through the external event
                 // runner. FamilyLoadOptions decides what happens when a family of the same name is
