@@ -198,13 +198,15 @@ namespace Tests
         }
 
         [Fact]
-        public void An_empty_building_name_is_refused_with_its_message()
+        public void An_empty_sheet_or_floor_name_is_refused_with_its_message()
         {
+            // The check the sheet renaming, floor settings and project wizard forms make (the building
+            // name's own rule is a WPF ValidationRule and can't run here).
             var validator = HostApp.GetSrv<IRevitNamingValidator>();
 
             Assert.False(validator.IsValidRevitName(" ", out var message));
             Assert.Equal(ResourceEmbeddedSrv.Instance.GetResource("MSG_NamingNotEmpty"), message);
-            Assert.True(validator.IsValidRevitName("Tower", out message));
+            Assert.True(validator.IsValidRevitName("Ground floor", out message));
         }
     }
 }
