@@ -286,6 +286,34 @@ namespace Tests
             Assert.Contains("A-100", cells);
         }
     
+        [Fact]
+        public void ShippedCatalogIsBrowsedAsATree()
+        {
+            // The shipped add-in folder: units, settings with the active catalog, one catalog.
+            string shipped = AppContext.BaseDirectory;
+            using var host = new CatalogHost(_uiapp, h =>
+            {
+                foreach (var file in new[] { "CalcProp.json", Path.Combine("settings", "app_settings.json"), Path.Combine("catalogs", "Example.cat.json") })
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(h.Dir, file)));
+                    File.Copy(Path.Combine(shipped, file), Path.Combine(h.Dir, file));
+                }
+            });
+
+            // The stages of MainVM.ShowCatBrowserCmd, whose tree view needs WPF.
+            host.Get<CatalogBrowserTreeVM>().LoadCatalogDataCmd.Execute(null);
+            var mainVM = host.Get<MainVM>();
+            var tree = host.Get<IDataProvider>().GetCatalogMById(mainVM.AppSettings.ActiveCatalog.Uid);
+
+            Assert.Empty(host.Dlg.Messages);
+            Assert.NotEmpty(MainVM.UnitsRvtCatalogM.UnitsRvts);
+            var catalog = host.Get<IJsonSrv>().ReadEncryptedCat<Catalog>(host.Get<IEncryptionSrv>(), Path.Combine(host.Dir, "catalogs", "Example.cat.json"));
+            Assert.Equal(catalog.CatalogInfo.Name, Assert.Single(mainVM.CatalogInfoMColl).Name);
+            Assert.NotEmpty(catalog.Data);
+            Assert.Equal(catalog.Data.Select(x => x.ItemId), tree.TreeItemsColl.Select(x => x.ItemId));
+            Assert.Equal(catalog.Data.SelectMany(x => x.Children).Select(x => x.ItemId), tree.TreeItemsColl.SelectMany(x => x.Children).Select(x => x.ItemId));
+        }
+
         private sealed class TestLicenseIssueSrv : RENTERIX.SL.ILicenseIssueSrv
         {
             public readonly List<string> Shown = new List<string>();
@@ -345,6 +373,7 @@ namespace Tests
             srvc.AddSingleton<IWebServiceSrv, WebServiceSrv>();
             srvc.AddSingleton<HostVM>(HostApp.HostVM);
             srvc.AddSingleton<MainVM, MainVM>();
+            srvc.AddSingleton<CatalogBrowserTreeVM, CatalogBrowserTreeVM>();
             replace?.Invoke(srvc);
             Services = srvc.BuildServiceProvider();
             typeof(HostApp).GetProperty(nameof(HostApp.Services)).SetValue(null, Services);

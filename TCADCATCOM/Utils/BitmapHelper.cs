@@ -32,12 +32,13 @@ namespace TCADCATCOM.Utils
         /// <summary>A tree icon; PngRsrc names a png resource (resources/img/{name}.png), File an image file.</summary>
         public static AppIcon CreateAppIcon(IconSourceType sourceType, string name, string appPath, string imgDir, string subIconKind = "")
         {
-            var icon = new AppIcon { SourceType = sourceType, Name = name, SubIconKind = subIconKind ?? string.Empty };
-            icon.Source = sourceType == IconSourceType.PngRsrc
-                ? GetBitmapImage(name + ".png", appPath, Path.Combine("resources", "img"))
-                : GetBitmapImage(name, appPath, imgDir);
-            return icon;
+            return new AppIcon { SourceType = sourceType, Name = name, SubIconKind = subIconKind ?? string.Empty, AppPath = appPath, ImgDir = imgDir };
         }
+
+        /// <summary>The image of an icon made by CreateAppIcon; AppIcon.Source calls it when first read.</summary>
+        public static BitmapImage GetIconImage(AppIcon icon) => icon.SourceType == IconSourceType.PngRsrc
+            ? GetBitmapImage(icon.Name + ".png", icon.AppPath, Path.Combine("resources", "img"))
+            : GetBitmapImage(icon.Name, icon.AppPath, icon.ImgDir);
 
         public static BitmapSource ResizeBitmapSource(this BitmapSource img, double width, double height)
         {

@@ -139,7 +139,15 @@ namespace TCADCATCOM.PL.Models
         public IconSourceType SourceType { get; set; }
         public string Name { get; set; } = string.Empty;
         public string SubIconKind { get; set; } = string.Empty;
-        public System.Windows.Media.ImageSource Source { get; set; }
+        public string AppPath { get; set; }
+        public string ImgDir { get; set; }
+        private object source;
+        /// <summary>Built on first read, so no WPF image is made until the icon is shown.</summary>
+        public System.Windows.Media.ImageSource Source
+        {
+            get => (System.Windows.Media.ImageSource)(source ??= BitmapHelper.GetIconImage(this));
+            set => source = value;
+        }
     }
 
     public static class Mapper
