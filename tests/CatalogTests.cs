@@ -289,16 +289,7 @@ namespace Tests
         [Fact]
         public void ShippedCatalogIsBrowsedAsATree()
         {
-            // The shipped add-in folder: units, settings with the active catalog, one catalog.
-            string shipped = AppContext.BaseDirectory;
-            using var host = new CatalogHost(_uiapp, h =>
-            {
-                foreach (var file in new[] { "CalcProp.json", Path.Combine("settings", "app_settings.json"), Path.Combine("catalogs", "Example.cat.json") })
-                {
-                    Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(h.Dir, file)));
-                    File.Copy(Path.Combine(shipped, file), Path.Combine(h.Dir, file));
-                }
-            });
+            using var host = new CatalogHost(_uiapp, h => h.CopyShipped());
 
             // The stages of MainVM.ShowCatBrowserCmd, whose tree view needs WPF.
             host.Get<CatalogBrowserTreeVM>().LoadCatalogDataCmd.Execute(null);
@@ -312,6 +303,43 @@ namespace Tests
             Assert.NotEmpty(catalog.Data);
             Assert.Equal(catalog.Data.Select(x => x.ItemId), tree.TreeItemsColl.Select(x => x.ItemId));
             Assert.Equal(catalog.Data.SelectMany(x => x.Children).Select(x => x.ItemId), tree.TreeItemsColl.SelectMany(x => x.Children).Select(x => x.ItemId));
+        }
+
+        [Fact]
+        public void MappingFormulaIsEvaluatedWithTheCorrectedParameterValue()
+        {
+            const string exampleUid = "5d0c7a43-2f0e-4b8e-9a55-0c3a9f1e7b21";
+            using (var t = new Transaction(_doc, "length"))
+            {
+                t.Start();
+                _inst.AddParameter(new InternalDefinition("Length"), StorageType.Double, 10.0 / 0.3048);
+                t.Commit();
+            }
+            var handler = new RvtRequestHandler { ActiveDataObjectArgs = new List<object> { exampleUid, "10-100", new List<long> { _inst.Id.Value }, RvtCmdType.Instance } };
+            RvtReqestCmds.Instance.AddCatalogDataById(_uiapp, handler);
+            handler.ActiveDataObjectArgs = new List<object> { RvtCmdType.Instance, new CatalogElement(exampleUid, "10-100", "[Length] * 2"), _inst.UniqueId, exampleUid };
+            RvtReqestCmds.Instance.UpdateCatDataCommand(_uiapp, handler);
+            // The shipped data, its metre unit mapped by Revit unit id (Length and Area types take
+            // another branch) and given a correction.
+            using var host = new CatalogHost(_uiapp, h =>
+            {
+                h.CopyShipped();
+                string units = Path.Combine(h.Dir, "CalcProp.json");
+                File.WriteAllText(units, File.ReadAllText(units).Replace("\"Length\"", "\"Distance\"")
+                    .Replace("meters-1.0.1\", \"correction_formula\": \"\"", "meters-1.0.1\", \"correction_formula\": \"* 1.1\""));
+            });
+            var dataProvider = host.Get<IDataProvider>();
+            host.Get<MainVM>().ActiveCatalogInfo = dataProvider.GetCatalogMById(exampleUid).CatalogInfo;
+
+            // The stages of FileM.AddCatalogData and of the mapping screen's check, whose view needs WPF.
+            var catItem = host.Get<ICatalogSrv>().GetCatalogItemById(exampleUid, "10-100");
+            var parameters = dataProvider.GetPossibleParams(_inst.UniqueId, _type.UniqueId, catItem.UnitsCatalogM);
+            var catElmnt = dataProvider.GetCatElmntFromRvtElmnt(RvtCmdType.Instance, _inst.UniqueId, "10-100");
+            var rules = TCADCATCOM.PL.Models.Mapper.MapToRuleCalcItems(catElmnt.GetCalculationElementColl(), parameters, false);
+
+            Assert.Equal(11, parameters.Single(p => p.ParameterName == "Length").ConvertParamValue, 6);
+            Assert.Equal("[Length] * 2", RvtMapHelper.BuildForShowMathExpression(rules));
+            Assert.Equal(22, RvtMapHelper.CalculateMathExpression(RvtMapHelper.BuildForCalculationMathExpression(rules)), 6);
         }
 
         private sealed class TestLicenseIssueSrv : RENTERIX.SL.ILicenseIssueSrv
@@ -388,6 +416,16 @@ namespace Tests
             settings.ActiveCatalog.Uid = activeCatalogUid;
             Directory.CreateDirectory(Path.Combine(Dir, "settings"));
             new JsonSrv().Write(settings, Path.Combine(Dir, "settings", "app_settings.json"));
+        }
+
+        /// <summary>Copies the shipped units, settings (active catalog: Example) and Example catalog.</summary>
+        public void CopyShipped()
+        {
+            foreach (var file in new[] { "CalcProp.json", Path.Combine("settings", "app_settings.json"), Path.Combine("catalogs", "Example.cat.json") })
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(Dir, file)));
+                File.Copy(Path.Combine(AppContext.BaseDirectory, file), Path.Combine(Dir, file));
+            }
         }
 
         /// <summary>Writes an encrypted catalog file into the catalogs folder.</summary>
