@@ -442,10 +442,7 @@ namespace Tests
         }
     }
 
-    /// <summary>
-    /// The catalog items by id. CatalogSrv itself builds its trees with WPF icons, which can't
-    /// load here.
-    /// </summary>
+    /// <summary>The catalog items by id, as the test gives them.</summary>
     internal sealed class TestCatalogSrv : ICatalogSrv
     {
         public readonly List<RENTERIX.PL.Models.TreeItemM> Items = new List<RENTERIX.PL.Models.TreeItemM>();

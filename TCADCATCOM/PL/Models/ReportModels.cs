@@ -143,11 +143,7 @@ namespace TCADCATCOM.PL.Models
         public string ImgDir { get; set; }
         private object source;
         /// <summary>Built on first read, so no WPF image is made until the icon is shown.</summary>
-        public System.Windows.Media.ImageSource Source
-        {
-            get => (System.Windows.Media.ImageSource)(source ??= BitmapHelper.GetIconImage(this));
-            set => source = value;
-        }
+        public System.Windows.Media.ImageSource Source => (System.Windows.Media.ImageSource)(source ??= BitmapHelper.GetIconImage(this));
     }
 
     public static class Mapper
