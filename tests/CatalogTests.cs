@@ -319,14 +319,12 @@ namespace Tests
             RvtReqestCmds.Instance.AddCatalogDataById(_uiapp, handler);
             handler.ActiveDataObjectArgs = new List<object> { RvtCmdType.Instance, new CatalogElement(exampleUid, "10-100", "[Length] * 2"), _inst.UniqueId, exampleUid };
             RvtReqestCmds.Instance.UpdateCatDataCommand(_uiapp, handler);
-            // The shipped data, its metre unit mapped by Revit unit id (Length and Area types take
-            // another branch) and given a correction.
+            // The shipped data, its metre unit given a correction.
             using var host = new CatalogHost(_uiapp, h =>
             {
                 h.CopyShipped();
                 string units = Path.Combine(h.Dir, "CalcProp.json");
-                File.WriteAllText(units, File.ReadAllText(units).Replace("\"Length\"", "\"Distance\"")
-                    .Replace("meters-1.0.1\", \"correction_formula\": \"\"", "meters-1.0.1\", \"correction_formula\": \"* 1.1\""));
+                File.WriteAllText(units, File.ReadAllText(units).Replace("meters-1.0.1\", \"correction_formula\": \"\"", "meters-1.0.1\", \"correction_formula\": \"* 1.1\""));
             });
             var dataProvider = host.Get<IDataProvider>();
             host.Get<MainVM>().ActiveCatalogInfo = dataProvider.GetCatalogMById(exampleUid).CatalogInfo;
