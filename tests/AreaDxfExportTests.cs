@@ -26,7 +26,6 @@ namespace Tests
         {
             using var t = new Transaction(doc, "setup");
             t.Start();
-            new BasePoint(doc);
             var level = new FilteredElementCollector(doc).OfClass(typeof(Level)).Cast<Level>().First();
             var scheme = new AreaScheme(doc) { Name = "Municipal" };
             var plan = ViewPlan.CreateAreaPlan(doc, scheme.Id, level.Id);

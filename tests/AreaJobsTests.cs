@@ -35,7 +35,6 @@ namespace Tests
 
         public AreaJobsTests()
         {
-            new Autodesk.Revit.DB.BasePoint(_doc);
             HostApp.GetSrv<IRevitDataProvider>().ActiveDocument = _doc;
             // The municipal codes come from the data server, through the service HostApp registers.
             SD.GITHUB_DATA_FOLDER_URL = _server.Url;
@@ -118,16 +117,18 @@ namespace Tests
             schema.Buildings.Add(new BuildingBM { Name = "Annex", Id = Guid.NewGuid().ToString(), Number = "3" });
             await _data.SaveAreaSchemaData(schema.Id, schema.ToData());
             var annex = schema.Buildings.Single(b => b.Name == "Annex");
-            await _data.SaveAreaPlanData(string.Empty, new CommonAreaPlanDataDM { BuildingNum = "3", BuildingId = annex.Id }, plan.Id);
-            await _data.SaveAreaData(new CommonAreaDataDM { UsageTypeNew = residential, UsageTypePrev = residential, AreaByUser = 98.5, Asset = "A7" }, area.Id, false);
+            // ProjectService passes the floor name where it differs from the plan's, and the setting IsRenameAreaByType (on by default).
+            await _data.SaveAreaPlanData("Ground floor", new CommonAreaPlanDataDM { BuildingNum = "3", BuildingId = annex.Id }, plan.Id);
+            await _data.SaveAreaData(new CommonAreaDataDM { UsageTypeNew = residential, UsageTypePrev = residential, AreaByUser = 98.5, Asset = "A7" }, area.Id, true);
 
             var project = _data.GetAreaSchemas().Single(s => s.Id == schema.Id);
             Assert.Equal(200, project.Scale);
             Assert.Contains(project.Buildings, b => b.Id == annex.Id && b.Number == "3");
             var readPlan = (CommonAreaPlanBM)(await _data.GetAreaPlans(schema.Id, MUNI_TYPE.COMMON, project.ToData())).Single(p => p.Id == plan.Id);
-            Assert.Equal(("3", annex.Id), (readPlan.BuildingNum, readPlan.BuildingId));
+            Assert.Equal(("3", annex.Id, "Ground floor"), (readPlan.BuildingNum, readPlan.BuildingId, readPlan.FloorName));
             var readArea = (CommonAreaBM)(await _data.GetAreas(readPlan)).Single(a => a.Id == area.Id);
             Assert.Equal((1, 98.5, "A7"), (readArea.UsageTypeNew.Code, readArea.AreaByUser, readArea.Asset));
+            Assert.Equal("Residential", _doc.GetElement(area.Id).get_Parameter(BuiltInParameter.AREA_TYPE).AsString());
         }
 
         [Fact]

@@ -40,12 +40,13 @@ namespace Autodesk.Revit.ApplicationServices
         public DefinitionFile OpenSharedParameterFile() =>
             System.IO.File.Exists(SharedParametersFilename) ? DefinitionFile.Read(SharedParametersFilename) : null;
         public Document NewProjectDocument(UnitSystem unitSystem) => NewProjectDocument("");
-        /// <summary>A new project with what the default template holds: two levels, the solid fill pattern, the gross and rentable area schemes with a colour scheme each.</summary>
+        /// <summary>A new project with what the default template holds: two levels, the project base point, the solid fill pattern, the gross and rentable area schemes with a colour scheme each.</summary>
         public Document NewProjectDocument(string templateFileName)
         {
             var doc = new Document(this, "Project" + (_documents.Count + 1));
             new Level(doc) { Name = "Level 1", Elevation = 0 };
             new Level(doc) { Name = "Level 2", Elevation = 10 };
+            new BasePoint(doc);
             new FillPatternElement(doc, new FillPattern("<Solid fill>", FillPatternTarget.Drafting, true));
             foreach (var (name, gross) in new[] { ("Gross Building", true), ("Rentable", false) })
             {

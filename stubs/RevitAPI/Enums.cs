@@ -12,6 +12,8 @@ namespace Autodesk.Revit.DB
         ROOM_NAME = -1001008,
         ROOM_NUMBER = -1001009,
         ROOM_AREA = -1001011,
+        VIEW_NAME = -1005112,
+        AREA_TYPE = -1012801,
     }
 
     public enum BuiltInCategory

@@ -66,7 +66,8 @@ namespace Autodesk.Revit.DB
 
     public partial class Area : SpatialElement
     {
-        public Area(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_Areas); }
+        /// <summary>An area: its "Area Type" is a text parameter kept as set.</summary>
+        public Area(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_Areas); AddParameter(new InternalDefinition("Area Type", BuiltInParameter.AREA_TYPE), StorageType.String); }
         public ElementId AreaSchemeId { get; set; } = ElementId.InvalidElementId;
         public AreaScheme AreaScheme => Document.GetElement(AreaSchemeId) as AreaScheme;
         internal override IEnumerable<(ElementId, Curve)> BoundaryCurves() =>

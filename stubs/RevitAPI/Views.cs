@@ -61,9 +61,10 @@ namespace Autodesk.Revit.DB
         protected override Parameter BuiltInParameterOf(BuiltInParameter parameterId) => parameterId switch
         {
             BuiltInParameter.VIS_GRAPHICS_EXT_REFS => Parameter.Live(this, parameterId, StorageType.None, () => null, null),
+            BuiltInParameter.VIEW_NAME => Parameter.Live(this, parameterId, StorageType.String, () => Name, v => Name = (string)v, "View Name"),
             _ => base.BuiltInParameterOf(parameterId)
         };
-        internal override IEnumerable<BuiltInParameter> OwnBuiltIns => base.OwnBuiltIns.Append(BuiltInParameter.VIS_GRAPHICS_EXT_REFS);
+        internal override IEnumerable<BuiltInParameter> OwnBuiltIns => base.OwnBuiltIns.Append(BuiltInParameter.VIS_GRAPHICS_EXT_REFS).Append(BuiltInParameter.VIEW_NAME);
     }
 
     public enum TemporaryViewMode { TemporaryHideIsolate = 1 }
