@@ -183,6 +183,44 @@ namespace Tests
         }
 
         [Fact]
+        public async Task Project_validation_reports_the_sheet_whose_plan_crops_overlap_and_passes_the_other()
+        {
+            var schema = await CreateProject();
+            await _projects.CreatePlans(schema.Id, LevelIds(), false, "Annex");
+            var planIds = (await _data.GetAreaPlans(schema.Id, MUNI_TYPE.COMMON, schema.ToData())).Select(p => p.Id).ToList();
+            // Two plans a sheet, cropped to 40 x 30 ft (0.4 x 0.3 ft at 1:100): 0.2 ft apart on one sheet, 0.5 ft on the other.
+            using (var t = new Transaction(_doc, "sheets"))
+            {
+                t.Start();
+                foreach (var (name, step, first) in new[] { ("Overlapping", 0.2, 0), ("Apart", 0.5, 2) })
+                {
+                    var sheet = ViewSheet.Create(_doc, ElementId.InvalidElementId);
+                    sheet.Name = name;
+                    for (int i = 0; i < 2; i++)
+                    {
+                        var view = (ViewPlan)_doc.GetElement(planIds[first + i]);
+                        view.CropBoxActive = true;
+                        view.CropBox = new BoundingBoxXYZ { Min = XYZ.Zero, Max = new XYZ(40, 30, 0) };
+                        Viewport.Create(_doc, sheet.Id, view.Id, new XYZ(1 + i * step, 1, 0));
+                    }
+                }
+                t.Commit();
+            }
+            var behaviours = HostApp.GetSrv<IApplicationSettingsService>().ApplicationSettings.BehavioursSettings;
+            behaviours.IsEnableAllValidations = true;
+            try
+            {
+                // As SheetPM.Validation does: the plans on the sheet, as the project tree lists them under it.
+                var plans = await _data.GetAreaPlans(schema.Id, MUNI_TYPE.COMMON, schema.ToData());
+                var errors = _data.GetSheets(schema.Id).ToDictionary(s => s.Name, s => s.Valid(new SheetValidationData(plans.Where(p => p.SheetId == s.Id).Select(p => p.Id).ToList())));
+
+                Assert.Empty(errors["Apart"]);
+                Assert.Contains("'Overlapping", Assert.Single(errors["Overlapping"]).Message);
+            }
+            finally { behaviours.IsEnableAllValidations = false; }
+        }
+
+        [Fact]
         public async Task Copy_of_an_area_plan_is_a_new_plan_of_the_scheme_with_its_areas()
         {
             var schema = await CreateProject();

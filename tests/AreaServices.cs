@@ -8,6 +8,7 @@ using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using FENLARIA;
+using FENLARIA.Application.Services;
 using FENLARIA.BL.BuisinessServices;
 using FENLARIA.DL.DataServices;
 using FENLARIA.DL.Helpers;
@@ -65,6 +66,7 @@ namespace Tests
             services.AddTransient<IExportSheetServiceFactory, ExportSheetServiceFactory>();
             services.AddTransient<IExportPlanServiceFactory, ExportPlanServiceFactory>();
             services.AddTransient<IExportAreaServiceFactory, ExportAreaServiceFactory>();
+            services.AddTransient<IViewCropOnSheetOverlapService, ViewCropOnSheetOverlapService>();
             Ioc.Default.ConfigureServices(services.BuildServiceProvider());
             HostApp.GetSrv<IApplicationSettingsService>().Load();
         }

@@ -13,6 +13,7 @@ namespace Autodesk.Revit.DB
         ROOM_NUMBER = -1001009,
         ROOM_AREA = -1001011,
         VIEW_NAME = -1005112,
+        VIEWER_SHEET_NUMBER = -1005200,
         AREA_TYPE = -1012801,
     }
 

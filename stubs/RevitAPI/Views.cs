@@ -62,9 +62,13 @@ namespace Autodesk.Revit.DB
         {
             BuiltInParameter.VIS_GRAPHICS_EXT_REFS => Parameter.Live(this, parameterId, StorageType.None, () => null, null),
             BuiltInParameter.VIEW_NAME => Parameter.Live(this, parameterId, StorageType.String, () => Name, v => Name = (string)v, "View Name"),
+            // only a view placed on a sheet has its sheet's number
+            BuiltInParameter.VIEWER_SHEET_NUMBER => Document.AllElements().OfType<Viewport>().FirstOrDefault(p => p.ViewId == Id) is Viewport vp
+                ? Parameter.Live(this, parameterId, StorageType.String, () => (Document.GetElement(vp.SheetId) as ViewSheet)?.SheetNumber, null, "Sheet Number") : null,
             _ => base.BuiltInParameterOf(parameterId)
         };
-        internal override IEnumerable<BuiltInParameter> OwnBuiltIns => base.OwnBuiltIns.Append(BuiltInParameter.VIS_GRAPHICS_EXT_REFS).Append(BuiltInParameter.VIEW_NAME);
+        internal override IEnumerable<BuiltInParameter> OwnBuiltIns =>
+            base.OwnBuiltIns.Append(BuiltInParameter.VIS_GRAPHICS_EXT_REFS).Append(BuiltInParameter.VIEW_NAME).Append(BuiltInParameter.VIEWER_SHEET_NUMBER);
     }
 
     public enum TemporaryViewMode { TemporaryHideIsolate = 1 }
