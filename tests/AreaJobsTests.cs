@@ -206,6 +206,7 @@ namespace Tests
                 }
                 t.Commit();
             }
+            // The settings switch for all checks is off by default; the user turns it on.
             var behaviours = HostApp.GetSrv<IApplicationSettingsService>().ApplicationSettings.BehavioursSettings;
             behaviours.IsEnableAllValidations = true;
             try
