@@ -26,8 +26,8 @@ namespace Autodesk.Revit.DB
 }
 
 // Further members of RevitAPI.dll the catalog manager uses (RvtDataAccess, RvtExtDataStore,
-// CatalogCalculationSrv): 3D views, a ray cast over the elements' bounding boxes, copying elements
-// between views, the parameter's display unit and whether an element takes a type.
+// CatalogCalculationSrv): 3D views, a ray cast over the elements' bounding boxes,
+// the parameter's display unit and whether an element takes a type.
 namespace Autodesk.Revit.DB
 {
     public partial class Element
@@ -105,5 +105,4 @@ namespace Autodesk.Revit.DB
             return tMin;
         }
     }
-
 }
