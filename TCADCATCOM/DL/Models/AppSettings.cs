@@ -19,6 +19,8 @@ namespace TCADCATCOM.DL.Models
         public bool IsOnSelectShowOrSelectElements { get; set; }
         public double BrowserFontSize { get; set; } = 12d;
         public string CatalogsRootPath { get; set; } = string.Empty;
+        /// <summary>Base address of the catalog web service (catalog and catalog/info below it).</summary>
+        public string WebServiceUrl { get; set; } = "https://api.contoso.example:8443/";
 
         public AppSettings CreateDefault()
         {

@@ -53,6 +53,7 @@ namespace TCADCATCOM.PL.Models
         public double BrowserFontSize { get => _browserFontSize; set => SetProperty(ref _browserFontSize, value); }
         private string _catalogsRootPath = string.Empty;
         public string CatalogsRootPath { get => _catalogsRootPath; set => SetProperty(ref _catalogsRootPath, value); }
+        public string WebServiceUrl { get; set; }
 
         /// <summary>A copy for the settings dialog, so Cancel leaves these settings untouched.</summary>
         public object Clone()

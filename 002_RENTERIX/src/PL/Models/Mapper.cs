@@ -47,6 +47,7 @@ namespace RENTERIX.PL.Models
             vm.IsOnSelectShowOrSelectElements = model.IsOnSelectShowOrSelectElements;
             vm.BrowserFontSize = model.BrowserFontSize;
             vm.CatalogsRootPath = model.CatalogsRootPath;
+            vm.WebServiceUrl = model.WebServiceUrl;
             return vm;
         }//Map
 
@@ -62,6 +63,7 @@ namespace RENTERIX.PL.Models
             vm.IsOnSelectShowOrSelectElements = model.IsOnSelectShowOrSelectElements;
             vm.BrowserFontSize = model.BrowserFontSize;
             vm.CatalogsRootPath = model.CatalogsRootPath;
+            vm.WebServiceUrl = model.WebServiceUrl;
             return vm;
         }//Map
 
