@@ -23,7 +23,7 @@ namespace RENTERIX.SL
             Catalog objCat = new Catalog();
             try
             {
-                string temp = GetCatFromWebViaStream("https://api.contoso.example:8443/catalog");
+                string temp = GetCatFromWebViaStream(WebServiceUrl() + "catalog");
                 if (!string.IsNullOrEmpty(temp))
                 {
                     string resultTest = _encryptionSrv.DecryptCatalog(temp);
@@ -48,7 +48,7 @@ namespace RENTERIX.SL
             try
             {
                 HttpClient httpClient = new HttpClient();
-                httpClient.BaseAddress = new Uri("https://api.contoso.example:8443/catalog/info");
+                httpClient.BaseAddress = new Uri(WebServiceUrl() + "catalog/info");
 
                 // Blocking on Result waits synchronously for the response; a non-success status is
                 // turned into an exception below.
@@ -76,6 +76,8 @@ namespace RENTERIX.SL
             }
             return Ci;
         }
+        private static string WebServiceUrl() => HostApp.IHstApp.GetService<IAppSettingsSrv>().Read(HostApp.IHstApp.GetCurrentDir()).WebServiceUrl;
+
         /// <summary>
         /// Returns the whole response body as text, or throws when the status code is not a
         /// success.
