@@ -4,7 +4,6 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Events;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection;
-using FilterDataGrid;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,6 +35,9 @@ namespace FENLARIA
         /// Static and shared by all instances. It is filled once by _registerServices at startup.
         /// </summary>
         private static readonly ServiceCollection Services = new ServiceCollection();
+        /// <summary>Host program and version the help pages are filed under.</summary>
+        public static string HostName = "revit";
+        public static string Year = "2025";
         private UIControlledApplication _uiControlledApplication;
         public static DockablePaneProviderData CachedPaneData;
         /// <summary>
@@ -67,7 +69,7 @@ namespace FENLARIA
             try
             {
                 // Проверяем лицензию
-                if (!Protect.Validate())
+                if (!Protect.HasLicense())
                 {
                     // Returning before any subscription leaves OnShutdown's removals with nothing
                     // to detach.

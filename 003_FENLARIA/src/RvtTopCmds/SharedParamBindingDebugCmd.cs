@@ -40,7 +40,7 @@ namespace FENLARIA.RvtTopCmds
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
             // The licence check runs before any UI is shown, so an invalid state opens no dialogs.
-            if (!Protect.IsValid()) return Result.Cancelled;
+            if (!Protect.HasLicense()) return Result.Cancelled;
 
             IApplicationDialogsService? dialogs = HostApp.GetSrv<IApplicationDialogsService>();
             UIApplication uiApp = commandData.Application;
@@ -195,7 +195,7 @@ namespace FENLARIA.RvtTopCmds
         {
             try
             {
-                return applicationData?.ActiveUIDocument?.Document != null && Protect.IsValid();
+                return applicationData?.ActiveUIDocument?.Document != null && Protect.HasLicense();
             }
             catch
             {
@@ -335,10 +335,10 @@ namespace FENLARIA.RvtTopCmds
                     Margin = new Thickness(0, 8, 0, 0)
                 };
 
-                Button ok = new() { Content = "OK", Width = 90, Margin = new Thickness(0, 0, 8, 0) };
+                System.Windows.Controls.Button ok = new() { Content = "OK", Width = 90, Margin = new Thickness(0, 0, 8, 0) };
                 ok.Click += (_, _) => Submit();
 
-                Button cancel = new() { Content = "Отмена", Width = 90 };
+                System.Windows.Controls.Button cancel = new() { Content = "Отмена", Width = 90 };
                 cancel.Click += (_, _) =>
                 {
                     // Setting DialogResult on a modal window makes ShowDialog return false.

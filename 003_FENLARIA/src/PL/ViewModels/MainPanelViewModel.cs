@@ -16,11 +16,9 @@ using FENLARIA.SL;
 using System.Windows.Input;
 using System.Threading.Tasks;
 using Autodesk.Revit.UI;
-using FENLARIA.Utils.Dialogs;
 using FENLARIA.PL.DocPaneViewModels;
 using FENLARIA.Utils;
 using FENLARIA.Exceptions;
-using FENLARIA.PL.Enums;
 using FENLARIA.DL.Models;
 using TextBox = System.Windows.Controls.TextBox;
 using Page = System.Windows.Controls.Page;
@@ -474,7 +472,7 @@ namespace FENLARIA.PL.ViewModels
         {
             LogSrv.Instance.Info("Вызов майстре создания");
             // Opened with no owner window and no view model passed.
-            Window wnd = _applicationDialogsService.ShowWindow<ProjectCreationWizardWindow>(owner: null, viewModel: null);
+            Window wnd = _applicationDialogsService.ShowWindow<ProjectCreationWizardWindow>(owner: null, dataContext: null);
             wnd.Closing += (sender, arg) =>
             {
                 try
