@@ -21,6 +21,7 @@ namespace Autodesk.Revit.DB
             Create = new Autodesk.Revit.Creation.Document(this);
             Settings = new Settings(this);
             ProjectInformation = new ProjectInfo(this);
+            ClearChanges();
             application?.AddDocument(this);
         }
 
@@ -29,8 +30,6 @@ namespace Autodesk.Revit.DB
         public string PathName { get; set; }
         public bool IsFamilyDocument { get; set; }
         public bool IsLinked { get; set; }
-        public bool IsReadOnly { get; set; }
-        public bool IsModified { get; internal set; }
         public bool IsModifiable => _openTransaction != null;
         public Autodesk.Revit.Creation.Document Create { get; }
         public ProjectInfo ProjectInformation { get; }
@@ -43,7 +42,6 @@ namespace Autodesk.Revit.DB
             e.Id = new ElementId(_nextId++);
             _elements[e.Id.Value] = e;
             _added.Add(e.Id);
-            IsModified = true;
         }
         internal bool Contains(Element e) => e.Id != null && _elements.TryGetValue(e.Id.Value, out var x) && ReferenceEquals(x, e);
         internal IEnumerable<Element> AllElements() => _elements.Values;
@@ -51,7 +49,6 @@ namespace Autodesk.Revit.DB
         {
             if (!Contains(e)) return;
             if (!_added.Contains(e.Id)) _modified.Add(e.Id);
-            IsModified = true;
         }
         internal void RequireModifiable()
         {
@@ -80,13 +77,13 @@ namespace Autodesk.Revit.DB
                 _modified.Remove(id);
                 foreach (var dep in _elements.Values.Where(x => x.DependsOn(e)).Select(x => x.Id).ToList()) queue.Enqueue(dep);
             }
-            IsModified = true;
             return result;
         }
 
         public void Regenerate() => RequireModifiable();
-        public void Save() { IsModified = false; }
-        public void SaveAs(string filepath) { PathName = filepath; Title = System.IO.Path.GetFileNameWithoutExtension(filepath); IsModified = false; }
+        /// <summary>The document lives in memory: saving keeps it as it is.</summary>
+        public void Save() { }
+        internal void SaveAs(string filepath) { PathName = filepath; Title = System.IO.Path.GetFileNameWithoutExtension(filepath); }
         public bool Close() => Close(false);
         public bool Close(bool saveModified) { Application?.RemoveDocument(this); return true; }
         public void Dispose() { }
@@ -97,6 +94,14 @@ namespace Autodesk.Revit.DB
             var args = new Autodesk.Revit.DB.Events.DocumentChangedEventArgs(this, _added.ToList(), _modified.ToList(), _deleted.ToList(), transactionNames);
             ClearChanges();
             Application?.RaiseDocumentChanged(args);
+        }
+        /// <summary>Which elements exist: taken when a transaction starts, put back when it rolls back (elements made are dropped, deleted ones return; edits to kept elements stay).</summary>
+        internal Dictionary<long, Element> SnapshotElements() => new Dictionary<long, Element>(_elements);
+        internal void RestoreElements(Dictionary<long, Element> snapshot)
+        {
+            if (snapshot == null) return;
+            foreach (var id in _elements.Keys.Where(k => !snapshot.ContainsKey(k)).ToList()) { _elements.Remove(id); _added.Remove(new ElementId(id)); }
+            foreach (var kv in snapshot.Where(kv => !_elements.ContainsKey(kv.Key)).ToList()) { _elements[kv.Key] = kv.Value; _deleted.Remove(kv.Value.Id); }
         }
         internal void ClearChanges() { _added.Clear(); _modified.Clear(); _deleted.Clear(); }
     }
@@ -109,22 +114,13 @@ namespace Autodesk.Revit.DB
 
     public partial class ProjectInfo : Element
     {
-        public ProjectInfo(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_ProjectInformation); Name = "Project Information"; }
-        public string Number { get; set; } = "";
-        public string Address { get; set; } = "";
-        public string ClientName { get; set; } = "";
-        public string BuildingName { get; set; } = "";
-        public string Author { get; set; } = "";
-        public string OrganizationName { get; set; } = "";
-        public string Status { get; set; } = "";
-        public string IssueDate { get; set; } = "";
+        public ProjectInfo(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_ProjectInformation); Name = "Project Information"; }
     }
 
     public partial class Reference
     {
         public Reference(Element element) { ElementId = element.Id; }
         public ElementId ElementId { get; }
-        public ElementId LinkedElementId { get; set; } = ElementId.InvalidElementId;
         public XYZ GlobalPoint { get; set; }
     }
 }
