@@ -9,13 +9,16 @@ using TCADCATCOM.SL;
 using WebStub;
 using Xunit;
 
+// HostApp's services and the catalogs CatalogSrv holds are static: the test classes that set them
+// (CatalogTests, these) must not run at the same time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     /// <summary>
     /// The jobs that download from a web server, against stubs/DataServer serving its www folder
     /// on 127.0.0.1.
     /// </summary>
-    [Collection("HostApp")]
     public class DataServerJobTests : IDisposable
     {
         private readonly DataServer _server = new DataServer();
