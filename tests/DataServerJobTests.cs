@@ -1,7 +1,11 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.UI;
+using FENLARIA;
+using FENLARIA.DL.LocalStorageServices;
 using RENTERIX.DL;
 using RENTERIX.PL.ViewModels;
 using TCADCATCOM.DL.Models;
@@ -16,12 +20,18 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The jobs that download from a web server, against stubs/DataServer serving its www folder
-    /// on 127.0.0.1.
+    /// The jobs that download from a web server, against stubs/DataServer on 127.0.0.1: the
+    /// catalog web service (its www folder) and the municipal data folder (MuniDataServer's data).
     /// </summary>
     public class DataServerJobTests : IDisposable
     {
         private readonly DataServer _server = new DataServer();
+
+        /// <summary>The area add-in's services, as AreaRulesTests sets them up for HostApp.GetSrv.</summary>
+        static DataServerJobTests()
+        {
+            RuntimeHelpers.RunClassConstructor(typeof(AreaRulesTests).TypeHandle);
+        }
 
         public void Dispose() => _server.Stop();
 
@@ -73,6 +83,18 @@ namespace Tests
             Assert.Equal("1.0", ReadCatalog(host).CatalogInfo.Version);
             Assert.Equal("Обновление каталога не выполнено.", Assert.Single(host.Dlg.Messages));
             Directory.Delete(empty);
+        }
+
+        [Fact]
+        public async Task BlocksTheExportInsertsComeDownOneAfterAnother()
+        {
+            SD.GITHUB_DATA_FOLDER_URL = _server.Start(MuniDataServer.MuniDataServer.DataFolder);
+            if (Directory.Exists(SD.APP_DATA_FOLDER_PATH))
+                Directory.Delete(SD.APP_DATA_FOLDER_PATH, true);
+            var service = new MuniDataService(new FENLARIA.SL.JsonSrv());
+
+            foreach (var block in new[] { SD.JERUSALEM_PROJECT_BLOCK_NAME, SD.JERUSALEM_FLOOR_BLOCK_NAME, SD.JERUSALEM_AREA_BLOCK_NAME })
+                Assert.Equal(File.ReadAllBytes(Path.Combine(MuniDataServer.MuniDataServer.DataFolder, block)), File.ReadAllBytes(await service.GetActualMuniBlockPath(block)));
         }
     }
 }
