@@ -1,15 +1,22 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
+using Microsoft.Extensions.DependencyInjection;
+using RENTERIX;
 using RENTERIX.DL;
 using RENTERIX.PL.ViewModels;
 using RENTERIX.RVT;
+using RENTERIX.SL;
+using TCADCATCOM.DL.Models;
+using TCADCATCOM.DL.Models.CalcSettings;
 using TCADCATCOM.PL.Models;
 using TCADCATCOM.SL;
-using TCADCATCOM.DL.Models.CalcSettings;
 using TCADCATCOM.Utils;
 using Xunit;
 
@@ -196,5 +203,183 @@ namespace Tests
 
             Assert.StartsWith("مشکل در رمزگشایی و تبدیل کاتالوگ", host.Dlg.Messages.Last());
         }
+    
+        [Fact]
+        public void CalculationReportIsComputedFromTheElementsAndExportedToExcel()
+        {
+            using (var t = new Transaction(_doc, "length"))
+            {
+                t.Start();
+                _inst.AddParameter(new InternalDefinition("Length"), StorageType.Double, 10.0 / 0.3048);
+                t.Commit();
+            }
+            var handler = new RvtRequestHandler { ActiveDataObjectArgs = new List<object> { CatUid, "A-100", new List<long> { _inst.Id.Value }, RvtCmdType.Instance } };
+            RvtReqestCmds.Instance.AddCatalogDataById(_uiapp, handler);
+            handler.ActiveDataObjectArgs = new List<object> { RvtCmdType.Instance, new CatalogElement(CatUid, "A-100", "[Length] * 2"), _inst.UniqueId, CatUid };
+            RvtReqestCmds.Instance.UpdateCatDataCommand(_uiapp, handler);
+            handler.ActiveDataObjectArgs = new List<object> { CatUid, "Z-999", new List<long> { _inst.Id.Value }, RvtCmdType.Type };
+            RvtReqestCmds.Instance.AddCatalogDataById(_uiapp, handler);
+            var catalogSrv = new TestCatalogSrv();
+            catalogSrv.Items.Add(new RENTERIX.PL.Models.TreeItemM
+            {
+                ItemId = "A-100", Description = "Skirting", Price = 5, ItemCategoryName = "Finishes",
+                UnitsCatalogM = new UnitsCatalogM
+                {
+                    UnitValue = "m",
+                    UnitsRvt = new UnitsRvtM { Type = "Distance" },
+                    CalculationUnit = new CalculationUnitM { rvt_mapping_2023 = UnitTypeId.Meters.TypeId },
+                },
+            });
+            using var host = Host(new CatalogHost(_uiapp, null, s => s.AddSingleton<RENTERIX.SL.ICatalogSrv>(catalogSrv)));
+            var calcSrv = host.Get<RENTERIX.SL.ICatalogCalculationSrv>();
+
+            // The stages of DataProvider.Calculte, whose progress bar needs WPF.
+            var rows = HostApp.HostVM.RvtDataProvider.GetRvtElements(GetRvtElementsRule.AllRvt, CatUid);
+            Assert.Equal(new[] { "Z-999" }, calcSrv.GetNotDeclaredCatIds(rows));
+            var result1 = calcSrv.Result1(rows);
+            var items = RENTERIX.PL.Models.Mapper.MapToCalcItemM(calcSrv.CalculateData(result1));
+            var report = RENTERIX.PL.Models.Mapper.MapToResult1(result1);
+
+            var item = Assert.Single(items);
+            Assert.Equal("A-100", item.Id);
+            Assert.Equal(20, item.TotalValue, 6);
+            Assert.Equal(100, item.Sum, 6);
+            Assert.Equal(_inst.Id.Value, Assert.Single(report).InstId);
+
+            string xlsx = Path.Combine(host.Dir, "report.xlsx");
+            Assert.True(host.Get<IDataProvider>().ExportCalculateItemToExcel(xlsx, items, "now", "Project1"));
+            using var wb = new NPOI.XSSF.UserModel.XSSFWorkbook(xlsx);
+            var cells = Enumerable.Range(0, wb.GetSheetAt(0).LastRowNum + 1).Select(wb.GetSheetAt(0).GetRow).Where(r => r != null)
+                .SelectMany(r => r.Cells).Select(c => c.ToString()).ToList();
+            Assert.Contains("A-100", cells);
+        }
+    
+        private sealed class TestLicenseIssueSrv : RENTERIX.SL.ILicenseIssueSrv
+        {
+            public readonly List<string> Shown = new List<string>();
+            public void ShowLicenseIssueView(string message, string title) => Shown.Add(message);
+        }
+
+        [Fact]
+        public void RibbonCommandIsRefusedWhileTheLicenceCheckRefuses()
+        {
+            var licenceIssue = new TestLicenseIssueSrv();
+            using var host = Host(new CatalogHost(_uiapp, null, s => s.AddSingleton<RENTERIX.SL.ILicenseIssueSrv>(licenceIssue)));
+            host.Dlg.Paths.Enqueue(Path.Combine(host.Dir, "doors.rcm"));
+            string message = null;
+
+            var result = new RENTERIX.RVT.Commands.ImportProjElementsCmd().Execute(new ExternalCommandData(_uiapp), ref message, null);
+
+            Assert.Equal(Result.Cancelled, result);
+            Assert.Single(licenceIssue.Shown);
+            Assert.Single(host.Dlg.Paths);
+        }
+    }
+
+    /// <summary>
+    /// HostApp with the catalog manager's services (as RegisterServicies adds them, less the WPF
+    /// views), working in a temporary add-in folder. Dialogs answer from <see cref="Dlg"/>.
+    /// </summary>
+    internal sealed class CatalogHost : IDisposable
+    {
+        public readonly string Dir = Directory.CreateTempSubdirectory("renterix").FullName;
+        public readonly TestDlgSrv Dlg = new TestDlgSrv();
+        public IServiceProvider Services;
+
+        public CatalogHost(UIApplication uiapp, Action<CatalogHost> prepare = null, Action<ServiceCollection> replace = null)
+        {
+            Directory.CreateDirectory(Path.Combine(Dir, "catalogs"));
+            HostApp.IHstApp = new HostApp();
+            HostApp.CURR_DIR = Dir;
+            prepare?.Invoke(this);
+            var handler = new RvtRequestHandler();
+            // HostVM's constructor takes a WPF Dispatcher, which can't load here: the object is
+            // made without it and given its RvtDataProvider as the constructor would.
+            HostApp.HostVM = (HostVM)RuntimeHelpers.GetUninitializedObject(typeof(HostVM));
+            typeof(HostVM).GetField("<RvtDataProvider>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(HostApp.HostVM, new RvtDataProvider(ExternalEvent.Create(handler), handler) { RvtUIApp = uiapp });
+            var srvc = new ServiceCollection();
+            srvc.AddSingleton<ILogSrv, LogSrv>();
+            srvc.AddSingleton<IRvtDlgSrv>(Dlg);
+            srvc.AddSingleton<IJsonSrv, JsonSrv>();
+            srvc.AddSingleton<IXlsxSrv, XlsxSrv>();
+            srvc.AddSingleton<IAppSettingsSrv, AppSettingsSrv>();
+            srvc.AddSingleton<IEncryptionSrv, EncryptionSrv>();
+            srvc.AddSingleton<IDataProvider, DataProvider>();
+            srvc.AddSingleton<IFileSrv, FileSrv>();
+            srvc.AddSingleton<ICatalogSrv, CatalogSrv>();
+            srvc.AddSingleton<ICatalogCalculationSrv, CatalogCalculationSrv>();
+            srvc.AddSingleton<ICalcMapinRulesSrv, CalcMapinRulesSrv>();
+            srvc.AddSingleton<IWebServiceSrv, WebServiceSrv>();
+            srvc.AddSingleton<HostVM>(HostApp.HostVM);
+            srvc.AddSingleton<MainVM, MainVM>();
+            replace?.Invoke(srvc);
+            Services = srvc.BuildServiceProvider();
+            typeof(HostApp).GetProperty(nameof(HostApp.Services)).SetValue(null, Services);
+        }
+
+        public T Get<T>() => HostApp.IHstApp.GetService<T>();
+
+        /// <summary>Writes the settings file AppSettingsSrv reads, with the catalogs folder.</summary>
+        public void WriteSettings(string activeCatalogUid)
+        {
+            var settings = new AppSettings { CatalogsRootPath = Path.Combine(Dir, "catalogs") };
+            settings.ActiveCatalog.Uid = activeCatalogUid;
+            Directory.CreateDirectory(Path.Combine(Dir, "settings"));
+            new JsonSrv().Write(settings, Path.Combine(Dir, "settings", "app_settings.json"));
+        }
+
+        /// <summary>Writes an encrypted catalog file into the catalogs folder.</summary>
+        public string WriteCatalog(Catalog catalog)
+        {
+            string path = Path.Combine(Dir, "catalogs", catalog.CatalogInfo.Name + ".cat.json");
+            new JsonSrv().WriteEncryptedCat(new EncryptionSrv(), catalog, path);
+            return path;
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(Dir, true); } catch (IOException) { }
+        }
+    }
+
+    /// <summary>
+    /// The catalog items by id. CatalogSrv itself builds its trees with WPF icons, which can't
+    /// load here.
+    /// </summary>
+    internal sealed class TestCatalogSrv : ICatalogSrv
+    {
+        public readonly List<RENTERIX.PL.Models.TreeItemM> Items = new List<RENTERIX.PL.Models.TreeItemM>();
+
+        public RENTERIX.PL.Models.TreeItemM GetCatalogItemById(string _catId, string _itemId) =>
+            Items.Find(x => x.ItemId == _itemId) ?? new RENTERIX.PL.Models.TreeItemM();
+        public RENTERIX.PL.Models.CatalogM GetCatalogM(string fullPath) => null;
+        public void LoadAllCatalogs(string dirPath) { }
+        public void UpdateCatalogUnitDefinitions(TCADCATCOM.PL.Models.CatalogInfoM catalogInfoM) { }
+        public TCADCATCOM.PL.Models.UnitsRvtCatalogM LoadUnitsRvtCatalog(string fileFullPass) => null;
+        public TCADCATCOM.PL.Models.UnitsRvtCatalogM GetUnitsRvtCatalog() => null;
+        public RENTERIX.PL.Models.CatalogM GetCatalogMById(string catalogId) => null;
+        public Catalog GetCatalogById(string catalogId) => null;
+        public RENTERIX.PL.Models.CatalogM GetFirstCatalogM() => null;
+        public List<TCADCATCOM.PL.Models.CatalogInfoM> GetCatalogInfoColl() => new List<TCADCATCOM.PL.Models.CatalogInfoM>();
+        public List<RENTERIX.PL.Models.TreeItemM> GetCatItemCollById(string _catId, string _itemId) => Items.FindAll(x => x.ItemId == _itemId);
+        public RENTERIX.PL.Models.CatalogM SearchTree(string _catId, string searchCriteria) => null;
+    }
+
+    internal sealed class TestDlgSrv : IRvtDlgSrv
+    {
+        public readonly List<string> Messages = new List<string>();
+        /// <summary>The paths the file dialogs answer, one per dialog; none left is a cancel.</summary>
+        public readonly Queue<string> Paths = new Queue<string>();
+        public bool Yes = true;
+
+        private string Next() => Paths.Count > 0 ? Paths.Dequeue() : string.Empty;
+        public void Info(string msg, string title = "") => Messages.Add(msg);
+        public void Warning(string msg, string title = "") => Messages.Add(msg);
+        public void Error(string msg, string title = "") => Messages.Add(msg);
+        public bool QuestionYesNo(string msg, string title = "") { Messages.Add(msg); return Yes; }
+        public string SaveFileDialogShow(string titleOrFilter, string dirOrExtension, string fileName) => Next();
+        public bool SelectFileDialog(out string filePath, string titleOrFilter, string filterOrExtension) { filePath = Next(); return filePath != string.Empty; }
+        public string SelectFolder(string initialDirectory) => Next();
     }
 }

@@ -44,9 +44,8 @@ namespace Tests
             var host = new CatalogHost(new UIApplication(new Application()));
             string bin = AppContext.BaseDirectory;
             File.Copy(Path.Combine(bin, "CalcProp.json"), Path.Combine(host.Dir, "CalcProp.json"));
-            File.Copy(Path.Combine(bin, "CATALOGS", "works.cat.json"), Path.Combine(host.Dir, "catalogs", "works.cat.json"));
+            File.Copy(Path.Combine(bin, "catalogs", "Example.cat.json"), Path.Combine(host.Dir, "catalogs", "Example.cat.json"));
             var settings = JsonSrv.App.Read<AppSettings>(Path.Combine(bin, "settings", "app_settings.json"));
-            settings.CatalogsRootPath = Path.Combine(host.Dir, "catalogs");
             settings.WebServiceUrl = webUrl;
             Directory.CreateDirectory(Path.Combine(host.Dir, "settings"));
             JsonSrv.App.Write(settings, Path.Combine(host.Dir, "settings", "app_settings.json"));
@@ -55,7 +54,7 @@ namespace Tests
         }
 
         private static Catalog ReadCatalog(CatalogHost host) =>
-            host.Get<IJsonSrv>().ReadEncryptedCat<Catalog>(host.Get<IEncryptionSrv>(), Path.Combine(host.Dir, "catalogs", "works.cat.json"));
+            host.Get<IJsonSrv>().ReadEncryptedCat<Catalog>(host.Get<IEncryptionSrv>(), Path.Combine(host.Dir, "catalogs", "Example.cat.json"));
 
         [Fact]
         public void CatalogIsUpdatedFromTheWebService()
@@ -65,9 +64,9 @@ namespace Tests
             Assert.True(host.Get<IDataProvider>().UpdataCatalogByWeb());
 
             var cat = ReadCatalog(host);
-            Assert.Equal("5d2c7f0a-3b1e-4c8d-9a6f-2e4b8c1d7f30", cat.CatalogInfo.Uid);
+            Assert.Equal("5d0c7a43-2f0e-4b8e-9a55-0c3a9f1e7b21", cat.CatalogInfo.Uid);
             Assert.Equal("1.1", cat.CatalogInfo.Version);
-            Assert.Contains(cat.Data[1].Children, x => x.ItemId == "02.003");
+            Assert.Contains(cat.Data[1].Children, x => x.ItemId == "20-200");
             Assert.Contains(host.Dlg.Messages, m => m.Contains("V: 1.1"));
             Assert.Single(Directory.GetFiles(Path.Combine(host.Dir, "catalogs", "backup")));
         }

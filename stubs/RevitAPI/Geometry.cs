@@ -116,8 +116,8 @@ namespace Autodesk.Revit.DB
     {
         public XYZ Origin { get; private set; }
         public XYZ Normal { get; private set; }
-        public XYZ XVec { get; private set; }
-        public XYZ YVec { get; private set; }
+        internal XYZ XVec { get; private set; }
+        internal XYZ YVec { get; private set; }
         public static Plane CreateByNormalAndOrigin(XYZ normal, XYZ origin)
         {
             var n = normal.Normalize();
@@ -154,7 +154,7 @@ namespace Autodesk.Revit.DB
             p.X <= MaximumPoint.X + tolerance && p.Y <= MaximumPoint.Y + tolerance && p.Z <= MaximumPoint.Z + tolerance;
     }
 
-    public enum SetComparisonResult { LeftEmpty = 2, RightEmpty = 4, Superset = 8, Subset = 16, Overlap = 32, Disjoint = 64, Equal = 128 }
+    public enum SetComparisonResult { Superset = 8, Subset = 16, Overlap = 32, Disjoint = 64, Equal = 128 }
 
     public partial class IntersectionResult
     {
@@ -177,7 +177,6 @@ namespace Autodesk.Revit.DB
 
     public abstract partial class GeometryObject
     {
-        public ElementId GraphicsStyleId { get; set; } = ElementId.InvalidElementId;
     }
 
     /// <summary>A curve over a parameter range [start,end]; subclasses give the point at a raw parameter.</summary>
@@ -190,6 +189,7 @@ namespace Autodesk.Revit.DB
         protected abstract XYZ DerivativeAt(double rawParameter);
         protected abstract Curve Copy();
         public XYZ GetEndPoint(int index) => PointAt(index == 0 ? _p0 : _p1);
+        internal double GetEndParameter(int index) => index == 0 ? _p0 : _p1;
         public XYZ Evaluate(double parameter, bool normalized) => PointAt(normalized ? _p0 + parameter * (_p1 - _p0) : parameter);
         public virtual double Length
         {
@@ -287,7 +287,6 @@ namespace Autodesk.Revit.DB
         public static Line CreateUnbound(XYZ origin, XYZ direction) =>
             new Line { _origin = origin, _dir = direction.Normalize(), _p0 = -1e6, _p1 = 1e6, _bound = false };
         public XYZ Direction => _dir;
-        internal double GetEndParameterOf(int index) => index == 0 ? _p0 : _p1;
         public XYZ Origin => _origin;
         protected override XYZ PointAt(double t) => _origin + _dir * t;
         protected override XYZ DerivativeAt(double t) => _dir;
@@ -422,7 +421,7 @@ namespace Autodesk.Revit.DB
                 foreach (var t in disc < 1e-12 ? new[] { -b } : new[] { -b - s, -b + s })
                 {
                     var p = line.Origin + d * t;
-                    if (line.IsBound && (t < line.GetEndParameterOf(0) - 1e-9 || t > line.GetEndParameterOf(1) + 1e-9)) continue;
+                    if (line.IsBound && (t < line.GetEndParameter(0) - 1e-9 || t > line.GetEndParameter(1) + 1e-9)) continue;
                     var pr = Project(p);
                     if (pr.Distance > 1e-7) continue;
                     resultArray.Append(new IntersectionResult { XYZPoint = p, Parameter = pr.Parameter });

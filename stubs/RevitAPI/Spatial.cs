@@ -11,7 +11,7 @@ namespace Autodesk.Revit.DB
         public bool IsGrossBuildingArea { get; set; }
     }
 
-    public enum SpatialElementBoundaryLocation { Finish = 0, Center = 1, CoreBoundary = 2, CoreCenter = 3 }
+    public enum SpatialElementBoundaryLocation { Finish = 0, Center = 1 }
 
     public partial class SpatialElementBoundaryOptions
     {
@@ -46,20 +46,18 @@ namespace Autodesk.Revit.DB
                 return loops.Count == 0 ? 0 : Math.Abs(BoundaryLoops.SignedArea(loops[0])) - loops.Skip(1).Sum(l => Math.Abs(BoundaryLoops.SignedArea(l)));
             }
         }
-        public double Perimeter => GetBoundarySegments(new SpatialElementBoundaryOptions()).SelectMany(l => l).Sum(s => s.GetCurve().Length);
         protected override BoundingBoxXYZ ComputeBoundingBox()
         {
             var loops = GetBoundarySegments(new SpatialElementBoundaryOptions());
             return loops.Count == 0 ? base.ComputeBoundingBox() : BoxOf(loops[0].SelectMany(s => s.GetCurve().Tessellate()));
         }
-        /// <summary>The parameters Revit shows for rooms and areas, under their labels.</summary>
-        internal override IEnumerable<BuiltInParameter> OwnBuiltIns => base.OwnBuiltIns.Concat(new[] { BuiltInParameter.ROOM_NAME, BuiltInParameter.ROOM_NUMBER, BuiltInParameter.ROOM_AREA, BuiltInParameter.ROOM_PERIMETER });
+        /// <summary>Parameters Revit shows for rooms and areas (name, number, area), under their labels.</summary>
+        internal override IEnumerable<BuiltInParameter> OwnBuiltIns => base.OwnBuiltIns.Concat(new[] { BuiltInParameter.ROOM_NAME, BuiltInParameter.ROOM_NUMBER, BuiltInParameter.ROOM_AREA });
         protected override Parameter BuiltInParameterOf(BuiltInParameter parameterId) => parameterId switch
         {
             BuiltInParameter.ROOM_NAME => Parameter.Live(this, parameterId, StorageType.String, () => Name, v => Name = (string)v, "Name"),
             BuiltInParameter.ROOM_NUMBER => Parameter.Live(this, parameterId, StorageType.String, () => Number, v => { Number = (string)v; Touch(); }, "Number"),
             BuiltInParameter.ROOM_AREA => Parameter.Live(this, parameterId, StorageType.Double, () => Area, null, "Area"),
-            BuiltInParameter.ROOM_PERIMETER => Parameter.Live(this, parameterId, StorageType.Double, () => Perimeter, null, "Perimeter"),
             _ => base.BuiltInParameterOf(parameterId)
         };
         internal static string NextNumber(Document doc) =>
@@ -94,7 +92,7 @@ namespace Autodesk.Revit.DB
         public AreaTag(Document document) : base(document) { Category = Category.Of(document, BuiltInCategory.OST_AreaTags); }
         internal ElementId AreaId { get; set; } = ElementId.InvalidElementId;
         public Area Area => Document.GetElement(AreaId) as Area;
-        public XYZ TagHeadPosition { get; set; } = XYZ.Zero;
+        internal XYZ TagHeadPosition { get; set; } = XYZ.Zero;
         public bool HasLeader { get; set; }
         public AreaTagType AreaTagType
         {
@@ -121,7 +119,6 @@ namespace Autodesk.Revit.DB
         public ElementId AreaSchemeId { get; set; } = ElementId.InvalidElementId;
         public ElementId ParameterDefinition { get; set; } = ElementId.InvalidElementId;
         public string Title { get; set; } = "";
-        public bool IsByRange { get; set; }
         public StorageType StorageType { get; set; } = StorageType.String;
         public ElementId Duplicate(string name)
         {
@@ -129,7 +126,7 @@ namespace Autodesk.Revit.DB
             var copy = new ColorFillScheme(Document)
             {
                 Name = name, CategoryId = CategoryId, AreaSchemeId = AreaSchemeId, ParameterDefinition = ParameterDefinition,
-                Title = Title, IsByRange = IsByRange, StorageType = StorageType
+                Title = Title, StorageType = StorageType
             };
             copy._entries.AddRange(_entries.Select(e => e.Copy()));
             return copy.Id;
@@ -151,12 +148,11 @@ namespace Autodesk.Revit.DB
         public Color Color { get; set; } = new Color(255, 255, 255);
         public ElementId FillPatternId { get; set; } = ElementId.InvalidElementId;
         public bool IsVisible { get; set; } = true;
-        public bool IsInUse { get; internal set; }
         private object _value;
         public string GetStringValue() => _value as string;
         public void SetStringValue(string value) => _value = value;
         internal string Key => _value?.ToString() ?? "";
-        internal ColorFillSchemeEntry Copy() => new ColorFillSchemeEntry(StorageType) { Color = Color, FillPatternId = FillPatternId, IsVisible = IsVisible, IsInUse = IsInUse, _value = _value };
+        internal ColorFillSchemeEntry Copy() => new ColorFillSchemeEntry(StorageType) { Color = Color, FillPatternId = FillPatternId, IsVisible = IsVisible, _value = _value };
     }
 
     public partial class Color
@@ -238,12 +234,21 @@ namespace Autodesk.Revit.DB
             return result;
         }
 
+        /// <summary>Signed plan area of a loop: chords by the shoelace sum, plus the exact circular segment of each arc.</summary>
         public static double SignedArea(IList<BoundarySegment> loop)
         {
-            var pts = loop.SelectMany(s => { var t = s.GetCurve().Tessellate(); return t.Take(t.Count - 1); }).ToList();
             double a = 0;
-            for (int i = 0; i < pts.Count; i++) { var p = pts[i]; var q = pts[(i + 1) % pts.Count]; a += p.X * q.Y - q.X * p.Y; }
-            return a / 2;
+            foreach (var c in loop.Select(s => s.GetCurve()))
+            {
+                var pts = c is Arc ? new List<XYZ> { c.GetEndPoint(0), c.GetEndPoint(1) } : c.Tessellate();
+                for (int i = 1; i < pts.Count; i++) a += (pts[i - 1].X * pts[i].Y - pts[i].X * pts[i - 1].Y) / 2;
+                if (c is Arc arc)
+                {
+                    var theta = Math.Abs(arc.GetEndParameter(1) - arc.GetEndParameter(0));
+                    a += Math.Sign(arc.Normal.Z) * arc.Radius * arc.Radius / 2 * (theta - Math.Sin(theta));
+                }
+            }
+            return a;
         }
 
         private static bool Inside(List<XYZ> poly, XYZ p)
