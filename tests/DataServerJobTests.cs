@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using System.Runtime.CompilerServices;
+using System.Linq;
 using System.Threading.Tasks;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.UI;
@@ -27,11 +27,8 @@ namespace Tests
     {
         private readonly DataServer _server = new DataServer();
 
-        /// <summary>The area add-in's services, as AreaRulesTests sets them up for HostApp.GetSrv.</summary>
-        static DataServerJobTests()
-        {
-            RuntimeHelpers.RunClassConstructor(typeof(AreaRulesTests).TypeHandle);
-        }
+        /// <summary>The area add-in's services, as the area tests set them up for HostApp.GetSrv.</summary>
+        static DataServerJobTests() => _ = AreaServices.Provider.Value;
 
         public void Dispose() => _server.Stop();
 
@@ -88,11 +85,13 @@ namespace Tests
         public async Task BlocksTheExportInsertsComeDownOneAfterAnother()
         {
             SD.GITHUB_DATA_FOLDER_URL = _server.Start(MuniDataServer.MuniDataServer.DataFolder);
-            if (Directory.Exists(SD.APP_DATA_FOLDER_PATH))
-                Directory.Delete(SD.APP_DATA_FOLDER_PATH, true);
+            var blocks = new[] { SD.JERUSALEM_PROJECT_BLOCK_NAME, SD.JERUSALEM_FLOOR_BLOCK_NAME, SD.JERUSALEM_AREA_BLOCK_NAME };
+            foreach (var name in blocks.Append("metadata.aarea"))
+                if (File.Exists(Path.Combine(SD.APP_DATA_FOLDER_PATH, name)))
+                    File.Delete(Path.Combine(SD.APP_DATA_FOLDER_PATH, name));
             var service = new MuniDataService(new FENLARIA.SL.JsonSrv());
 
-            foreach (var block in new[] { SD.JERUSALEM_PROJECT_BLOCK_NAME, SD.JERUSALEM_FLOOR_BLOCK_NAME, SD.JERUSALEM_AREA_BLOCK_NAME })
+            foreach (var block in blocks)
                 Assert.Equal(File.ReadAllBytes(Path.Combine(MuniDataServer.MuniDataServer.DataFolder, block)), File.ReadAllBytes(await service.GetActualMuniBlockPath(block)));
         }
     }
