@@ -13,8 +13,8 @@ using TCADCATCOM.SL;
 using WebStub;
 using Xunit;
 
-// HostApp's services and the catalogs CatalogSrv holds are static: the test classes that set them
-// (CatalogTests, these) must not run at the same time.
+// The add-ins' services (RENTERIX.HostApp's, Ioc.Default), the catalogs CatalogSrv holds and
+// SD.GITHUB_DATA_FOLDER_URL are static: the test classes that set them must not run at the same time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Tests
