@@ -6,29 +6,23 @@ using System.Linq;
 using System.Threading.Tasks;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
-using CommunityToolkit.Mvvm.DependencyInjection;
 using FENLARIA;
-using FENLARIA.BL.BuisinessServices;
-using FENLARIA.DL.DataServices;
-using FENLARIA.DL.Helpers;
-using FENLARIA.DL.LocalStorageServices;
 using FENLARIA.DL.Models;
 using FENLARIA.DL.RevitAccess;
-using FENLARIA.PL.Helpers;
 using FENLARIA.PL.Models;
 using FENLARIA.SL;
 using FENLARIA.SL.ExportDXF;
-using Microsoft.Extensions.DependencyInjection;
 using WDxf;
 using Xunit;
 
 namespace Tests
 {
+    [Collection(nameof(AreaRulesTests))]
     public class AreaDxfExportTests
     {
         /// <summary>An A3 sheet (420 x 297 mm) holding a 1:100 area plan with one area: a 30 x 20 ft
         /// rectangle whose top side bows out 5 ft as an arc.</summary>
-        private static ViewSheet SheetWithOneArea(Document doc)
+        private static ViewSheet SheetWithOneArea(Document doc, string name)
         {
             using var t = new Transaction(doc, "setup");
             t.Start();
@@ -54,7 +48,7 @@ namespace Tests
 
             var family = new Family(doc) { Name = "Title", FamilyCategory = Category.GetCategory(doc, BuiltInCategory.OST_TitleBlocks) };
             var sheet = ViewSheet.Create(doc, new FamilySymbol(doc, family) { Name = "A3" }.Id);
-            sheet.Name = "A-101";
+            sheet.Name = name;
             new FilteredElementCollector(doc, sheet.Id).OfCategory(BuiltInCategory.OST_TitleBlocks).First().BoundingBox =
                 new BoundingBoxXYZ { Min = XYZ.Zero, Max = new XYZ(420 / 304.8, 297 / 304.8, 0) };
             Viewport.Create(doc, sheet.Id, plan.Id, new XYZ(0.7, 0.5, 0));
@@ -64,21 +58,27 @@ namespace Tests
 
         private static double Width(WDxf.Entities.Polyline2D p) => p.Vertexes.Max(v => v.Position.X) - p.Vertexes.Min(v => v.Position.X);
 
+        /// <summary>Exports the sheet of a new project (texts or blocks for the data) and reads the DXF back.</summary>
+        private static async Task<(string Path, string Folder, DxfDocument Dxf)> ExportSheet(bool useBlocks, string sheetName = "A-101")
+        {
+            var doc = new Application().NewProjectDocument("");
+            HostApp.GetSrv<IRevitDataProvider>().ActiveDocument = doc;
+            ExportSettings export = HostApp.GetSrv<IApplicationSettingsService>().ApplicationSettings.ExportSettings;
+            export.ExportPath = Directory.CreateTempSubdirectory("dxf").FullName;
+            export.IsUseBlocks = useBlocks;
+            ViewSheet sheet = SheetWithOneArea(doc, sheetName);
+
+            string path = await HostApp.GetSrv<IExportDXFService>().Export(MUNI_TYPE.COMMON, sheet, 1, null, 0, 0);
+
+            return (path, export.ExportPath, DxfDocument.Load(path));
+        }
+
         [Fact]
         public async Task Sheet_export_writes_the_frames_and_texts_of_sheet_plan_and_area_to_a_dxf_that_reads_back()
         {
-            IServiceProvider services = AreaServices.Provider.Value;
-            var doc = new Application().NewProjectDocument("");
-            services.GetRequiredService<IRevitDataProvider>().ActiveDocument = doc;
-            ExportSettings export = services.GetRequiredService<IApplicationSettingsService>().ApplicationSettings.ExportSettings;
-            export.ExportPath = Directory.CreateTempSubdirectory("dxf").FullName;
-            export.IsUseBlocks = false;
-            ViewSheet sheet = SheetWithOneArea(doc);
+            var (path, folder, dxf) = await ExportSheet(useBlocks: false);
 
-            string path = await services.GetRequiredService<IExportDXFService>().Export(MUNI_TYPE.COMMON, sheet, 1, null, 0, 0);
-
-            Assert.Equal(Path.Combine(export.ExportPath, "A-101.dxf"), path);
-            DxfDocument dxf = DxfDocument.Load(path);
+            Assert.Equal(Path.Combine(folder, "A-101.dxf"), path);
             var frames = dxf.Entities.Polylines2D.ToDictionary(p => p.Layer.Name);
             Assert.Equal(new[] { "AREA_FRAME", "FLOOR_FRAME", "PROJECT_FRAME" }, frames.Keys.OrderBy(k => k));
             // Drawn at model size in centimetres: the A3 sheet at 1:100 is 42 m wide, the area 30 ft.
@@ -90,6 +90,45 @@ namespace Tests
             Assert.Equal(2 * 5 / 30.0, Math.Abs(frames["AREA_FRAME"].Vertexes.Single(v => v.Bulge != 0).Bulge), 3);
             Assert.Equal(new[] { "AREA_BLOCK", "FLOOR_BLOCK", "PROJECT_BLOCK" }, dxf.Entities.Texts.Select(x => x.Layer.Name).OrderBy(k => k));
             Assert.All(dxf.Entities.Texts, x => Assert.False(string.IsNullOrWhiteSpace(x.Value)));
+        }
+
+        [Fact]
+        public async Task Sheet_export_with_blocks_inserts_the_municipal_blocks_with_their_attributes_filled()
+        {
+            var (_, _, dxf) = await ExportSheet(useBlocks: true);
+
+            Assert.Empty(dxf.Entities.Texts);
+            var inserts = dxf.Entities.Inserts.ToDictionary(i => i.Layer.Name);
+            Assert.Equal(new[] { "AREA_BLOCK", "FLOOR_BLOCK", "PROJECT_BLOCK" }, inserts.Keys.OrderBy(k => k));
+            // Each block is named after its file and keeps the file's drawing and attribute definitions.
+            Assert.Equal("COMMON_AREA", inserts["AREA_BLOCK"].Block.Name);
+            Assert.NotEmpty(inserts["AREA_BLOCK"].Block.Entities);
+            string Value(string layer, string tag) => inserts[layer].Attributes.Single(a => a.Tag == tag).Value;
+            Assert.Equal("1", Value("PROJECT_BLOCK", "level"));
+            Assert.Equal("Floor 1", Value("FLOOR_BLOCK", "ROOM_NAME"));
+            Assert.Equal("1", Value("AREA_BLOCK", "NUMBER"));
+            // Attributes stay where the block file puts them relative to the insertion point.
+            WDxf.Entities.Insert area = inserts["AREA_BLOCK"];
+            WDxf.Entities.AttributeDefinition number = area.Block.AttributeDefinitions.Single(d => d.Tag == "NUMBER");
+            Assert.Equal(area.Position.Y + number.Position.Y - area.Block.Origin.Y, area.Attributes.Single(a => a.Tag == "NUMBER").Position.Y, 6);
+        }
+
+        [Fact]
+        public async Task Index_export_sets_the_sheet_dxfs_side_by_side_in_one_file_and_removes_them()
+        {
+            var first = await ExportSheet(useBlocks: true, "A-101");
+            var second = await ExportSheet(useBlocks: true, "A-102");
+
+            string index = HostApp.GetSrv<IExportDXFService>().ExportIndex(MUNI_TYPE.COMMON, new List<string> { first.Path, second.Path }, "Tower");
+
+            Assert.Equal(Path.Combine(second.Folder, "Tower.dxf"), index);
+            Assert.False(File.Exists(first.Path) || File.Exists(second.Path));
+            DxfDocument dxf = DxfDocument.Load(index);
+            // The last sheet sits at X = 0 and the one before it one sheet width (4200 cm) to its right.
+            var sheetFrames = dxf.Entities.Polylines2D.Where(p => p.Layer.Name == "PROJECT_FRAME").Select(p => p.Vertexes.Min(v => v.Position.X)).OrderBy(x => x);
+            Assert.Equal(new[] { 0.0, 4200.0 }, sheetFrames.Select(x => Math.Round(x, 1)));
+            Assert.Equal(6, dxf.Entities.Inserts.Count());
+            Assert.All(dxf.Entities.Inserts, i => Assert.NotEmpty(i.Attributes));
         }
     }
 }

@@ -24,9 +24,6 @@ namespace Tests
     [Collection(nameof(AreaRulesTests))]
     public class AreaRulesTests
     {
-        /// <summary>The services HostApp.GetSrv hands the data code.</summary>
-        static AreaRulesTests() => _ = AreaServices.Provider.Value;
-
         static Point2D P(double x, double y) => new(x, y);
 
         static DirectLine Wall(string id, double x0, double y0, double x1, double y1) =>

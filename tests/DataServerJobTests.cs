@@ -38,14 +38,14 @@ namespace Tests
         /// </summary>
         private static CatalogHost StartCatalogManager(string webUrl)
         {
-            var host = new CatalogHost(new UIApplication(new Application()));
-            string bin = AppContext.BaseDirectory;
-            File.Copy(Path.Combine(bin, "CalcProp.json"), Path.Combine(host.Dir, "CalcProp.json"));
-            File.Copy(Path.Combine(bin, "catalogs", "Example.cat.json"), Path.Combine(host.Dir, "catalogs", "Example.cat.json"));
-            var settings = JsonSrv.App.Read<AppSettings>(Path.Combine(bin, "settings", "app_settings.json"));
-            settings.WebServiceUrl = webUrl;
-            Directory.CreateDirectory(Path.Combine(host.Dir, "settings"));
-            JsonSrv.App.Write(settings, Path.Combine(host.Dir, "settings", "app_settings.json"));
+            var host = new CatalogHost(new UIApplication(new Application()), h =>
+            {
+                h.CopyShipped();
+                string path = Path.Combine(h.Dir, "settings", "app_settings.json");
+                var settings = JsonSrv.App.Read<AppSettings>(path);
+                settings.WebServiceUrl = webUrl;
+                JsonSrv.App.Write(settings, path);
+            });
             host.Get<MainVM>();
             return host;
         }
