@@ -27,9 +27,6 @@ namespace Tests
     {
         private readonly DataServer _server = new DataServer();
 
-        /// <summary>The area add-in's services, as the area tests set them up for HostApp.GetSrv.</summary>
-        static DataServerJobTests() => _ = AreaServices.Provider.Value;
-
         public void Dispose() => _server.Stop();
 
         /// <summary>
