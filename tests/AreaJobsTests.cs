@@ -28,7 +28,7 @@ namespace Tests
     public class AreaJobsTests : IDisposable
     {
         private readonly Document _doc = new Application().NewProjectDocument("");
-        private readonly MuniDataServer.MuniDataServer _server = new(MuniDataServer.MuniDataServer.DataFolder);
+        private readonly WebStub.DataServer _server = new();
         private readonly IDataService _data;
         private readonly IRevitElementRepository _repository = HostApp.GetSrv<IRevitElementRepository>();
         private readonly ProjectService _projects;
@@ -37,7 +37,7 @@ namespace Tests
         {
             HostApp.GetSrv<IRevitDataProvider>().ActiveDocument = _doc;
             // The municipal codes come from the data server, through the service HostApp registers.
-            SD.GITHUB_DATA_FOLDER_URL = _server.Url;
+            SD.GITHUB_DATA_FOLDER_URL = _server.Start(AreaServices.MuniDataFolder);
             var muni = new MuniDataService(HostApp.GetSrv<IJsonSrv>());
             _data = ActivatorUtilities.CreateInstance<DataService>(Ioc.Default, muni);
             // A singleton in HostApp; a fresh one per test here.

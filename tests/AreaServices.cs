@@ -27,6 +27,9 @@ namespace Tests
 {
     internal static class AreaServices
     {
+        /// <summary>The municipal data files stubs/DataServer serves.</summary>
+        internal static readonly string MuniDataFolder = Path.Combine(AppContext.BaseDirectory, "www", "muni");
+
         /// <summary>The municipality's layer names, as its rule file gives them, and its blocks, as the data server ships them.</summary>
         internal class LocalMuniData : IMuniDataService
         {
@@ -38,7 +41,7 @@ namespace Tests
             };
             public Task<MuniDataDM> GetActualMuniData(MUNI_TYPE muniType) => Task.FromResult(Data);
             public MuniDataDM GetLocalMuniData(MUNI_TYPE muniType) => Data;
-            public Task<string> GetActualMuniBlockPath(string fileName) => Task.FromResult(Path.Combine(MuniDataServer.MuniDataServer.DataFolder, fileName));
+            public Task<string> GetActualMuniBlockPath(string fileName) => Task.FromResult(Path.Combine(MuniDataFolder, fileName));
             public MuniCodeDM GetMuniCodeByName(string name, MUNI_TYPE muniType) => null;
         }
 

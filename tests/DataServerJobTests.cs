@@ -21,7 +21,7 @@ namespace Tests
 {
     /// <summary>
     /// The jobs that download from a web server, against stubs/DataServer on 127.0.0.1: the
-    /// catalog web service (its www folder) and the municipal data folder (MuniDataServer's data).
+    /// catalog web service (its www folder) and the municipal data folder (www/muni).
     /// </summary>
     public class DataServerJobTests : IDisposable
     {
@@ -81,7 +81,7 @@ namespace Tests
         [Fact]
         public async Task BlocksTheExportInsertsComeDownOneAfterAnother()
         {
-            SD.GITHUB_DATA_FOLDER_URL = _server.Start(MuniDataServer.MuniDataServer.DataFolder);
+            SD.GITHUB_DATA_FOLDER_URL = _server.Start(AreaServices.MuniDataFolder);
             var blocks = new[] { SD.JERUSALEM_PROJECT_BLOCK_NAME, SD.JERUSALEM_FLOOR_BLOCK_NAME, SD.JERUSALEM_AREA_BLOCK_NAME };
             foreach (var name in blocks.Append("metadata.aarea"))
                 if (File.Exists(Path.Combine(SD.APP_DATA_FOLDER_PATH, name)))
@@ -89,7 +89,7 @@ namespace Tests
             var service = new MuniDataService(new FENLARIA.SL.JsonSrv());
 
             foreach (var block in blocks)
-                Assert.Equal(File.ReadAllBytes(Path.Combine(MuniDataServer.MuniDataServer.DataFolder, block)), File.ReadAllBytes(await service.GetActualMuniBlockPath(block)));
+                Assert.Equal(File.ReadAllBytes(Path.Combine(AreaServices.MuniDataFolder, block)), File.ReadAllBytes(await service.GetActualMuniBlockPath(block)));
         }
     }
 }

@@ -12,7 +12,7 @@ namespace WebStub
     /// GET /a/b answers with the file folder/a/b; when a/b is a folder, with its file "index".
     /// Anything else is 404.
     /// </summary>
-    public class DataServer
+    public class DataServer : IDisposable
     {
         public const string IndexFile = "index";
 
@@ -35,6 +35,8 @@ namespace WebStub
             Task.Run(Serve);
             return url;
         }
+
+        public void Dispose() => Stop();
 
         public void Stop()
         {
