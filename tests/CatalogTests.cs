@@ -204,8 +204,9 @@ namespace Tests
             Assert.StartsWith("مشکل در رمزگشایی و تبدیل کاتالوگ", host.Dlg.Messages.Last());
         }
     
-        [Fact]
-        public void CalculationReportIsComputedFromTheElementsAndExportedToExcel()
+        /// <summary>Gives the instance a 10 m Length and assigns it the catalog item with the rule "[Length] * 2",
+        /// through the Revit requests the program runs.</summary>
+        private RvtRequestHandler MapLengthTwice(string catUid, string itemId)
         {
             using (var t = new Transaction(_doc, "length"))
             {
@@ -213,10 +214,17 @@ namespace Tests
                 _inst.AddParameter(new InternalDefinition("Length"), StorageType.Double, 10.0 / 0.3048);
                 t.Commit();
             }
-            var handler = new RvtRequestHandler { ActiveDataObjectArgs = new List<object> { CatUid, "A-100", new List<long> { _inst.Id.Value }, RvtCmdType.Instance } };
+            var handler = new RvtRequestHandler { ActiveDataObjectArgs = new List<object> { catUid, itemId, new List<long> { _inst.Id.Value }, RvtCmdType.Instance } };
             RvtReqestCmds.Instance.AddCatalogDataById(_uiapp, handler);
-            handler.ActiveDataObjectArgs = new List<object> { RvtCmdType.Instance, new CatalogElement(CatUid, "A-100", "[Length] * 2"), _inst.UniqueId, CatUid };
+            handler.ActiveDataObjectArgs = new List<object> { RvtCmdType.Instance, new CatalogElement(catUid, itemId, "[Length] * 2"), _inst.UniqueId, catUid };
             RvtReqestCmds.Instance.UpdateCatDataCommand(_uiapp, handler);
+            return handler;
+        }
+
+        [Fact]
+        public void CalculationReportIsComputedFromTheElementsAndExportedToExcel()
+        {
+            var handler = MapLengthTwice(CatUid, "A-100");
             handler.ActiveDataObjectArgs = new List<object> { CatUid, "Z-999", new List<long> { _inst.Id.Value }, RvtCmdType.Type };
             RvtReqestCmds.Instance.AddCatalogDataById(_uiapp, handler);
             var catalogSrv = new TestCatalogSrv();
@@ -277,16 +285,7 @@ namespace Tests
         public void MappingFormulaIsEvaluatedWithTheCorrectedParameterValue()
         {
             const string exampleUid = "5d0c7a43-2f0e-4b8e-9a55-0c3a9f1e7b21";
-            using (var t = new Transaction(_doc, "length"))
-            {
-                t.Start();
-                _inst.AddParameter(new InternalDefinition("Length"), StorageType.Double, 10.0 / 0.3048);
-                t.Commit();
-            }
-            var handler = new RvtRequestHandler { ActiveDataObjectArgs = new List<object> { exampleUid, "10-100", new List<long> { _inst.Id.Value }, RvtCmdType.Instance } };
-            RvtReqestCmds.Instance.AddCatalogDataById(_uiapp, handler);
-            handler.ActiveDataObjectArgs = new List<object> { RvtCmdType.Instance, new CatalogElement(exampleUid, "10-100", "[Length] * 2"), _inst.UniqueId, exampleUid };
-            RvtReqestCmds.Instance.UpdateCatDataCommand(_uiapp, handler);
+            MapLengthTwice(exampleUid, "10-100");
             // The shipped data, its metre unit given a correction.
             using var host = new CatalogHost(_uiapp, h =>
             {
