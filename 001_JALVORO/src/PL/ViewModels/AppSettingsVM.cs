@@ -215,14 +215,16 @@ namespace RENTERIX.PL.ViewModels
                 return;
             }
 
-            // A configured root that no longer exists makes the command do nothing, without
+            // A relative root is taken under the add-in's directory, as MainVM loads it. A
+            // configured root that no longer exists makes the command do nothing, without
             // offering the dialog.
-            if (!Directory.Exists(AppSettings.CatalogsRootPath))
+            var rootPath = Path.Combine(HostApp.IHstApp.GetCurrentDir(), AppSettings.CatalogsRootPath);
+            if (!Directory.Exists(rootPath))
             {
                 return;
             }
 
-            var folderPath2 = selFolderDlgSrv.SelectFolder(AppSettings.CatalogsRootPath);
+            var folderPath2 = selFolderDlgSrv.SelectFolder(rootPath);
 
             // Also guards a cancelled dialog, because Directory.Exists is false for null or empty
             // paths.

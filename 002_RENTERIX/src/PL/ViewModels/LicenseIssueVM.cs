@@ -20,7 +20,7 @@ namespace RENTERIX.PL.ViewModels
 
         private void ExecBeltatraRefCmd()
         {
-            Process.Start("https://reference.example/");
+            Process.Start(new ProcessStartInfo("https://reference.example/") { UseShellExecute = true });
         }
         private bool CanExecBeltatraRefCmd()
         {

@@ -2,13 +2,13 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 
-using RENTERIX.DL;
 using RENTERIX.PL.ViewModels;
 
 namespace RENTERIX.RVT.Commands
 {
     /// <summary>
-    /// Runs the data provider's ExportProjElements on the active document for the active catalog.
+    /// Exports the project's catalog mapping rules to an encrypted mapping file (.rcm), which the
+    /// import button reads back (MainVM's ExportRvtMapSettingsCmd).
     /// </summary>
     [Transaction(TransactionMode.Manual)]
     public class ExportProjElementsCmd : IExternalCommand, IExternalCommandAvailability
@@ -18,8 +18,7 @@ namespace RENTERIX.RVT.Commands
             if (!Protect.CheckLicense(ShowHideMainAppPanelCmd.GetVersion()))
                 return Result.Cancelled;
             HostApp.HostVM.RvtDataProvider.RvtUIApp = commandData.Application;
-            var catalogUid = HostApp.IHstApp.GetService<MainVM>().ActiveCatalogInfo.Uid;
-            HostApp.IHstApp.GetService<IDataProvider>().ExportProjElements(commandData.Application.ActiveUIDocument, catalogUid);
+            HostApp.IHstApp.GetService<MainVM>().ExportRvtMapSettingsCmd.Execute(null);
             return Result.Succeeded;
         }
 
