@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using FENLARIA;
+using FENLARIA.DL.LocalStorageServices;
 using FENLARIA.DL.Models;
 using FENLARIA.DL.RevitAccess;
 using FENLARIA.PL.Models;
@@ -62,6 +63,8 @@ namespace Tests
         {
             var doc = new Application().NewProjectDocument("");
             HostApp.GetSrv<IRevitDataProvider>().ActiveDocument = doc;
+            // The municipality's data, downloaded as the add-in does when a project is made; the export reads the local copy.
+            await HostApp.GetSrv<IMuniDataService>().GetActualMuniData(MUNI_TYPE.COMMON);
             ExportSettings export = HostApp.GetSrv<IApplicationSettingsService>().ApplicationSettings.ExportSettings;
             export.ExportPath = Directory.CreateTempSubdirectory("dxf").FullName;
             export.IsUseBlocks = useBlocks;
@@ -128,6 +131,21 @@ namespace Tests
             Assert.Equal(new[] { 0.0, 4200.0 }, sheetFrames.Select(x => Math.Round(x, 1)));
             Assert.Equal(6, dxf.Entities.Inserts.Count());
             Assert.All(dxf.Entities.Inserts, i => Assert.NotEmpty(i.Attributes));
+        }
+
+        [Fact]
+        public async Task Index_export_for_COMMON_2_gives_the_project_index_and_the_ArcGIS_file_without_its_scale_sheet()
+        {
+            var sheet = await ExportSheet(useBlocks: false, "C2-1");
+            var arcGis = await ExportSheet(useBlocks: false, "C2-ArcGIS");
+            var scale = await ExportSheet(useBlocks: false, "C2-ArcGIS-scale");
+
+            string index = HostApp.GetSrv<IExportDXFService>().ExportIndex(MUNI_TYPE.COMMON_2, new List<string> { sheet.Path, arcGis.Path, scale.Path }, "C2");
+
+            int SheetFrames(string path) => DxfDocument.Load(path).Entities.Polylines2D.Count(p => p.Layer.Name == "PROJECT_FRAME");
+            Assert.Equal(1, SheetFrames(index));
+            Assert.Equal(1, SheetFrames(Path.Combine(arcGis.Folder, "C2_ArcGIS.dxf")));
+            Assert.False(File.Exists(sheet.Path) || File.Exists(arcGis.Path) || File.Exists(scale.Path));
         }
     }
 }

@@ -25,10 +25,9 @@ using Xunit;
 namespace Tests
 {
     [Collection(nameof(AreaRulesTests))]
-    public class AreaJobsTests : IDisposable
+    public class AreaJobsTests
     {
         private readonly Document _doc = new Application().NewProjectDocument("");
-        private readonly WebStub.DataServer _server = new();
         private readonly IDataService _data;
         private readonly IRevitElementRepository _repository = HostApp.GetSrv<IRevitElementRepository>();
         private readonly ProjectService _projects;
@@ -37,14 +36,11 @@ namespace Tests
         {
             HostApp.GetSrv<IRevitDataProvider>().ActiveDocument = _doc;
             // The municipal codes come from the data server, through the service HostApp registers.
-            SD.GITHUB_DATA_FOLDER_URL = _server.Start(AreaServices.MuniDataFolder);
             var muni = new MuniDataService(HostApp.GetSrv<IJsonSrv>());
             _data = ActivatorUtilities.CreateInstance<DataService>(Ioc.Default, muni);
             // A singleton in HostApp; a fresh one per test here.
             _projects = ActivatorUtilities.CreateInstance<ProjectService>(Ioc.Default, _data, muni, ActivatorUtilities.CreateInstance<ViewsManager>(Ioc.Default));
         }
-
-        public void Dispose() => _server.Dispose();
 
         private List<string> LevelIds() => new FilteredElementCollector(_doc).OfClass(typeof(Level)).Select(l => l.UniqueId).ToList();
 

@@ -90,8 +90,6 @@ namespace Tests
         [Fact]
         public async System.Threading.Tasks.Task Municipal_data_downloads_from_the_data_server_and_names_find_their_code()
         {
-            using var server = new WebStub.DataServer();
-            SD.GITHUB_DATA_FOLDER_URL = server.Start(AreaServices.MuniDataFolder);
             foreach (var name in new[] { "metadata.aarea", "jerusalem-data.aarea", "tlv-data.aarea", JO_Munis.JERUSALEM_AREA_BLOCK_NAME })
                 if (File.Exists(Path.Combine(SD.APP_DATA_FOLDER_PATH, name)))
                     File.Delete(Path.Combine(SD.APP_DATA_FOLDER_PATH, name));

@@ -30,23 +30,12 @@ namespace Tests
         /// <summary>The municipal data files stubs/DataServer serves.</summary>
         internal static readonly string MuniDataFolder = Path.Combine(AppContext.BaseDirectory, "www", "muni");
 
-        /// <summary>The municipality's layer names, as its rule file gives them, and its blocks, as the data server ships them.</summary>
-        internal class LocalMuniData : IMuniDataService
-        {
-            public static readonly MuniDataDM Data = new MuniDataDM
-            {
-                LayerNameProjectFrame = "PROJECT_FRAME", LayerNameProjectBlock = "PROJECT_BLOCK",
-                LayerNameFloorFrame = "FLOOR_FRAME", LayerNameFloorBlock = "FLOOR_BLOCK",
-                LayerNameAreaFrame = "area_frame", LayerNameAreaBlock = "area_block", Codes = new List<MuniCodeDM>()
-            };
-            public Task<MuniDataDM> GetActualMuniData(MUNI_TYPE muniType) => Task.FromResult(Data);
-            public MuniDataDM GetLocalMuniData(MUNI_TYPE muniType) => Data;
-            public Task<string> GetActualMuniBlockPath(string fileName) => Task.FromResult(Path.Combine(MuniDataFolder, fileName));
-            public MuniCodeDM GetMuniCodeByName(string name, MUNI_TYPE muniType) => null;
-        }
+        /// <summary>The data server the municipal data comes down from, for every area test.</summary>
+        internal static readonly WebStub.DataServer MuniServer = new WebStub.DataServer();
 
-        /// <summary>The services HostApp.GetSrv hands the export code. Ioc.Default can be set only once per
-        /// process, so this is done when the test assembly loads, for every test class.</summary>
+        /// <summary>The services HostApp.GetSrv hands the export code, the municipal data at the data server.
+        /// Ioc.Default can be set only once per process, so this is done when the test assembly loads, for
+        /// every test class.</summary>
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void ConfigureAreaServices()
         {
@@ -55,7 +44,7 @@ namespace Tests
             services.AddSingleton<IApplicationSettingsService, ApplicationSettingsService>();
             services.AddSingleton<StatusManager>();
             services.AddSingleton<IRevitNamingValidator, RevitNamingValidator>();
-            services.AddTransient<IMuniDataService, LocalMuniData>();
+            services.AddTransient<IMuniDataService, MuniDataService>();
             services.AddTransient<IDataService, DataService>();
             services.AddTransient<IRevitElementRepository, RevitElementRepository>();
             services.AddTransient<IInternalDataRepository, InternalDataRepository>();
@@ -71,6 +60,7 @@ namespace Tests
             services.AddTransient<IExportAreaServiceFactory, ExportAreaServiceFactory>();
             services.AddTransient<IViewCropOnSheetOverlapService, ViewCropOnSheetOverlapService>();
             Ioc.Default.ConfigureServices(services.BuildServiceProvider());
+            SD.GITHUB_DATA_FOLDER_URL = MuniServer.Start(MuniDataFolder);
             HostApp.GetSrv<IApplicationSettingsService>().Load();
         }
     }

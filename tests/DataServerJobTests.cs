@@ -81,7 +81,6 @@ namespace Tests
         [Fact]
         public async Task BlocksTheExportInsertsComeDownOneAfterAnother()
         {
-            SD.GITHUB_DATA_FOLDER_URL = _server.Start(AreaServices.MuniDataFolder);
             var blocks = new[] { SD.JERUSALEM_PROJECT_BLOCK_NAME, SD.JERUSALEM_FLOOR_BLOCK_NAME, SD.JERUSALEM_AREA_BLOCK_NAME };
             foreach (var name in blocks.Append("metadata.aarea"))
                 if (File.Exists(Path.Combine(SD.APP_DATA_FOLDER_PATH, name)))

@@ -89,7 +89,7 @@ namespace FENLARIA.Application.Services
                 if (uiDispatcher != null)
                     await uiDispatcher.InvokeAsync(() =>
                     {
-                        new BaseDialogWindow().Title = "Failed to open User Guide";
+                        new BaseDialogWindow { Title = "Failed to open User Guide" }.Show();
                     });
             }
         }

@@ -451,7 +451,7 @@ namespace FENLARIA.PL.DocPaneViewModels
                 StatusManager.StartLong(selectedElementIds.Count);
                 if (IsCreateTitleBlock)
                 {
-                    await _projectService.CreateSheets(selectedElementIds, HorizontalOffset, VerticalOffset, MaxSheetHeight, sheetHeight, IsNotLengthAuto, SheetName);
+                    await _projectService.CreateSheets(selectedElementIds, HorizontalOffset, VerticalOffset, MaxSheetHeight, sheetHeight, IsNotLengthAuto, SheetName, "-2");
                 }
                 else
                 {

@@ -308,10 +308,11 @@ namespace FENLARIA.SL.ExportDXF
                 // Only Jerusalem gets a layer name from the municipality data; other types pass an
                 // empty string.
                 var layerName = ResolveLayerName(muniType);
-                DxfBuider.ExportIndex(filePath, paths, layerName);
-                // Runs after the index is written. For BNEI_BRAQ and COMMON_2 it deletes the scale
-                // sheets among the ArcGIS files and renames the main one to
-                // projectName_ArcGIS.dxf.
+                // The index deletes every sheet it reads, so for BNEI_BRAQ and COMMON_2 the ArcGIS
+                // sheets stay out of it. After the index is written, CreateArcGisIndexIfNeeded
+                // deletes their scale sheets and renames the main one to projectName_ArcGIS.dxf.
+                var arcGisSheets = muniType == MUNI_TYPE.BNEI_BRAQ || muniType == MUNI_TYPE.COMMON_2 ? ExportDXFServiceHelpers.FilterArcGisFeatures(paths) : new List<string>();
+                DxfBuider.ExportIndex(filePath, paths.Except(arcGisSheets).ToList(), layerName);
                 CreateArcGisIndexIfNeeded(muniType, paths, projectName);
                 LogSrv.Instance.Debug($"--- ExportIndex End---\nPaths:{pathLog}");
                 return filePath;
