@@ -29,6 +29,8 @@ namespace Tests
     public class CatalogTests
     {
         private const string CatUid = "0f3b1f4e-8c1a-4a55-9d2b-6d1f0c1e2a77";
+        /// <summary>The shipped example catalog.</summary>
+        private const string ExampleUid = "5d0c7a43-2f0e-4b8e-9a55-0c3a9f1e7b21";
 
         private readonly UIApplication _uiapp;
         private readonly Document _doc;
@@ -224,34 +226,28 @@ namespace Tests
         [Fact]
         public void CalculationReportIsComputedFromTheElementsAndExportedToExcel()
         {
-            var handler = MapLengthTwice(CatUid, "A-100");
-            handler.ActiveDataObjectArgs = new List<object> { CatUid, "Z-999", new List<long> { _inst.Id.Value }, RvtCmdType.Type };
+            var handler = MapLengthTwice(ExampleUid, "10-100");
+            handler.ActiveDataObjectArgs = new List<object> { ExampleUid, "Z-999", new List<long> { _inst.Id.Value }, RvtCmdType.Type };
             RvtReqestCmds.Instance.AddCatalogDataById(_uiapp, handler);
-            var catalogSrv = new TestCatalogSrv();
-            catalogSrv.Items.Add(new RENTERIX.PL.Models.TreeItemM
-            {
-                ItemId = "A-100", Description = "Skirting", Price = 5, ItemCategoryName = "Finishes",
-                UnitsCatalogM = new UnitsCatalogM
-                {
-                    UnitValue = "m",
-                    UnitsRvt = new UnitsRvtM { Type = "Distance" },
-                    CalculationUnit = new CalculationUnitM { rvt_mapping_2023 = UnitTypeId.Meters.TypeId },
-                },
-            });
-            using var host = Host(new CatalogHost(_uiapp, null, s => s.AddSingleton<RENTERIX.SL.ICatalogSrv>(catalogSrv)));
+            // The shipped catalog, loaded as the main view model loads it at start.
+            using var host = new CatalogHost(_uiapp, h => h.CopyShipped());
+            host.Get<MainVM>();
+            MainVM.CurDocument = new TCADCATCOM.DL.Models.ActiveViewDocument(_doc);
+            var skirting = host.Get<IJsonSrv>().ReadEncryptedCat<Catalog>(host.Get<IEncryptionSrv>(), Path.Combine(host.Dir, "catalogs", "Example.cat.json"))
+                .Data.SelectMany(x => x.Children).Single(x => x.ItemId == "10-100");
             var calcSrv = host.Get<RENTERIX.SL.ICatalogCalculationSrv>();
 
             // The stages of DataProvider.Calculte, whose progress bar needs WPF.
-            var rows = HostApp.HostVM.RvtDataProvider.GetRvtElements(GetRvtElementsRule.AllRvt, CatUid);
+            var rows = HostApp.HostVM.RvtDataProvider.GetRvtElements(GetRvtElementsRule.AllRvt, ExampleUid);
             Assert.Equal(new[] { "Z-999" }, calcSrv.GetNotDeclaredCatIds(rows));
             var result1 = calcSrv.Result1(rows);
             var items = RENTERIX.PL.Models.Mapper.MapToCalcItemM(calcSrv.CalculateData(result1));
             var report = RENTERIX.PL.Models.Mapper.MapToResult1(result1);
 
             var item = Assert.Single(items);
-            Assert.Equal("A-100", item.Id);
+            Assert.Equal("10-100", item.Id);
             Assert.Equal(20, item.TotalValue, 6);
-            Assert.Equal(100, item.Sum, 6);
+            Assert.Equal(20 * skirting.Price, item.Sum, 6);
             Assert.Equal(_inst.Id.Value, Assert.Single(report).InstId);
 
             string xlsx = Path.Combine(host.Dir, "report.xlsx");
@@ -259,7 +255,7 @@ namespace Tests
             using var wb = new NPOI.XSSF.UserModel.XSSFWorkbook(xlsx);
             var cells = Enumerable.Range(0, wb.GetSheetAt(0).LastRowNum + 1).Select(wb.GetSheetAt(0).GetRow).Where(r => r != null)
                 .SelectMany(r => r.Cells).Select(c => c.ToString()).ToList();
-            Assert.Contains("A-100", cells);
+            Assert.Contains("10-100", cells);
         }
     
         [Fact]
@@ -284,8 +280,7 @@ namespace Tests
         [Fact]
         public void MappingFormulaIsEvaluatedWithTheCorrectedParameterValue()
         {
-            const string exampleUid = "5d0c7a43-2f0e-4b8e-9a55-0c3a9f1e7b21";
-            MapLengthTwice(exampleUid, "10-100");
+            MapLengthTwice(ExampleUid, "10-100");
             // The shipped data, its metre unit given a correction.
             using var host = new CatalogHost(_uiapp, h =>
             {
@@ -294,10 +289,10 @@ namespace Tests
                 File.WriteAllText(units, File.ReadAllText(units).Replace("meters-1.0.1\", \"correction_formula\": \"\"", "meters-1.0.1\", \"correction_formula\": \"* 1.1\""));
             });
             var dataProvider = host.Get<IDataProvider>();
-            host.Get<MainVM>().ActiveCatalogInfo = dataProvider.GetCatalogMById(exampleUid).CatalogInfo;
+            host.Get<MainVM>().ActiveCatalogInfo = dataProvider.GetCatalogMById(ExampleUid).CatalogInfo;
 
             // The stages of FileM.AddCatalogData and of the mapping screen's check, whose view needs WPF.
-            var catItem = host.Get<ICatalogSrv>().GetCatalogItemById(exampleUid, "10-100");
+            var catItem = host.Get<ICatalogSrv>().GetCatalogItemById(ExampleUid, "10-100");
             var parameters = dataProvider.GetPossibleParams(_inst.UniqueId, _type.UniqueId, catItem.UnitsCatalogM);
             var catElmnt = dataProvider.GetCatElmntFromRvtElmnt(RvtCmdType.Instance, _inst.UniqueId, "10-100");
             var rules = TCADCATCOM.PL.Models.Mapper.MapToRuleCalcItems(catElmnt.GetCalculationElementColl(), parameters, false);
@@ -405,26 +400,6 @@ namespace Tests
         {
             try { Directory.Delete(Dir, true); } catch (IOException) { }
         }
-    }
-
-    /// <summary>The catalog items by id, as the test gives them.</summary>
-    internal sealed class TestCatalogSrv : ICatalogSrv
-    {
-        public readonly List<RENTERIX.PL.Models.TreeItemM> Items = new List<RENTERIX.PL.Models.TreeItemM>();
-
-        public RENTERIX.PL.Models.TreeItemM GetCatalogItemById(string _catId, string _itemId) =>
-            Items.Find(x => x.ItemId == _itemId) ?? new RENTERIX.PL.Models.TreeItemM();
-        public RENTERIX.PL.Models.CatalogM GetCatalogM(string fullPath) => null;
-        public void LoadAllCatalogs(string dirPath) { }
-        public void UpdateCatalogUnitDefinitions(TCADCATCOM.PL.Models.CatalogInfoM catalogInfoM) { }
-        public TCADCATCOM.PL.Models.UnitsRvtCatalogM LoadUnitsRvtCatalog(string fileFullPass) => null;
-        public TCADCATCOM.PL.Models.UnitsRvtCatalogM GetUnitsRvtCatalog() => null;
-        public RENTERIX.PL.Models.CatalogM GetCatalogMById(string catalogId) => null;
-        public Catalog GetCatalogById(string catalogId) => null;
-        public RENTERIX.PL.Models.CatalogM GetFirstCatalogM() => null;
-        public List<TCADCATCOM.PL.Models.CatalogInfoM> GetCatalogInfoColl() => new List<TCADCATCOM.PL.Models.CatalogInfoM>();
-        public List<RENTERIX.PL.Models.TreeItemM> GetCatItemCollById(string _catId, string _itemId) => Items.FindAll(x => x.ItemId == _itemId);
-        public RENTERIX.PL.Models.CatalogM SearchTree(string _catId, string searchCriteria) => null;
     }
 
     internal sealed class TestDlgSrv : IRvtDlgSrv
