@@ -313,7 +313,7 @@ namespace FENLARIA.SL.ExportDXF
                 // deletes their scale sheets and renames the main one to projectName_ArcGIS.dxf.
                 var arcGisSheets = muniType == MUNI_TYPE.BNEI_BRAQ || muniType == MUNI_TYPE.COMMON_2 ? ExportDXFServiceHelpers.FilterArcGisFeatures(paths) : new List<string>();
                 DxfBuider.ExportIndex(filePath, paths.Except(arcGisSheets).ToList(), layerName);
-                CreateArcGisIndexIfNeeded(muniType, paths, projectName);
+                CreateArcGisIndexIfNeeded(arcGisSheets, projectName);
                 LogSrv.Instance.Debug($"--- ExportIndex End---\nPaths:{pathLog}");
                 return filePath;
             }
@@ -347,28 +347,23 @@ namespace FENLARIA.SL.ExportDXF
             return layerName;
         }
 
-        private void CreateArcGisIndexIfNeeded(MUNI_TYPE muniType, List<string> paths, string projectName)
+        private void CreateArcGisIndexIfNeeded(List<string> features, string projectName)
         {
-            if (muniType == MUNI_TYPE.BNEI_BRAQ || muniType == MUNI_TYPE.COMMON_2)
+            if (features.Count > 0)
             {
-                List<string> features = ExportDXFServiceHelpers.FilterArcGisFeatures(paths);
+                (string mainSheet, List<string> scaleSheets) = ExportDXFServiceHelpers.ParseArcGisSheets(features);
 
-                if (features.Count > 0)
+                foreach (var sheet in scaleSheets)
                 {
-                    (string mainSheet, List<string> scaleSheets) = ExportDXFServiceHelpers.ParseArcGisSheets(features);
-
-                    foreach (var sheet in scaleSheets)
+                    if (File.Exists(sheet))
                     {
-                        if (File.Exists(sheet))
-                        {
-                            File.Delete(sheet);
-                        }
+                        File.Delete(sheet);
                     }
+                }
 
-                    if (!string.IsNullOrEmpty(mainSheet))
-                    {
-                        FileHelpers.RenameFile(mainSheet, projectName + "_ArcGIS.dxf");
-                    }
+                if (!string.IsNullOrEmpty(mainSheet))
+                {
+                    FileHelpers.RenameFile(mainSheet, projectName + "_ArcGIS.dxf");
                 }
             }
         }
