@@ -54,7 +54,7 @@ public partial class SelectedTreeViewCtrl
         var listView = (ListView)parentView.FindName(StringTable.Get(10826));
 
         // Only Revit-object nodes list catalog entries; any other node just empties the list.
-        if (((SelectedTreeViewItemM)selected).IsRvtObj)
+        if (selected != null && ((SelectedTreeViewItemM)selected).IsRvtObj)
         {
             // Cleared first so entries from the previous selection never remain.
             listView.Items.Clear();
