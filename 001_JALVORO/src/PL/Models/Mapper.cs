@@ -341,11 +341,8 @@ namespace RENTERIX.PL.Models
             newCat.CatalogInfo.Description = existingCat.CatalogInfo.Description;
             newCat.CatalogInfo.Img_base_64 = existingCat.CatalogInfo.Img_base_64;
             newCat.CatalogInfo.CatalogFullPath = existingCat.CatalogInfo.CatalogFullPath;
-            // This replaces the whole configuration object. After it, newCat shares existingCat's
-            // configuration, including its unit definitions, so the ExcelConfiguration set above
-            // is carried by this object as well. An edit made through either catalog shows in
-            // both.
-            newCat.CatalogInfo.CatalogConfiguration = existingCat.CatalogInfo.CatalogConfiguration;
+            // The configuration object itself, including its unit definitions, stays the edited
+            // catalog's own; only the ExcelConfiguration set above is taken from the existing one.
             return newCat;
         }
         public static UnitsM Map(this Units model, System.Collections.Generic.List<CatalogUnitDefinition> _catalogUnitDefinitions)
@@ -627,7 +624,8 @@ namespace RENTERIX.PL.Models
             var sameElmntInEvryRoomInstsM = list.GroupBy(x => new { x.Type_Id, x.CatalogId }).ToList();
             foreach (var group in sameElmntInstsInMoreThanOneRoomM)
             {
-                if (group.Count() == columnCount)
+                // With a single instance every such group is also kept by the loop below.
+                if (columnCount > 1 && group.Count() == columnCount)
                 {
                     SelectedCatalogItemM item = MapToSelectedCatItem(group.First());
                     result.Add(item);

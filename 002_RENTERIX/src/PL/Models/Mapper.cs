@@ -638,9 +638,12 @@ namespace RENTERIX.PL.Models
             // category and type name. Both groupings are filtered by the same instance count.
             var sumWi_noName = elemList.GroupBy(p => new { ((dynamic)p).Title, ((dynamic)p).Description }).ToList();
             var sumWi_Name = elemList.GroupBy(p => new { ((dynamic)p).Inst_Category_Name, ((dynamic)p).Type_Name }).ToList();
+            // A row can qualify in both groupings. It is then left to the second loop, which
+            // records the instances.
+            var byName = sumWi_Name.Where(g => g.Count() == rowsCount).SelectMany(g => g).ToHashSet();
             foreach (var item in sumWi_noName)
             {
-                if (item.Count() == rowsCount)
+                if (item.Count() == rowsCount && !item.All(byName.Contains))
                 {
                     // Values for the shown entry come from the first row of the group.
                     dynamic firstElem = item.First();
@@ -648,7 +651,6 @@ namespace RENTERIX.PL.Models
                     colVm.Add(vmInst);
                 }//if
             }//foreach
-            // A row can qualify in both groupings. In that case it is added once from each loop.
             foreach (var item in sumWi_Name)
             {
                 if (item.Count() == rowsCount)
