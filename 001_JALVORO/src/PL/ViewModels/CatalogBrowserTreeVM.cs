@@ -326,8 +326,7 @@ namespace RENTERIX.PL.ViewModels
             bool isFound = false;
             foreach (TreeItemM treeItem in catObject.TreeItemsColl)
             {
-                // Starts each item with a fresh result so earlier items don't affect
-                // MappTreeItem's Children.Count test.
+                // Starts each item with a fresh result.
                 TreeItemM parentTreeItem = new TreeItemM();
                 if (treeItem.IsFound)
                 {
@@ -370,12 +369,13 @@ namespace RENTERIX.PL.ViewModels
 
         /// <summary>
         /// Recursion runs before the node adds itself, so deeper branches enter mappTreeM ahead of
-        /// shallower ones. Only nodes with marked children are added, each with copies of those
-        /// children.
+        /// shallower ones. Only nodes with marked children and no added branch below them are
+        /// added, each with copies of those children.
         /// </summary>
         private bool MappTreeItem(TreeItemM treeItem, TreeItemM treeItemParent, ref TreeItemM result)
         {
             bool flag = false;
+            bool branchBelow = false;
             List<TreeItemM> children = new List<TreeItemM>();
             foreach (TreeItemM child in treeItem.Children)
             {
@@ -383,18 +383,14 @@ namespace RENTERIX.PL.ViewModels
                 {
                     flag = true;
                     children.Add(Mapper.MapToTreeM(child));
-                    MappTreeItem(child, treeItem, ref result);
+                    if (MappTreeItem(child, treeItem, ref result)) branchBelow = true;
                 }
             }
-            if (flag)
+            if (flag && !branchBelow)
             {
-                TreeItemM results = new TreeItemM();
-                if (result.Children.Count == 0)
-                {
-                    results = Mapper.MapToTreeM(treeItem);
-                    results.Children = new ObservableCollection<TreeItemM>(children);
-                    mappTreeM.Add(results);
-                }
+                TreeItemM results = Mapper.MapToTreeM(treeItem);
+                results.Children = new ObservableCollection<TreeItemM>(children);
+                mappTreeM.Add(results);
                 result = results;
             }
             return flag;
