@@ -754,6 +754,8 @@ namespace RENTERIX.PL.ViewModels
         /// </summary>
         private void ShowLastCalculationCmd_Executed()
         {
+            if (dataBuffer == null)
+                return;
             // محتوای داشبورد
             var mainWorkPanelView = (CalculateItemsView)SetWorkPanelView<CalculateItemsView, CalculateItemsVM>();
             var calculateItemsVm = (CalculateItemsVM)mainWorkPanelView.DataContext;
