@@ -472,16 +472,17 @@ public class RvtParametersMapingVM : BaseDialogVM, IDataErrorInfo
     }
 
     /// <summary>
-    /// Pops the newest snapshot into a new collection, which raises a change for the whole list,
-    /// then recalculates with a string argument so nothing is pushed. An empty stack does nothing.
+    /// Drops the newest snapshot, which matches the current rules, and restores the one before it
+    /// into a new collection, which raises a change for the whole list, then recalculates with a
+    /// string argument so nothing is pushed. Fewer than two snapshots does nothing.
     /// </summary>
     private void OnUndoCmdExecute(object? obj)
     {
-        if (_undoRevertedRuleCalcList.Count > 0)
+        if (_undoRevertedRuleCalcList.Count > 1)
         {
+            _undoRevertedRuleCalcList.RemoveAt(_undoRevertedRuleCalcList.Count - 1);
             List<RuleCalcListItem> undoRevertedRuleCalcItemLast= _undoRevertedRuleCalcList.LastOrDefault();
             RuleCalcListItemColl=new ObservableCollection<RuleCalcListItem>(undoRevertedRuleCalcItemLast);
-            _undoRevertedRuleCalcList.Remove(undoRevertedRuleCalcItemLast);
             CheckValidationCmd.Execute("Undo");
         }
     }
