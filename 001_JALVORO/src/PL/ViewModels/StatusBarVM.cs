@@ -92,7 +92,7 @@ namespace RENTERIX.PL.ViewModels
         public bool ProgressIsInterminet
         {
             get { return _progressIsInterminet; }
-            set { if (_progressIsInterminet != value) _progressIsInterminet = value; }
+            set { SetProperty(ref _progressIsInterminet, value, nameof(ProgressIsInterminet)); OnPropertyChanged(nameof(ProgressIsInterminet)); }
         }
         /// <summary>
         /// This is queued on the host dispatcher at Background priority and returns before the
@@ -168,10 +168,10 @@ namespace RENTERIX.PL.ViewModels
                 {
                     Dispatcher dispatcher = HostApp.IHstApp.GetService<MainView>().Dispatcher;
                     if (!IsProgressArgsValide(args)) return;
-                    // The casts unbox, so elements 0 and 1 must be boxed ints. Element 2 must be
+                    // Elements 0 and 1 are parsed from their text, as validated. Element 2 must be
                     // non-null for ToString.
-                    int max = (int)args.ElementAt(0);
-                    int val = (int)args.ElementAt(1);
+                    int max = int.Parse(args.ElementAt(0).ToString());
+                    int val = int.Parse(args.ElementAt(1).ToString());
                     string msg = args.ElementAt(2).ToString();
                     dispatcher.Invoke(
                         CONS_DISPATCHER_PRIORITY,

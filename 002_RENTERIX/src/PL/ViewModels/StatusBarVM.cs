@@ -112,15 +112,15 @@ namespace RENTERIX.PL.ViewModels
 
         /// <summary>
         /// Expects exactly [max, val, msg]. If the list fails CheckIsNumaric, it returns without
-        /// touching the bar. The first two items are unboxed as int.
+        /// touching the bar. The first two items are parsed from their text, as validated.
         /// </summary>
         private void RecordProgress(List<Object> args)
         {
             MainView view = HostApp.IHstApp.GetService<MainView>();
             Dispatcher appDispatcher = view.Dispatcher;
             if (!CheckIsNumaric(args)) { return; }
-            int max = (int)args.ElementAt(0);
-            int val = (int)args.ElementAt(1);
+            int max = int.Parse(args.ElementAt(0).ToString());
+            int val = int.Parse(args.ElementAt(1).ToString());
             string msg = args.ElementAt(2).ToString();
             // This overload takes the first argument separately and the rest as params, so the
             // delegate receives (max, val, msg) in SetProgressVal's order.
@@ -213,10 +213,9 @@ namespace RENTERIX.PL.ViewModels
         #region Progress Bar Variables
         private bool mProgressIsInterminet = true;
         /// <summary>
-        /// This setter raises no change notification, so bound controls do not see a new value on
-        /// their own.
+        /// Raises a change notification, as the other progress properties do.
         /// </summary>
-        public bool ProgressIsInterminet { get => mProgressIsInterminet; set { if (mProgressIsInterminet != value) { mProgressIsInterminet = value; } } }
+        public bool ProgressIsInterminet { get => mProgressIsInterminet; set { base.SetProperty(ref mProgressIsInterminet, value); OnPropertyChanged(nameof(ProgressIsInterminet)); } }
 
         /// <summary>
         /// Queued with BeginInvoke on HostDispatcher, so it returns before the values are applied.
