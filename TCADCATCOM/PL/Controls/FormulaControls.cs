@@ -1,45 +1,15 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using System.Windows.Documents;
 
 namespace TCADCATCOM.PL.Controls
 {
-    /// <summary>The formula editing box of the parameter mapping screen: a rich text box whose plain text is Text.</summary>
-    public class RichTextBoxCtrl : RichTextBox
+    /// <summary>The formula editing box of the parameter mapping screen: a text box, as its key handlers read it.</summary>
+    public class RichTextBoxCtrl : TextBox
     {
-        public static readonly DependencyProperty TextProperty = DependencyProperty.Register(
-            nameof(Text), typeof(string), typeof(RichTextBoxCtrl),
-            new FrameworkPropertyMetadata(string.Empty, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnTextChanged));
-
-        private bool _updating;
-
         public RichTextBoxCtrl()
         {
             AcceptsTab = true;
-            TextChanged += (s, e) =>
-            {
-                if (_updating) return;
-                _updating = true;
-                Text = new TextRange(Document.ContentStart, Document.ContentEnd).Text.TrimEnd('\r', '\n');
-                _updating = false;
-            };
-        }
-
-        public string Text
-        {
-            get => (string)GetValue(TextProperty);
-            set => SetValue(TextProperty, value);
-        }
-
-        private static void OnTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            var ctrl = (RichTextBoxCtrl)d;
-            if (ctrl._updating) return;
-            ctrl._updating = true;
-            ctrl.Document.Blocks.Clear();
-            ctrl.Document.Blocks.Add(new Paragraph(new Run((string)e.NewValue ?? string.Empty)));
-            ctrl._updating = false;
         }
     }
 

@@ -40,9 +40,9 @@ namespace RENTERIX.PL.Views
         private void key_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             var textBox = sender as TextBox;
-            // Allows only digits, arithmetic and comparison operators, whitespace and parentheses;
-            // any other character marks the input as handled and drops it.
-            Regex regex = new Regex(@"[^0-9\+\-\*\/\s\(\)\<\>\=\%\^]");
+            // Allows only digits, comma, arithmetic and comparison operators, whitespace and
+            // parentheses; any other character marks the input as handled and drops it.
+            Regex regex = new Regex(@"[^0-9\,\+\-\*\/\s\(\)\<\>\=\%\^]");
             // Only one comma is allowed in the text; a second one is rejected before the character
             // filter runs.
             if (textBox.Text.Contains(@",") && e.Text.Contains(@","))
