@@ -26,7 +26,7 @@ namespace RENTERIX.RVT
         public RibbonPanel InitRibbonPanel(string ribbonName, string ribbonPanelName)
         {
             // Panel names are matched ignoring case, and only the first match is reused.
-            var list = _ctrlApp.GetRibbonPanels().Where(x => string.Compare(x.Name, ribbonPanelName, StringComparison.OrdinalIgnoreCase) == 0);
+            var list = _ctrlApp.GetRibbonPanels(ribbonName).Where(x => string.Compare(x.Name, ribbonPanelName, StringComparison.OrdinalIgnoreCase) == 0);
             RibbonPanel ribbonPanel;
             if (list.Count() == 0)
             {
