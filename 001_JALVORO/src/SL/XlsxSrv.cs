@@ -56,14 +56,13 @@ namespace RENTERIX.SL
                     ISheet sheet = workbook.GetSheetAt(indexSheet);
                     if (sheet != null)
                     {
-                        // A value of 0 means the column count is taken from the number of cells in
-                        // the header row. Sparse rows have a lower Cells.Count than their real
-                        // width, so trailing columns may be lost. If the header row is missing,
-                        // this throws and an empty table is returned.
+                        // A value of 0 means the column count is taken from the last cell of the
+                        // header row, so empty cells in between are counted too. If the header row
+                        // is missing, this throws and an empty table is returned.
                         if (maxAmountColumns == 0)
                         {
                             IRow headerRow = sheet.GetRow(firstRow);
-                            for (int i = 0; i < headerRow.Cells.Count; i++)
+                            for (int i = 0; i < headerRow.LastCellNum; i++)
                             {
                                 dataTable.Columns.Add();
                             }
@@ -311,9 +310,8 @@ namespace RENTERIX.SL
             {
                 int TotalColumns = dtExcel.Columns.Count;
                 int i = 0; //count variable
-                // i only advances on rows that are kept. A deleted row stays in Rows until
-                // AcceptChanges, and reading a deleted row's values throws, which ends the loop
-                // through the catch without saving.
+                // i only advances on rows that are kept. A removed row leaves Rows at once, so
+                // the next row moves into index i.
                 while (i < dtExcel.Rows.Count)
                 {
 
@@ -332,7 +330,7 @@ namespace RENTERIX.SL
                     }
                     if (IsEmptyRow)//if all cell in that row are empty
                     {
-                        dtExcel.Rows[i].Delete();
+                        dtExcel.Rows.RemoveAt(i);
                         continue; //it will not increment i
                     }
                     else
@@ -656,12 +654,11 @@ namespace RENTERIX.SL
             {
                 DataTable returnDataTable = new DataTable();
                 // The column order is reversed, and each row's ItemArray is reversed further down
-                // to match. The copy gets plain DataColumns built from the names alone, so the
-                // original column types are dropped and every value is stored in a string-typed
-                // column.
+                // to match. The copy keeps double and int columns, which the export writes as
+                // numbers, and makes the others string columns.
                 DataColumn[] dataColumns = dataTable.Columns.Cast<DataColumn>().Reverse().ToArray();
 
-                returnDataTable.Columns.AddRange(dataColumns.Select(x => new DataColumn(x.ColumnName)).ToArray());
+                returnDataTable.Columns.AddRange(dataColumns.Select(x => new DataColumn(x.ColumnName, x.DataType == typeof(double) || x.DataType == typeof(int) ? x.DataType : typeof(string))).ToArray());
 
                 // The reversed row arrays are rebuilt on each pass of the loop and for each
                 // ElementAt call, so the cost grows with the square of the row count. The result
@@ -721,9 +718,8 @@ namespace RENTERIX.SL
                 {
                     IWorkbook workbook = new XSSFWorkbook(fileStream);
                     var sheet = workbook.GetSheet(sheetName);
-                    // A missing sheet throws at GetRow, and the error is logged. StringCellValue
-                    // throws on numeric cells, which ends the list early with only the cells read
-                    // so far.
+                    // A missing sheet throws at GetRow, and the error is logged. Cell values are
+                    // read as the text Excel shows.
                     var row = sheet.GetRow(rowNumber);
                     if (row is null)
                     {
@@ -735,7 +731,7 @@ namespace RENTERIX.SL
                         // values to the left.
                         foreach (var cell in row)
                         {
-                            returnList.Add(cell.StringCellValue);
+                            returnList.Add(new DataFormatter().FormatCellValue(cell));
                         }
 
                     }
