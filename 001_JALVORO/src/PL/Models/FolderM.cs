@@ -23,7 +23,7 @@ namespace RENTERIX.PL.Models
         private AppIcon _IconOpened;
         private string _subIconKind = string.Empty;
         private bool _isSubIconVisible;
-        private readonly ObservableCollection<MenuItemM> _contextMenuItems;
+        private readonly ObservableCollection<MenuItemM> _contextMenuItems = new ObservableCollection<MenuItemM>();
         private bool _isNote;
 
         #endregion

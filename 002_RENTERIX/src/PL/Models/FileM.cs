@@ -35,7 +35,7 @@ namespace RENTERIX.PL.Models
         private bool mIsSubIconVisible = false;
         public bool IsSubIconVisible { get => mIsSubIconVisible; set { base.SetProperty(ref mIsSubIconVisible, value); OnPropertyChanged(nameof(IsSubIconVisible)); } }
 
-        private ObservableCollection<MenuItemM> mContextMenuItems;
+        private ObservableCollection<MenuItemM> mContextMenuItems = new ObservableCollection<MenuItemM>();
         public ObservableCollection<MenuItemM> ContextMenuItems { get { return mContextMenuItems; } }
 
         private bool mIsNote = false;

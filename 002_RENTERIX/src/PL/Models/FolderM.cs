@@ -50,7 +50,7 @@ namespace RENTERIX.PL.Models
         /// </summary>
         public bool IsSubIconVisible { get => mIsSubIconVisible; set { base.SetProperty(ref mIsSubIconVisible, value); OnPropertyChanged(nameof(IsSubIconVisible)); } }
 
-        private ObservableCollection<MenuItemM> mContextMenuItems;
+        private ObservableCollection<MenuItemM> mContextMenuItems = new ObservableCollection<MenuItemM>();
         /// <summary>
         /// No setter, so this list can only be changed through its items. A clone shares the same
         /// collection instance.
