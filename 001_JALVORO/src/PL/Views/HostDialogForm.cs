@@ -77,10 +77,9 @@ namespace RENTERIX.PL.Views
             if (thisFrm == null) return;
             // Expects eHost.Child to be a UserControl; any other child type throws on this cast.
             var thisView = (System.Windows.Controls.UserControl)thisFrm.eHost.Child;
-            // The form is sized from the hosted view plus a 5 pixel margin, e.g. a 400 x 300 view
-            // gives a 405 x 305 form.
-            thisFrm.Width = (int)thisView.ActualWidth + 5;
-            thisFrm.Height = (int)thisView.ActualHeight + 5;
+            // The client area is sized from the hosted view, so the title bar and borders come on
+            // top.
+            thisFrm.ClientSize = new System.Drawing.Size((int)thisView.ActualWidth, (int)thisView.ActualHeight);
         }
 
         #endregion

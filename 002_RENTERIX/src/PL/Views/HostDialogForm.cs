@@ -85,11 +85,9 @@ namespace RENTERIX.PL.Views
             // The hosted child must be a UserControl, or the cast throws.
             System.Windows.Controls.UserControl userControl = (System.Windows.Controls.UserControl)thisForm.eHost.Child;
 
-            // Runs on Shown, after WPF layout, so ActualWidth and ActualHeight are measured. The 5
-            // px adds room for the form border.
-            thisForm.Width = (int)userControl.ActualWidth +5;
-
-            thisForm.Height = (int)userControl.ActualHeight + 5;
+            // Runs on Shown, after WPF layout, so ActualWidth and ActualHeight are measured. The
+            // client area is sized, so the title bar and borders come on top.
+            thisForm.ClientSize = new System.Drawing.Size((int)userControl.ActualWidth, (int)userControl.ActualHeight);
         }
     }
 }
