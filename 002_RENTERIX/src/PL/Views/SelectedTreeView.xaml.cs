@@ -83,7 +83,15 @@ calc unit rvt_mapping_per_version: {fromDb.UnitsCatalogM.CalculationUnit.Rvt_map
             // Element id and catalogue id are stored as a pair for later deletion.
             selectedTreeViewVM.ListElementsForDelete.Add(new object[] { dataItem.RvtObjId, dataItem.Value });
             var listView = (ListView)this.FindName("ListProps");
-            listView.Items.Remove(dataItem);
+            if (listView.ItemsSource == null)
+            {
+                listView.Items.Remove(dataItem);
+            }
+            else if (listView.ItemsSource is System.Collections.IList sourceList && !sourceList.IsFixedSize)
+            {
+                sourceList.Remove(dataItem);
+                CollectionViewSource.GetDefaultView(listView.ItemsSource)?.Refresh();
+            }
             listView.UpdateLayout();
             vm.ShowCatBrowserCmd.Execute(null);
         }
