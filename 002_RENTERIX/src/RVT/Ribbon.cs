@@ -59,7 +59,7 @@ namespace RENTERIX.RVT
             var rbbPanelName = ribbonPanelName;
 
             /// Lấy danh sách Ribbon Pannel sẵn có trên Revit
-            var ribbonPanels = _ctrlApp.GetRibbonPanels();
+            var ribbonPanels = _ctrlApp.GetRibbonPanels(ribbonName);
 
             /// Kiểm tra ribbonPanelName nhập vào có sẵn trên Ribbon Revit hay không
             var panelWhere = ribbonPanels.Where(x =>
