@@ -15,7 +15,7 @@ using RENTERIX.RVT;
 
 namespace RENTERIX.SL
 {
-    public class CatalogCalculationSrv : ICatalogCalculationSrv
+    public partial class CatalogCalculationSrv : ICatalogCalculationSrv
     {
         /// <summary>
         /// Returns one dynamic record per element that has a type, each carrying its type-level

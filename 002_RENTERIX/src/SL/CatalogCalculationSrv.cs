@@ -12,7 +12,7 @@ using TCADCATCOM.SL;
 
 namespace RENTERIX.SL
 {
-    public class CatalogCalculationSrv : ICatalogCalculationSrv
+    public partial class CatalogCalculationSrv : ICatalogCalculationSrv
     {
         #region Signleton
 
