@@ -43,7 +43,7 @@ namespace RENTERIX.SL
                     expngElmt.FamilyName = elmtTypeInst.FamilyName;
                     expngElmt.TypeName = elmtTypeInst.Name;
                     expngElmt.TypeId = elmtTypeInst.Id.Value;
-                    expngElmt.UniqueId = elmtTypeInst.UniqueId;
+                    expngElmt.TypeUniqueId = elmtTypeInst.UniqueId;
 
                     elmtsOut.Add(expngElmt);
                 }
