@@ -160,6 +160,7 @@ namespace RENTERIX.SL
             CatalogM activeCat = null;
             activeCat = GetCatalogMById(_catId);
             TreeItemM res = new TreeItemM();
+            if (activeCat == null) return res;
 
             FindTreeItemById(activeCat.TreeItemsColl, _itemId, ref res);
             foreach (var itm in activeCat.CatalogInfo.Units.UnitsCatalogs)
