@@ -50,8 +50,8 @@ namespace RENTERIX.SL
         }
         /// <summary>
         /// Reads one sheet into a table of strings, starting at firstRow, with unnamed columns. If
-        /// maxAmountColumns is 0, the column count is the number of cells defined in the header
-        /// row, not the index of its last cell. A failure returns the table as filled up to that
+        /// maxAmountColumns is 0, the column count runs to the header row's last cell, empty cells
+        /// in between included. A failure returns the table as filled up to that
         /// point.
         /// </summary>
         public DataTable ExcelReadAndSaveDT(string fileName, int indexSheet, int firstRow, int maxAmountColumns)
@@ -72,7 +72,7 @@ namespace RENTERIX.SL
                         IRow headerRow = sheet.GetRow(firstRow); //get First row for make Columns name
                         if (maxAmountColumns == 0)
                         {
-                            for (int i = 0; i < headerRow.Cells.Count; i++)
+                            for (int i = 0; i < headerRow.LastCellNum; i++)
                             {
                                 dt.Columns.Add(); //create colums on datatable
                             }
@@ -323,7 +323,7 @@ namespace RENTERIX.SL
                     }
                     if (empty)
                     {
-                        dtExcel.Rows[i].Delete();
+                        dtExcel.Rows.RemoveAt(i);
                     }
                     else
                     {
@@ -634,8 +634,8 @@ namespace RENTERIX.SL
         }
         /// <summary>
         /// Returns a new table with the column order reversed and each row's values reversed to
-        /// match. All the new columns are untyped. An empty table is returned as the same instance,
-        /// with its columns unreversed.
+        /// match. Double and int columns keep their type, the others hold text. An empty table is
+        /// returned as the same instance, with its columns unreversed.
         /// </summary>
         private DataTable ReverseRowsInDataTable(DataTable inputTable)
         {
@@ -646,7 +646,7 @@ namespace RENTERIX.SL
                 DataColumn[] columns = inputTable.Columns.Cast<DataColumn>().Reverse().ToArray();
 
                 outputTable.Columns.AddRange(
-                    inputTable.Columns.Cast<DataColumn>().Reverse().Select(x => new DataColumn(x.ColumnName)).ToArray()
+                    inputTable.Columns.Cast<DataColumn>().Reverse().Select(x => new DataColumn(x.ColumnName, x.DataType == typeof(double) || x.DataType == typeof(int) ? x.DataType : typeof(string))).ToArray()
                     );
 
                 for (int j = 0; j < inputTable.Rows.Cast<DataRow>().Select(x => Enumerable.Reverse(x.ItemArray)).Count(); j++)
@@ -710,7 +710,7 @@ namespace RENTERIX.SL
                     IRow headerRow = sheet.GetRow(rowNumber);
                     foreach (ICell cell in headerRow)
                     {
-                        row.Add(cell.StringCellValue);
+                        row.Add(GetCellText(cell));
                     }
                 }
             }
@@ -746,7 +746,7 @@ namespace RENTERIX.SL
                         List<string> resolutionRow = new List<string>();
                         foreach (ICell cell in row)
                         {
-                            resolutionRow.Add(cell.StringCellValue);
+                            resolutionRow.Add(GetCellText(cell));
                         }
                         rows.Add(resolutionRow);
                     }
@@ -757,6 +757,14 @@ namespace RENTERIX.SL
                 logger.ERR("GetExcelSheetData " + ex.Message);
             }
             return rows;
+        }
+        private string GetCellText(ICell cell)
+        {
+            CellType type = cell.CellType == CellType.Formula ? cell.CachedFormulaResultType : cell.CellType;
+            if (type == CellType.String) return cell.StringCellValue;
+            if (cell.CellType == CellType.Formula && type == CellType.Numeric) return cell.NumericCellValue.ToString();
+            if (cell.CellType == CellType.Formula && type == CellType.Boolean) return cell.BooleanCellValue.ToString();
+            return cell.ToString();
         }
     }
 }
