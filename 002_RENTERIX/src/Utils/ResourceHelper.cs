@@ -96,7 +96,7 @@ public class ResourceHelper
 
     public static Image GetImage(string name)
     {
-        var uri = new Uri(string.Format(uri_key_format, name), UriKind.Relative);
+        var uri = new Uri(string.Format(uri_key_format, name), UriKind.Absolute);
         ImageSource imageSource = new BitmapImage(uri);
         Image image = new Image();
         image.Source = imageSource;
