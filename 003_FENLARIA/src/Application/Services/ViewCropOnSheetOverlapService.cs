@@ -105,6 +105,7 @@ public sealed class ViewCropOnSheetOverlapService : IViewCropOnSheetOverlapServi
                 // zero below.
                 double cbW = Math.Max(1e-12, cbMax.X - cbMin.X);
                 double cbH = Math.Max(1e-12, cbMax.Y - cbMin.Y);
+                var toCrop = cropBox.Transform.Inverse;
                 
                 // Crop vertices are scaled from the crop box onto this outline. For example, a
                 // vertex halfway across the crop box (nx = 0.5) lands at vpMin.X + 0.5 * vpW.
@@ -129,8 +130,8 @@ public sealed class ViewCropOnSheetOverlapService : IViewCropOnSheetOverlapServi
                     {
                         if (c is not Line ln) { allLines = false; break; }
 
-                        XYZ p1 = ln.GetEndPoint(0);
-                        XYZ p2 = ln.GetEndPoint(1);
+                        XYZ p1 = toCrop.OfPoint(ln.GetEndPoint(0));
+                        XYZ p2 = toCrop.OfPoint(ln.GetEndPoint(1));
 
                         //Normalize to crop box [0..1], CRIT!!! Crop region - sheet 2D; CropBox может иметь Z
                         double nx1 = (p1.X - cbMin.X) / cbW;
@@ -229,16 +230,16 @@ public sealed class ViewCropOnSheetOverlapService : IViewCropOnSheetOverlapServi
     private static Pt ApplyRotationAndPlace(double nx, double ny, XYZ origin, double w, double h, ViewportRotation rot)
     {
         // This maps the normalised crop position into the viewport box for each rotation. For
-        // example, with Clockwise rotation, (nx, ny) = (0, 0) lands at (origin.X + w, origin.Y).
+        // example, with Clockwise rotation, (nx, ny) = (0, 0) lands at (origin.X, origin.Y + h).
         // Any other value maps both axes reversed, as in a half turn.
         switch (rot)
         {
             case ViewportRotation.None:
                 return new Pt(origin.X + nx * w, origin.Y + ny * h);
             case ViewportRotation.Clockwise:
-                return new Pt(origin.X + (1.0 - ny) * w, origin.Y + nx * h);
-            case ViewportRotation.Counterclockwise:
                 return new Pt(origin.X + ny * w, origin.Y + (1.0 - nx) * h);
+            case ViewportRotation.Counterclockwise:
+                return new Pt(origin.X + (1.0 - ny) * w, origin.Y + nx * h);
             default:
                 return new Pt(origin.X + (1.0 - nx) * w,  origin.Y + (1.0 - ny) * h);
         }
