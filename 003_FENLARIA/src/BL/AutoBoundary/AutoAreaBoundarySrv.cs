@@ -103,6 +103,7 @@ public class AutoAreaBoundarySrv : IAutoAreaBoundarySrv
         {
             LogSrv.Instance.Debug($"Applying line location rule={lineLocationRule}");
             var neighborsInfo = FindNeighborLines(newOuterLines);
+            newOuterLines = ExtendOrTrimLines(neighborsInfo, newOuterLines);
         }
         else
             LogSrv.Instance.Debug("Skipping ExtendOrTrimLines (External by full)");
