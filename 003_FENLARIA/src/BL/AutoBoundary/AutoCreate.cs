@@ -48,7 +48,7 @@ namespace FENLARIA.BL.AutoBoundary
             double cutOffsetFeet = viewRange.GetOffset(PlanViewPlane.CutPlane);
             // Absolute Z of the view's cut plane: level elevation plus the cut offset, e.g. a
             // level at 10 ft with a 4 ft offset gives 14 ft.
-            double baseLevelZ = viewPlan.GenLevel.Elevation + cutOffsetFeet;
+            double baseLevelZ = viewPlan.GenLevel.ProjectElevation + cutOffsetFeet;
 
             List<BaseLine> lines = [];
             List<Wall> projectionWalls = [];
