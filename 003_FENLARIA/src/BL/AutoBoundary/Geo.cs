@@ -39,13 +39,13 @@ namespace FENLARIA.BL.AutoBoundary
         {
             var ab = Sub(b, a);
             var ap = Sub(p, a);
-            // Both tolerance checks are applied to raw products scaled by |AB| and |AB|², not to
-            // distances. For AB of length 10, the 0.01 cross limit allows only 0.001 of
-            // perpendicular offset.
-            if (Math.Abs(Cross(ap, ab)) > tol) return false;
+            // Both tolerance checks scale tol by |AB|, so tol acts as a distance: perpendicular
+            // offset and overshoot past either endpoint are each limited to tol.
+            var abLen = Len(ab);
+            if (Math.Abs(Cross(ap, ab)) > tol * abLen) return false;
             var dt = Dot(ap, ab);
-            if (dt < -tol) return false;
-            if (dt - Dot(ab, ab) > tol) return false;
+            if (dt < -tol * abLen) return false;
+            if (dt - Dot(ab, ab) > tol * abLen) return false;
             return true;
         }
 

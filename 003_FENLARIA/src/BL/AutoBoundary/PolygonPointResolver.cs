@@ -488,13 +488,13 @@ public static class PolygonPointResolver
 
         var ap = p - a;
         // Cross(ab, ap) equals the edge length times the point's distance from the line, so eps
-        // bounds that product, not the distance. For an edge 1000 long, a point counts as on the
-        // edge only within 0.001 of its line.
-        if (Math.Abs(Cross(ab, ap)) > eps) return false;
+        // is scaled by the edge length and bounds the distance, as it does the overshoot.
+        double abLen = Math.Sqrt(abLen2);
+        if (Math.Abs(Cross(ab, ap)) > eps * abLen) return false;
 
         double dot = Dot(ap, ab);
-        if (dot < -eps) return false;
-        if (dot > abLen2 + eps) return false;
+        if (dot < -eps * abLen) return false;
+        if (dot > abLen2 + eps * abLen) return false;
 
         return true;
     }
