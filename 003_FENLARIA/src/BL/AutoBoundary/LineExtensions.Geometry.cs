@@ -36,11 +36,15 @@ namespace FENLARIA.BL.AutoBoundary
                 if (Line is ArcLine a)
                 {
                     var c = a.GetCircleCenter();
-                    // Both ends use the same counter-clockwise rotation of the radius, whichever
-                    // end Kind names.
+                    // The travel tangent is the counter-clockwise rotation of the radius, reversed
+                    // when the arc runs clockwise; at the start it is reversed again to point
+                    // outward, as for straight lines.
                     var radial = DD.Sub(Kind == EndKind.Start ? a.StartPoint : a.EndPoint, c);
                     // 逆时针弧线的切线 = 逆时针旋转90° 的径向方向
-                    return DD.Norm(new Point2D(-radial.Y, radial.X));
+                    var tangent = new Point2D(-radial.Y, radial.X);
+                    if (DD.Cross(DD.Sub(a.OnArcPoint, a.StartPoint), DD.Sub(a.EndPoint, a.OnArcPoint)) < 0)
+                        tangent = DD.Mul(tangent, -1);
+                    return Kind == EndKind.Start ? DD.Norm(DD.Mul(tangent, -1)) : DD.Norm(tangent);
                 }
                 // Other line types get a zero vector.
                 return new Point2D(0, 0);
