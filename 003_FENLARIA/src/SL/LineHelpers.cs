@@ -237,7 +237,8 @@ namespace FENLARIA.SL {
             double tolerance = 0.02;
 
             // Kiểm tra khoảng cách giữa điểm và đường thẳng
-            if (Math.Abs((point.Y - lineStart.Y) * (lineEnd.X - lineStart.X) - (point.X - lineStart.X) * (lineEnd.Y - lineStart.Y)) > tolerance) {
+            if (Math.Abs((point.Y - lineStart.Y) * (lineEnd.X - lineStart.X) - (point.X - lineStart.X) * (lineEnd.Y - lineStart.Y))
+                / Math.Sqrt((lineEnd.X - lineStart.X) * (lineEnd.X - lineStart.X) + (lineEnd.Y - lineStart.Y) * (lineEnd.Y - lineStart.Y)) > tolerance) {
                 return false;
             }
 
@@ -298,7 +299,8 @@ namespace FENLARIA.SL {
             double tolerance = 0.02;
 
             // Kiểm tra khoảng cách giữa điểm và đường thẳng
-            if (Math.Abs((point.Y - lineStart.Y) * (lineEnd.X - lineStart.X) - (point.X - lineStart.X) * (lineEnd.Y - lineStart.Y)) > tolerance) {
+            if (Math.Abs((point.Y - lineStart.Y) * (lineEnd.X - lineStart.X) - (point.X - lineStart.X) * (lineEnd.Y - lineStart.Y))
+                / Math.Sqrt((lineEnd.X - lineStart.X) * (lineEnd.X - lineStart.X) + (lineEnd.Y - lineStart.Y) * (lineEnd.Y - lineStart.Y)) > tolerance) {
                 return false;
             }
 

@@ -82,10 +82,10 @@ namespace FENLARIA.BL.AutoBoundary
             var p2 = line.EndPoint;
             double minDistance = 0.01; // 设置阈值为0.01（单位：米）
 
-            // This is the cross product, which equals the perpendicular distance times the segment
-            // length. The 0.01 limit therefore tightens as lines get longer. On a 10 m line, a
-            // point 0.005 m off gives 0.05 and is rejected.
-            double distance = Math.Abs((point.Y - p1.Y) * (p2.X - p1.X) - (point.X - p1.X) * (p2.Y - p1.Y));
+            // This is the cross product divided by the segment length, which is the perpendicular
+            // distance. It is compared against the 0.01 m limit.
+            double distance = Math.Abs((point.Y - p1.Y) * (p2.X - p1.X) - (point.X - p1.X) * (p2.Y - p1.Y))
+                / Math.Sqrt((p2.X - p1.X) * (p2.X - p1.X) + (p2.Y - p1.Y) * (p2.Y - p1.Y));
             if (distance > minDistance)
                 return false;
 
@@ -120,7 +120,8 @@ namespace FENLARIA.BL.AutoBoundary
             var p2 = line.EndPoint;
             double minDistance = 0.01;
 
-            double distance = Math.Abs((point.Y - p1.Y) * (p2.X - p1.X) - (point.X - p1.X) * (p2.Y - p1.Y));
+            double distance = Math.Abs((point.Y - p1.Y) * (p2.X - p1.X) - (point.X - p1.X) * (p2.Y - p1.Y))
+                / Math.Sqrt((p2.X - p1.X) * (p2.X - p1.X) + (p2.Y - p1.Y) * (p2.Y - p1.Y));
             if (distance > minDistance)
                 return false;
 
@@ -223,7 +224,7 @@ namespace FENLARIA.BL.AutoBoundary
                 for (int j = i + 1; j < lines.Count; j++)
                 {
                     if (toRemove.Contains(lines[j])) continue; // 已标记为删除的线段跳过重复检查
-                    if (IsDuplicate(lines[i], lines[j]))
+                    if (IsDuplicate(lines[i], lines[j]) || IsDuplicate(lines[j], lines[i]))
                     {
                         var lengthA = lines[i].Length;
                         var lengthB = lines[j].Length;
@@ -382,6 +383,7 @@ namespace FENLARIA.BL.AutoBoundary
                 if (deltaSigned > 0) deltaSigned -= TwoPI;
                 else if (deltaSigned == 0) deltaSigned = -TwoPI; // 完整圆：选顺时针
             }
+            else if (deltaSigned < 0) deltaSigned += TwoPI;
             // When start equals end, OnArc holds only if mid equals start. Otherwise the result is
             // a full 2π.
             return Math.Abs(deltaSigned); // 扫越角度绝对值
