@@ -71,6 +71,10 @@ public static class LineGapPatcher
 
             foreach (var end in allFreeEnds)
             {
+                // An end whose line was replaced earlier in this pass is left for the next pass.
+                if (!result.Contains(end.Line))
+                    continue;
+
                 var origin = end.Point;
                 // Zde se používá end.DirectionOut(), NE end.Line.GetDirection():
                 var dir = end.DirectionOut();
