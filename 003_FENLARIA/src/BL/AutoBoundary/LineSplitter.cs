@@ -95,8 +95,9 @@ namespace FENLARIA.BL.AutoBoundary
                 // Endpoints are ordered by X, or by Y when the X values lie within Tol, so a
                 // segment and its reverse build the same key. Each coordinate is rounded to a Tol
                 // grid: 1.234 becomes 123.
-                if (a.StartPoint.X < a.EndPoint.X ||
-                    (Math.Abs(a.StartPoint.X - a.EndPoint.X) <= Tol && a.StartPoint.Y <= a.EndPoint.Y))
+                if (Math.Abs(a.StartPoint.X - a.EndPoint.X) <= Tol
+                    ? a.StartPoint.Y <= a.EndPoint.Y
+                    : a.StartPoint.X < a.EndPoint.X)
                     key = (a.StartPoint.X, a.StartPoint.Y, a.EndPoint.X, a.EndPoint.Y);
                 else
                     key = (a.EndPoint.X, a.EndPoint.Y, a.StartPoint.X, a.StartPoint.Y);
@@ -136,7 +137,7 @@ namespace FENLARIA.BL.AutoBoundary
                 // The on-arc point's side of the chord separates two arcs that share a circle and
                 // both ends, such as a minor arc and its major complement.
                 int sideA = Orientation(a.StartPoint, a.EndPoint, a.OnArcPoint, Tol);
-                int sideB = Orientation(b.StartPoint, b.EndPoint, b.OnArcPoint, Tol);
+                int sideB = Orientation(a.StartPoint, a.EndPoint, b.OnArcPoint, Tol);
                 if (sideA != sideB) return false;
 
                 if (!IsPointOnArc(a, b.OnArcPoint)) return false;
@@ -151,7 +152,7 @@ namespace FENLARIA.BL.AutoBoundary
                 Point2D s = a.StartPoint;
                 Point2D e = a.EndPoint;
 
-                (Point2D P1, Point2D P2) ends = (s.X < e.X || (Math.Abs(s.X - e.X) <= Tol && s.Y <= e.Y))
+                (Point2D P1, Point2D P2) ends = (Math.Abs(s.X - e.X) <= Tol ? s.Y <= e.Y : s.X < e.X)
                     ? (s, e)
                     : (e, s);
                 // Side is taken against the ordered chord, so an arc and its reverse hash alike.
@@ -866,6 +867,10 @@ namespace FENLARIA.BL.AutoBoundary
                     delta = -2 * Math.PI;
                 }
             }
+            else if (delta < 0)
+            {
+                delta += 2 * Math.PI;
+            }
 
             return (start, start + delta);
         }
@@ -878,7 +883,7 @@ namespace FENLARIA.BL.AutoBoundary
 
             double ang = Math.Atan2(pt.Y - center.Y, pt.X - center.X);
 
-            double sweep = Normalize(end - start);
+            double sweep = end - start;
             double delta = Normalize(ang - start);
 
             // ✅ 关键兜底：弧为反方向时，改用反方向的角度差，
@@ -890,7 +895,7 @@ namespace FENLARIA.BL.AutoBoundary
             }
 
             // ✅ 数值微调：允许落在容差内（例如 -1e-12 或略大于 sweep）也被吸附到 0 或 sweep
-            if (delta < -Tol) delta = 0.0;
+            if (delta < -Tol) delta = delta + 2 * Math.PI <= sweep + Tol ? delta + 2 * Math.PI : 0.0;
             if (delta > sweep + Tol) delta = sweep;
 
             // The result always lies within [0,1], and a near-zero sweep maps every point to 0.
@@ -941,7 +946,7 @@ namespace FENLARIA.BL.AutoBoundary
         {
             // tol is compared with angles. A sweep shorter than tol accepts every angle on the
             // circle.
-            double sweep = Normalize(e - s);
+            double sweep = e - s;
             double delta = Normalize(a - s);
 
             if (sweep < 0.0)
@@ -951,7 +956,7 @@ namespace FENLARIA.BL.AutoBoundary
             }
 
             if (sweep < tol) return true;
-            if (delta < -tol) return false;
+            if (delta < -tol) delta += 2.0 * Math.PI;
             if (delta > sweep + tol) return false;
             return true;
         }
