@@ -79,7 +79,7 @@ namespace FENLARIA.BL.AutoBoundary
                 var walls = new FilteredElementCollector(doc, activeView.Id, linkInstance.Id)
                     .OfCategory(BuiltInCategory.OST_Walls)
                     .WhereElementIsNotElementType()
-                    .Cast<Wall>();
+                    .OfType<Wall>();
 
                 foreach (var wall in walls)
                 {
