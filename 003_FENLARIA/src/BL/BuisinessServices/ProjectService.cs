@@ -136,7 +136,7 @@ public class ProjectService : IProjectService
         // removed and the scheme data is saved again, so the removal is stored in the model and
         // not just in memory.
         var autoBuilding = schema.Buildings.FirstOrDefault(x => x.Name == Constants.Auto);
-        if (!schema.Floors.Any(x => x.BuildingId == autoBuilding.Id))
+        if (autoBuilding != null && !schema.Floors.Any(x => x.BuildingId == autoBuilding.Id))
         {
             schema.Buildings.Remove(autoBuilding);
             await _dataService.SaveAreaSchemaData(schema.Id, schema.ToData());
