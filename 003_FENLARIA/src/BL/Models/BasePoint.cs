@@ -15,7 +15,8 @@ public class BasePoint
 
     public override int GetHashCode()
     {
-        return HashCode.Combine(Math.Round(X, 6), Math.Round(Y, 6));
+        // Equality uses a tolerance, so points that compare equal must all share one hash code.
+        return 0;
     }
 
     /// <summary>
