@@ -62,6 +62,7 @@ namespace FENLARIA.DL.DataServices.SharedParameters
 
                 if (!parseResult.Success)
                 {
+                    _currentFilePath = null;
                     return parseResult;
                 }
 
@@ -565,7 +566,7 @@ namespace FENLARIA.DL.DataServices.SharedParameters
                 lines.Add("*GROUP\tID\tNAME");
                 foreach (var group in _groups.OrderBy(g => g.Id))
                 {
-                    lines.Add($"GROUP\t{group.Id}\t{group.Name}");
+                    lines.Add($"GROUP\t{group.Id}\t{group.Name?.Replace("\t", "    ")}");
                 }
 
                 // 4. 参数定义区段 - 写入完整的10列
@@ -577,8 +578,8 @@ namespace FENLARIA.DL.DataServices.SharedParameters
                     var userModifiable = param.UserModifiable ? "TRUE" : "FALSE";
                     var hideWhenNoValue = param.HideWhenNoValue ? "TRUE" : "FALSE";
 
-                    // 转义描述中的制表符
-                    var description = param.Description?.Replace("\t", "    ") ?? string.Empty;
+                    // 转义描述中的制表符和换行符
+                    var description = param.Description?.Replace("\t", "    ").Replace("\r\n", " ").Replace("\r", " ").Replace("\n", " ") ?? string.Empty;
                     var dataCategory = param.DataCategory?.Replace("\t", "    ") ?? string.Empty;
 
                     lines.Add(
