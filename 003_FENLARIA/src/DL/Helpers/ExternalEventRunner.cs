@@ -21,11 +21,24 @@ namespace FENLARIA.DL.Helpers
 
         public Task Run(Action<UIApplication> act)
         {
+            var previousTcs = _tcs;
+            var previous = previousTcs != null && !previousTcs.Task.IsCompleted ? _handler.CallBack : null;
             _tcs = new();
             // The callback returns a new object, so a successful run never completes the task with
             // null.
             _handler.CallBack = app =>
             {
+                if (previous != null)
+                {
+                    try
+                    {
+                        previousTcs.TrySetResult(previous(app));
+                    }
+                    catch (Exception ex)
+                    {
+                        previousTcs.TrySetException(ex);
+                    }
+                }
                 act(app);
                 return new();
             };
