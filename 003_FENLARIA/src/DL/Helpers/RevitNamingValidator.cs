@@ -10,10 +10,10 @@ namespace FENLARIA.DL.Helpers
     {
         /// <summary>
         /// The interpolated verbatim string turns {{ and }} into single braces, so the refused set
-        /// is braces, square brackets, pipe, semicolon, angle brackets, question mark, backtick and
-        /// tilde.
+        /// is backslash, colon, braces, square brackets, pipe, semicolon, angle brackets, question
+        /// mark, backtick and tilde.
         /// </summary>
-        private static readonly char[] InvalidChars = $@"{{}}[]|;<>?`~".ToCharArray();
+        private static readonly char[] InvalidChars = $@"\:{{}}[]|;<>?`~".ToCharArray();
 
         /// <summary>
         /// Metodo per verificare che il nome sia valido per Revit. 
