@@ -122,7 +122,7 @@ namespace FENLARIA.DL.Helpers
             }
 
             // Returned when the length format has no symbol.
-            return $"(m{SL.ResourceEmbeddedSrv.Instance.GetResource("Supercript_2")})";
+            return "(m)";
         }
     }
 }
