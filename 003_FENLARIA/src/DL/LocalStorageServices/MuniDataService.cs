@@ -148,17 +148,28 @@ namespace FENLARIA.DL.LocalStorageServices
                 if (actualItem != null)
                 {
                     var actualDate = DateTime.ParseExact(actualItem.Version, ResourceEmbeddedSrv.Instance.GetResource(ResourceEmbeddedSrv.ResourceCode.METADATA_DATETIMEFORMAT), CultureInfo.InvariantCulture);
-                    var localDate = DateTime.ParseExact(localItem.Version, ResourceEmbeddedSrv.Instance.GetResource(ResourceEmbeddedSrv.ResourceCode.METADATA_DATETIMEFORMAT), CultureInfo.InvariantCulture);
+                    var localDate = localItem == null ? DateTime.MinValue : DateTime.ParseExact(localItem.Version, ResourceEmbeddedSrv.Instance.GetResource(ResourceEmbeddedSrv.ResourceCode.METADATA_DATETIMEFORMAT), CultureInfo.InvariantCulture);
 
                     // The local version is advanced only after the download call returns. If the
                     // download throws, the old version stays recorded and the next call tries
                     // again.
                     if (actualDate > localDate || localMuniData == null)
                     {
-                        await SaveMuniDataToLocal(muniType);
-                        localItem.Version = actualItem.Version;
+                        var muniData = await GetMuniDataFromURL(muniType);
+                        if (muniData != null)
+                        {
+                            _jsonSrv.WriteEnc(muniData, GetFilePath(fileName));
+                            if (localItem == null)
+                            {
+                                localMetaData.Data.Add(actualItem);
+                            }
+                            else
+                            {
+                                localItem.Version = actualItem.Version;
+                            }
 
-                        SaveMetaData(localMetaData);
+                            SaveMetaData(localMetaData);
+                        }
                     }
                 }
             }
@@ -251,8 +262,11 @@ namespace FENLARIA.DL.LocalStorageServices
                         if (!File.Exists(targetPath))
                         {
                             await DownloadAndSaveFile(urlPath, targetPath);
-                            localMetaData.Data.Add(actualMuni);
-                            SaveMetaData(localMetaData);
+                            if (actualMuni != null)
+                            {
+                                localMetaData.Data.Add(actualMuni);
+                                SaveMetaData(localMetaData);
+                            }
                         }
                     }
                     else
