@@ -102,7 +102,7 @@ namespace FENLARIA.DL.RevitAccess
         /// </summary>
         private T ConvertProject<T>(string data) where T : BaseDataDM
         {
-            if (data.Contains("ProjCommonModelXmls"))
+            if (data.Contains("ProjCommonModel"))
             {
                 var xml = ReadXmls<ProjCommonModelXmls>(data);
                 if (xml == null)
@@ -111,7 +111,7 @@ namespace FENLARIA.DL.RevitAccess
                 }
                 return MapperXmls.Map(xml) as T;
             }
-            else if (data.Contains("ProjJerusalemModelXmls"))
+            else if (data.Contains("ProjJerusalemModel"))
             {
                 var xml = ReadXmls<ProjJerusalemModelXmls>(data);
                 if (xml == null)
@@ -120,7 +120,7 @@ namespace FENLARIA.DL.RevitAccess
                 }
                 return MapperXmls.Map(xml) as T;
             }
-            else if (data.Contains("ProjTelAvivModelXmls"))
+            else if (data.Contains("ProjTelAvivModel"))
             {
                 var xml = ReadXmls<ProjTelAvivModelXmls>(data);
                 if (xml == null)
