@@ -1126,9 +1126,8 @@ namespace FENLARIA.DL.RevitAccess
         /// <returns></returns>
         public async Task SetPlanTemplate(string planId, string templateId)
         {
-            // Nothing happens when either id does not resolve. The template id is written to the
-            // parameter stored in ParametersMap under the enum's name; without that key the
-            // transaction commits unchanged.
+            // Nothing happens when either id does not resolve. Otherwise the template is
+            // assigned as the plan's view template.
             var template = _revitDataProvider.ActiveDocument.GetElement(templateId);
             var plan = _revitDataProvider.ActiveDocument.GetElement(planId);
 
@@ -1140,10 +1139,9 @@ namespace FENLARIA.DL.RevitAccess
             {
                 using var transaction = new Transaction(_revitDataProvider.ActiveDocument);
                 transaction.Start(transactionName);
-                var parameters = plan.ParametersMap;
-                if (parameters.Contains(BuiltInParameter.ELEM_PARTITION_PARAM.ToString()))
+                if (plan is View view)
                 {
-                    parameters[BuiltInParameter.ELEM_PARTITION_PARAM.ToString()].Set(template.Id);
+                    view.ViewTemplateId = template.Id;
                 }
                 transaction.Commit();
             });
@@ -1785,15 +1783,11 @@ namespace FENLARIA.DL.RevitAccess
                                 viewPlan.SetColorFillSchemeId(areaCategory.Id, colorFillSchema.Id);
                             }
 
-                            // The template id is written only when ParametersMap has a key equal
-                            // to the enum's name. Without that key the plan is left as created.
+                            // When a template was given, it is assigned as the plan's view
+                            // template.
                             if (template != null)
                             {
-                                var parameters = viewPlan.ParametersMap;
-                                if (parameters.Contains(BuiltInParameter.ELEM_PARTITION_PARAM.ToString()))
-                                {
-                                    parameters[BuiltInParameter.ELEM_PARTITION_PARAM.ToString()].Set(template.Id);
-                                }
+                                viewPlan.ViewTemplateId = template.Id;
                             }
                         }
                     }
@@ -1856,11 +1850,7 @@ namespace FENLARIA.DL.RevitAccess
                         transaction.Commit();
                         return;
                     }
-                    var parameters = viewPlan.ParametersMap;
-                    if (parameters.Contains(BuiltInParameter.ELEM_PARTITION_PARAM.ToString()))
-                    {
-                        parameters[BuiltInParameter.ELEM_PARTITION_PARAM.ToString()].Set(template.Id);
-                    }
+                    viewPlan.ViewTemplateId = template.Id;
                     transaction.Commit();
                 });
                 return result;
@@ -2013,7 +2003,7 @@ namespace FENLARIA.DL.RevitAccess
                 // The family is saved to the temp folder under familyName. CreateAndLoadFamily
                 // deletes that file after loading.
                 var fileDirectory = Path.Combine(Path.GetTempPath(), familyName);
-                newFamily.SaveAs(fileDirectory, new SaveAsOptions());
+                newFamily.SaveAs(fileDirectory, new SaveAsOptions { OverwriteExistingFile = true });
 
                 return newFamily;
             }
@@ -2292,7 +2282,7 @@ namespace FENLARIA.DL.RevitAccess
                             if (viewPlan.ViewTemplateId != ElementId.InvalidElementId)
                             {
                                 var template = _revitDataProvider.ActiveDocument.GetElement(viewPlan.ViewTemplateId) as View;
-                                var param = template.ParametersMap.get_Item(BuiltInParameter.VIS_GRAPHICS_EXT_REFS.ToString());
+                                var param = template.get_Parameter(BuiltInParameter.VIS_GRAPHICS_EXT_REFS);
                                 var nonControlledTemplatesIds = template.GetNonControlledTemplateParameterIds().ToList();
                                 if (!nonControlledTemplatesIds.Contains(param.Id))
                                 {
@@ -2351,7 +2341,7 @@ namespace FENLARIA.DL.RevitAccess
                                         // template keeps the non-controlled parameter added during
                                         // preparation.
                                         template.SetNonControlledTemplateParameterIds(nonControlledTemplatesIds);
-                                        var param = template.ParametersMap.get_Item(BuiltInParameter.VIS_GRAPHICS_EXT_REFS.ToString());
+                                        var param = template.get_Parameter(BuiltInParameter.VIS_GRAPHICS_EXT_REFS);
                                         // For a templated view, the saved display style is applied
                                         // only when VIS_GRAPHICS_EXT_REFS is in the template's
                                         // non-controlled list.
@@ -2400,7 +2390,6 @@ namespace FENLARIA.DL.RevitAccess
                 foreach (var point in points)
                 {
                     var ids = await MultiplyMarkByCircleOnCurrentView(point, view);
-                    ids.ForEach(x => result.Add(x));
                     foreach (var id in ids)
                     {
                         await _internalDataRepository.SaveString(SD.NEW_SCHEMA_GUID, SD.WARNING_MARK_EXCEED,
