@@ -7,7 +7,7 @@ namespace FENLARIA.MVVM
     /// <summary>
     /// Представление модели
     /// </summary>
-    public class BaseM
+    public class BaseM : INotifyPropertyChanged
     {
         /// <summary>
         /// Событие изменения
