@@ -71,7 +71,8 @@ namespace FENLARIA.Mappers
 
                 // The sheet is stored by UniqueId, like every other id in the business model, not
                 // by ElementId.
-                planbm.SheetId = obj.Document.GetElement(viewport.SheetId).UniqueId;
+                if (viewport != null)
+                    planbm.SheetId = obj.Document.GetElement(viewport.SheetId).UniqueId;
             }
 
             return planbm;
