@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
@@ -51,6 +52,8 @@ namespace FENLARIA.PL.ControlsBehavior
         public static bool GetIsEnabled(DependencyObject element) {
             return (bool)element.GetValue(IsEnabledProperty);
         }
+
+        private static readonly List<DataGrid> SubscribedGrids = new List<DataGrid>();
 
         private static readonly DependencyProperty SubscriptionTokenProperty =
             DependencyProperty.RegisterAttached(
@@ -113,6 +116,7 @@ namespace FENLARIA.PL.ControlsBehavior
                 SelectedItems = selectedItems
             };
             SetSubscriptionToken(dataGrid, token);
+            SubscribedGrids.Add(dataGrid);
 
             dataGrid.SelectionChanged += OnDataGridSelectionChanged;
 
@@ -147,6 +151,7 @@ namespace FENLARIA.PL.ControlsBehavior
                 notifyCollection.CollectionChanged -= OnSourceCollectionChanged;
             }
 
+            SubscribedGrids.Remove(dataGrid);
             SetSubscriptionToken(dataGrid, null);
         }
 
@@ -171,12 +176,9 @@ namespace FENLARIA.PL.ControlsBehavior
 
         private static void OnSourceCollectionChanged(object? sender, NotifyCollectionChangedEventArgs e) {
             // The handler is shared by every grid, so the sender list is matched by reference
-            // against each grid's token. Only the logical children of the active page are
-            // searched, and the first match ends the search.
-            var activePage = HostApp.GetSrv<PageManager>()?.ActivePage;
-            var dataGrids = LogicalTreeHelper.GetChildren((FrameworkElement)activePage!)
-                                             .OfType<DependencyObject>()
-                                             .OfType<DataGrid>();
+            // against each grid's token. Every subscribed grid is searched, and the first
+            // match ends the search.
+            var dataGrids = SubscribedGrids.ToList();
 
             foreach (var dataGrid in dataGrids) {
                 var token = GetSubscriptionToken(dataGrid);
