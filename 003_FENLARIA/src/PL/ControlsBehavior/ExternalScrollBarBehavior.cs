@@ -113,6 +113,7 @@ namespace FENLARIA.PL.ControlsBehavior
             }
 
             // se existe scrollbar externo, attach
+            state.ExternalBar = GetVerticalScrollBarElement(grid);
             Attach(grid, state);
         }
 
