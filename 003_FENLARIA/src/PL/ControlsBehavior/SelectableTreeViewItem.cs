@@ -137,7 +137,7 @@ namespace FENLARIA.PL.ControlsBehavior
             {
                 // The search starts above this item, so it finds the enclosing item and never this
                 // one.
-                var startParent = FindVisualParent<SelectableTreeViewItem>(this);
+                ItemsControl startParent = FindVisualParent<SelectableTreeViewItem>(this) ?? (ItemsControl)parentControl;
                 var startBasePm = parentControl.MySelectedElements[parentControl.MySelectedElements.Count - 1] as BasePM;
                 // The anchor is the last selected element. If its container is not generated, the
                 // status bar shows the hint and nothing changes.
@@ -149,7 +149,7 @@ namespace FENLARIA.PL.ControlsBehavior
                                              ResourceEmbeddedSrv.Instance.GetResource("MultishiftSelectingHint");
                     return;
                 }
-                var targetParent = FindVisualParent<SelectableTreeViewItem>(targetContainer);
+                ItemsControl targetParent = FindVisualParent<SelectableTreeViewItem>(targetContainer) ?? (ItemsControl)parentControl;
                 // The range applies only when both items share one parent item. Otherwise nothing
                 // changes.
                 if (Equals(startParent, targetParent))
