@@ -24,6 +24,16 @@ namespace FENLARIA.PL.ControlsBehavior
         public static object GetSelectedItem(DependencyObject obj) => obj.GetValue(SelectedItemProperty);
         public static void SetSelectedItem(DependencyObject obj, object value) => obj.SetValue(SelectedItemProperty, value);
 
+        static TreeViewHelper()
+        {
+            EventManager.RegisterClassHandler(typeof(TreeView), TreeView.SelectedItemChangedEvent,
+                new RoutedPropertyChangedEventHandler<object>((s, e) =>
+                {
+                    if (s is TreeView tv && BindingOperations.IsDataBound(tv, SelectedItemProperty))
+                        OnTreeViewSelectedItemChanged(s, e);
+                }));
+        }
+
         private static void OnSelectedItemChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             if (_isUpdatingSelection) return;
@@ -83,11 +93,18 @@ namespace FENLARIA.PL.ControlsBehavior
                         treeViewItem.BringIntoView();
                         return true;
                     }
+                    bool wasExpanded = treeViewItem.IsExpanded;
+                    if (!wasExpanded && treeViewItem.Items.Count > 0)
+                    {
+                        treeViewItem.IsExpanded = true;
+                        treeViewItem.UpdateLayout();
+                    }
                     if (SelectItemRecursive(treeViewItem, itemToSelect))
                     {
                         treeViewItem.IsExpanded = true;
                         return true;
                     }
+                    treeViewItem.IsExpanded = wasExpanded;
                 }
             }
             return false;
