@@ -35,11 +35,13 @@ namespace FENLARIA.PL.ControlsBehavior
                 if (!_errorCount.ContainsKey(d)) _errorCount[d] = 0;
                 Validation.AddErrorHandler(element, OnValidationError);
                 element.Unloaded += OnElementUnloaded;
+                element.Loaded += OnElementLoaded;
             }
             else
             {
                 Validation.RemoveErrorHandler(element, OnValidationError);
                 element.Unloaded -= OnElementUnloaded;
+                element.Loaded -= OnElementLoaded;
                 _errorCount.Remove(d);
                 SetHasErrors(d, false);
                 
@@ -57,6 +59,17 @@ namespace FENLARIA.PL.ControlsBehavior
                 element.Unloaded -= OnElementUnloaded;
                 _errorCount.Remove(element);
                 SetHasErrors(element, false);
+            }
+        }
+        private static void OnElementLoaded(object sender, RoutedEventArgs e)
+        {
+            if (sender is FrameworkElement element && GetEnable(element))
+            {
+                if (!_errorCount.ContainsKey(element)) _errorCount[element] = 0;
+                Validation.RemoveErrorHandler(element, OnValidationError);
+                Validation.AddErrorHandler(element, OnValidationError);
+                element.Unloaded -= OnElementUnloaded;
+                element.Unloaded += OnElementUnloaded;
             }
         }
         private static void OnValidationError(object sender, ValidationErrorEventArgs e)
