@@ -71,6 +71,7 @@ namespace FENLARIA.PL.CustomControls
 				control.HendlChanged();
 				control.CheckIsMarkDisabledChanged();
 				control.CheakedBoxWorker();
+				OnSearchTextChanged(control, e);
 			}
 		}
 
