@@ -237,6 +237,7 @@ namespace FENLARIA.PL.DocPaneViewModels
             Requestor_OnPropertyChanged();
             // Any difference between the mapped edits and the service's stored settings counts as
             // unsaved changes.
+            if (ApplicationSettings != null) Save_AreaNameStructure();
             var hasChanges = await ComparerHelper.HasChanges(ApplicationSettingsMapper.ToData(ApplicationSettings), this._applicationSettingsService.ApplicationSettings);
             MessageDialogResult? result = null;
             if (hasChanges && !CanClose)
@@ -312,7 +313,7 @@ namespace FENLARIA.PL.DocPaneViewModels
         }
         private void InitializeOptions()
         {
-            if (ApplicationSettings.UserInterfaceSettings.TextDirection == TEXT_DIRECTION.LTR) this.IsRightToLeft = true; else this.IsLeftToRight = true;
+            if (ApplicationSettings.UserInterfaceSettings.TextDirection == TEXT_DIRECTION.LTR) this.IsLeftToRight = true; else this.IsRightToLeft = true;
             // Any sort value other than NAME is shown as sort by elevation.
             if (ApplicationSettings.UserInterfaceSettings.PlanSortBy == PLAN_SORT_ORDER_BY.NAME) this.IsPlanSortName = true; else this.IsPlanSortElevation = true;
             // The lists are copies, so reordering in the UI does not touch the settings until
