@@ -508,6 +508,8 @@ namespace FENLARIA.PL.DocPaneViewModels
                 UndoAddRemoveVirtualPlans();
             }
 
+            _addedPlans.Clear();
+            _removedPlans.Clear();
             IsSaved = false;
         }
 
@@ -789,16 +791,15 @@ namespace FENLARIA.PL.DocPaneViewModels
                     (vmodel as JerusalemAreaPlanPM).Data.IsUnderGround = IsUnderGround;
                     break;
 
-                // Coordinates must be whole numbers here: int.Parse throws FormatException for
-                // text such as "12.5", while the height fields accept decimals. PickPoint only
-                // ever writes whole numbers.
+                // Coordinates are stored as whole numbers: text such as "12.5" is truncated
+                // toward zero, as PickPoint does, while the height fields keep decimals.
                 case TelAvivAreaPlanPM:
                     (vmodel as TelAvivAreaPlanPM).Data.BuildingNum = SelectedBuilding?.Number ?? string.Empty;
                     (vmodel as TelAvivAreaPlanPM).Data.BuildingId = SelectedBuilding?.Id ?? string.Empty;
                     (vmodel as TelAvivAreaPlanPM).Data.Height = double.Parse(Height);
                     (vmodel as TelAvivAreaPlanPM).Data.HeightABS = double.Parse(HeightABS);
-                    (vmodel as TelAvivAreaPlanPM).Data.CoordinateX = int.Parse(CoordinateX);
-                    (vmodel as TelAvivAreaPlanPM).Data.CoordinateY = int.Parse(CoordinateY);
+                    (vmodel as TelAvivAreaPlanPM).Data.CoordinateX = (int)double.Parse(CoordinateX);
+                    (vmodel as TelAvivAreaPlanPM).Data.CoordinateY = (int)double.Parse(CoordinateY);
                     break;
             }
         }
