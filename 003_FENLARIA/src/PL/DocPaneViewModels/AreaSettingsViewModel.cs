@@ -447,7 +447,7 @@ public class AreaSettingsViewModel : BasePageViewModel, IDataErrorInfo
     public override async Task PageLoadedAsync(object obj)
     {
         IsInitializing = true;
-        GetCodes();
+        await GetCodes();
         IsInitializing = false;
     }
 
