@@ -518,8 +518,8 @@ namespace FENLARIA.PL.DocPaneViewModels
         }
 
         /// <summary>
-        /// Replaces each modified plan with a freshly loaded item at the same position and keeps it
-        /// checked. An empty list does nothing.
+        /// Replaces each modified plan with a freshly loaded item at the same position and keeps its
+        /// check state. An empty list does nothing.
         /// </summary>
         private async Task OnDocumentChanged(List<string> elementIds)
         {
@@ -545,7 +545,9 @@ namespace FENLARIA.PL.DocPaneViewModels
                     return;
                 }
                 var newItem = await _projectService.UpdateAreaPlanById(plan.ElementId, proj, plan.Parent, false);
-                newItem.IsChecked = true;
+                newItem.IsChecked = plan.IsChecked;
+                plan.PropertyChanged -= OnBasePlanViewModelPropertyChanged;
+                newItem.PropertyChanged += OnBasePlanViewModelPropertyChanged;
                 AreaPlans[index] = newItem;
             }
         }
