@@ -37,6 +37,7 @@ namespace FENLARIA.PL.DocPaneViewModels
         private BuildingPM _building;
         private ObservableCollection<LevelPM> _levels;
         private ObservableCollection<LevelPM> _selectedLevels = new ObservableCollection<LevelPM>();
+        private readonly List<LevelPM> _subscribedLevels = new List<LevelPM>();
         private ICollectionView _filteredLevels;
 
         private bool _isCreateColorSchema;
@@ -173,8 +174,8 @@ namespace FENLARIA.PL.DocPaneViewModels
         {
             if (IsNotShowExistingViews)
             {
-                // The filter changes only what the view shows; CheckAll, UncheckAll and Create
-                // walk Levels, so hidden levels can be checked and get plans.
+                // The filter changes only what the view shows; CheckAll skips hidden levels, while
+                // UncheckAll and Create walk Levels, so hidden levels checked earlier still get plans.
                 FilteredLevels.Filter = level => !((LevelPM)level).IsContainsPlans;
             }
             else
@@ -301,6 +302,8 @@ namespace FENLARIA.PL.DocPaneViewModels
         {
             foreach (LevelPM item in Levels)
             {
+                if (IsNotShowExistingViews && item.IsContainsPlans)
+                    continue;
                 item.IsChecked = true;
             }
         }
@@ -325,16 +328,18 @@ namespace FENLARIA.PL.DocPaneViewModels
             foreach (LevelPM lvl in SelectedLevels)
             {
                 lvl.PropertyChanged += OnLevelIsCheckedChanged;
+                _subscribedLevels.Add(lvl);
             }
         }
 
         // и соответственно отписка
         public void UnsubscribeSelectedLevels()
         {
-            foreach (LevelPM lvl in SelectedLevels)
+            foreach (LevelPM lvl in _subscribedLevels)
             {
                 lvl.PropertyChanged -= OnLevelIsCheckedChanged;
             }
+            _subscribedLevels.Clear();
         }
 
         // обработчик события: выбора/снятия выбора для этажей с одинаковой высотной отметкой
