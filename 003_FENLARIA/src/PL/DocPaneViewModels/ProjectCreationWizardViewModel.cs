@@ -976,15 +976,17 @@ namespace FENLARIA.PL.DocPaneViewModels
         /// <summary> Признак VerifyParam для Jerusalem </summary>
         private bool Verify_Jerusalem()
         {
-            // These conditions mirror the Scale, ProjectName, LotArea and BuildingHeight cases of
-            // the indexer. A rule changed in one place has to change in the other, or the two will
+            // These conditions mirror the Scale, ProjectName, LotArea, BuildingHeight, CoordX and
+            // CoordY cases of the indexer. A rule changed in one place has to change in the other, or the two will
             // disagree about validity.
             bool isScaleCorrect = !string.IsNullOrWhiteSpace(Scale) && int.TryParse(Scale, out var _) && int.Parse(Scale) >= 1;
             bool isProjectNameVerify = _revitNamingValidator.IsValidRevitName(ProjectName, out string _);
             bool isLotArea = !string.IsNullOrWhiteSpace(LotArea) && int.TryParse(LotArea, out var _);
             bool isBuildingHeight = !string.IsNullOrWhiteSpace(BuildingHeight) && int.TryParse(BuildingHeight, out var _) && int.Parse(BuildingHeight) >= 0;
+            bool isX = !string.IsNullOrWhiteSpace(CoordX) && int.TryParse(CoordX, out var _);
+            bool isY = !string.IsNullOrWhiteSpace(CoordY) && int.TryParse(CoordY, out var _);
 
-            return isScaleCorrect && isProjectNameVerify && isLotArea && isBuildingHeight;
+            return isScaleCorrect && isProjectNameVerify && isLotArea && isBuildingHeight && isX && isY;
         }
 
         /// <summary> Признак VerifyParam для Tel_Aviv </summary>
@@ -1182,6 +1184,7 @@ namespace FENLARIA.PL.DocPaneViewModels
             SelectedElevationBase = Project.Data.ElevationBase;
 
             ViewTemplates = _projectService.GetAreaPlanTemplates();
+            _selectedViewTemplate = null;
             SelectedViewTemplate = ViewTemplates.FirstOrDefault(x => x.Id == Project.Data.DefaultViewTemplateId);
             // The template checkbox follows whether a template is selected after the lookup.
             IsSelectViewTemplate = SelectedViewTemplate != null;

@@ -865,9 +865,11 @@ namespace FENLARIA.PL.DocPaneViewModels
             bool isNameValid = _revitNamingValidator.IsValidRevitName(ProjectName, out string nameError);
             bool isLotAreaValid = !string.IsNullOrWhiteSpace(LotArea) && int.TryParse(LotArea, out number);
             bool isHeightValid = !string.IsNullOrWhiteSpace(BuildingHeight) && int.TryParse(BuildingHeight, out number) && number >= 0;
+            bool isXValid = !string.IsNullOrWhiteSpace(CoordX) && int.TryParse(CoordX, out number);
+            bool isYValid = !string.IsNullOrWhiteSpace(CoordY) && int.TryParse(CoordY, out number);
             // The non-short-circuit & runs every check, including the name validator, even after
             // an earlier one fails.
-            return isScaleValid & isNameValid & isLotAreaValid & isHeightValid;
+            return isScaleValid & isNameValid & isLotAreaValid & isHeightValid & isXValid & isYValid;
         }
 
         private bool IsTelAvivValid()
