@@ -502,7 +502,7 @@ namespace FENLARIA.PL.Models
 
             //Получение индекса помещения(база/вычисленное), которое нужно обновить в плане помещения
             var indexOf = Parent.Children.IndexOf(Parent.Children
-                .FirstOrDefault(x => x.Id == resreshedArea?.Id));
+                .FirstOrDefault(x => x.Id == (resreshedArea?.Id ?? this.Id)));
 
             if (indexOf == -1) return;
 
