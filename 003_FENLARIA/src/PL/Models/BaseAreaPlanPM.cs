@@ -499,7 +499,7 @@ namespace FENLARIA.PL.Models
             // Получаем обновлённый план из ProjectService
             BaseAreaPlanPM? refreshedPlan = await ProjectService.UpdateAreaPlanById(Id, ProjectService.ActiveProject, Parent);
 
-            int index = Parent.Children.IndexOf(Parent.Children.FirstOrDefault(x => x?.Id == refreshedPlan?.Id));
+            int index = Parent.Children.IndexOf(Parent.Children.FirstOrDefault(x => x?.Id == Id));
             if (index == -1)
             {
                 return;

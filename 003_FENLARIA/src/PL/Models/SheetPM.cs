@@ -301,9 +301,9 @@ namespace FENLARIA.PL.Models
             // Rebuilds this sheet from the active project under the same parent.
             var refreshedSheet = ProjectService.UpdateSheetById(Id, ProjectService.ActiveProject, Parent);
 
-            // The position is found by the refreshed sheet's Id. When nothing matches, the index
-            // is -1 and the tree is left unchanged.
-            var treeItem = Parent.Children.IndexOf(Parent.Children.FirstOrDefault(x => x.Id == refreshedSheet?.Id));
+            // The position is found by this sheet's Id. When nothing matches, the index is -1 and
+            // the tree is left unchanged.
+            var treeItem = Parent.Children.IndexOf(Parent.Children.FirstOrDefault(x => x.Id == Id));
 
             if (treeItem == -1)
             {
