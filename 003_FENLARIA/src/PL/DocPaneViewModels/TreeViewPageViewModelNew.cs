@@ -492,6 +492,7 @@ namespace FENLARIA.PL.DocPaneViewModels
                 {
                     foreach (var child in projectPM.GroupedChildren)
                     {
+                        if (child == null) continue;
                         child.IsExpanded = true;
                     }
                 }

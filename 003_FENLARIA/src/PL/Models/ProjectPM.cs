@@ -330,7 +330,7 @@ public class ProjectPM : BasePM, System.ComponentModel.IDataErrorInfo
                   building.Children.Add(areaplan);
                }
             }
-            var oldbuilding = oldGroups?.FirstOrDefault(g => g.Id == building?.Id) as BuildingPM;
+            var oldbuilding = oldGroups?.FirstOrDefault(g => g?.Id == building?.Id) as BuildingPM;
 
             building.Parent = this;
             building.IsExpanded = oldbuilding?.IsExpanded ?? false;
@@ -360,7 +360,7 @@ public class ProjectPM : BasePM, System.ComponentModel.IDataErrorInfo
                   };
                }
 
-               var oldbuilding = oldGroups?.FirstOrDefault(g => g.Id == building?.Id) as BuildingPM;
+               var oldbuilding = oldGroups?.FirstOrDefault(g => g?.Id == building?.Id) as BuildingPM;
                building.Parent = this;
                building.IsExpanded = oldbuilding?.IsExpanded ?? false;
                building.Children = new ObservableCollection<BasePM>(x);
@@ -396,7 +396,7 @@ public class ProjectPM : BasePM, System.ComponentModel.IDataErrorInfo
          IsDataFilled = true;
       }
 
-      IsDataFilled = GroupedChildren.All(child => child.IsDataFilled);
+      IsDataFilled = GroupedChildren.All(child => child == null || child.IsDataFilled);
    }
 
    public override void OpenSettings(object obj)
