@@ -714,6 +714,11 @@ namespace FENLARIA.PL.Models
     {
       if (e.PropertyName != nameof(BasePM.IsChecked))
         return;
+      if (sender is SheetPM stale && !SelectedSheets.Contains(stale))
+      {
+        stale.PropertyChanged -= PmOnPropertyChanged;
+        return;
+      }
 
       // Avoid recursion while updating others
       UnsubscribeSelectedSheets();
@@ -736,6 +741,13 @@ namespace FENLARIA.PL.Models
     }
     private void OnSelectedSheetsCollectionChanged(object? s, NotifyCollectionChangedEventArgs a)
     {
+      if (a.OldItems is not null)
+      {
+        foreach (SheetPM pm in a.OldItems.OfType<SheetPM>())
+        {
+          pm.PropertyChanged -= PmOnPropertyChanged;
+        }
+      }
       SubscribeSelectedSheets();
     }
     #endregion
