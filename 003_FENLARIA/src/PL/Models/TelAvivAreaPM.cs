@@ -139,10 +139,10 @@ namespace FENLARIA.PL.Models
         {
             bool isMatch = base.IsMatchFilter(search);
 
-            bool filterMatchNewCode = !string.IsNullOrWhiteSpace(search) && ApplicationSettingsService.ApplicationSettings.UserInterfaceSettings.AreaNamingStructure.IsShowAreaCodeNumberNew && Data.UsageTypeNew.Code.ToString().ToLower().Contains(search.ToLower());
-            bool filterMatchNewName = !string.IsNullOrWhiteSpace(search) && ApplicationSettingsService.ApplicationSettings.UserInterfaceSettings.AreaNamingStructure.IsShowAreaTypeNameNew && Data.UsageTypeNew.Name.ToLower().Contains(search.ToLower());
-            bool filterMatchOldCode = !string.IsNullOrWhiteSpace(search) && ApplicationSettingsService.ApplicationSettings.UserInterfaceSettings.AreaNamingStructure.IsShowAreaCodeNumberOld && Data.UsageTypePrev.Code.ToString().ToLower().Contains(search.ToLower());
-            bool filterMatchOldName = !string.IsNullOrWhiteSpace(search) && ApplicationSettingsService.ApplicationSettings.UserInterfaceSettings.AreaNamingStructure.IsShowAreaTypeNameOld && Data.UsageTypePrev.Name.ToLower().Contains(search.ToLower());
+            bool filterMatchNewCode = !string.IsNullOrWhiteSpace(search) && ApplicationSettingsService.ApplicationSettings.UserInterfaceSettings.AreaNamingStructure.IsShowAreaCodeNumberNew && $"{Data?.UsageTypeNew?.Code}".ToLower().Contains(search.ToLower());
+            bool filterMatchNewName = !string.IsNullOrWhiteSpace(search) && ApplicationSettingsService.ApplicationSettings.UserInterfaceSettings.AreaNamingStructure.IsShowAreaTypeNameNew && Data?.UsageTypeNew?.Name?.ToLower().Contains(search.ToLower()) == true;
+            bool filterMatchOldCode = !string.IsNullOrWhiteSpace(search) && ApplicationSettingsService.ApplicationSettings.UserInterfaceSettings.AreaNamingStructure.IsShowAreaCodeNumberOld && $"{Data?.UsageTypePrev?.Code}".ToLower().Contains(search.ToLower());
+            bool filterMatchOldName = !string.IsNullOrWhiteSpace(search) && ApplicationSettingsService.ApplicationSettings.UserInterfaceSettings.AreaNamingStructure.IsShowAreaTypeNameOld && Data?.UsageTypePrev?.Name?.ToLower().Contains(search.ToLower()) == true;
             // Opens the parent groups so a row matched by its code is not hidden under a collapsed
             // node.
             if (filterMatchNewCode || filterMatchNewName || filterMatchOldCode || filterMatchOldName)
