@@ -358,12 +358,13 @@ public class AutoAreaBoundaryViewModel : BasePageViewModel
             List<BaseLine> balconyLines = Result.BalconyWallLines;
             List<Point2D> balconyPoints = Result.BalconyPoints;
 
-            // Одна транзакция на Итог: все линии, все пространства и сохранение в одном потоке Revit.
-            using (var tg = new TransactionGroup(_docService.ActiveDocument))
+            // Одна транзакция на Итог: все линии и все пространства в одном вызове Revit.
             {
-                tg.Start(ResourceEmbeddedSrv.Instance.GetResource("TRANSACTION_GROUP_NAME"));
                 await _docService.ExternalEventRunner.Run(_ =>
                 {
+                    using (var tg = new TransactionGroup(_docService.ActiveDocument))
+                    {
+                    tg.Start(ResourceEmbeddedSrv.Instance.GetResource("TRANSACTION_GROUP_NAME"));
                     // Earlier output is removed first, so a rerun replaces the marked lines and
                     // areas instead of stacking new ones on top of them.
                     DeleteAppItems();
@@ -400,6 +401,12 @@ public class AutoAreaBoundaryViewModel : BasePageViewModel
                             areasToSave.AddRange(areas);
                         }
                     }
+
+                    // Assimilate merges the transactions committed inside the group into one undo
+                    // step. If an exception skips this call, disposing the still-open group rolls back
+                    // the deletions, lines and areas.
+                    tg.Assimilate();
+                    }
                 });
 
                 var boundaryData = new AutoAreaBoundaryData()
@@ -428,8 +435,8 @@ public class AutoAreaBoundaryViewModel : BasePageViewModel
 
                 // Проверяем, нужно ли добавлять тэги
                 var addTagsRule = RevitDataSettingsCollection?.OfType<AddAreaTagsRulePM>().FirstOrDefault();
-                // Tags are added only when the rule exists and is set. A tagging failure is logged
-                // and does not stop Assimilate, so the lines and areas are kept.
+                // Tags are added only when the rule exists and is set. A tagging failure is logged,
+                // and the lines and areas are kept.
                 if (addTagsRule?.AddAreaTags == true)
                 {
                     try
@@ -446,10 +453,6 @@ public class AutoAreaBoundaryViewModel : BasePageViewModel
                     }
                 }
 
-                // Assimilate merges the transactions committed inside the group into one undo
-                // step. If an exception skips this call, disposing the still-open group rolls back
-                // the deletions, lines and areas.
-                tg.Assimilate();
             }
         }
         catch (Exception exception)
