@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.Input;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Reflection;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -75,12 +76,17 @@ namespace FENLARIA.PL.ViewModels
 
         public List<string> _lastSelectedRevitElements = new List<string>();
         ObservableCollection<BaseAreaPlanPM> _selectedAreaPlans = new ObservableCollection<BaseAreaPlanPM>();
+        private readonly List<BaseAreaPlanPM> _subscribedPlans = new List<BaseAreaPlanPM>();
         public ObservableCollection<BaseAreaPlanPM> SelectedAreaPlans
         {
             get => _selectedAreaPlans;
             set
             {
+                if (_selectedAreaPlans != null)
+                    _selectedAreaPlans.CollectionChanged -= SelectedAreaPlans_CollectionChanged;
                 SetProperty(ref _selectedAreaPlans, value);
+                if (_selectedAreaPlans != null)
+                    _selectedAreaPlans.CollectionChanged += SelectedAreaPlans_CollectionChanged;
                 OnPropertyChanged(nameof(SelectedAreaPlans));
                 // A replaced collection needs its plans hooked up as well.
                 SubscribeSelectedPlans();
@@ -117,9 +123,12 @@ namespace FENLARIA.PL.ViewModels
 
             // Any add, remove or reset re-attaches the handler to every plan now in the
             // collection.
-            SelectedAreaPlans.CollectionChanged += (s, e) => {
-                SubscribeSelectedPlans();
-            };
+            SelectedAreaPlans.CollectionChanged += SelectedAreaPlans_CollectionChanged;
+        }
+
+        private void SelectedAreaPlans_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            SubscribeSelectedPlans();
         }
 
         public virtual void OnDocumentChanged(object sender, Autodesk.Revit.DB.Events.DocumentChangedEventArgs e) { }
@@ -190,15 +199,17 @@ namespace FENLARIA.PL.ViewModels
             foreach (var plan in _selectedAreaPlans)
             {
                 plan.PropertyChanged += SelectedPlan_PropertyChanged;
+                _subscribedPlans.Add(plan);
             }
         }
 
         public void UnsubscribeSelectedPlans()
         {
-            foreach (var plan in SelectedAreaPlans)
+            foreach (var plan in _subscribedPlans)
             {
                 plan.PropertyChanged -= SelectedPlan_PropertyChanged;
             }
+            _subscribedPlans.Clear();
         }
         private void SelectedPlan_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
