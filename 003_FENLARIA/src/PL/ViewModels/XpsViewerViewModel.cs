@@ -178,7 +178,7 @@ namespace FENLARIA.PL.ViewModels
                         // το <DocumentReference Source="/Documents/1/FixedDocument.fdoc" />
                         string? docSource = seqDoc.Root?
                             .Elements(seqNs + "DocumentReference")
-                            .FirstOrDefault(e => (string?)e.Attribute("Source") == "DocumentReference")?
+                            .FirstOrDefault(e => e.Attribute("Source") != null)?
                             .Attribute("Source")?.Value;
 
                         if (docSource == null)
@@ -197,36 +197,17 @@ namespace FENLARIA.PL.ViewModels
                         using var fdocStream = fdocEntry.Open();
                         var fdoc = XDocument.Load(fdocStream);
                         XNamespace fdocNs = "http://schemas.microsoft.com/xps/2005/06";
-                        string? sourceAttr = fdoc.Root?.Elements(fdocNs + "FixedDocument").FirstOrDefault()?.Attribute("Source")?.Value;
-
-                        if (sourceAttr is null)
-                            throw new FileFormatException("Δεν είναι δυνατό να βρεθεί 'Source' Attribute στο FixedDocument.");
-                        docSource = sourceAttr;
-
-                        // ZIP entry names carry no leading '/', unlike package part names. For
-                        // example, "/Documents/1/Pages/1.fpage" is looked up first as
-                        // "Documents/1/Pages/1.fpage".
-                        string fpageEntryName = docSource.TrimStart('/');
-                        var fpageEntry = archive.GetEntry(fpageEntryName)
-                                          ?? archive.GetEntry(docSource)
-                                          ?? throw new FileFormatException($"Πακέτο XPS δεν περιέχει FixedPage: {fpageEntryName}");
-
-                        using var fpageStream = fpageEntry.Open();
-                        var fpage = XDocument.Load(fpageStream);
-
                         // Incremented before use, so the first page maps to 1, and pages without
                         // links still count.
                         int pageIndex = 0;
-                        // Σάρωση όλων των στοιχείων <Fixed.NavigateLink ... LinkTarget="Name">
-                        foreach (var fixedPage in fpage.Root!.Elements(fdocNs + "FixedPage"))
+                        // Named targets are declared per page in the .fdoc:
+                        // <PageContent><PageContent.LinkTargets><LinkTarget Name="..."/>
+                        foreach (var pageContent in fdoc.Root!.Elements(fdocNs + "PageContent"))
                         {
                             pageIndex++;
-                            var jump = fixedPage.Element(fdocNs + "FixedPage.NavigateLinks");
-                            if (jump == null) { continue; }
-
-                            foreach (var nav in jump.Elements(fdocNs + "NavigateLink"))
+                            foreach (var target in pageContent.Elements(fdocNs + "PageContent.LinkTargets").Elements(fdocNs + "LinkTarget"))
                             {
-                                string? linkName = (string?)nav.Attribute("LinkTarget");
+                                string? linkName = (string?)target.Attribute("Name");
                                 // Blank names are skipped. Lookups are ordinal, so names differing
                                 // only in case are separate targets.
                                 if (!string.IsNullOrWhiteSpace(linkName) && !_linkTargets.ContainsKey(linkName))
