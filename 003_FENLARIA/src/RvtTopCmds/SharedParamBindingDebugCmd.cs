@@ -245,9 +245,9 @@ namespace FENLARIA.RvtTopCmds
             TaskDialogResult result = dialog.Show();
             return result switch
             {
-                TaskDialogResult.CommandLink1 => BuiltInCategory.OST_Rooms,
-                TaskDialogResult.CommandLink2 => BuiltInCategory.OST_Areas,
-                TaskDialogResult.CommandLink3 => BuiltInCategory.OST_Walls,
+                TaskDialogResult.CommandLink1 => BuiltInCategory.OST_DuctCurves,
+                TaskDialogResult.CommandLink2 => BuiltInCategory.OST_FlexDuctCurves,
+                TaskDialogResult.CommandLink3 => BuiltInCategory.OST_DuctSystem,
                 _ => null
             };
         }
@@ -282,7 +282,7 @@ namespace FENLARIA.RvtTopCmds
             dialog.CommonButtons = TaskDialogCommonButtons.Cancel;
 
             TaskDialogResult result = dialog.Show();
-            return result == TaskDialogResult.CommandLink2 ? true : false;
+            return result == TaskDialogResult.CommandLink1 ? true : false;
         }
 
         /// <summary>
