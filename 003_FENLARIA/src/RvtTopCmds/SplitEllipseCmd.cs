@@ -193,7 +193,7 @@ namespace FENLARIA.RvtTopCmds
             double endAngle = ComputeAngle(center, xRadius, yRadius, xAxis, yAxis, endPoint);
 
             // Корректируем углы для правильного направления
-            if (endAngle < startAngle)
+            if (endAngle < startAngle || startPoint.IsAlmostEqualTo(endPoint))
             {
                 endAngle += 2 * Math.PI; // Переход через 360 градусов
             }

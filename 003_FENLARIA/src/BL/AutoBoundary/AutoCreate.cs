@@ -217,7 +217,7 @@ namespace FENLARIA.BL.AutoBoundary
 
             // Keeps the sweep positive across the ±π seam, e.g. start 170° and end -170° becomes
             // end 190°, a 20° sweep.
-            if (endAngle < startAngle)
+            if (endAngle < startAngle || startPoint.IsAlmostEqualTo(endPoint))
                 endAngle += 2 * Math.PI;
 
             // === Расчет шага ===
