@@ -183,7 +183,8 @@ namespace FENLARIA.SL
                 InitialDirectory = initialDirectory,
             };
 
-            _SaveFileDialog.ShowDialog();
+            if (_SaveFileDialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                return string.Empty;
 
             return _SaveFileDialog.FileName;
         }
@@ -407,6 +408,10 @@ namespace FENLARIA.SL
         /// <param name="e"></param>
         private void onWindowClosing(object sender, CancelEventArgs e)
         {
+            // An owner of any other kind was hidden in ShowWindow too, so it is shown again here.
+            if (sender is Window _Closing && _Closing.Owner != null && !(_Closing.Owner is BaseDialogWindow))
+                _Closing.Owner.Visibility = Visibility.Visible;
+
             // A window whose owner is not a BaseDialogWindow ends the service state here whether
             // it had an owner or not.
             if (sender is Window && ((Window)sender).Owner is BaseDialogWindow _ParentWindow)

@@ -1056,7 +1056,7 @@ namespace FENLARIA.PL.DocPaneViewModels
             const string sheetName = "Report";
             // The file dialog starts from the export path in the settings. The project Name plus
             // "_" is the proposed file name that ExcelImport later checks for.
-            string dirPath = _applicationDialogsService.ShowSaveFileDialog(ResourceEmbeddedSrv.Instance.GetResource("EXL_FILTER"), ActiveAreaSchema.Name + "_", ApplicationSettings.ExportSettings.ExportPath, sheetName);
+            string dirPath = _applicationDialogsService.ShowSaveFileDialog(sheetName, ActiveAreaSchema.Name + "_", ApplicationSettings.ExportSettings.ExportPath, ResourceEmbeddedSrv.Instance.GetResource("EXL_FILTER"));
             try
             {
                 StatusManager.IsLoading = true;
@@ -1078,7 +1078,7 @@ namespace FENLARIA.PL.DocPaneViewModels
             try
             {
                 string sheetName = "Report";
-                string dirPath = _applicationDialogsService.ShowLoadFileDialog(ResourceEmbeddedSrv.Instance.GetResource("EXL_FILTER"), true, true, false, ApplicationSettings.ExportSettings.ExportPath, sheetName);
+                string dirPath = _applicationDialogsService.ShowLoadFileDialog(sheetName, true, true, false, ApplicationSettings.ExportSettings.ExportPath, ResourceEmbeddedSrv.Instance.GetResource("EXL_FILTER"));
                 if (string.IsNullOrEmpty(dirPath))
                 {
                     return;
