@@ -431,7 +431,14 @@ public class DxfExportBuilder
         {
             Directory.Delete(extractPath, true);
         }
-        ZipFile.ExtractToDirectory(filePath, extractPath);
+        try
+        {
+            ZipFile.ExtractToDirectory(filePath, extractPath);
+        }
+        catch (InvalidDataException)
+        {
+            return scaleUnderlays;
+        }
         string manifestPath = Path.Combine(Path.Combine(extractPath, "Manifest"), "PublishManifest.xml");
 
         // Прочитать манифест для поиска DocTree
@@ -495,7 +502,7 @@ public class DxfExportBuilder
         {
             return scaleUnderlays;
         }
-        double mTextWidth = double.Parse(matchVpOffset.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture);
+        double mTextWidth = double.Parse(matchVpOffset.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
         double scaleInches = double.Parse(match3.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
         double a2Matches = mTextWidth + scaleInches;
         var extentsUnits = double.Parse(vpOffset.Split(',').First(), System.Globalization.CultureInfo.InvariantCulture);
