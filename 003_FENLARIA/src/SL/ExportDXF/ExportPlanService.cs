@@ -237,6 +237,7 @@ namespace FENLARIA.SL.ExportDXF
         {
             Insert DxfSymbol = null;
             BaseAreaPlanBM symbol = await FindNumberBlock(view, muniType);
+            if (symbol == null) return;
 
             var offsetX = symbol.GetSymbolOffsetX();
             var offsetY = symbol.GetSymbolOffsetY();
