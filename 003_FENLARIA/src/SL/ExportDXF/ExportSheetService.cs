@@ -40,7 +40,7 @@ namespace FENLARIA.SL.ExportDXF {
 			string layerNameProjectFrame = muniData.LayerNameProjectFrame;
 			string projectBlockLayerName = muniData.LayerNameProjectBlock;
 
-			if ( projectBlockLayerName == nameof( String.Empty ) ) {
+			if ( string.IsNullOrEmpty( projectBlockLayerName ) ) {
 				projectBlockLayerName = "ProjectBlock";
 			}
 
