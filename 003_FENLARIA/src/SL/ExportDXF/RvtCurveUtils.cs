@@ -98,9 +98,10 @@ namespace FENLARIA.SL.ExportDXF
             }
             else
             {
-                // If the start, end and center are collinear, the direction is 0 and the bulge
-                // keeps its positive sign.
-                res.Bulge = bulge;
+                // If the start, end and center are collinear, the direction comes from the start,
+                // center and a middle point on the arc, as past a half turn.
+                var flag2 = GetDirectionOfPolarlineArcVertex1(arc, pnts);
+                res.Bulge = flag2 != 0 ? bulge * flag2 : bulge;
             }
             return res;
         }
