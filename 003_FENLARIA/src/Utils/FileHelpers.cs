@@ -39,6 +39,9 @@ public static class FileHelpers
         string dirName = Path.GetDirectoryName(oldFilePath)!;
         string newFilePath = Path.Combine(dirName, newFileName);
 
+        if (string.Equals(Path.GetFullPath(oldFilePath), Path.GetFullPath(newFilePath), StringComparison.OrdinalIgnoreCase))
+            return;
+
         if (File.Exists(newFilePath))
             File.Delete(newFilePath); // виддаляємо старий файл під ім'ям newFileName, щоб не було помилки при перейменуванні
 
