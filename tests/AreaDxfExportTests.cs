@@ -59,7 +59,7 @@ namespace Tests
         private static double Width(WDxf.Entities.Polyline2D p) => p.Vertexes.Max(v => v.Position.X) - p.Vertexes.Min(v => v.Position.X);
 
         /// <summary>Exports the sheet of a new project (texts or blocks for the data) and reads the DXF back.</summary>
-        private static async Task<(string Path, string Folder, DxfDocument Dxf)> ExportSheet(bool useBlocks, string sheetName = "A-101")
+        private static async Task<(string Path, string Folder, DxfDocument Dxf)> ExportSheet(bool useBlocks, string sheetName = "A-101", string underlay = null)
         {
             var doc = new Application().NewProjectDocument("");
             HostApp.GetSrv<IRevitDataProvider>().ActiveDocument = doc;
@@ -70,7 +70,7 @@ namespace Tests
             export.IsUseBlocks = useBlocks;
             ViewSheet sheet = SheetWithOneArea(doc, sheetName);
 
-            string path = await HostApp.GetSrv<IExportDXFService>().Export(MUNI_TYPE.COMMON, sheet, 1, null, 0, 0);
+            string path = await HostApp.GetSrv<IExportDXFService>().Export(MUNI_TYPE.COMMON, sheet, 1, underlay, 0, 0);
 
             return (path, export.ExportPath, DxfDocument.Load(path));
         }
@@ -92,6 +92,17 @@ namespace Tests
             Assert.Equal(2 * 5 / 30.0, Math.Abs(frames["AREA_FRAME"].Vertexes.Single(v => v.Bulge != 0).Bulge), 3);
             Assert.Equal(new[] { "AREA_BLOCK", "FLOOR_BLOCK", "PROJECT_BLOCK" }, dxf.Entities.Texts.Select(x => x.Layer.Name).OrderBy(k => k));
             Assert.All(dxf.Entities.Texts, x => Assert.False(string.IsNullOrWhiteSpace(x.Value)));
+        }
+
+        [Fact]
+        public async Task Sheet_export_with_a_pdf_underlay_adds_it_to_the_dxf()
+        {
+            string pdf = Path.Combine(Directory.CreateTempSubdirectory("pdf").FullName, "plan.pdf");
+            File.WriteAllText(pdf, "%PDF-1.4");
+
+            var (_, _, dxf) = await ExportSheet(useBlocks: false, underlay: pdf);
+
+            Assert.Equal("plan.pdf", Assert.Single(dxf.Entities.Underlays).Definition.File);
         }
 
         [Fact]
@@ -146,6 +157,12 @@ namespace Tests
             Assert.Equal(1, SheetFrames(index));
             Assert.Equal(1, SheetFrames(Path.Combine(arcGis.Folder, "C2_ArcGIS.dxf")));
             Assert.False(File.Exists(sheet.Path) || File.Exists(arcGis.Path) || File.Exists(scale.Path));
+
+            // A sheet already named as the ArcGIS file keeps its drawing.
+            var other = await ExportSheet(useBlocks: false, "C2-2");
+            var named = await ExportSheet(useBlocks: false, "C2_ArcGIS");
+            HostApp.GetSrv<IExportDXFService>().ExportIndex(MUNI_TYPE.COMMON_2, new List<string> { other.Path, named.Path }, "C2");
+            Assert.Equal(1, SheetFrames(named.Path));
         }
     }
 }

@@ -102,6 +102,38 @@ namespace Tests
         }
 
         [Fact]
+        public async Task Create_plans_gives_the_plans_the_project_s_view_template()
+        {
+            var schema = await _data.CreateNewAreaSchema("COMMON_1", "AreaPlan_", MUNI_TYPE.COMMON);
+            schema = _data.GetAreaSchemas().Single(s => s.Id == schema.Id);
+            var levels = LevelIds();
+            using (var t = new Transaction(_doc, "template"))
+            {
+                t.Start();
+                var template = ViewPlan.CreateAreaPlan(_doc, _doc.GetElement(schema.Id).Id, _doc.GetElement(levels[0]).Id);
+                template.IsTemplate = true;
+                schema.DefaultViewTemplateId = template.UniqueId;
+                t.Commit();
+            }
+            await _data.SaveAreaSchemaData(schema.Id, schema.ToData());
+
+            var ids = await _projects.CreatePlans(schema.Id, levels, false, "Tower");
+
+            Assert.All(ids, id => Assert.Equal(schema.DefaultViewTemplateId, _doc.GetElement(((View)_doc.GetElement(id)).ViewTemplateId).UniqueId));
+        }
+
+        [Fact]
+        public void Project_data_an_earlier_version_stored_as_xml_is_read()
+        {
+            var xml = new System.IO.StringWriter();
+            new System.Xml.Serialization.XmlSerializer(typeof(ProjCommonModelXmls)).Serialize(xml, new ProjCommonModelXmls { MuniType = "COMMON", Scale = 50 });
+
+            var project = HostApp.GetSrv<IDataStorageConverter>().Convert<AreaSchemaDataDM>(xml.ToString());
+
+            Assert.Equal(50, project?.Scale);
+        }
+
+        [Fact]
         public async Task Project_building_plan_and_area_data_saved_read_back()
         {
             var schema = await CreateProject();
@@ -243,6 +275,7 @@ namespace Tests
             Assert.False(validator.IsValidRevitName(" ", out var message));
             Assert.Equal(ResourceEmbeddedSrv.Instance.GetResource("MSG_NamingNotEmpty"), message);
             Assert.True(validator.IsValidRevitName("Ground floor", out message));
+            Assert.False(validator.IsValidRevitName("Ground: floor", out _));
         }
     }
 }

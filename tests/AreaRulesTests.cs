@@ -277,6 +277,11 @@ namespace Tests
             Assert.All(pieces, l => Assert.True(l.StartPoint.IsEqualTo(P(5, 5)) || l.EndPoint.IsEqualTo(P(5, 5))));
             // Pieces keep the wall they came from.
             Assert.Equal(2, pieces.Count(l => l.ElementId == "a"));
+
+            // A three-quarter arc round (0,0), from (5,0) through (-5,0) to (0,-5), crossed at (0,5).
+            var arcPieces = LineSplitter.SplitLines(new List<BaseLine> { new ArcLine("c", P(5, 0), P(0, -5), P(-5, 0)), Wall("d", 0, 0, 0, 10) });
+            Assert.Equal(2, arcPieces.Count(l => l.ElementId == "d"));
+            Assert.Equal(7.5 * System.Math.PI, arcPieces.Where(l => l.ElementId == "c").Sum(l => l.Length), 6);
         }
 
         [Fact]
@@ -338,6 +343,8 @@ namespace Tests
             var line = Wall("a", 0, 0, 10, 0);
 
             Assert.True(LineHelpers.IsOnLine(P(5, 0.001), line));
+            // The tolerance (0.02) is a distance, whatever the line's length.
+            Assert.True(LineHelpers.IsOnLine(P(5, 0.015), line));
             Assert.True(LineHelpers.IsOnLine(P(10, 0), line));
             Assert.False(LineHelpers.IsOnLine(P(5, 1), line));
             Assert.False(LineHelpers.IsOnLine(P(11, 0), line));

@@ -79,6 +79,22 @@ namespace Tests
         }
 
         [Fact]
+        public async Task MunicipalDataMissingFromTheLocalListComesDownAndIsListed()
+        {
+            var json = new FENLARIA.SL.JsonSrv();
+            var service = new MuniDataService(json);
+            await service.GetActualMuniData(FENLARIA.PL.Models.MUNI_TYPE.COMMON);
+            string meta = Path.Combine(SD.APP_DATA_FOLDER_PATH, "metadata.aarea");
+            var local = json.ReadDecr<MuniMetaData>(meta);
+            local.Data.RemoveAll(x => x.Name == "tlv-data.aarea");
+            json.WriteEnc(local, meta);
+            File.Delete(Path.Combine(SD.APP_DATA_FOLDER_PATH, "tlv-data.aarea"));
+
+            Assert.NotNull(await service.GetActualMuniData(FENLARIA.PL.Models.MUNI_TYPE.TEL_AVIV));
+            Assert.Contains(json.ReadDecr<MuniMetaData>(meta).Data, x => x.Name == "tlv-data.aarea");
+        }
+
+        [Fact]
         public async Task BlocksTheExportInsertsComeDownOneAfterAnother()
         {
             var blocks = new[] { SD.JERUSALEM_PROJECT_BLOCK_NAME, SD.JERUSALEM_FLOOR_BLOCK_NAME, SD.JERUSALEM_AREA_BLOCK_NAME };
