@@ -54,14 +54,14 @@ public partial class SelectedTreeViewCtrl
         var listView = (ListView)parentView.FindName(StringTable.Get(10826));
 
         // Only Revit-object nodes list catalog entries; any other node just empties the list.
-        if (selected != null && ((SelectedTreeViewItemM)selected).IsRvtObj)
+        if (selected != null && selected.IsRvtObj)
         {
             // Cleared first so entries from the previous selection never remain.
             listView.Items.Clear();
             // Worked out once per selection, so every entry added below carries the same command
             // type.
             RvtCmdType cmdType = GetRvtCmdType(selected);
-            foreach (CatalogIdM catalogId in ((SelectedTreeViewItemM)selected).CatalogIds)
+            foreach (CatalogIdM catalogId in selected.CatalogIds)
             {
                 TreeItemM? catalogItem = catalogSrv.GetCatalogItemById(catalogUid, catalogId.Id);
                 // Catalog items that are not catalog elements are skipped and add no row.
