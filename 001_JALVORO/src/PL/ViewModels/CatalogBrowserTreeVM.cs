@@ -374,26 +374,25 @@ namespace RENTERIX.PL.ViewModels
         /// </summary>
         private bool MappTreeItem(TreeItemM treeItem, TreeItemM treeItemParent, ref TreeItemM result)
         {
-            bool flag = false;
+            bool anyChildFound = false;
             bool branchBelow = false;
             List<TreeItemM> children = new List<TreeItemM>();
             foreach (TreeItemM child in treeItem.Children)
             {
                 if (child.IsFound)
                 {
-                    flag = true;
+                    anyChildFound = true;
                     children.Add(Mapper.MapToTreeM(child));
                     if (MappTreeItem(child, treeItem, ref result)) branchBelow = true;
                 }
             }
-            if (flag && !branchBelow)
+            if (anyChildFound && !branchBelow)
             {
-                TreeItemM results = Mapper.MapToTreeM(treeItem);
-                results.Children = new ObservableCollection<TreeItemM>(children);
-                mappTreeM.Add(results);
-                result = results;
+                result = Mapper.MapToTreeM(treeItem);
+                result.Children = new ObservableCollection<TreeItemM>(children);
+                mappTreeM.Add(result);
             }
-            return flag;
+            return anyChildFound;
         }
 
         /// <summary>

@@ -636,14 +636,14 @@ namespace RENTERIX.PL.Models
             var rowsCount = elemList.GroupBy(p => (p as dynamic).InstId).ToList().Count();
             // Rows are grouped by catalog Title and Description, and separately by element
             // category and type name. Both groupings are filtered by the same instance count.
-            var sumWi_noName = elemList.GroupBy(p => new { ((dynamic)p).Title, ((dynamic)p).Description }).ToList();
-            var sumWi_Name = elemList.GroupBy(p => new { ((dynamic)p).Inst_Category_Name, ((dynamic)p).Type_Name }).ToList();
+            var byCatalogEntry = elemList.GroupBy(p => new { ((dynamic)p).Title, ((dynamic)p).Description }).ToList();
+            var byElementType = elemList.GroupBy(p => new { ((dynamic)p).Inst_Category_Name, ((dynamic)p).Type_Name }).ToList();
             // A row can qualify in both groupings. It is then left to the second loop, which
             // records the instances.
-            var byName = sumWi_Name.Where(g => g.Count() == rowsCount).SelectMany(g => g).ToHashSet();
-            foreach (var item in sumWi_noName)
+            var keptByElementType = byElementType.Where(g => g.Count() == rowsCount).SelectMany(g => g).ToHashSet();
+            foreach (var item in byCatalogEntry)
             {
-                if (item.Count() == rowsCount && !item.All(byName.Contains))
+                if (item.Count() == rowsCount && !item.All(keptByElementType.Contains))
                 {
                     // Values for the shown entry come from the first row of the group.
                     dynamic firstElem = item.First();
@@ -651,7 +651,7 @@ namespace RENTERIX.PL.Models
                     colVm.Add(vmInst);
                 }//if
             }//foreach
-            foreach (var item in sumWi_Name)
+            foreach (var item in byElementType)
             {
                 if (item.Count() == rowsCount)
                 {
