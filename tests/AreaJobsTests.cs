@@ -160,6 +160,21 @@ namespace Tests
         }
 
         [Fact]
+        public async Task Jerusalem_plan_without_its_building_id_finds_its_building_by_name()
+        {
+            var schema = await _data.CreateNewAreaSchema("JERUSALEM_1", "AreaPlan_", MUNI_TYPE.JERUSALEM);
+            schema = _data.GetAreaSchemas().Single(s => s.Id == schema.Id);
+            schema.Buildings.Add(new BuildingBM { Name = "Tower", Id = Guid.NewGuid().ToString(), Number = "2" });
+            await _data.SaveAreaSchemaData(schema.Id, schema.ToData());
+            var planId = (await _projects.CreatePlans(schema.Id, LevelIds().Take(1).ToList(), false, "Tower")).Single();
+            await _data.SaveAreaPlanData(null, new JerusalemAreaPlanDataDM { BuildingName = "Tower", BuildingId = string.Empty }, planId);
+
+            var plan = (JerusalemAreaPlanBM)await _data.GetAreaPlanByElementId(planId, schema.Id, MUNI_TYPE.JERUSALEM, schema.ToData());
+
+            Assert.Equal((schema.Buildings.Single(b => b.Name == "Tower").Id, "Tower"), (plan.BuildingId, plan.BuildingName));
+        }
+
+        [Fact]
         public async Task Apartment_numbers_are_written_to_the_areas_and_leave_their_names_alone()
         {
             var schema = await CreateProject();

@@ -102,6 +102,20 @@ namespace Tests
             Assert.Equal("A-100", onType.CatalogElementId);
             Assert.Empty(Stored(_inst));
         }
+
+        [Fact]
+        public void SelectedTypeEntryIsWrittenOnTheElementsType()
+        {
+            using var host = Host(new CatalogHost(_uiapp));
+
+            new SelectedCatalogItemsVM().SelectedElementCmd.Execute(new SelectedCatalogItemM { Definition = "Type", Catalog_id = "A-100", Instance_Ids = { _inst.Id.Value } });
+            // The request the licence check holds back, run as the handler runs it behind the check.
+            Assert.Equal(RvtRequestActionId.ADD_CATALOG_DATA_BY_ID, host.Handler.Request.Take());
+            RvtReqestCmds.Instance.AddCatalogDataById(_uiapp, host.Handler);
+
+            Assert.Equal("A-100", Assert.Single(Stored(_type)).CatalogElementId);
+            Assert.Empty(Stored(_inst));
+        }
     
         [Fact]
         public void MappingSettingsAreExportedRemovedAndImportedAgain()
@@ -332,6 +346,7 @@ namespace Tests
     {
         public readonly string Dir = Directory.CreateTempSubdirectory("renterix").FullName;
         public readonly TestDlgSrv Dlg = new TestDlgSrv();
+        public readonly RvtRequestHandler Handler = new RvtRequestHandler();
         public IServiceProvider Services;
 
         public CatalogHost(UIApplication uiapp, Action<CatalogHost> prepare = null, Action<ServiceCollection> replace = null)
@@ -340,12 +355,11 @@ namespace Tests
             HostApp.IHstApp = new HostApp();
             HostApp.CURR_DIR = Dir;
             prepare?.Invoke(this);
-            var handler = new RvtRequestHandler();
             // HostVM's constructor takes a WPF Dispatcher, which can't load here: the object is
             // made without it and given its RvtDataProvider as the constructor would.
             HostApp.HostVM = (HostVM)RuntimeHelpers.GetUninitializedObject(typeof(HostVM));
             typeof(HostVM).GetField("<RvtDataProvider>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic)
-                .SetValue(HostApp.HostVM, new RvtDataProvider(ExternalEvent.Create(handler), handler) { RvtUIApp = uiapp });
+                .SetValue(HostApp.HostVM, new RvtDataProvider(ExternalEvent.Create(Handler), Handler) { RvtUIApp = uiapp });
             var srvc = new ServiceCollection();
             srvc.AddSingleton<ILogSrv, LogSrv>();
             srvc.AddSingleton<IRvtDlgSrv>(Dlg);

@@ -385,17 +385,16 @@ namespace RENTERIX.RVT
                             { 
                                 result.Add(new NotDeclaredCatItem(elementInst.Category.Name, elementType.FamilyName, ((Element)elementType).Name, elementInst.Id.Value, elementInst.UniqueId, ((Element)elementType).UniqueId, RvtCmdType.RvtElement, result_TypeCat));
                             }
+                        }
 
-                            // The instance lookup sits inside the type check, so instance entries
-                            // are only searched when the type has at least one entry. A match on
-                            // both adds two items for the same element.
-                            if (instCats.Count > 0)
+                        // Instance entries are searched whether or not the type has entries. A
+                        // match on both adds two items for the same element.
+                        if (instCats.Count > 0)
+                        {
+                            var result_InstTypeCat = instCats.Find(x => x.CatalogElementId.Equals(notDeclaredCatId));
+                            if (result_InstTypeCat != null)
                             {
-                                var result_InstTypeCat = instCats.Find(x => x.CatalogElementId.Equals(notDeclaredCatId));
-                                if (result_InstTypeCat != null)
-                                {
-                                    result.Add(new NotDeclaredCatItem(elementInst.Category.Name, elementType.FamilyName, ((Element)elementType).Name, elementInst.Id.Value, elementInst.UniqueId, ((Element)elementType).UniqueId, RvtCmdType.RvtElement, result_InstTypeCat));
-                                }
+                                result.Add(new NotDeclaredCatItem(elementInst.Category.Name, elementType.FamilyName, ((Element)elementType).Name, elementInst.Id.Value, elementInst.UniqueId, ((Element)elementType).UniqueId, RvtCmdType.RvtElement, result_InstTypeCat));
                             }
                         }
                     }

@@ -124,10 +124,12 @@ namespace FENLARIA.RvtTopCmds
                 BuiltInCategory? category = PromptCategory();
                 if (!category.HasValue) return Result.Cancelled;
 
-                bool instanceBinding = PromptBindingType();
-                // Short-circuit: the visibility prompt appears only for instance bindings, and
-                // type bindings always pass false.
-                bool visibleParameter = instanceBinding && PromptVisibility();
+                bool? instanceBinding = PromptBindingType();
+                if (!instanceBinding.HasValue) return Result.Cancelled;
+                // The visibility prompt appears only for instance bindings, and type bindings
+                // always pass false.
+                bool? visibleParameter = instanceBinding.Value ? PromptVisibility() : false;
+                if (!visibleParameter.HasValue) return Result.Cancelled;
                 // The group is fixed, matching the Data tab named in the action labels.
                 ForgeTypeId groupType = GetParameterGroup();
 
@@ -138,8 +140,8 @@ namespace FENLARIA.RvtTopCmds
                         selectedDefinition.Guid,
                         category.Value,
                         groupType,
-                        instanceBinding,
-                        visibleParameter);
+                        instanceBinding.Value,
+                        visibleParameter.Value);
 
                     if (!bindResult.Success)
                     {
@@ -253,9 +255,10 @@ namespace FENLARIA.RvtTopCmds
         }
 
         /// <summary>
-        /// Returns true for an instance binding; only the second link returns false.
+        /// Returns true for an instance binding, false for a type binding, and null on cancel or
+        /// close, and the caller then cancels the command.
         /// </summary>
-        private static bool PromptBindingType()
+        private static bool? PromptBindingType()
         {
             TaskDialog dialog = new("Отладка привязки параметров")
             {
@@ -267,10 +270,11 @@ namespace FENLARIA.RvtTopCmds
 
             TaskDialogResult result = dialog.Show();
             if (result == TaskDialogResult.CommandLink2) return false;
-            return true;
+            if (result == TaskDialogResult.CommandLink1) return true;
+            return null;
         }
 
-        private static bool PromptVisibility()
+        private static bool? PromptVisibility()
         {
             TaskDialog dialog = new("Отладка привязки параметров")
             {
@@ -282,7 +286,8 @@ namespace FENLARIA.RvtTopCmds
             dialog.CommonButtons = TaskDialogCommonButtons.Cancel;
 
             TaskDialogResult result = dialog.Show();
-            return result == TaskDialogResult.CommandLink1 ? true : false;
+            if (result == TaskDialogResult.CommandLink2) return false;
+            return result == TaskDialogResult.CommandLink1 ? true : null;
         }
 
         /// <summary>

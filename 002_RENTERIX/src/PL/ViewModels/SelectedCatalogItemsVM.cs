@@ -55,12 +55,12 @@ namespace RENTERIX.PL.ViewModels
         private void OnSelectedElementCmd(object a)
         {
             SelectedCatalogItemM cat = a as SelectedCatalogItemM;
-            // Definition is matched case-insensitively. Type entries are sent with the Instance
-            // command, which writes element shared parameters.
+            // Definition is matched case-insensitively. Type entries are sent with the Type
+            // command, which writes the data on the elements' types.
             if (cat.Definition.Equals("Type", StringComparison.OrdinalIgnoreCase))
             {
                 var datasrv = HostApp.IHstApp.GetService<IDataProvider>();
-                datasrv.UpdateCatalogDataById(cat.Catalog_id, cat.Instance_Ids, RvtCmdType.Instance);
+                datasrv.UpdateCatalogDataById(cat.Catalog_id, cat.Instance_Ids, RvtCmdType.Type);
             }
             else if (cat.Definition.Equals("Instance", StringComparison.OrdinalIgnoreCase))
             {

@@ -20,8 +20,8 @@ namespace FENLARIA.BL.AutoBoundary
         ///   необходимости первая линия переворачивается.</item>
         ///   <item>Каждая следующая линия выбирается по ближайшему неиспользованному
         ///   концу и переворачивается так, чтобы этот конец стал её началом; начало
-        ///   линии совмещается с концом предыдущей.</item>
-        ///   <item>Конец последней линии совмещается с началом первой, после чего
+        ///   линии совмещается с концом предыдущей, если они ближе допуска.</item>
+        ///   <item>Конец последней линии совмещается с началом первой (также в пределах допуска), после чего
         ///   непрерывность контура проверяется <c>ValidateContinuity</c>.</item>
         /// </list>
         /// </summary>
@@ -68,10 +68,10 @@ namespace FENLARIA.BL.AutoBoundary
                 if (!bestAtStart)
                     Flip(line);
 
-                // Snapping moves the chosen line's start onto the previous end. Any gap, however
-                // wide, is closed by moving that line rather than rejected, so the final check
-                // only sees snapped joins.
-                line.StartPoint = Copy(current);
+                // Snapping moves the chosen line's start onto the previous end only within
+                // epsilon, so a wider gap is left for ValidateContinuity to report.
+                if (ArePointsClose(line.StartPoint, current, epsilon))
+                    line.StartPoint = Copy(current);
 
                 used[bestIdx] = true;
                 path.Add(bestIdx);
@@ -80,9 +80,10 @@ namespace FENLARIA.BL.AutoBoundary
             }
 
             Point2D loopEnd = lines[path[0]].StartPoint;
-            // This closes the loop on the first start. With a single line, path[0] and the last
-            // entry are the same line, so its end becomes equal to its start.
-            lines[path[path.Count - 1]].EndPoint = new Point2D(loopEnd.X, loopEnd.Y);
+            // This closes the loop on the first start when the last end lies within epsilon of
+            // it; an open contour is left open for ValidateContinuity to report.
+            if (ArePointsClose(lines[path[path.Count - 1]].EndPoint, loopEnd, epsilon))
+                lines[path[path.Count - 1]].EndPoint = new Point2D(loopEnd.X, loopEnd.Y);
 
             var ordered = path
                 .Select(i => lines[i])

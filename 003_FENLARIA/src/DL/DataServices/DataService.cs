@@ -458,7 +458,7 @@ namespace FENLARIA.DL.DataServices
                    {
                        if (!string.IsNullOrWhiteSpace(jerusalemAreaPlan.BuildingName))
                        {
-                           var projectBuilding = projectData?.Buildings?.FirstOrDefault(x => x.Number == jerusalemAreaPlan.BuildingName);
+                           var projectBuilding = projectData?.Buildings?.FirstOrDefault(x => x.Name == jerusalemAreaPlan.BuildingName);
                            if (projectBuilding != null)
                            {
                                jerusalemAreaPlan.BuildingId = projectBuilding.Id;
@@ -466,13 +466,13 @@ namespace FENLARIA.DL.DataServices
                            else
                            {
                                jerusalemAreaPlan.BuildingId = building.Id;
-                               jerusalemAreaPlan.BuildingName = building.Number;
+                               jerusalemAreaPlan.BuildingName = building.Name;
                            }
                        }
                        else
                        {
                            jerusalemAreaPlan.BuildingId = building.Id;
-                           jerusalemAreaPlan.BuildingName = building.Number;
+                           jerusalemAreaPlan.BuildingName = building.Name;
                        }
                        isWasChanged = true;
                    }
@@ -480,7 +480,7 @@ namespace FENLARIA.DL.DataServices
                else
                {
                    var projectBuilding = projectData?.Buildings?.FirstOrDefault(x => x.Id == jerusalemAreaPlan.BuildingId);
-                   if (projectBuilding != null && projectBuilding.Number != jerusalemData.BuildingName)
+                   if (projectBuilding != null && projectBuilding.Name != jerusalemData.BuildingName)
                    {
                        jerusalemAreaPlan.BuildingName = projectBuilding.Name;
                        isWasChanged = true;
@@ -758,13 +758,13 @@ namespace FENLARIA.DL.DataServices
                                     else
                                     {
                                         jerusalemAreaPlan.BuildingId = buildingDefault.Id;
-                                        jerusalemAreaPlan.BuildingName = buildingDefault.Number;
+                                        jerusalemAreaPlan.BuildingName = buildingDefault.Name;
                                     }
                                 }
                                 else
                                 {
                                     jerusalemAreaPlan.BuildingId = buildingDefault.Id;
-                                    jerusalemAreaPlan.BuildingName = buildingDefault.Number;
+                                    jerusalemAreaPlan.BuildingName = buildingDefault.Name;
                                 }
 
                                 await SaveAreaSchemaData(areaSchemaId, projectData);
@@ -1510,7 +1510,7 @@ namespace FENLARIA.DL.DataServices
                                                     .Contains(area.Id);
                 if (isAreaExists)
                 {
-                    numberOfPlansContainingArea = 1;
+                    numberOfPlansContainingArea++;
                 }
             }
             return numberOfPlansContainingArea;

@@ -338,9 +338,9 @@ namespace FENLARIA.PL.CustomControls
 					if (IsMarkDisabled)
 					{
 						bool? flag = GetIsCheckedFlag(item);
-						// While IsMarkDisabled is on, rows with IsChecked == false are skipped and
-						// keep that value.
-						if (flag == false) continue;
+						// While IsMarkDisabled is on, rows stay checked: rows with IsChecked == true
+						// are skipped, and the others take the header's value.
+						if (flag == true) continue;
 					}
 
 					SetRowIsChecked(item, mastrCheckBoxChecked);

@@ -615,7 +615,7 @@ namespace FENLARIA.PL.DocPaneViewModels
                     return;
                 }
 
-                PageLoad();
+                await PageLoad();
             }
             catch (Exception e)
             {
@@ -703,11 +703,11 @@ namespace FENLARIA.PL.DocPaneViewModels
             var project = await _projectServise.InitializeProject(false);
             ActiveAreaSchema = project;
             ActiveAreaSchema.GroupProjectChildren();
-            PageLoad();
+            await PageLoad();
             CheckProject();
             ItemsView.Refresh();
         }
-        private async void PageLoad()
+        private async Task PageLoad()
         {
             var muniData = await _projectServise.GetMuniTypes(ActiveAreaSchema?.Data?.MuniType ?? default);
             // Both lists are sorted by Code. During import Codes_1 resolves the new usage column

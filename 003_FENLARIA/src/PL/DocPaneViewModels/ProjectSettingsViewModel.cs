@@ -913,10 +913,11 @@ namespace FENLARIA.PL.DocPaneViewModels
         {
             var activeProject = _projectService.ActiveProject;
             // RefreshProjects must run first because the search reads Projects. With no active
-            // project, the first saved entry is chosen. If only the blank entry exists, First
-            // throws, and PageLoadedAsync reports that as a page-load error.
+            // project, the first saved entry is chosen. If only the blank entry exists, the blank
+            // entry is chosen.
             Project = Projects.FirstOrDefault(x => x.Id == activeProject?.Id)
-                      ?? Projects.First(x => x.Id != Constants.NoneUniqueId);
+                      ?? Projects.FirstOrDefault(x => x.Id != Constants.NoneUniqueId)
+                      ?? Projects[0];
         }
 
         /// <summary>
@@ -1012,6 +1013,8 @@ namespace FENLARIA.PL.DocPaneViewModels
                 // UI values are copied into Project.Data before SaveProjectDataAsync runs inside
                 // the transaction group, so that group writes the values shown on the page.
                 Project.Data.MuniType = SelectedMuniType;
+                Project.Data.AssignBuildingNumber = AssignBuildingNumber;
+                Project.Data.BuildingNum = BuildingNumber;
                 // When templates are enabled but none is selected, the null-conditional stores
                 // null rather than NonSavedValue.
                 Project.Data.DefaultViewTemplateId = IsSelectViewTemplate

@@ -77,12 +77,10 @@ namespace FENLARIA.PL.DocPaneViewModels
                         }
 
                         // Service is switched off and loading on while the save runs, then both
-                        // are restored in reverse order.
+                        // are restored in reverse order in finally, on success and on failure.
                         StatusManager.IsService = false;
                         StatusManager.IsLoading = true;
                         await _projectService.SaveAreasData(Areas, false);
-                        StatusManager.IsLoading = false;
-                        StatusManager.IsService = true;
                     }
                     catch (Exception ex)
                     {
@@ -94,6 +92,8 @@ namespace FENLARIA.PL.DocPaneViewModels
                     }
                     finally
                     {
+                        StatusManager.IsLoading = false;
+                        StatusManager.IsService = true;
                         window.Close();
                     }
                 }
