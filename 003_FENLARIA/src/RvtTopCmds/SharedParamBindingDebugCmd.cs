@@ -269,9 +269,12 @@ namespace FENLARIA.RvtTopCmds
             dialog.CommonButtons = TaskDialogCommonButtons.Cancel;
 
             TaskDialogResult result = dialog.Show();
-            if (result == TaskDialogResult.CommandLink2) return false;
-            if (result == TaskDialogResult.CommandLink1) return true;
-            return null;
+            return result switch
+            {
+                TaskDialogResult.CommandLink1 => true,
+                TaskDialogResult.CommandLink2 => false,
+                _ => null
+            };
         }
 
         private static bool? PromptVisibility()
@@ -286,8 +289,12 @@ namespace FENLARIA.RvtTopCmds
             dialog.CommonButtons = TaskDialogCommonButtons.Cancel;
 
             TaskDialogResult result = dialog.Show();
-            if (result == TaskDialogResult.CommandLink2) return false;
-            return result == TaskDialogResult.CommandLink1 ? true : null;
+            return result switch
+            {
+                TaskDialogResult.CommandLink1 => true,
+                TaskDialogResult.CommandLink2 => false,
+                _ => null
+            };
         }
 
         /// <summary>
